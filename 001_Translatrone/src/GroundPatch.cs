@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class GroundPatch : CustomMonoBehaviour
+{
+    public void PlaceOnGround()
+    {
+        transform.position = groundPosition;
+    }
+}
