@@ -39,7 +39,7 @@ namespace Translatrone
         /// </summary>
         public static string Translate(this string key)
         {
-            if (!TranslationsManager.TryGetTranslation(key, out var result))
+            if (!TranslationsManager.TryGetTranslation(key, out string[] result))
                 return key;
             
             return result[0];

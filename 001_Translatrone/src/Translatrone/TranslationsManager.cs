@@ -85,8 +85,9 @@ namespace Translatrone
             Instance.translationsDictionary = Instance._currentTranslationFile.GetTranslationsDictionary();
             Instance.fontReplacementDictionary = Instance._currentTranslationFile.GetFontReplacementsDictionary();
 
-            OnLanguageSet?.Invoke();
+            // Set before the event, so that the fields answering it already find their translations.
             Instance.languageSet = true;
+            OnLanguageSet?.Invoke();
         }
 
         public static bool TryGetTranslation(string key, out string[] result)

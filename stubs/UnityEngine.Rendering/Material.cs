@@ -1,0 +1,227 @@
+// Engine stand-in: UnityEngine.Material and Shader (Unity's shading assets). A material is a bag of named
+// properties (colours, numbers, textures) that keeps what is set; a shader is a named placeholder.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public sealed class Shader : Object
+    {
+        private static readonly Dictionary<string, Shader> _byName = new Dictionary<string, Shader>();
+        private static readonly Dictionary<string, int> _ids = new Dictionary<string, int>();
+        private static readonly List<string> _names = new List<string>();
+
+        private Shader()
+        {
+        }
+
+        /// <summary>The shader with this name: one placeholder per name.</summary>
+        public static Shader Find(string name)
+        {
+            if (string.IsNullOrEmpty(name))
+                return null;
+            if (!_byName.TryGetValue(name, out var shader) || !Object.IsAlive(shader))
+            {
+                shader = new Shader();
+                shader.name = name;
+                _byName[name] = shader;
+            }
+            return shader;
+        }
+
+        /// <summary>A number that stands for a property name; the same name always gives the same number.</summary>
+        public static int PropertyToID(string name)
+        {
+            name = name ?? string.Empty;
+            if (!_ids.TryGetValue(name, out int id))
+            {
+                id = _names.Count + 1;
+                _ids[name] = id;
+                _names.Add(name);
+            }
+            return id;
+        }
+
+        internal static string NameOfID(int id)
+        {
+            return id >= 1 && id <= _names.Count ? _names[id - 1] : "#" + id;
+        }
+    }
+
+    public class Material : Object
+    {
+        private const string ColorProperty = "_Color";
+        private const string MainTextureProperty = "_MainTex";
+
+        [Serializable]
+        private sealed class Property
+        {
+            public string name;
+            public int kind;
+            public Color color;
+            public Vector4 vector;
+            public float number;
+            public Texture texture;
+        }
+
+        private const int KindColor = 0;
+        private const int KindFloat = 1;
+        private const int KindTexture = 2;
+        private const int KindVector = 3;
+
+        [SerializeField] private Shader m_Shader;
+        [SerializeField] private int m_RenderQueue = -1;
+        [SerializeField] private List<Property> m_Properties = new List<Property>();
+
+        public Material(Shader shader)
+        {
+            m_Shader = shader;
+            name = shader != null ? shader.name : string.Empty;
+        }
+
+        /// <summary>A copy of another material: same shader and property values.</summary>
+        public Material(Material source)
+        {
+            if (source == null)
+                throw new ArgumentNullException(nameof(source));
+            m_Shader = source.m_Shader;
+            m_RenderQueue = source.m_RenderQueue;
+            name = source.name;
+            foreach (var p in source.m_Properties)
+            {
+                m_Properties.Add(new Property { name = p.name, kind = p.kind, color = p.color, vector = p.vector, number = p.number, texture = p.texture });
+            }
+        }
+
+        private Material()
+        {
+        }
+
+        public Shader shader
+        {
+            get { return m_Shader; }
+            set { m_Shader = value; }
+        }
+
+        /// <summary>-1 means the shader's own queue.</summary>
+        public int renderQueue
+        {
+            get { return m_RenderQueue; }
+            set { m_RenderQueue = value; }
+        }
+
+        public Color color
+        {
+            get { return GetColor(ColorProperty); }
+            set { SetColor(ColorProperty, value); }
+        }
+
+        public Texture mainTexture
+        {
+            get { return GetTexture(MainTextureProperty); }
+            set { SetTexture(MainTextureProperty, value); }
+        }
+
+        private Property Find(string propertyName, int kind, bool create)
+        {
+            foreach (var p in m_Properties)
+            {
+                if (p.name == propertyName && p.kind == kind)
+                    return p;
+            }
+            if (!create)
+                return null;
+            var added = new Property { name = propertyName, kind = kind };
+            if (kind == KindColor)
+                added.color = Color.white;
+            m_Properties.Add(added);
+            return added;
+        }
+
+        /// <summary>True once the property has been given a value.</summary>
+        public bool HasProperty(string propertyName)
+        {
+            return m_Properties.Exists(p => p.name == propertyName);
+        }
+
+        public bool HasProperty(int nameID)
+        {
+            return HasProperty(Shader.NameOfID(nameID));
+        }
+
+        public void SetColor(string propertyName, Color value)
+        {
+            Find(propertyName, KindColor, true).color = value;
+        }
+
+        public void SetColor(int nameID, Color value)
+        {
+            SetColor(Shader.NameOfID(nameID), value);
+        }
+
+        /// <summary>The colour set under this name; white when none was set (the stand-in has no shader defaults).</summary>
+        public Color GetColor(string propertyName)
+        {
+            var p = Find(propertyName, KindColor, false);
+            return p != null ? p.color : Color.white;
+        }
+
+        public Color GetColor(int nameID)
+        {
+            return GetColor(Shader.NameOfID(nameID));
+        }
+
+        public void SetFloat(string propertyName, float value)
+        {
+            Find(propertyName, KindFloat, true).number = value;
+        }
+
+        public void SetFloat(int nameID, float value)
+        {
+            SetFloat(Shader.NameOfID(nameID), value);
+        }
+
+        public float GetFloat(string propertyName)
+        {
+            var p = Find(propertyName, KindFloat, false);
+            return p != null ? p.number : 0f;
+        }
+
+        public float GetFloat(int nameID)
+        {
+            return GetFloat(Shader.NameOfID(nameID));
+        }
+
+        public void SetVector(string propertyName, Vector4 value)
+        {
+            Find(propertyName, KindVector, true).vector = value;
+        }
+
+        public Vector4 GetVector(string propertyName)
+        {
+            var p = Find(propertyName, KindVector, false);
+            return p != null ? p.vector : default(Vector4);
+        }
+
+        public void SetTexture(string propertyName, Texture value)
+        {
+            Find(propertyName, KindTexture, true).texture = value;
+        }
+
+        public void SetTexture(int nameID, Texture value)
+        {
+            SetTexture(Shader.NameOfID(nameID), value);
+        }
+
+        public Texture GetTexture(string propertyName)
+        {
+            var p = Find(propertyName, KindTexture, false);
+            return p != null ? p.texture : null;
+        }
+
+        public Texture GetTexture(int nameID)
+        {
+            return GetTexture(Shader.NameOfID(nameID));
+        }
+    }
+}

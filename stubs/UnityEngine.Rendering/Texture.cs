@@ -1,0 +1,265 @@
+// Engine stand-in: the members of UnityEngine.Texture, Texture2D and Sprite that the game calls (partial parts of
+// the core's placeholder art types), plus RenderTexture and CustomRenderTexture. Pixels are kept in memory; nothing
+// reaches a GPU. A placeholder sprite loaded for missing art has no pixels: an empty rect and zero-size bounds.
+using System;
+
+namespace UnityEngine
+{
+    public enum FilterMode
+    {
+        Point = 0,
+        Bilinear = 1,
+        Trilinear = 2
+    }
+
+    public enum TextureWrapMode
+    {
+        Repeat = 0,
+        Clamp = 1,
+        Mirror = 2,
+        MirrorOnce = 3
+    }
+
+    public partial class Texture
+    {
+        [SerializeField] private FilterMode m_FilterMode = FilterMode.Bilinear;
+        [SerializeField] private TextureWrapMode m_WrapMode = TextureWrapMode.Repeat;
+
+        public FilterMode filterMode
+        {
+            get { return m_FilterMode; }
+            set { m_FilterMode = value; }
+        }
+
+        public TextureWrapMode wrapMode
+        {
+            get { return m_WrapMode; }
+            set { m_WrapMode = value; }
+        }
+    }
+
+    public partial class Texture2D
+    {
+        private static Texture2D _white;
+
+        [SerializeField] private Color[] m_Pixels;
+
+        /// <summary>A 4x4 texture of opaque white, shared, as Unity provides it.</summary>
+        public static Texture2D whiteTexture
+        {
+            get
+            {
+                if (!Object.IsAlive(_white))
+                {
+                    _white = new Texture2D(4, 4);
+                    _white.name = "UnityWhite";
+                    var pixels = new Color[16];
+                    for (int i = 0; i < pixels.Length; i++)
+                        pixels[i] = Color.white;
+                    _white.SetPixels(pixels);
+                }
+                return _white;
+            }
+        }
+
+        private Color[] Pixels()
+        {
+            int count = Math.Max(0, width) * Math.Max(0, height);
+            if (m_Pixels == null || m_Pixels.Length != count)
+            {
+                var fresh = new Color[count];
+                if (m_Pixels != null)
+                    Array.Copy(m_Pixels, fresh, Math.Min(m_Pixels.Length, count));
+                m_Pixels = fresh;
+            }
+            return m_Pixels;
+        }
+
+        public void SetPixels(Color[] colors)
+        {
+            SetPixels(0, 0, width, height, colors);
+        }
+
+        public void SetPixels(Color[] colors, int miplevel)
+        {
+            SetPixels(colors);
+        }
+
+        public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
+        {
+            if (colors == null)
+                throw new ArgumentNullException(nameof(colors));
+            if (colors.Length < blockWidth * blockHeight)
+                throw new ArgumentException("Array size must be at least width*height");
+            var pixels = Pixels();
+            for (int row = 0; row < blockHeight; row++)
+            {
+                for (int col = 0; col < blockWidth; col++)
+                {
+                    int px = x + col;
+                    int py = y + row;
+                    if (px < 0 || py < 0 || px >= width || py >= height)
+                        continue;
+                    pixels[py * width + px] = colors[row * blockWidth + col];
+                }
+            }
+        }
+
+        public Color[] GetPixels()
+        {
+            return (Color[])Pixels().Clone();
+        }
+
+        public void SetPixel(int x, int y, Color color)
+        {
+            if (x < 0 || y < 0 || x >= width || y >= height)
+                return;
+            Pixels()[y * width + x] = color;
+        }
+
+        public Color GetPixel(int x, int y)
+        {
+            if (width <= 0 || height <= 0)
+                return default(Color);
+            x = Mathf.Clamp(x, 0, width - 1);
+            y = Mathf.Clamp(y, 0, height - 1);
+            return Pixels()[y * width + x];
+        }
+
+        /// <summary>Uploads to the GPU in Unity; the stand-in's pixels are already where they are read.</summary>
+        public void Apply()
+        {
+        }
+
+        public void Apply(bool updateMipmaps)
+        {
+        }
+
+        public void Apply(bool updateMipmaps, bool makeNoLongerReadable)
+        {
+        }
+    }
+
+    public partial class Sprite
+    {
+        [SerializeField] private Texture2D m_Texture;
+        [SerializeField] private Rect m_Rect;
+        [SerializeField] private Vector2 m_Pivot;
+        [SerializeField] private float m_PixelsPerUnit = 100f;
+
+        public Texture2D texture
+        {
+            get { return m_Texture; }
+        }
+
+        /// <summary>The sprite's area of its texture, in pixels.</summary>
+        public Rect rect
+        {
+            get { return m_Rect; }
+        }
+
+        /// <summary>The pivot in pixels from the rect's bottom-left corner.</summary>
+        public Vector2 pivot
+        {
+            get { return m_Pivot; }
+        }
+
+        public float pixelsPerUnit
+        {
+            get { return m_PixelsPerUnit; }
+        }
+
+        /// <summary>Local bounds in world units around the pivot.</summary>
+        public Bounds bounds
+        {
+            get
+            {
+                float ppu = m_PixelsPerUnit > 0f ? m_PixelsPerUnit : 100f;
+                var size = new Vector3(m_Rect.width / ppu, m_Rect.height / ppu, 0f);
+                var center = new Vector3((m_Rect.width * 0.5f - m_Pivot.x) / ppu, (m_Rect.height * 0.5f - m_Pivot.y) / ppu, 0f);
+                return new Bounds(center, size);
+            }
+        }
+
+        /// <param name="pivot">Normalized pivot: (0.5, 0.5) is the rect's centre.</param>
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
+        {
+            return Create(texture, rect, pivot, 100f);
+        }
+
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit)
+        {
+            if (texture == null)
+                throw new ArgumentNullException(nameof(texture));
+            var sprite = new Sprite();
+            sprite.m_Texture = texture;
+            sprite.m_Rect = rect;
+            sprite.m_Pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height);
+            sprite.m_PixelsPerUnit = pixelsPerUnit;
+            return sprite;
+        }
+    }
+
+    public class RenderTexture : Texture
+    {
+        private static RenderTexture _active;
+
+        [SerializeField] private int m_Depth;
+        [NonSerialized] private bool _created;
+
+        public RenderTexture(int width, int height, int depth)
+        {
+            this.width = width;
+            this.height = height;
+            m_Depth = depth;
+        }
+
+        public RenderTexture(int width, int height) : this(width, height, 0)
+        {
+        }
+
+        protected RenderTexture() : this(256, 256, 0)
+        {
+        }
+
+        /// <summary>The render texture drawn to, or null for the screen.</summary>
+        public static RenderTexture active
+        {
+            get { return _active; }
+            set { _active = value; }
+        }
+
+        public int depth
+        {
+            get { return m_Depth; }
+            set { m_Depth = value; }
+        }
+
+        public bool Create()
+        {
+            _created = true;
+            return true;
+        }
+
+        public void Release()
+        {
+            _created = false;
+        }
+
+        public bool IsCreated()
+        {
+            return _created;
+        }
+    }
+
+    public class CustomRenderTexture : RenderTexture
+    {
+        public CustomRenderTexture(int width, int height) : base(width, height, 0)
+        {
+        }
+
+        protected CustomRenderTexture()
+        {
+        }
+    }
+}

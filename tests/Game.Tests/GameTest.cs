@@ -1,0 +1,34 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// Each test starts on a fresh engine and its own persistent data folder, since the engine and the
+    /// game's singletons are process-wide.
+    /// </summary>
+    public abstract class GameTest : IDisposable
+    {
+        protected readonly string dataPath;
+
+        protected GameTest()
+        {
+            Engine.Reset();
+            Debug.writeToConsole = false;
+            dataPath = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dataPath);
+            Application.persistentDataPath = dataPath;
+        }
+
+        public virtual void Dispose()
+        {
+            Engine.Reset();
+            Resources.root = null;
+            Directory.Delete(dataPath, true);
+        }
+    }
+}
