@@ -16,14 +16,14 @@ public class AchievementPopup : Popup
         base.Initialize(index, popupGroup, prefabs);
 
         // Every tile is filled in. A type found in newAchievements shows as finished with its
-        // difficulty. Any other shows as unfinished, with Normal passed as the difficulty.
+        // difficulty. Any other shows as unfinished, with Medium passed as the difficulty.
         foreach (var tile in _achievementTiles)
         {
             var newAchievement = LevelManager.newAchievements.Find(a => a.type == tile.achievementType);
 
             var isFinished = newAchievement != null;
 
-            tile.InitalizeOnLevelEnd(isFinished, isFinished ? newAchievement.difficulty : DifficultyType.Normal);
+            tile.InitalizeOnLevelEnd(isFinished, isFinished ? newAchievement.difficulty : DifficultyType.Medium);
         }
     }
 }

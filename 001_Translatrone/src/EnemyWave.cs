@@ -7,7 +7,7 @@ public class EnemyWave
     /// <summary>
     /// Any loot type except None counts as projectile loot.
     /// </summary>
-    public bool isProjectileLoot => projectileLoot != DebuffEffectType.None;
+    public bool isProjectileLoot => projectileLoot != DebuffEffectType.Unspecified;
 
     [Header("Main Settings")]
     public string waveName;

@@ -145,7 +145,7 @@ public abstract class EntityBase : CustomMonoBehaviour
     public AudioSource audioSource => audioSources[0];
     public Vector3 hitPosition => targetPoint.position;
 
-    public bool isProjectile => isItem && projectileEffectType != DebuffEffectType.None;
+    public bool isProjectile => isItem && projectileEffectType != DebuffEffectType.Unspecified;
     public bool isItem => entityType == EntityType.Item;
     public bool isSimpleResourceItem => isItem && !isProjectile && !resourcePackage.isArtifact;
     public bool isPickupResource => isResource && interactAnimation == InteractAnimationType.PickUp;
@@ -205,7 +205,7 @@ public abstract class EntityBase : CustomMonoBehaviour
             return;
         }
         
-        if (IsBuilding(entityType))
+        if (entityType.IsBuilding())
         {
             var building = this as Building;
 
@@ -287,7 +287,7 @@ public abstract class EntityBase : CustomMonoBehaviour
             return;
         }
 
-        if (!IsResource(entityType) && !IsItem(entityType))
+        if (!entityType.IsResource() && !entityType.IsItem())
         {
             return;
         }
@@ -352,8 +352,8 @@ public abstract class EntityBase : CustomMonoBehaviour
                 break;
 
             case EntityType.PawnMonster:
-            case EntityType.PawnLeader:
-                // Leaders always start with no armor, whatever maxArmor holds.
+            case EntityType.PawnBoss:
+                // Bosses always start with no armor, whatever maxArmor holds.
                 armor = entityType.Equals(EntityType.PawnMonster) 
                     ? Mathf.RoundToInt(maxArmor * healthFactor) : 0;
                 

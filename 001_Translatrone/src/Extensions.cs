@@ -285,7 +285,7 @@ public static class Extensions
     /// boss, move player base, enemy, debuff, then wood, stone, slime and artifact loot. Every row
     /// needs all fifteen.
     /// </summary>
-    public static EnemyWave[] GetWavesFromCSV(List<string> lines, string fileName = "")
+    public static EnemyWave[] GetWavesFromCSV(this List<string> lines, string fileName = "")
     {
         List<MonsterObject> monsters = new List<MonsterObject>(Resources.LoadAll<MonsterObject>(MonsterConfigsDirectory));
 

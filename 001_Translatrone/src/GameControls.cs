@@ -11,7 +11,7 @@ public class GameControls : UIBase
 
 	[SerializeField] private Button _backButton;
 
-	private const string InputRebindsKey = "InputRebinds";
+	public const string InputRebindsKey = "InputRebinds";
 
 	protected override void VirtualAwake()
 	{

@@ -4,6 +4,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.Audio;
 using UnityEngine.UI;
+using Translatrone;
 
 /// <summary>
 /// Menu edits go into Settings.temporary, and Settings.current holds what is applied. Apply commits

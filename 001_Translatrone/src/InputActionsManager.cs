@@ -1,7 +1,5 @@
 using System;
 using System.Linq;
-using Buildings;
-using UI.Widget;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
@@ -262,7 +260,7 @@ public class InputActionsManager : MonoBehaviour
         _wasActionButtonUsedThisFrame = true;
          if(IsSomePhaseActive(PlayerPhase.BuildPanel)) onBuildingSelect?.Invoke();
          else if(IsSomePhaseActive(PlayerPhase.Default, PlayerPhase.Building)) 
-            onInteractionStart?.Invoke((int)BuildPlotInteractionType.Build);
+            onInteractionStart?.Invoke((int)InteractionType.PrimaryAction);
     }
 
     public void OnSecondaryActionStart(InputAction.CallbackContext context)
@@ -270,7 +268,7 @@ public class InputActionsManager : MonoBehaviour
         if (!context.phase.Started()) return;
         if(_wasActionButtonUsedThisFrame) return;
         _wasActionButtonUsedThisFrame = true;
-        if(isDefaultPhase) onInteractionStart?.Invoke((int)BuildPlotInteractionType.Repair);
+        if(isDefaultPhase) onInteractionStart?.Invoke((int)InteractionType.SecondaryAction);
     }
 
     /// <summary>
@@ -283,9 +281,9 @@ public class InputActionsManager : MonoBehaviour
         _wasActionButtonUsedThisFrame = true;
         switch (playerPhase)
         {
-            // Dismantle is requested only from Default phase, on press.
+            // The cancel interaction is requested only from Default phase, on press.
             case PlayerPhase.Default when context.started:
-                onInteractionStart?.Invoke((int)BuildPlotInteractionType.Dismantle);
+                onInteractionStart?.Invoke((int)InteractionType.CancelAction);
                 break;
             case PlayerPhase.BuildPanel when context.started:
             case PlayerPhase.Building when context.started:
@@ -307,7 +305,7 @@ public class InputActionsManager : MonoBehaviour
         if (!context.phase.Started()) return;
         if(_wasActionButtonUsedThisFrame) return;
         _wasActionButtonUsedThisFrame = true;
-        if(isDefaultPhase) onInteractionStart?.Invoke((int)BuildPlotInteractionType.Upgrade);
+        if(isDefaultPhase) onInteractionStart?.Invoke((int)InteractionType.UpgradeAction);
     }
 
     public void OnBuildPanelToggle(InputAction.CallbackContext context)

@@ -6,7 +6,6 @@ using System.Collections;
 using UnityEngine.UI;
 using System.Collections.Generic;
 using Translatrone;
-using static ExtensionsGame;
 
 /// <summary>
 /// Screen-space panel for one player and one looked-at entity. It lists that entity's actions and

@@ -195,7 +195,7 @@ public class LevelManager : MonoBehaviour
             var player = Instantiate(GameManager.GetPlayerPrefab(playerSkinIndex), spawnPosition, Quaternion.identity);
             spawnedPlayers[i] = player.GetComponent<PawnPlayer>();
 
-            var projectileEffectType = playerDataFound && !isInitialWave ? playerData.projectileEffectType : DebuffEffectType.None;
+            var projectileEffectType = playerDataFound && !isInitialWave ? playerData.projectileEffectType : DebuffEffectType.Unspecified;
             var projectileEffectTime = playerDataFound && !isInitialWave ? playerData.projectileEffectTime : 0f;
             SplitCamera.Initialize(spawnedPlayers[i].transform, i, out var splitCamera);
             spawnedPlayers[i].Initialize(splitCamera, allInputActionsManagers[i], projectileEffectType, projectileEffectTime);

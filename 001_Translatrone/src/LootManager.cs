@@ -33,7 +33,7 @@ public class LootManager : MonoBehaviour
     /// </summary>
     public static void SpawnProjectileLoot(DebuffEffectType projectileLoot, Vector3 spawnPosition)
     {
-        if (projectileLoot == DebuffEffectType.None)
+        if (projectileLoot == DebuffEffectType.Unspecified)
         {
             return;
         }

@@ -521,7 +521,7 @@ public class MultiplayerCampaignUI : MultiplayerUIBase
             _towerNameText.text = "?";
             _towerDescriptionText.text = "tower-hidden".Translate();
         }
-        else if (TranslationsManager.TryGetTranslation(currentMarketCard.buildingConfig.translationKey, out var translations))
+        else if (TranslationsManager.TryGetTranslation(currentMarketCard.buildingConfig.translationKey, out string[] translations))
         {
             _towerNameText.text = translations[0];
             _towerDescriptionText.text = translations[1];
@@ -541,7 +541,7 @@ public class MultiplayerCampaignUI : MultiplayerUIBase
         // read.
         GameManager.SetCurrentLevelConfig(currentLevelTile.levelIndex);
 
-        if (TranslationsManager.TryGetTranslation(GameManager.currentLevelConfig.translationKey, out var translations))
+        if (TranslationsManager.TryGetTranslation(GameManager.currentLevelConfig.translationKey, out string[] translations))
         {
             _levelNameText.text = translations[0];
             _levelDescriptionText.text = translations[1];

@@ -46,9 +46,10 @@ public class MusicPlayer : MonoBehaviour
     {
         SceneName sceneName = scene.name.ToSceneName();
 
-        // Only these scenes switch to menu music automatically. Other scenes keep whatever was
-        // last requested.
-        if (sceneName == SceneName.None
+        // Only these scenes switch to menu music automatically. Scenes SceneName does not name,
+        // such as levels, read as Unspecified; a level's wave loop then requests its own music.
+        // Other scenes keep whatever was last requested.
+        if (sceneName == SceneName.Unspecified
             || sceneName == SceneName.MenuMap
             || sceneName == SceneName.MultiplayerSkirmishLobby
             || sceneName == SceneName.MultiplayerCampaignLobby)

@@ -186,7 +186,7 @@ public abstract class Pawn : EntityBase
                 if (NavMesh.SamplePosition(groundPosition, out NavMeshHit navMeshHit, ReachedDistance,
                         NavMesh.AllAreas))
                 {
-                    SetNavMeshAgentSpeed(navMeshHit.mask.GetIndexFromMask() == 3);
+                    SetNavMeshAgentSpeed(Extensions.GetIndexFromMask(navMeshHit.mask) == 3);
                 }
             }
         }

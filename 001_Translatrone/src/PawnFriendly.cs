@@ -124,7 +124,7 @@ public abstract class PawnFriendly : Pawn
                 }
                 break;
             case EntityType.Item:
-            case EntityType.Resource:
+            case EntityType.IngameResource:
                 var interactAnimation = interactedEntity.interactAnimation.ToString();
                 animator.SetBool(interactAnimation, false);
                 // A destroyed entity keeps its lock.

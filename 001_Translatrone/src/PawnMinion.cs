@@ -384,7 +384,7 @@ public class PawnMinion : PawnFriendly
     {
         this.interactedEntity = interactedEntity;
 
-        AudioManager.PlayCharacterClip(characterType, CharacterClipType.Confirm, transform.position, staticClipIndex: 500);
+        AudioManager.PlayCharacterClip(characterType, CharacterClipType.Confirm, transform.position, milisecondsDelay: 500);
 
         switch (interactedEntity.entityType)
         {
@@ -401,7 +401,7 @@ public class PawnMinion : PawnFriendly
                 else SetState(MinionState.MovingToBuilding);
                 break;
             case EntityType.Item:
-            case EntityType.Resource:
+            case EntityType.IngameResource:
                 interactionPoint = interactedEntity.GetClosestInteractionPoint(transform.position, ref directionToObjectFromPoint);
                 interactedEntity.isLocked = true;
                 interactedEntity.entityUI.ShowMinionPortrait(entitySprite);

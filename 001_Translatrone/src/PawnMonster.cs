@@ -571,7 +571,7 @@ public class PawnMonster : Pawn
                 break;
             case MonsterStageType.Berserker:
                 monsterTarget = functionalityTimer > 0.0f ?
-                    MonsterTarget.friendlyPawns : MonsterTarget.friendlyPawnsAndBuildings;
+                    MonsterTarget.friendlyPawns : MonsterTarget.BuildingsAndFriendlyPawns;
                 break;
         }
 
@@ -691,8 +691,8 @@ public class PawnMonster : Pawn
 
         switch (target.entityType)
         {
-            case EntityType.Pawn:
-            case EntityType.PlayerCharacter:
+            case EntityType.PawnMinion:
+            case EntityType.PawnPlayer:
                 distance = Vector3.Distance(groundPosition, target.groundPosition);
                 break;
             case EntityType.Building:

@@ -27,7 +27,7 @@ public class PawnPlayer : PawnFriendly
     public Vector2 screenPosition => playerCamera.WorldToScreenPoint(groundPosition);
     public Vector3 mouseWorldPosition => Extensions.WorldPositionFromRay(playerCamera, inputActionsManager.cursorPosition);
     private bool isAttacking => phase == PlayerPhase.Attack;
-    private bool wasAttackExecute => animator.GetInteger(AnimatorAttack) == (int)AttackState.Execute;
+    private bool wasAttackExecute => animator.GetInteger(AnimatorAttack) == (int)AttackPhase.Execute;
     private Vector2 moveInputFromMousePosition => (inputActionsManager.cursorPosition - screenPosition).normalized;
 
     private float _movementSpeed;
@@ -248,7 +248,7 @@ public class PawnPlayer : PawnFriendly
                 break;
 
             case PlayerPhase.Attack:
-                animator.SetInteger(AnimatorAttack, (int)AttackState.Start);
+                animator.SetInteger(AnimatorAttack, (int)AttackPhase.Charge);
 
                 StrategyCamera.AssignTarget(_aimRect.poi);
                 SplitCamera.SetPoiDynamically(_aimRect.poi, playerIndex);
@@ -292,7 +292,7 @@ public class PawnPlayer : PawnFriendly
                 // The animator parameter name is the enum value's name.
                 animator.SetBool(interactedEntity.interactAnimation.ToString(), true);
 
-                Vector3 direction = directionToObjectFromPoint;
+                Vector2Int direction = directionToObjectFromPoint;
                 OverrideDirection(direction.x, 0f);
 
                 InteractionsHUB.ShowInteractions(this, highlightedInteractable, forceOverChange: true);
@@ -654,9 +654,9 @@ public class PawnPlayer : PawnFriendly
                 if (building && !building.isDestroyed)
                 {
                     building.destroyedByPlayer = true;
-                    // Ten times max health with defence ignored makes this a single lethal hit.
-                    // destroyedByPlayer is set first so the damage handling can see it.
-                    building.ReceiveDamage(building.maxHealth * 10, ignoreDefense: true, killer: null, ignoreDuplicate: true);
+                    // Ten times max health, split over armor and health, makes this a single lethal
+                    // hit. destroyedByPlayer is set first so the damage handling can see it.
+                    building.ReceiveDamage(building.maxHealth * 10);
                 }
                 break;
 
@@ -978,7 +978,7 @@ public class PawnPlayer : PawnFriendly
         // default threshold of 0.1, a release within the first 0.05 s of holding is ignored.
         if (functionalityTimer < fireFillThreshold) return;
 
-        animator.SetInteger(AnimatorAttack, (int)AttackState.Execute);
+        animator.SetInteger(AnimatorAttack, (int)AttackPhase.Execute);
     }
 
     public void CancelAttack()
@@ -989,7 +989,7 @@ public class PawnPlayer : PawnFriendly
             return;
         }
 
-        animator.SetInteger(AnimatorAttack, (int)AttackState.None);
+        animator.SetInteger(AnimatorAttack, (int)AttackPhase.Cancel);
 
         HideAimRect();
         EndAttack();
@@ -1034,7 +1034,7 @@ public class PawnPlayer : PawnFriendly
         this.projectileEffectType = projectileEffectType;
         this.projectileEffectTime = projectileEffectTime;
         playerProjectile = GameManager.GetProjectilePrefab(projectileEffectType);
-        _ammoPanel.SetAmmoPanelState(playerProjectile.isDefault ? AmmoPanelState.Default : AmmoPanelState.Ice);
+        _ammoPanel.SetAmmoPanelState(playerProjectile.isDefault ? AmmoPanelState.Off : AmmoPanelState.On);
     }
     #endregion
 

@@ -3,6 +3,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
+using Translatrone;
 
 /// <summary>
 /// One save slot in the profiles menu; its button action is rebuilt for each menu mode.

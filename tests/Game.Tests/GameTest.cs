@@ -18,6 +18,8 @@ namespace Game.Tests
         protected GameTest()
         {
             Engine.Reset();
+            UnityEngine.InputSystem.InputSystem.ResetStandIn();
+            Steamworks.SteamAPI.ResetStandIn();
             Debug.writeToConsole = false;
             dataPath = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dataPath);
