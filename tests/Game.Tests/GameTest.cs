@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -24,6 +25,8 @@ namespace Game.Tests
             dataPath = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dataPath);
             Application.persistentDataPath = dataPath;
+            // The profiles read by an earlier start stay in memory for the whole process: each test starts with none.
+            typeof(GameData).GetField("_profilesData", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, new ProfileData[GameData.ProfileCount]);
         }
 
         public virtual void Dispose()

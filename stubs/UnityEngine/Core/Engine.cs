@@ -123,7 +123,8 @@ namespace UnityEngine
         {
             foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
             {
-                if (asm.IsDynamic || asm == typeof(Engine).Assembly)
+                // Only the game's scripts: the assemblies compiled against the engine.
+                if (asm.IsDynamic || asm == typeof(Engine).Assembly || !asm.GetReferencedAssemblies().Any(a => a.Name == typeof(Engine).Assembly.GetName().Name))
                     continue;
                 Type[] types;
                 try
@@ -173,9 +174,17 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Destroys every object and clears all engine state, for a fresh start in tests.</summary>
+        /// <summary>
+        /// Destroys every object, as quitting does (OnDisable and OnDestroy run), and clears all engine state, for a
+        /// fresh start in tests.
+        /// </summary>
         public static void Reset()
         {
+            foreach (var go in _objects.ToArray())
+            {
+                if (!go._destroyed && go.transform.parent == null)
+                    DestroyNow(go);
+            }
             foreach (var go in _objects.ToArray())
             {
                 go._destroyed = true;
