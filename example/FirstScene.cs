@@ -13,6 +13,13 @@ namespace Example
 
         public static void Build()
         {
+            BuildManagers();
+            SceneData.Add<Splash>("Splash");
+        }
+
+        /// <summary>The persistent managers of the first scene, without the splash screen that leads on.</summary>
+        public static void BuildManagers()
+        {
             var gameManager = SceneData.Add<GameManager>("GameManager");
             SceneData.Set(gameManager, "_gameSettings", Resources.Load<GameSettings>("GameSettings"));
             SceneData.Set(gameManager, "_waveSpritesLibrary", Resources.Load<WaveSpritesLibrary>("Libraries/WaveSpritesLibrary"));
@@ -37,8 +44,6 @@ namespace Example
                 composites[i] = new MusicComposite { source = source, maxVolume = 1f };
             }
             SceneData.Set(music, "_musicComposites", composites);
-
-            SceneData.Add<Splash>("Splash");
         }
     }
 }
