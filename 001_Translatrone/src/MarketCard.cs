@@ -68,14 +68,15 @@ public class MarketCard : MonoBehaviour
     public void SetHighlightEnabled(bool enabled) => _highlightSprite.enabled = enabled;
 
     /// <summary>
-    /// Buys the config for its artifacts cost. A card already bought or not yet discovered is left
-    /// as it is. Without enough artifacts the map menu shows the not-available popup instead.
+    /// Buys the config for its artifacts cost. A card already bought is left as it is. For a card
+    /// not yet discovered, or without enough artifacts, the map menu shows the not-available popup
+    /// instead.
     /// </summary>
     public void BuyUpgrade()
     {
-        if (buildingConfig.available || isHidden) return;
+        if (buildingConfig.available) return;
 
-        if (GameData.artifactsCount < buildingConfig.artifactsCost)
+        if (isHidden || GameData.artifactsCount < buildingConfig.artifactsCost)
         {
             if (!GameManager.isMultiplayer)
                 MenuMap.InvokeLockedContentPopup(UIPopup.BuyUpgradeNotAvailableText);
