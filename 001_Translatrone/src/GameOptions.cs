@@ -293,7 +293,7 @@ public class GameOptions : UIBase
 	{
 		// Reads the applied language, not a pending one. Both Chinese variants use Chinese
 		// sprites, Russian uses Cyrillic, and every other language uses Latin.
-		Translatrone.Language currentLanguage = (Translatrone.Language)Settings.current.languageIndex;
+		Translatrone.Language currentLanguage = instance._availableLanguages[Settings.current.languageIndex];
 		switch (currentLanguage)
 		{
 			case Translatrone.Language.ChineseSimplified:

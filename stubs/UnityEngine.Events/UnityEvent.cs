@@ -13,15 +13,17 @@ namespace UnityEngine.Events
     {
         [SerializeField] private Object m_Target;
         [SerializeField] private string m_MethodName;
+        [SerializeField] private object m_Argument;
 
         public PersistentCall()
         {
         }
 
-        public PersistentCall(Object target, string methodName)
+        public PersistentCall(Object target, string methodName, object argument = null)
         {
             m_Target = target;
             m_MethodName = methodName;
+            m_Argument = argument;
         }
 
         public Object target
@@ -35,11 +37,13 @@ namespace UnityEngine.Events
         }
 
         // A call to a destroyed target, or to a method it does not have, does nothing. A method with one parameter
-        // gets the event's argument when its type fits.
+        // gets the event's argument when its type fits, or the static argument the inspector holds for the call.
         internal void Invoke(object[] args)
         {
             if (!m_Target || string.IsNullOrEmpty(m_MethodName))
                 return;
+            if (m_Argument != null)
+                args = new[] { m_Argument };
             foreach (var m in m_Target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public))
             {
                 if (m.Name != m_MethodName)
@@ -82,13 +86,13 @@ namespace UnityEngine.Events
         /// <summary>
         /// Stand-in only: wires a call as the inspector does (a public method of the target, by name). Such calls
         /// are serialized, so Instantiate copies them, pointed at the copy when the target is inside the copied
-        /// hierarchy.
+        /// hierarchy. An argument is the static value the inspector gives the call.
         /// </summary>
-        public void AddPersistentListener(Object target, string methodName)
+        public void AddPersistentListener(Object target, string methodName, object argument = null)
         {
             if (m_PersistentCalls == null)
                 m_PersistentCalls = new List<PersistentCall>();
-            m_PersistentCalls.Add(new PersistentCall(target, methodName));
+            m_PersistentCalls.Add(new PersistentCall(target, methodName, argument));
         }
 
         protected void InvokePersistent(object[] args)

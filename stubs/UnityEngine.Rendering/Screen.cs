@@ -151,6 +151,11 @@ namespace UnityEngine
             int refresh = preferredRefreshRate > 0 ? preferredRefreshRate : _current.refreshRate;
             _current = Resolution.Of(width, height, refresh);
         }
+
+        internal static void Reset()
+        {
+            SetResolution(DefaultWidth, DefaultHeight, FullScreenMode.FullScreenWindow, DefaultRefreshRate);
+        }
     }
 
     public enum CursorLockMode

@@ -201,6 +201,7 @@ namespace UnityEngine
             exceptions.Clear();
             _buildDepth = 0;
             Time.Reset();
+            Screen.Reset();
             SceneManager.Reset();
             Resources.ClearCache();
         }
