@@ -106,6 +106,7 @@ public class StrategyCamera : MonoBehaviour
     private void Update()
     {
         UpdateCameraShake();
+        UpdateZoom();
         UpdateZoomStatus();
     }
 
@@ -125,6 +126,7 @@ public class StrategyCamera : MonoBehaviour
         UpdateZoom();
         _cameraRig.localRotation = _zoomQuaternion;
         _cameraHolder.localPosition = _zoomPosition;
+        _cameraVelocity = Vector3.zero;
     }
 
     public static void AssignTarget(Transform newTarget)
