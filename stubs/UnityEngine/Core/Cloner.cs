@@ -145,7 +145,9 @@ namespace UnityEngine
             }
             if (!JsonUtility.IsSerializableType(type, false))
                 return value;
-            object result = type.IsValueType ? value : Activator.CreateInstance(type, true);
+            // As Unity's serializer does, a class without a parameterless constructor is made without running one.
+            object result = type.IsValueType ? value : type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+                ? Activator.CreateInstance(type, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
             if (type.IsValueType)
             {
                 // Boxed copy of the struct, then its serializable reference fields are copied in turn.

@@ -170,7 +170,8 @@ namespace UnityEngine
                     }
                     catch (Exception e)
                     {
-                        Engine.Call(() => throw e);
+                        // Rethrown with its own stack trace, which Unity logs for a failing coroutine.
+                        Engine.Call(() => System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e).Throw());
                         Stop();
                         return;
                     }
