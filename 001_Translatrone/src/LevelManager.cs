@@ -802,10 +802,14 @@ public class LevelManager : MonoBehaviour
         if (!instance)
             return;
 
-        // Recomputed on every kill. The wave counts as cleared only when no monster remains.
+        if (!instance._isWholeWaveSpawned)
+            return;
+
+        // Recomputed on every kill once the wave is whole. The wave counts as cleared only when no
+        // monster remains.
         instance._areMonstersKilled = PawnMonster.all.Count == 0;
 
-        if (!instance._isWholeWaveSpawned || !instance._areMonstersKilled)
+        if (!instance._areMonstersKilled)
             return;
 
         // Reached every time a fully spawned wave is cleared, not only the first time.

@@ -36,20 +36,25 @@ namespace Game.Tests
         public static List<PawnMonster> monsters => PawnMonster.all;
         public static IngameResource Resource(string guid) => IngameResource.all.Find(r => r.GetComponent<Serializator>().guid == guid);
 
-        /// <summary>The first scene's managers, a new profile 0, the prefabs and the level of levelIndex, loaded.</summary>
-        public static LevelRig Build(int levelIndex = 0, Action<LevelRig> extraScene = null)
+        /// <summary>
+        /// The first scene's managers, a new profile 0, the prefabs and the level of levelIndex, loaded. setup runs
+        /// before the load: it may change the profile (GameData.profileData), the config or extraScene.
+        /// </summary>
+        public static LevelRig Build(int levelIndex = 0, Action<LevelRig> setup = null)
         {
             Rigs.Managers();
             InputSystem.AddDevice<Keyboard>();
             InputSystem.AddDevice<Mouse>();
             GameData.CreateProfile(0);
-            var rig = new LevelRig { extraScene = extraScene };
+            var rig = new LevelRig();
             rig.BuildPrefabs();
             GameManager.SetCurrentLevelConfig(levelIndex);
             rig.config = GameManager.currentLevelConfig;
             foreach (var wave in rig.config.enemyWaves)
                 wave.enemy.prefab = wave.boss ? rig.bossPrefab : rig.monsterPrefab;
             SceneManager.RegisterScene(rig.config.sceneName, rig.BuildScene);
+            setup?.Invoke(rig);
+            GameData.SaveCurrentProfile();
             rig.Load();
             return rig;
         }
@@ -75,6 +80,27 @@ namespace Game.Tests
         }
 
         public static void RunSeconds(float seconds) => RunUntil(() => false, seconds);
+
+        /// <summary>Holds a key down for the given time, then lets it go, as a player does.</summary>
+        public static void Press(Key key, float seconds = 0.1f)
+        {
+            InputSystem.PressKey(key);
+            RunSeconds(seconds);
+            InputSystem.ReleaseKey(key);
+            Engine.RunFrame(Frame);
+        }
+
+        /// <summary>A serialized field of a scene object, as the inspector shows it (a menu's button, a card's text).</summary>
+        public static T Field<T>(object target, string name)
+        {
+            for (var type = target.GetType(); type != null; type = type.BaseType)
+            {
+                var field = type.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+                if (field != null)
+                    return (T)field.GetValue(target);
+            }
+            throw new MissingFieldException(target.GetType().Name, name);
+        }
 
         /// <summary>
         /// The animation events of the clips the code has started: a monster's attack clip (its hit, then the end of
@@ -201,6 +227,7 @@ namespace Game.Tests
             SceneData.Set(options, "_cyrillicInputSprites", Resources.Load<InputSpritesLibrary>("Libraries/InputSprites/KeyboardCyrillic"));
             SceneData.Set(options, "_chineseInputSprites", Resources.Load<InputSpritesLibrary>("Libraries/InputSprites/KeyboardChinese"));
             SceneData.Set(options, "_masterMixer", new UnityEngine.Audio.AudioMixer());
+            Menu<SinglePlayerGameMenu>("SinglePlayerGameMenu", rig.transform);
             Menu<SinglePlayerLoseMenu>("SinglePlayerLoseMenu", rig.transform);
             return rig;
         }
