@@ -26,7 +26,7 @@ namespace Game.Tests
 
         public LevelConfig config;
         public Transform prefabs;
-        public GameObject playerPrefab, minionPrefab, monsterPrefab, bossPrefab, towerPrefab, popupPrefab;
+        public GameObject playerPrefab, minionPrefab, monsterPrefab, bossPrefab, towerPrefab, popupPrefab, levelUiRig;
         public readonly Dictionary<ResourceType, GameObject> itemPrefabs = new Dictionary<ResourceType, GameObject>();
         /// <summary>Scene objects that a test adds to the level, built with the rest of the scene.</summary>
         public Action<LevelRig> extraScene;
@@ -42,6 +42,8 @@ namespace Game.Tests
         /// </summary>
         public static LevelRig Build(int levelIndex = 0, Action<LevelRig> setup = null)
         {
+            // A fixed seed: each run of a level plays the same.
+            UnityEngine.Random.InitState(9);
             Rigs.Managers();
             InputSystem.AddDevice<Keyboard>();
             InputSystem.AddDevice<Mouse>();
@@ -133,11 +135,10 @@ namespace Game.Tests
         {
             Rigs.EventSystem();
             Rigs.PlayerInputObject();
-            var initializer = SceneData.Add<LevelInitializer>("LevelInitializer");
-            SceneData.Set(initializer, "_singlePlayerLevelRig", LevelUiRig());
+            SceneData.Set(SceneData.Add<LevelInitializer>("LevelInitializer"), "_singlePlayerLevelRig", levelUiRig);
             SceneData.Add<LevelManager>("LevelManager");
             SceneData.Add<GameAchievementsManager>("GameAchievementsManager");
-            SceneData.Set(SceneData.Add<DebuffManager>("DebuffManager"), "_detonationEffectPrefab", Template("Detonation"));
+            SceneData.Set(SceneData.Add<DebuffManager>("DebuffManager"), "_detonationEffectPrefab", prefabs.Find("Detonation").gameObject);
             SceneData.Add<LootManager>("LootManager");
             SceneData.Add<WaypointsManager>("WaypointsManager");
 
@@ -151,7 +152,7 @@ namespace Game.Tests
             Path("PlayerBasePath", null, new Vector3(0f, 0f, -15f), new Vector3(0f, 0f, -30f)).tag = "PlayerBasePath";
             Child("PlayerPoint", null, new Vector3(0f, 0f, 4f)).AddComponent<PlayerPoint>();
 
-            var monsterBase = Defaults(Child("MonsterBase", null, new Vector3(60f, 0f, 0f)).AddComponent<Building>());
+            var monsterBase = Wire(Child("MonsterBase", null, new Vector3(60f, 0f, 0f)).AddComponent<Building>(), false);
             monsterBase.tag = "MonsterBase";
             monsterBase.buildingType = BuildingType.MonsterBase;
             InteractionPoints(monsterBase, 1f);
@@ -189,13 +190,8 @@ namespace Game.Tests
             SceneData.Set(minimap.AddComponent<Minimap>(), "_minimapIconsLibrary", Resources.Load<MinimapIconsLibrary>("Libraries/MinimapIconsLibrary"));
 
             var hud = Child("PlayerHUD", rig.transform).AddComponent<PlayerHUD>();
-            var resourceCard = Template("ResourceCard").AddComponent<ResourceCard>();
-            Child("Image", resourceCard.transform).AddComponent<Image>();
-            Child("Amount", resourceCard.transform).AddComponent<TextMeshProUGUI>();
-            SceneData.Set(hud, "_resourceCardPrefab", resourceCard.gameObject);
-            var minionCard = Template("MinionCard").AddComponent<MinionCard>();
-            Child("Image", minionCard.transform).AddComponent<Image>();
-            SceneData.Set(hud, "_minionCardPrefab", minionCard.gameObject);
+            SceneData.Set(hud, "_resourceCardPrefab", Card<ResourceCard>());
+            SceneData.Set(hud, "_minionCardPrefab", Card<MinionCard>());
             Wire(hud);
 
             var waveCards = Child("WaveCardsBar", hud.transform).AddComponent<WaveCardsBar>();
@@ -206,9 +202,7 @@ namespace Game.Tests
             var frame = Child("Frame", waveCards.transform);
             frame.AddComponent<RectTransform>();
             frame.AddComponent<WaveCardsBarFrame>();
-            var topUi = Child("LevelTopUI", hud.transform);
-            topUi.AddComponent<Animator>();
-            Wire(topUi.AddComponent<LevelTopUI>());
+            Wire(Animated<LevelTopUI>("LevelTopUI", hud.transform));
 
             var option = Template("InteractOption").AddComponent<InteractOption>();
             var container = Template("InteractionsHUBContainer").AddComponent<InteractionsHUBContainer>();
@@ -216,19 +210,20 @@ namespace Game.Tests
             SceneData.Set(Child("InteractionsHUB", hud.transform).AddComponent<InteractionsHUB>(), "_containerPrefab", Wire(container).gameObject);
 
             var popups = Child("GamePopupManager", rig.transform).AddComponent<GamePopupManager>();
-            SceneData.Set(popups, "_fullPopupsLibrary", PopupsLibrary("Libraries/FullPopupsLibrary"));
-            SceneData.Set(popups, "_prologuePopupsLibrary", PopupsLibrary("Libraries/ProloguePopupsLibrary"));
+            SceneData.Set(popups, "_fullPopupsLibrary", Resources.Load<PopupsLibrary>("Libraries/FullPopupsLibrary"));
+            SceneData.Set(popups, "_prologuePopupsLibrary", Resources.Load<PopupsLibrary>("Libraries/ProloguePopupsLibrary"));
             var rebinding = Child("InputRebindingManager", rig.transform).AddComponent<InputRebindingManager>();
-            SceneData.Set(rebinding, "_xboxPadSprites", Resources.Load<InputSpritesLibrary>("Libraries/InputSprites/Gamepad"));
-            SceneData.Set(rebinding, "_genericPadSprites", Resources.Load<InputSpritesLibrary>("Libraries/InputSprites/Gamepad"));
-            SceneData.Set(rebinding, "_keyboardActionsSprites", Resources.Load<InputSpritesLibrary>("Libraries/InputSprites/KeyboardLatin"));
-            var options = Menu<GameOptions>("GameOptions", rig.transform);
-            SceneData.Set(options, "_latinInputSprites", Resources.Load<InputSpritesLibrary>("Libraries/InputSprites/KeyboardLatin"));
-            SceneData.Set(options, "_cyrillicInputSprites", Resources.Load<InputSpritesLibrary>("Libraries/InputSprites/KeyboardCyrillic"));
-            SceneData.Set(options, "_chineseInputSprites", Resources.Load<InputSpritesLibrary>("Libraries/InputSprites/KeyboardChinese"));
+            SceneData.Set(rebinding, "_xboxPadSprites", InputSprites("Gamepad"));
+            SceneData.Set(rebinding, "_genericPadSprites", InputSprites("Gamepad"));
+            SceneData.Set(rebinding, "_keyboardActionsSprites", InputSprites("KeyboardLatin"));
+            var options = Animated<GameOptions>("GameOptions", rig.transform);
+            SceneData.Set(options, "_latinInputSprites", InputSprites("KeyboardLatin"));
+            SceneData.Set(options, "_cyrillicInputSprites", InputSprites("KeyboardCyrillic"));
+            SceneData.Set(options, "_chineseInputSprites", InputSprites("KeyboardChinese"));
             SceneData.Set(options, "_masterMixer", new UnityEngine.Audio.AudioMixer());
-            Menu<SinglePlayerGameMenu>("SinglePlayerGameMenu", rig.transform);
-            Menu<SinglePlayerLoseMenu>("SinglePlayerLoseMenu", rig.transform);
+            Wire(options);
+            Wire(Animated<SinglePlayerGameMenu>("SinglePlayerGameMenu", rig.transform));
+            Wire(Animated<SinglePlayerLoseMenu>("SinglePlayerLoseMenu", rig.transform));
             return rig;
         }
 
@@ -243,29 +238,20 @@ namespace Game.Tests
 
             playerPrefab = Friendly<PawnPlayer>("Player").gameObject;
             var player = playerPrefab.GetComponent<PawnPlayer>();
-            player.detectionDistance = 4f;
+            player.detectionDistance = 5f;
             player.attackCooldown = 1f;
             player.towerShadowPoint = Child("TowerShadowPoint", playerPrefab.transform, new Vector3(0f, 0f, 3f)).transform;
-            Wire(Child("AimRect", playerPrefab.transform).AddComponent<AimRect>());
-            Child("Canvas", player.transform.Find("AimRect")).AddComponent<Canvas>();
-            var ammo = Child("AmmoPanel", playerPrefab.transform);
-            ammo.AddComponent<Animator>();
-            Wire(ammo.AddComponent<AmmoPanel>());
-            var buildPanel = Child("BuildPanel", playerPrefab.transform);
-            buildPanel.AddComponent<Animator>();
-            var costCard = Template("BuildingCostCard");
-            costCard.AddComponent<BuildingCostCard>();
-            Child("Image", costCard.transform).AddComponent<Image>();
-            Child("Cost", costCard.transform).AddComponent<TextMeshProUGUI>();
-            SceneData.Set(buildPanel.AddComponent<BuildPanel>(), "_buildingCostCardPrefab", costCard);
-            Wire(buildPanel.GetComponent<BuildPanel>());
+            var aimRect = Wire(Child("AimRect", playerPrefab.transform).AddComponent<AimRect>());
+            Child("Canvas", aimRect.transform).AddComponent<Canvas>();
+            Wire(Animated<AmmoPanel>("AmmoPanel", playerPrefab.transform));
+            Wire(SceneData.Set(Animated<BuildPanel>("BuildPanel", playerPrefab.transform), "_buildingCostCardPrefab", Card<BuildingCostCard>()));
 
             minionPrefab = Friendly<PawnMinion>("Minion").gameObject;
             var minion = minionPrefab.GetComponent<PawnMinion>();
             minion.retreatCircle = Child("RetreatCircle", minionPrefab.transform).transform;
             for (int i = 0; i < 4; i++)
                 Child("Point" + i, minion.retreatCircle, Quaternion.Euler(0f, 90f * i, 0f) * Vector3.forward * 2.5f);
-            minion.minionUISprites = Enumerable.Range(0, 4).Select(i => Sprite("Minion" + i)).ToArray();
+            minion.minionUISprites = Enumerable.Range(0, 4).Select(i => Sprite()).ToArray();
 
             monsterPrefab = Monster<PawnMonster>("Monster", WaveCardType.Melee).gameObject;
             bossPrefab = Monster<PawnBoss>("Boss", WaveCardType.Boss).gameObject;
@@ -303,40 +289,33 @@ namespace Game.Tests
             foreach (var entry in Resources.Load<MinimapIconsLibrary>("Libraries/MinimapIconsLibrary").minimapIcons)
                 entry.iconPrefab = icon;
 
-            var bubble = Template("ComicPopupBubble");
-            bubble.AddComponent<Animator>();
-            SceneData.Set(Resources.Load<ComicPopupsData>("ComicPopupsData"), "_popupPrefab", Wire(bubble.AddComponent<ComicPopupBubble>()).gameObject);
-
-            popupPrefab = Template("Popup");
-            popupPrefab.AddComponent<Animator>();
-            popupPrefab.AddComponent<Popup>();
+            var bubble = Wire(Animated<ComicPopupBubble>("ComicPopupBubble", prefabs)).gameObject;
+            SceneData.Set(Resources.Load<ComicPopupsData>("ComicPopupsData"), "_popupPrefab", bubble);
+            popupPrefab = Animated<Popup>("Popup", prefabs).gameObject;
+            var achievements = Animated<AchievementPopup>("AchievementPopup", prefabs);
+            foreach (var type in new[] { GameAchievementType.NoBaseDamage, GameAchievementType.NoPlayerKnockout, GameAchievementType.NoMinionKnockout })
+            {
+                var tile = Wire(Child(type.ToString(), achievements.transform).AddComponent<AchievementTile>());
+                SceneData.Set(tile, "_achievementType", type);
+                SceneData.Set(tile, "_difficultySprites", new[] { Sprite(), Sprite(), Sprite() });
+            }
+            foreach (var library in new[] { "Full", "Prologue" })
+            {
+                // Each page of each group shows a popup; the achievements page shows one tile per achievement.
+                foreach (var group in Resources.Load<PopupsLibrary>("Libraries/" + library + "PopupsLibrary").popupGroups)
+                {
+                    foreach (var page in group.popups)
+                        page.prefab = group.groupType == PopupGroupType.LevelAchievements ? achievements.gameObject : popupPrefab;
+                }
+            }
+            Template("Detonation");
+            levelUiRig = LevelUiRig();
 
             var gameManager = GameManager.instance;
             SceneData.Set(gameManager, "_playerPrefabs", new[] { playerPrefab, playerPrefab });
             SceneData.Set(gameManager, "_minionPrefabs", new[] { minionPrefab, minionPrefab, minionPrefab });
             SceneData.Set(gameManager, "_itemPrefabs", items.ToArray());
             SceneData.Set(gameManager, "_thornsEffect", Template("Thorns"));
-        }
-
-        /// <summary>A popups library with each page's prefab set: the achievements page shows one tile per achievement.</summary>
-        private PopupsLibrary PopupsLibrary(string path)
-        {
-            var library = Resources.Load<PopupsLibrary>(path);
-            var achievements = Template("AchievementPopup");
-            achievements.AddComponent<Animator>();
-            achievements.AddComponent<AchievementPopup>();
-            foreach (var type in new[] { GameAchievementType.NoBaseDamage, GameAchievementType.NoPlayerKnockout, GameAchievementType.NoMinionKnockout })
-            {
-                var tile = Wire(Child(type.ToString(), achievements.transform).AddComponent<AchievementTile>());
-                SceneData.Set(tile, "_achievementType", type);
-                SceneData.Set(tile, "_difficultySprites", new[] { Sprite("Easy"), Sprite("Medium"), Sprite("Hard") });
-            }
-            foreach (var group in library.popupGroups)
-            {
-                foreach (var page in group.popups)
-                    page.prefab = group.groupType == PopupGroupType.LevelAchievements ? achievements : popupPrefab;
-            }
-            return library;
         }
 
         private T Friendly<T>(string name) where T : PawnFriendly
@@ -377,7 +356,7 @@ namespace Game.Tests
             Wire(Child("EntityUI", go.transform).AddComponent<EntityUI>());
             if (pawn)
                 go.AddComponent<WorldElement>().spriteHolder = sprite.transform;
-            var entity = Defaults(go.AddComponent<T>());
+            var entity = Wire(go.AddComponent<T>(), false);
             entity.defaultDirection = 1;
             entity.targetPoint = entity.firePoint = go.transform;
             return entity;
@@ -411,16 +390,28 @@ namespace Game.Tests
             return path.gameObject;
         }
 
-        private static T Menu<T>(string name, Transform parent) where T : UIBase
+        private static T Animated<T>(string name, Transform parent) where T : Component
         {
             var go = Child(name, parent);
             go.AddComponent<Animator>();
-            return Wire(go.AddComponent<T>());
+            return go.AddComponent<T>();
+        }
+
+        /// <summary>A HUD card template: its component with an image and a text below it.</summary>
+        private GameObject Card<T>() where T : Component
+        {
+            var card = Template(typeof(T).Name);
+            card.AddComponent<T>();
+            Child("Image", card.transform).AddComponent<Image>();
+            Child("Text", card.transform).AddComponent<TextMeshProUGUI>();
+            return card;
         }
 
         private GameObject Template(string name) => Child(name, prefabs);
 
-        private static Sprite Sprite(string name) => UnityEngine.Sprite.Create(new Texture2D(1, 1), new Rect(0f, 0f, 1f, 1f), Vector2.one * 0.5f);
+        private static InputSpritesLibrary InputSprites(string name) => Resources.Load<InputSpritesLibrary>("Libraries/InputSprites/" + name);
+
+        private static Sprite Sprite() => UnityEngine.Sprite.Create(new Texture2D(1, 1), new Rect(0f, 0f, 1f, 1f), Vector2.one * 0.5f);
 
         private static GameObject Child(string name, Transform parent, Vector3 position = default)
         {
@@ -432,41 +423,29 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// The inspector wiring of a UI component: every serialized reference to a component or object that is still
-        /// unset gets a child object holding it, as the editor's hierarchy would.
+        /// A component's serialized values as the editor holds them: with children, every unset reference to a component
+        /// or object gets a child object holding it (the hierarchy the inspector points at); and as Unity's serializer
+        /// does, unset strings, arrays, lists and [Serializable] class values get empty or default ones.
         /// </summary>
-        private static T Wire<T>(T component) where T : Component
-        {
-            for (var type = component.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
-            {
-                foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                {
-                    if (!field.IsPublic && field.GetCustomAttribute<SerializeField>() == null || field.GetValue(component) as Object)
-                        continue;
-                    if (typeof(Component).IsAssignableFrom(field.FieldType))
-                        field.SetValue(component, Child(field.Name, component.transform).AddComponent(field.FieldType));
-                    else if (field.FieldType == typeof(GameObject))
-                        field.SetValue(component, Child(field.Name, component.transform));
-                }
-            }
-            return Defaults(component);
-        }
-
-        /// <summary>What Unity's serializer gives a component's unset serialized values: empty arrays and lists, and a default instance of each [Serializable] class.</summary>
-        private static T Defaults<T>(T component) where T : Component
+        private static T Wire<T>(T component, bool children = true) where T : Component
         {
             for (var type = component.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
             {
                 foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     var t = field.FieldType;
-                    if (!field.IsPublic && field.GetCustomAttribute<SerializeField>() == null || field.GetValue(component) != null || typeof(Object).IsAssignableFrom(t))
+                    if (!field.IsPublic && field.GetCustomAttribute<SerializeField>() == null || field.GetValue(component) as Object || field.GetValue(component) != null && !typeof(Object).IsAssignableFrom(t))
                         continue;
-                    if (t == typeof(string))
+                    if (typeof(Component).IsAssignableFrom(t) || t == typeof(GameObject))
+                    {
+                        if (children)
+                            field.SetValue(component, t == typeof(GameObject) ? Child(field.Name, component.transform) : Child(field.Name, component.transform).AddComponent(t));
+                    }
+                    else if (t == typeof(string))
                         field.SetValue(component, string.Empty);
                     else if (t.IsArray)
                         field.SetValue(component, Array.CreateInstance(t.GetElementType(), 0));
-                    else if (t.IsClass && !t.IsAbstract && t.IsSerializable && !typeof(Delegate).IsAssignableFrom(t))
+                    else if (t.IsClass && !t.IsAbstract && t.IsSerializable && !typeof(Delegate).IsAssignableFrom(t) && !typeof(Object).IsAssignableFrom(t))
                         field.SetValue(component, t.GetConstructor(Type.EmptyTypes) != null ? Activator.CreateInstance(t) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t));
                 }
             }

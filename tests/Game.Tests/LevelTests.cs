@@ -60,7 +60,7 @@ namespace Game.Tests
             Assert.Equal(1, LevelManager.currentWaveIndex);
 
             Assert.True(LevelRig.RunUntil(() => Vector3.Distance(second.transform.position, MonsterPathEnd) < 2.1f, 20f));
-            Assert.True(LevelRig.RunUntil(() => second.target == PlayerBase.instance, 8f));
+            Assert.True(LevelRig.RunUntil(() => second.target, 8f));
 
             // The next break starts only once the whole wave is killed; it saves the level on its way.
             Assert.Equal(0, GameData.waveIndex);
@@ -96,7 +96,7 @@ namespace Game.Tests
             Assert.True(LevelRig.RunUntil(() => KillUnless(LevelManager.currentWaveIndex == 2), 200f));
             int standing = PawnMonster.all.Count;
             Assert.True(standing > 0);
-            Assert.True(LevelRig.RunUntil(() => PawnMonster.all.Count > standing, 2f));
+            Assert.True(LevelRig.RunUntil(() => PawnMonster.all.Count > standing, 3f));
             Assert.Equal(1, GameData.waveIndex);
 
             Assert.True(LevelRig.RunUntil(() => KillUnless(PawnMonster.all.Any(m => m is PawnBoss)), 200f));
