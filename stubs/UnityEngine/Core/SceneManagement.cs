@@ -154,6 +154,8 @@ namespace UnityEngine.SceneManagement
 
         internal static void Reset()
         {
+            _builders.Clear();
+            _buildScenes.Clear();
             _names.Clear();
             _loaded.Clear();
             _pending.Clear();
