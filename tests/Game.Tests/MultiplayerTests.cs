@@ -1,0 +1,431 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization.Formatters.Binary;
+using Example;
+using LORBEVEL;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace Game.Tests
+{
+    public class MultiplayerTests : GameTest
+    {
+        private readonly Sprite[] _playerPortraits = Sprites(6);
+        private readonly Sprite[] _minionPortraits = Sprites(6);
+        private readonly Sprite[] _difficultySprites = Sprites(3);
+        private Button _newCampaign, _loadCampaign, _skirmishButton;
+        private Gamepad _pad;
+        private Camera _camera;
+        private Transform _skinsPoint, _levelPoint;
+        private PlayerInputManager _joining;
+        private readonly PlayerLobbyUI[] _panels = new PlayerLobbyUI[2];
+        private MultiplayerSkirmishUI _skirmish;
+        private MultiplayerCampaignUI _campaign;
+        private readonly LevelTile[] _tiles = new LevelTile[2];
+
+        public MultiplayerTests()
+        {
+            GameData.keepMultiplayerSettings = false;
+            GameData.isLevelRestart = false;
+        }
+
+        public override void Dispose()
+        {
+            SetEdition("Full");
+            base.Dispose();
+        }
+
+        [Fact]
+        public void PlayersJoinPickSkinsFromTheSharedPoolAndBackAsksBeforeTheMainMenu()
+        {
+            StartMenu();
+            _skirmishButton.onClick.Invoke();
+            Assert.True(File.Exists(Path.Combine(dataPath, "MultiplayerSkirmish", "Save.dat")));
+            Assert.True(Loads("MultiplayerSkirmishLobby"));
+            Assert.Equal(GameMode.MultiplayerSkirmish, GameManager.gameMode);
+
+            Tap(Keyboard.current[Key.J]);
+            Assert.False(Field<Image>(_panels[0], "_notJoinedImage").enabled);
+            Assert.True(Field<Image>(_panels[1], "_notJoinedImage").enabled);
+            _pad = InputSystem.AddDevice<Gamepad>();
+            Tap(_pad.leftShoulder);
+            Assert.False(_joining);
+            Assert.NotNull(InputActionsManager.all[0].GetComponentInChildren<EventSystem>());
+            Assert.Null(InputActionsManager.all[1].GetComponentInChildren<EventSystem>());
+            Engine.RunSeconds(1);
+            Assert.Equal(_skinsPoint.position.x, _camera.transform.position.x, 1);
+
+            PickSkins();
+
+            AssertSkins(_panels[0], 5, 4);
+            // Player 1 steps left past the slots player 0 holds.
+            AssertSkins(_panels[1], 3, 2);
+            Assert.True(_panels.All(p => p.areSkinsSelected));
+            Assert.True(Highlighted(_skirmish, "_leftLevelButton"));
+            Engine.RunSeconds(1);
+            Assert.Equal(_levelPoint.position.x, _camera.transform.position.x, 1);
+
+            Tap(Keyboard.current.escapeKey);
+            var popup = Object.FindObjectOfType<TimeoutPopup>();
+            Assert.Equal("back-menu", Field<TextMeshProUGUI>(popup, "_message").text);
+            Tap(_pad.dpad.right);
+            Assert.True(Highlighted(_skirmish, "_leftLevelButton"));
+            Engine.RunSeconds(2.1f);
+            Assert.Equal(0, popup.GetComponent<Animator>().GetInteger("State"));
+            popup.GetComponent<Animator>().FireAnimationEvent("DestroyUI");
+            Tap(_pad.dpad.right);
+            Assert.True(Highlighted(_skirmish, "_rightLevelButton"));
+
+            Tap(Keyboard.current.escapeKey);
+            Tap(Keyboard.current.escapeKey);
+
+            Assert.True(Loads("MainMenu"));
+            Assert.Equal(GameMode.Single, GameManager.gameMode);
+            Assert.Empty(PlayerInput.all);
+            Assert.Empty(Engine.exceptions);
+        }
+
+        [Fact]
+        public void NewCampaignAsksBeforeOverwritingTheSaveThenLoadsTheCampaignLobby()
+        {
+            WriteSave("MultiplayerCampaign", new ProfileData { artifactsCount = 5 });
+            StartMenu();
+
+            _newCampaign.onClick.Invoke();
+            Assert.Equal("override-profile", UIPopup.message01.text);
+            PopupButton(false).onClick.Invoke();
+            Assert.Equal(GameState.MultiplayerSubmenu, GameManager.currentGameState);
+            Assert.Equal(5, GameData.GetProfileDataWithIndex(4).artifactsCount);
+            _newCampaign.onClick.Invoke();
+            PopupButton(true).onClick.Invoke();
+
+            Assert.Equal(4, GameData.profileIndex);
+            Assert.Equal(0, ReadSave("MultiplayerCampaign").artifactsCount);
+            Assert.True(Loads("MultiplayerCampaignLobby"));
+            Assert.Equal(GameMode.MultiplayerCampaign, GameManager.gameMode);
+            Assert.Empty(Engine.exceptions);
+        }
+
+        [Fact]
+        public void CampaignButtonsWarnWithoutASaveAndOutsideTheFullEdition()
+        {
+            StartMenu();
+            _loadCampaign.onClick.Invoke();
+            Assert.Equal("no-profiles", UIPopup.message01.text);
+            PopupButton(false).onClick.Invoke();
+
+            foreach (var (edition, warning) in new[] { ("Demo", "not-available-in-demo"), ("Prologue", "not-available-in-prologue") })
+            {
+                SetEdition(edition);
+                foreach (var button in new[] { _newCampaign, _loadCampaign })
+                {
+                    button.onClick.Invoke();
+                    Assert.Equal(warning, UIPopup.message01.text);
+                    PopupButton(false).onClick.Invoke();
+                    Assert.Equal(GameState.MultiplayerSubmenu, GameManager.currentGameState);
+                }
+            }
+            Engine.RunFrames(60);
+            Assert.False(GameData.IsProfileExists(4));
+            Assert.Equal("Untitled", SceneManager.GetActiveScene().name);
+            Assert.Empty(Engine.exceptions);
+        }
+
+        // ------------------------------------------------------------------------------------------ driving
+
+        private void PickSkins()
+        {
+            Tap(Keyboard.current.enterKey);
+            Tap(Keyboard.current.sKey);
+            Tap(Keyboard.current.enterKey);
+            Tap(Keyboard.current.sKey);
+            Tap(Keyboard.current.enterKey);
+            Tap(_pad.buttonSouth);
+            Tap(_pad.dpad.down);
+            Tap(_pad.buttonSouth);
+            Tap(_pad.dpad.down);
+            Tap(_pad.buttonSouth);
+        }
+
+        private void AssertSkins(PlayerLobbyUI panel, int player, int minion)
+        {
+            Assert.Equal(player, panel.skinsData.playerSkinIndex);
+            Assert.Equal(minion, panel.skinsData.minionSkinIndex);
+            Assert.Same(_playerPortraits[player], Field<Image>(panel, "_playerPortraitImage").overrideSprite);
+            Assert.Same(_minionPortraits[minion], Field<Image>(panel, "_minionPortraitImage").overrideSprite);
+        }
+
+        private static Button PopupButton(bool yes)
+        {
+            return UIPopup.current.transform.Find(yes ? "_yesButton" : "_noButton").GetComponent<Button>();
+        }
+
+        private static bool Highlighted(Component owner, string button)
+        {
+            return Field<MultiplayerButton>(owner, button).transform.GetChild(1).gameObject.activeSelf;
+        }
+
+        private static void Tap(InputControl control)
+        {
+            InputSystem.Press(control);
+            Engine.RunFrame();
+            InputSystem.Release(control);
+            Engine.RunFrame();
+        }
+
+        private static bool Loads(string scene)
+        {
+            return Engine.RunUntil(() => SceneManager.GetActiveScene().name == scene && !LoadingManager.instance.GetComponentInChildren<Image>().enabled, 300);
+        }
+
+        private static T Field<T>(object owner, string name)
+        {
+            for (var t = owner.GetType(); t != null; t = t.BaseType)
+            {
+                var f = t.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
+                if (f != null)
+                    return (T)f.GetValue(owner);
+            }
+            throw new MissingFieldException(owner.GetType().Name, name);
+        }
+
+        private static void SetEdition(string edition)
+        {
+            var type = typeof(BuildSettings).Assembly.GetType("LORBEVEL.BuildType");
+            typeof(BuildSettings).GetProperty("BuildType", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, Enum.Parse(type, edition));
+        }
+
+        private ProfileData ReadSave(string folder)
+        {
+            using (var file = File.OpenRead(Path.Combine(dataPath, folder, "Save.dat")))
+                return (ProfileData)new BinaryFormatter().Deserialize(file);
+        }
+
+        private void WriteSave(string folder, ProfileData profile)
+        {
+            Directory.CreateDirectory(Path.Combine(dataPath, folder));
+            using (var file = File.Create(Path.Combine(dataPath, folder, "Save.dat")))
+                new BinaryFormatter().Serialize(file, profile);
+        }
+
+        // ------------------------------------------------------------------------------------------ scenes
+
+        /// <summary>The main menu with its multiplayer submenu open, and the lobby scenes registered.</summary>
+        private void StartMenu()
+        {
+            Rigs.Managers();
+            Engine.Build(BuildPrefabs);
+            Rigs.EventSystem();
+            Rigs.KeyboardPlayer();
+            Engine.Build(() =>
+            {
+                var submenu = Screen<MultiplayerSubmenu>("MultiplayerSubmenu");
+                _newCampaign = Part<Button>(submenu, "_newCampaignButton");
+                _loadCampaign = Part<Button>(submenu, "_loadCampaignButton");
+                _skirmishButton = Part<Button>(submenu, "_skirmishButton");
+                Part<Button>(submenu, "_backButton");
+            });
+            SceneManager.RegisterScene("MultiplayerSkirmishLobby", () => BuildLobby(false));
+            SceneManager.RegisterScene("MultiplayerCampaignLobby", () => BuildLobby(true));
+            Engine.RunFrame();
+            MultiplayerSubmenu.OpenMultiplayerSubmenu();
+        }
+
+        /// <summary>The popup prefabs GameManager hands out: assets, so they outlive the scenes.</summary>
+        private static void BuildPrefabs()
+        {
+            var prefabs = new GameObject("Prefabs");
+            prefabs.SetActive(false);
+            Object.DontDestroyOnLoad(prefabs);
+            SceneData.Set(GameManager.instance, "_uiPopupNo", Popup(prefabs.transform, "No", "_noButton"));
+            SceneData.Set(GameManager.instance, "_uiPopupYesNo", Popup(prefabs.transform, "YesNo", "_yesButton", "_noButton"));
+            var timeout = SceneData.Add<TimeoutPopup>("Timeout", prefabs.transform);
+            Part<Image>(timeout, "_timeoutImage");
+            Part<TextMeshProUGUI>(timeout, "_title");
+            Part<TextMeshProUGUI>(timeout, "_message");
+            Part<CanvasGroup>(timeout, "_pressToConfirm");
+            Part<CanvasGroup>(timeout, "_pressToClose");
+            SceneData.Set(GameManager.instance, "_timeoutPopup", timeout.gameObject);
+        }
+
+        private static GameObject Popup(Transform holder, string name, params string[] buttons)
+        {
+            var popup = Screen<UIPopup>(name, holder);
+            Part<TextMeshProUGUI>(popup, "_title");
+            Part<TextMeshProUGUI>(popup, "_message01");
+            foreach (var button in buttons)
+                Part<Button>(popup, button);
+            return popup.gameObject;
+        }
+
+        /// <summary>A lobby scene: its camera and points, the joining manager, the two player panels and the level picker.</summary>
+        private void BuildLobby(bool campaign)
+        {
+            _camera = SceneData.Add<Camera>("Main Camera");
+            _camera.gameObject.tag = "MainCamera";
+            _camera.transform.position = new Vector3(0, 0, -10);
+            Rigs.EventSystem();
+            var prefabs = new GameObject("Prefabs");
+            prefabs.SetActive(false);
+
+            var lobby = SceneData.Add<MultiplayerLobby>("MultiplayerLobby");
+            SceneData.Set(lobby, "_eventSystemPrefab", SceneData.Add<EventSystem>("EventSystem", prefabs.transform).gameObject);
+            SceneData.Set(lobby, "_cameraPointJoin", Point(lobby, "_cameraPointJoin", 0));
+            _skinsPoint = Point(lobby, "_cameraPointSkins", 20);
+            _levelPoint = Point(lobby, "_cameraPointLevel", 40);
+            SceneData.Set(lobby, "_playerPortraits", _playerPortraits);
+            SceneData.Set(lobby, "_minionPortraits", _minionPortraits);
+
+            _joining = SceneData.Add<PlayerInputManager>("PlayerInputManager", lobby.transform);
+            SceneData.Set(_joining, "m_PlayerPrefab", Rigs.PlayerInputObject(active: false));
+            SceneData.Set(_joining, "m_MaxPlayerCount", 2);
+            SceneData.Set(_joining, "m_NotificationBehavior", PlayerNotifications.InvokeUnityEvents);
+            _joining.playerJoinedEvent.AddPersistentListener(lobby, "OnPlayerJoined");
+
+            for (int i = 0; i < 2; i++)
+            {
+                var panel = _panels[i] = Screen<PlayerLobbyUI>("Player" + i, lobby.transform);
+                SceneData.Set(panel, "_playerIndex", i);
+                Part<Image>(panel, "_notJoinedImage");
+                Part<Image>(panel, "_joinedImage").enabled = false;
+                Part<TextMeshProUGUI>(panel, "_statusText");
+                Part<Image>(panel, "_playerPortraitImage");
+                Part<Image>(panel, "_minionPortraitImage");
+                Buttons(panel, new[] { "_leftPlayerSkinButton", "_rightPlayerSkinButton" }, new[] { "_leftMinionSkinButton", "_rightMinionSkinButton" }, new[] { "_applySkinsButton" });
+            }
+
+            if (campaign)
+                BuildCampaignMap();
+            else
+            {
+                _skirmish = Screen<MultiplayerSkirmishUI>("MultiplayerSkirmishUI");
+                Part<Image>(_skirmish, "_levelImage");
+                Part<Image>(_skirmish, "_difficultyImage");
+                Part<TextMeshProUGUI>(_skirmish, "_difficultyText");
+                SceneData.Set(_skirmish, "_difficultySprites", _difficultySprites);
+                Buttons(_skirmish, new[] { "_leftLevelButton", "_rightLevelButton" }, new[] { "_leftDifficultyButton", "_rightDifficultyButton" }, new[] { "_newGameButton", "_loadGameButton" });
+            }
+        }
+
+        /// <summary>The campaign map: two level tiles, the market's cards of each tower and an achievement tile.</summary>
+        private void BuildCampaignMap()
+        {
+            var ui = _campaign = Screen<MultiplayerCampaignUI>("MultiplayerCampaignUI");
+            SceneData.Set(ui, "_mapCamera", _camera);
+            Part<Camera>(ui, "_marketCamera");
+            foreach (var field in new[] { "_difficultyText", "_artifactsCountText", "_levelNameText", "_levelDescriptionText", "_towerNameText", "_towerDescriptionText", "_upgradeCostText" })
+                Part<TextMeshProUGUI>(ui, field);
+            Part<Canvas>(ui, "_uiCanvas");
+            Part<Canvas>(ui, "_worldCanvas");
+            foreach (var field in new[] { "_difficultyImage", "_gamepadMapImage", "_gamepadMarketImage", "_gamepadStartImage", "_gamepadBuyImage", "_universalMapImage", "_universalMarketImage", "_universalStartImage", "_universalBuyImage" })
+                Part<Image>(ui, field);
+            foreach (var field in new[] { "_mapContainer", "_marketContainer", "_buyContainer" })
+                SceneData.Set(ui, field, Child(ui, field).gameObject);
+            SceneData.Set(ui, "_difficultySprites", _difficultySprites);
+
+            var achievement = SceneData.Add<AchievementTile>("NoTowerDestroy", Child(ui, "_achievementsHolder"));
+            SceneData.Set(ui, "_achievementsHolder", achievement.transform.parent);
+            SceneData.Set(achievement, "_achievementType", GameAchievementType.NoTowerDestroy);
+            SceneData.Set(achievement, "_finishedObject", Child(achievement, "Finished").gameObject);
+            SceneData.Set(achievement, "_unfinishedObject", Child(achievement, "Unfinished").gameObject);
+            Part<Image>(achievement, "_difficultyImage");
+            SceneData.Set(achievement, "_difficultySprites", _difficultySprites);
+
+            var group = Child(ui, "Group");
+            for (int i = 0; i < 2; i++)
+            {
+                var tile = _tiles[i] = SceneData.Add<LevelTile>("Tile" + i, group);
+                tile.transform.position = new Vector3(100 + 10 * i, 0, 0);
+                SceneData.Set(tile, "_levelIndex", 100 + i);
+                foreach (var field in new[] { "_mapSprite", "_wonSprite", "_lockedSprite" })
+                    Part<SpriteRenderer>(tile, field);
+                var difficulties = Child(tile, "_difficultiesParent");
+                SceneData.Set(tile, "_difficultiesParent", difficulties);
+                for (int d = 0; d < 3; d++)
+                    SceneData.Add<SpriteRenderer>("Difficulty" + d, difficulties);
+            }
+            var market = Child(ui, "Market");
+            foreach (var tower in new[] { "Pricker", "Pricker_V2", "Boomer", "Spitter", "QuakeHammer", "Dragon", "TeslaDome" })
+            {
+                var card = SceneData.Add<MarketCard>(tower, market);
+                SceneData.Set(card, "_buildingConfigObject", Resources.Load<BuildingConfigObject>("BuildingConfigs/" + tower));
+                foreach (var field in new[] { "_cardSprite", "_hiddenSprite", "_highlightSprite" })
+                    Part<SpriteRenderer>(card, field);
+            }
+        }
+
+        private static Transform Child(Component owner, string name)
+        {
+            var child = new GameObject(name).transform;
+            child.SetParent(owner.transform, false);
+            return child;
+        }
+
+        private static Transform Point(Component owner, string field, float x)
+        {
+            var point = new GameObject(field).transform;
+            point.SetParent(owner.transform, false);
+            point.position = new Vector3(x, 0, 0);
+            SceneData.Set(owner, field, point);
+            return point;
+        }
+
+        /// <summary>
+        /// MultiplayerButtons laid out in rows (a normal and a selected child each), each linked to its neighbours; a
+        /// shorter row is reached through its last button.
+        /// </summary>
+        private static void Buttons(Component owner, params string[][] rows)
+        {
+            var grid = rows.Select(row => row.Select(field =>
+            {
+                var button = SceneData.Add<MultiplayerButton>(field, owner.transform);
+                new GameObject("Normal").transform.SetParent(button.transform, false);
+                new GameObject("Selected").transform.SetParent(button.transform, false);
+                SceneData.Set(owner, field, button);
+                return button;
+            }).ToArray()).ToArray();
+            for (int r = 0; r < grid.Length; r++)
+            {
+                for (int c = 0; c < grid[r].Length; c++)
+                {
+                    var button = grid[r][c];
+                    if (c > 0)
+                        SceneData.Set(button, "_leftButton", grid[r][c - 1]);
+                    if (c + 1 < grid[r].Length)
+                        SceneData.Set(button, "_rightButton", grid[r][c + 1]);
+                    if (r > 0)
+                        SceneData.Set(button, "_upButton", grid[r - 1][Math.Min(c, grid[r - 1].Length - 1)]);
+                    if (r + 1 < grid.Length)
+                        SceneData.Set(button, "_downButton", grid[r + 1][Math.Min(c, grid[r + 1].Length - 1)]);
+                }
+            }
+        }
+
+        private static Sprite[] Sprites(int count)
+        {
+            return Enumerable.Range(0, count).Select(i => Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero)).ToArray();
+        }
+
+        private static T Screen<T>(string name, Transform parent = null) where T : Component
+        {
+            var screen = SceneData.Add<T>(name, parent);
+            screen.gameObject.AddComponent<Animator>();
+            return screen;
+        }
+
+        private static T Part<T>(Component owner, string field) where T : Component
+        {
+            var part = SceneData.Add<T>(field, owner.transform);
+            SceneData.Set(owner, field, part);
+            return part;
+        }
+    }
+}
