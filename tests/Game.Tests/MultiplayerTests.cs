@@ -139,7 +139,167 @@ namespace Game.Tests
             Assert.Empty(Engine.exceptions);
         }
 
+        [Theory]
+        [InlineData("Demo", 0, 1, 200)]
+        [InlineData("Prologue", 1, 4, 300)]
+        public void OutsideTheFullEditionTheSkinsAreGivenAndTheSkirmishesAreTheEditions(string edition, int skin, int minionSkin, int firstLevel)
+        {
+            SetEdition(edition);
+            StartLobby(false);
+
+            Assert.False(Field<MultiplayerButton>(_panels[0], "_leftPlayerSkinButton").gameObject.activeSelf);
+            AssertSkins(_panels[0], skin, minionSkin);
+            AssertSkins(_panels[1], 2, 3);
+            Tap(Keyboard.current.enterKey);
+            Tap(_pad.buttonSouth);
+
+            Assert.True(Highlighted(_skirmish, "_leftLevelButton"));
+            Assert.Equal(firstLevel, GameManager.currentLevelConfig.levelIndex);
+            Assert.Empty(Engine.exceptions);
+        }
+
+        [Fact]
+        public void SkirmishPickerSetsTheDifficultyRefusesAFinishedRunAndStartsANewGameWithTheSkins()
+        {
+            var save = new ProfileData();
+            save.levelsData[50].waveIndex = 4;
+            WriteSave("MultiplayerSkirmish", save);
+            StartLobby(false);
+            PickSkins();
+            Assert.Same(GameManager.currentLevelConfig.multiplierLobbySprite, Field<Image>(_skirmish, "_levelImage").overrideSprite);
+            Assert.Equal("Medium", Field<TextMeshProUGUI>(_skirmish, "_difficultyText").text);
+
+            Tap(_pad.dpad.down);
+            Tap(_pad.dpad.down);
+            Tap(_pad.dpad.right);
+            Tap(_pad.buttonSouth);
+            var popup = Object.FindObjectOfType<TimeoutPopup>();
+            Assert.Equal("no-saves", Field<TextMeshProUGUI>(popup, "_message").text);
+            Tap(_pad.dpad.left);
+            Assert.True(Highlighted(_skirmish, "_loadGameButton"));
+            Engine.RunSeconds(2.1f);
+            popup.GetComponent<Animator>().FireAnimationEvent("DestroyUI");
+
+            Tap(Keyboard.current.wKey);
+            Tap(Keyboard.current.enterKey);
+            Tap(Keyboard.current.enterKey);
+            Assert.Equal("Hard", Field<TextMeshProUGUI>(_skirmish, "_difficultyText").text);
+            Assert.Same(_difficultySprites[2], Field<Image>(_skirmish, "_difficultyImage").overrideSprite);
+            Assert.Equal(DifficultyType.Hard, ReadSave("MultiplayerSkirmish").difficulty);
+            Tap(Keyboard.current.sKey);
+            Tap(Keyboard.current.aKey);
+            Tap(Keyboard.current.enterKey);
+
+            Assert.True(GameData.isLevelRestart);
+            Assert.True(Loads("Skirmish01"));
+            Assert.Equal(2, PlayerInput.all.Count);
+            Assert.Equal(5, GameData.GetSkinsData(0).playerSkinIndex);
+            Assert.Equal(2, GameData.GetSkinsData(1).minionSkinIndex);
+            Assert.Equal(DifficultyType.Hard, GameData.difficulty);
+            Assert.Empty(Engine.exceptions);
+        }
+
+        [Fact]
+        public void LoadResumesASkirmishLeftMidWay()
+        {
+            var save = new ProfileData();
+            save.levelsData[50].waveIndex = 2;
+            WriteSave("MultiplayerSkirmish", save);
+            StartLobby(false);
+            PickSkins();
+
+            Tap(_pad.dpad.down);
+            Tap(_pad.dpad.down);
+            Tap(_pad.dpad.right);
+            Tap(_pad.buttonSouth);
+
+            Assert.False(GameData.isLevelRestart);
+            Assert.True(Loads("Skirmish01"));
+            Assert.Empty(Engine.exceptions);
+        }
+
+        [Fact]
+        public void CampaignMapShowsTheProfilesTilesSetsTheDifficultyBuysUpgradesAndStartsALevel()
+        {
+            WriteSave("MultiplayerCampaign", new ProfileData
+            {
+                artifactsCount = 1,
+                unlockedGameAchievements = new[] { new GameAchievement(100, true, GameAchievementType.NoTowerDestroy, DifficultyType.Hard) }
+            });
+            StartLobby(true);
+            PickSkins();
+            Engine.RunSeconds(1);
+
+            Assert.True(Field<Canvas>(_campaign, "_uiCanvas").enabled);
+            Assert.True(Field<Image>(_campaign, "_universalMarketImage").gameObject.activeSelf);
+            Assert.True(Field<SpriteRenderer>(_tiles[0], "_mapSprite").enabled);
+            Assert.True(Field<SpriteRenderer>(_tiles[1], "_lockedSprite").enabled);
+            Assert.Equal(_tiles[0].transform.position.x, _camera.transform.position.x, 1);
+            Assert.Equal("Green Valley", Field<TextMeshProUGUI>(_campaign, "_levelNameText").text);
+            var achievement = Object.FindObjectOfType<AchievementTile>();
+            Assert.True(Field<GameObject>(achievement, "_finishedObject").activeSelf);
+            Assert.Same(_difficultySprites[2], Field<Image>(achievement, "_difficultyImage").overrideSprite);
+
+            Tap(Keyboard.current.dKey);
+            Tap(Keyboard.current.enterKey);
+            Assert.Equal("level-locked", Field<TextMeshProUGUI>(Object.FindObjectOfType<TimeoutPopup>(), "_message").text);
+            Engine.RunSeconds(1.6f);
+            Object.FindObjectOfType<TimeoutPopup>().GetComponent<Animator>().FireAnimationEvent("DestroyUI");
+            Tap(Keyboard.current.aKey);
+            Tap(_pad.dpad.up);
+            Assert.Equal("Hard", Field<TextMeshProUGUI>(_campaign, "_difficultyText").text);
+            Assert.Equal(DifficultyType.Hard, ReadSave("MultiplayerCampaign").difficulty);
+
+            Tap(_pad.buttonNorth);
+            Engine.RunSeconds(1);
+            Tap(_pad.dpad.up);
+            Assert.True(Field<GameObject>(_campaign, "_buyContainer").activeSelf);
+            Assert.Equal("1", Field<TextMeshProUGUI>(_campaign, "_upgradeCostText").text);
+            Tap(_pad.buttonSouth);
+            Assert.False(Field<GameObject>(_campaign, "_buyContainer").activeSelf);
+            Assert.Equal("0", Field<TextMeshProUGUI>(_campaign, "_artifactsCountText").text);
+            var saved = ReadSave("MultiplayerCampaign");
+            Assert.Equal(0, saved.artifactsCount);
+            Assert.Contains(saved.availableUpgrades, u => u.upgradeType == BuildingUpgradeType.Pricker_V2);
+
+            Tap(Keyboard.current.tabKey);
+            Engine.RunSeconds(1);
+            Tap(Keyboard.current.enterKey);
+
+            Assert.True(GameData.isLevelRestart);
+            Assert.True(Loads("Level01"));
+            Assert.Equal(2, PlayerInput.all.Count);
+            Assert.Equal(3, GameData.GetSkinsData(1).playerSkinIndex);
+            Assert.Empty(Engine.exceptions);
+        }
+
+        [Fact]
+        public void ACampaignLeftMidWayResumesItsLastLevelWithoutTheMap()
+        {
+            WriteSave("MultiplayerCampaign", new ProfileData { isMenuMap = false, lastPlayedLevelIndex = 100 });
+            StartLobby(true);
+            PickSkins();
+
+            Assert.False(ScreenFader.IsActive);
+            Assert.False(Field<Canvas>(_campaign, "_uiCanvas").enabled);
+            Assert.True(Loads("Level01"));
+            Assert.Equal(2, PlayerInput.all.Count);
+            Assert.Equal(4, GameData.GetSkinsData(0).minionSkinIndex);
+            Assert.Empty(Engine.exceptions);
+        }
+
         // ------------------------------------------------------------------------------------------ driving
+
+        /// <summary>Opens a lobby from the submenu; a player joins on the keyboard and mouse, another on a gamepad.</summary>
+        private void StartLobby(bool campaign)
+        {
+            StartMenu();
+            (campaign ? _loadCampaign : _skirmishButton).onClick.Invoke();
+            Assert.True(Loads(campaign ? "MultiplayerCampaignLobby" : "MultiplayerSkirmishLobby"));
+            _pad = InputSystem.AddDevice<Gamepad>();
+            Tap(Keyboard.current[Key.J]);
+            Tap(_pad.leftShoulder);
+        }
 
         private void PickSkins()
         {
