@@ -288,7 +288,142 @@ namespace Game.Tests
             Assert.Empty(Engine.exceptions);
         }
 
+        [Fact]
+        public void InTheLevelThePauseMenuServesBothPlayersAndGivingUpReturnsToTheLobbyWithTheSettingsKept()
+        {
+            StartLevel();
+            var menu = MultiplayerGameMenu.instance;
+
+            Tap(Keyboard.current.escapeKey);
+            Assert.Equal(1, menu.GetComponent<Animator>().GetInteger("State"));
+            Assert.Equal(0, Time.timeScale);
+            Assert.Equal(GameState.GameMenu, GameManager.currentGameState);
+            Assert.All(InputActionsManager.all, i => Assert.Equal("Menu", i.playerInput.currentActionMap.name));
+            Assert.True(Highlighted(menu, "_resumeButton"));
+            Tap(_pad.buttonEast);
+            Assert.Equal(0, menu.GetComponent<Animator>().GetInteger("State"));
+            Assert.Equal(1, Time.timeScale);
+            Assert.Equal(GameState.Play, GameManager.currentGameState);
+            Assert.All(InputActionsManager.all, i => Assert.Equal("Player", i.playerInput.currentActionMap.name));
+
+            InputSystem.RemoveDevice(_pad);
+            Assert.Equal(GameState.GameMenu, GameManager.currentGameState);
+            Assert.True(Field<TextMeshProUGUI>(menu, "_deviceText").enabled);
+            Assert.False(Highlighted(menu, "_resumeButton"));
+            InputSystem.AddDevice(_pad);
+            Assert.False(Field<TextMeshProUGUI>(menu, "_deviceText").enabled);
+            Assert.True(Highlighted(menu, "_resumeButton"));
+
+            Tap(_pad.dpad.down);
+            Tap(_pad.dpad.down);
+            Tap(_pad.dpad.down);
+            Tap(_pad.buttonSouth);
+
+            Assert.True(GameData.keepMultiplayerSettings);
+            Assert.True(GameData.isMenuMap);
+            Assert.True(Loads("MultiplayerSkirmishLobby"));
+            Assert.False(_joining);
+            Assert.Equal(_levelPoint.position.x, _camera.transform.position.x, 1);
+            Assert.True(Highlighted(_skirmish, "_leftLevelButton"));
+            Tap(_pad.dpad.right);
+            Assert.True(Highlighted(_skirmish, "_rightLevelButton"));
+            Assert.Equal(1, Time.timeScale);
+            Assert.Empty(Engine.exceptions);
+        }
+
+        [Fact]
+        public void InTheLevelTheLoseMenuStopsThePlayAndRestartsTheLevelForBothPlayers()
+        {
+            StartLevel();
+
+            MultiplayerLoseMenu.ShowLoseMenu();
+
+            var menu = Object.FindObjectOfType<MultiplayerLoseMenu>();
+            Assert.Equal(1, menu.GetComponent<Animator>().GetInteger("State"));
+            Assert.Equal(0, Time.timeScale);
+            Assert.Equal(GameState.LoseMenu, GameManager.currentGameState);
+            Assert.All(InputActionsManager.all, i => Assert.Equal("Menu", i.playerInput.currentActionMap.name));
+            Assert.True(Highlighted(menu, "_restartButton"));
+            Tap(_pad.buttonEast);
+            Assert.Equal(GameState.LoseMenu, GameManager.currentGameState);
+            Tap(Keyboard.current.enterKey);
+
+            Assert.True(GameData.isLevelRestart);
+            Assert.True(Engine.RunUntil(() => MultiplayerLoseMenu.FindObjectOfType<MultiplayerLoseMenu>() != menu && Loads("Skirmish01"), 300));
+            Assert.Equal(2, PlayerInput.all.Count);
+            Assert.Empty(Engine.exceptions);
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void TheSplitScreenFollowsEachPlayer(bool dynamicSplit)
+        {
+            Rigs.Managers();
+            var players = new[] { new GameObject("Player0").transform, new GameObject("Player1").transform };
+            players[1].position = new Vector3(10, 0, 0);
+            Transform[] rigs = null;
+            RawImage[] images = null;
+            Engine.Build(() => (rigs, images) = BuildSplitScreen(null, dynamicSplit));
+            var cameras = new Camera[2];
+            for (int i = 0; i < 2; i++)
+                SplitCamera.Initialize(players[i], i, out cameras[i]);
+            Engine.RunFrame();
+
+            for (int i = 0; i < 2; i++)
+            {
+                Assert.Same(rigs[i].GetComponentInChildren<Camera>(), cameras[i]);
+                Assert.NotNull(cameras[i].targetTexture);
+                Assert.Same(cameras[i].targetTexture, images[i].texture);
+            }
+            float aspect = 1920f / 1080f;
+            if (dynamicSplit)
+            {
+                // Close together the two views are one, centred between the players.
+                Assert.Equal(5, rigs[0].position.x, 2);
+                Assert.Equal(5, rigs[1].position.x, 2);
+                Assert.False(Field<RectTransform>(Object.FindObjectOfType<SplitCamera>(), "maskOverlay").gameObject.activeSelf);
+                players[1].position = new Vector3(100, 0, 0);
+                Engine.RunSeconds(1);
+                // Apart, each view leans from its player toward the other by half the split distance.
+                float half = (20 + 10 * aspect) / 2;
+                Assert.Equal(half, rigs[0].position.x, 2);
+                Assert.Equal(100 - half, rigs[1].position.x, 2);
+                Assert.True(Field<RectTransform>(Object.FindObjectOfType<SplitCamera>(), "maskOverlay").gameObject.activeSelf);
+            }
+            else
+            {
+                players[0].position = new Vector3(0, 0, 30);
+                Engine.RunSeconds(1);
+                // Each view keeps its own player off to its side.
+                Assert.True(Vector3.Distance(new Vector3(10 * aspect, 0, 30), rigs[0].position) < 0.01f);
+                Assert.True(Vector3.Distance(new Vector3(10 - 10 * aspect, 0, 0), rigs[1].position) < 0.01f);
+            }
+            Assert.Empty(Engine.exceptions);
+        }
+
         // ------------------------------------------------------------------------------------------ driving
+
+        /// <summary>
+        /// The lobby, skins and a new skirmish, which loads its level with the multiplayer level rig; then what the
+        /// level's start does (LevelManager, PawnPlayer.Initialize): the players switch to their play actions.
+        /// </summary>
+        private void StartLevel()
+        {
+            SceneManager.RegisterScene("Skirmish01", BuildLevel);
+            StartLobby(false);
+            PickSkins();
+            Tap(_pad.dpad.down);
+            Tap(_pad.dpad.down);
+            Tap(_pad.buttonSouth);
+            Assert.True(Loads("Skirmish01"));
+            foreach (var player in InputActionsManager.all)
+            {
+                player.SwitchInputActionMap();
+                player.EnableInputActions();
+            }
+            GameManager.currentGameState = GameState.Play;
+        }
 
         /// <summary>Opens a lobby from the submenu; a player joins on the keyboard and mouse, another on a gamepad.</summary>
         private void StartLobby(bool campaign)
@@ -473,6 +608,50 @@ namespace Game.Tests
                 SceneData.Set(_skirmish, "_difficultySprites", _difficultySprites);
                 Buttons(_skirmish, new[] { "_leftLevelButton", "_rightLevelButton" }, new[] { "_leftDifficultyButton", "_rightDifficultyButton" }, new[] { "_newGameButton", "_loadGameButton" });
             }
+        }
+
+        /// <summary>A level scene's LevelInitializer with the multiplayer level rig it instantiates: the pause and lose menus.</summary>
+        private static void BuildLevel()
+        {
+            var prefabs = new GameObject("Prefabs");
+            prefabs.SetActive(false);
+            var rig = new GameObject("MultiplayerLevelRig");
+            rig.transform.SetParent(prefabs.transform, false);
+            var menu = Screen<MultiplayerGameMenu>("MultiplayerGameMenu", rig.transform);
+            Part<TextMeshProUGUI>(menu, "_deviceText").enabled = false;
+            Buttons(menu, new[] { "_resumeButton" }, new[] { "_restartButton" }, new[] { "_loadCheckpointButton" }, new[] { "_giveUpButton" }, new[] { "_exitButton" });
+            var lose = Screen<MultiplayerLoseMenu>("MultiplayerLoseMenu", rig.transform);
+            Buttons(lose, new[] { "_restartButton" }, new[] { "_loadCheckpointButton" }, new[] { "_exitButton" });
+            SceneData.Set(SceneData.Add<LevelInitializer>("LevelInitializer"), "_multiplayerLevelRig", rig);
+        }
+
+        /// <summary>
+        /// The split screen of the multiplayer level rig: a camera rig and a screen image for each player, found by
+        /// their tags, and the canvas with its mask.
+        /// </summary>
+        private static (Transform[], RawImage[]) BuildSplitScreen(Transform parent, bool dynamicSplit)
+        {
+            var split = SceneData.Add<SplitCamera>("SplitCamera", parent);
+            SceneData.Set(split, "_dynamicSplit", dynamicSplit);
+            SceneData.Set(split, "initialDistanceToSplit", 20f);
+            SceneData.Set(split, "extraHorizontalDistanceToSplit", 10f);
+            var canvas = SceneData.Add<Canvas>("Canvas", split.transform);
+            canvas.enabled = false;
+            canvas.gameObject.AddComponent<CanvasScaler>();
+            var mask = SceneData.Add<RectTransform>("Mask", canvas.transform);
+            SceneData.Set(split, "maskOverlay", mask);
+            SceneData.Set(split, "textureOverlay", SceneData.Add<RectTransform>("Texture", mask));
+            var rigs = new Transform[2];
+            var images = new RawImage[2];
+            for (int i = 0; i < 2; i++)
+            {
+                rigs[i] = Child(split, "CameraRig" + i);
+                rigs[i].gameObject.tag = "MultiplayerCameraRig" + i;
+                SceneData.Add<Camera>("Camera", rigs[i]);
+                images[i] = SceneData.Add<RawImage>("Image" + i, i == 0 ? canvas.transform : mask.GetChild(0));
+                images[i].gameObject.tag = "MultiplayerImage" + i;
+            }
+            return (rigs, images);
         }
 
         /// <summary>The campaign map: two level tiles, the market's cards of each tower and an achievement tile.</summary>
