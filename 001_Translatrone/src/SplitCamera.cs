@@ -7,6 +7,8 @@ using Random = UnityEngine.Random;
 /// they drift apart, then split along a rotating mask; otherwise each camera sits offset to its own
 /// side for a static split.
 /// </summary>
+// Starts after LevelManager, whose Start registers both players' cameras through Initialize.
+[DefaultExecutionOrder(1)]
 public class SplitCamera : MonoBehaviour
 {
     // Fields ==================================================================================

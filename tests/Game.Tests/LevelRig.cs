@@ -30,6 +30,8 @@ namespace Game.Tests
         public readonly Dictionary<ResourceType, GameObject> itemPrefabs = new Dictionary<ResourceType, GameObject>();
         /// <summary>Scene objects that a test adds to the level, built with the rest of the scene.</summary>
         public Action<LevelRig> extraScene;
+        /// <summary>The multiplayer level rig's own parts (split screen, pause and lose menus), built by a multiplayer test.</summary>
+        public Action<Transform> multiplayerRig;
 
         public static PawnPlayer player => PawnPlayer.all.FirstOrDefault();
         public static PlayerBase playerBase => PlayerBase.instance;
@@ -43,6 +45,14 @@ namespace Game.Tests
             InputSystem.AddDevice<Keyboard>();
             InputSystem.AddDevice<Mouse>();
             GameData.CreateProfile(0);
+            var rig = Register(levelIndex, extraScene);
+            rig.Load();
+            return rig;
+        }
+
+        /// <summary>The prefabs and the level of levelIndex, registered for the game's own loads to build (as a lobby's start does).</summary>
+        public static LevelRig Register(int levelIndex, Action<LevelRig> extraScene = null)
+        {
             var rig = new LevelRig { extraScene = extraScene };
             rig.BuildPrefabs();
             GameManager.SetCurrentLevelConfig(levelIndex);
@@ -50,7 +60,6 @@ namespace Game.Tests
             foreach (var wave in rig.config.enemyWaves)
                 wave.enemy.prefab = wave.boss ? rig.bossPrefab : rig.monsterPrefab;
             SceneManager.RegisterScene(rig.config.sceneName, rig.BuildScene);
-            rig.Load();
             return rig;
         }
 
@@ -106,9 +115,11 @@ namespace Game.Tests
         private void BuildScene()
         {
             Rigs.EventSystem();
-            Rigs.PlayerInputObject();
+            // In multiplayer the players come from the lobby, kept across the load.
+            if (!GameManager.isMultiplayer)
+                Rigs.PlayerInputObject();
             var initializer = SceneData.Add<LevelInitializer>("LevelInitializer");
-            SceneData.Set(initializer, "_singlePlayerLevelRig", LevelUiRig());
+            SceneData.Set(initializer, GameManager.isMultiplayer ? "_multiplayerLevelRig" : "_singlePlayerLevelRig", LevelUiRig());
             SceneData.Add<LevelManager>("LevelManager");
             SceneData.Add<GameAchievementsManager>("GameAchievementsManager");
             SceneData.Set(SceneData.Add<DebuffManager>("DebuffManager"), "_detonationEffectPrefab", Template("Detonation"));
@@ -143,24 +154,18 @@ namespace Game.Tests
             extraScene?.Invoke(this);
         }
 
-        /// <summary>The single-player level rig that LevelInitializer instantiates: cameras, HUD, popups and menus.</summary>
+        /// <summary>The level rig that LevelInitializer instantiates: cameras, HUD, popups and menus.</summary>
         private GameObject LevelUiRig()
         {
-            var rig = Template("SinglePlayerLevelRig");
-            var strategyCamera = Child("StrategyCamera", rig.transform).AddComponent<StrategyCamera>();
-            var cameraRig = Child("Rig", strategyCamera.transform);
-            var holder = Child("Holder", cameraRig.transform);
-            var camera = Child("Camera", holder.transform).AddComponent<Camera>();
-            camera.tag = "MainCamera";
-            SceneData.Set(strategyCamera, "_cameraRig", cameraRig.transform);
-            SceneData.Set(strategyCamera, "_cameraHolder", holder.transform);
-            SceneData.Set(strategyCamera, "_worldCamera", camera.transform);
-            SceneData.Set(strategyCamera, "_camera", camera);
-            SceneData.Set(strategyCamera, "_cameraConfig", Resources.Load<CameraConfig>("Configs/CameraConfig"));
+            var rig = Template(GameManager.isMultiplayer ? "MultiplayerLevelRig" : "SinglePlayerLevelRig");
+            if (GameManager.isMultiplayer)
+                multiplayerRig(rig.transform);
+            else
+                StrategyCameraRig(rig.transform);
 
             var minimap = Child("Minimap", rig.transform);
             minimap.AddComponent<Camera>();
-            SceneData.Set(minimap.AddComponent<Minimap>(), "_minimapIconsLibrary", Resources.Load<MinimapIconsLibrary>("Libraries/MinimapIconsLibrary"));
+            SceneData.Set(Defaults(minimap.AddComponent<Minimap>()), "_minimapIconsLibrary", Resources.Load<MinimapIconsLibrary>("Libraries/MinimapIconsLibrary"));
 
             var hud = Child("PlayerHUD", rig.transform).AddComponent<PlayerHUD>();
             var resourceCard = Template("ResourceCard").AddComponent<ResourceCard>();
@@ -201,8 +206,23 @@ namespace Game.Tests
             SceneData.Set(options, "_cyrillicInputSprites", Resources.Load<InputSpritesLibrary>("Libraries/InputSprites/KeyboardCyrillic"));
             SceneData.Set(options, "_chineseInputSprites", Resources.Load<InputSpritesLibrary>("Libraries/InputSprites/KeyboardChinese"));
             SceneData.Set(options, "_masterMixer", new UnityEngine.Audio.AudioMixer());
-            Menu<SinglePlayerLoseMenu>("SinglePlayerLoseMenu", rig.transform);
+            if (!GameManager.isMultiplayer)
+                Menu<SinglePlayerLoseMenu>("SinglePlayerLoseMenu", rig.transform);
             return rig;
+        }
+
+        private static void StrategyCameraRig(Transform rig)
+        {
+            var strategyCamera = Child("StrategyCamera", rig).AddComponent<StrategyCamera>();
+            var cameraRig = Child("Rig", strategyCamera.transform);
+            var holder = Child("Holder", cameraRig.transform);
+            var camera = Child("Camera", holder.transform).AddComponent<Camera>();
+            camera.tag = "MainCamera";
+            SceneData.Set(strategyCamera, "_cameraRig", cameraRig.transform);
+            SceneData.Set(strategyCamera, "_cameraHolder", holder.transform);
+            SceneData.Set(strategyCamera, "_worldCamera", camera.transform);
+            SceneData.Set(strategyCamera, "_camera", camera);
+            SceneData.Set(strategyCamera, "_cameraConfig", Resources.Load<CameraConfig>("Configs/CameraConfig"));
         }
 
         // ------------------------------------------------------------------------ the prefabs

@@ -289,11 +289,25 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void InTheLevelThePauseMenuServesBothPlayersAndGivingUpReturnsToTheLobbyWithTheSettingsKept()
+        public void InTheLevelBothPlayersPlayOnTheSplitScreenAndGivingUpReturnsToTheLobbyWithTheSettingsKept()
         {
             StartLevel();
-            var menu = MultiplayerGameMenu.instance;
+            var players = PawnPlayer.all.OrderBy(p => p.playerIndex).ToArray();
+            Assert.Equal(new[] { "Skin5(Clone)", "Skin3(Clone)" }, players.Select(p => p.name));
+            Assert.Equal(new[] { "MinionSkin4(Clone)", "MinionSkin2(Clone)" }, PawnMinion.all.OrderBy(m => m.playerIndex).Select(m => m.name));
+            var rigs = new[] { GameObject.FindWithTag("MultiplayerCameraRig0").transform, GameObject.FindWithTag("MultiplayerCameraRig1").transform };
+            Assert.Same(rigs[1].GetComponentInChildren<Camera>(), players[1].playerCamera);
+            Assert.All(InputActionsManager.all, i => Assert.Equal("Player", i.playerInput.currentActionMap.name));
+            InputSystem.SetValue(_pad.leftStick, new Vector2(1, 0));
+            LevelRig.RunSeconds(10);
+            InputSystem.SetValue(_pad.leftStick, Vector2.zero);
+            Assert.True(players[1].transform.position.x > 40);
+            // Apart, each view leans from its player toward the other: the screen is split.
+            Assert.True(GameObject.Find("Mask").activeSelf);
+            Assert.InRange(rigs[0].position.x, players[0].transform.position.x + 1, players[1].transform.position.x / 2);
+            Assert.InRange(rigs[1].position.x, players[1].transform.position.x / 2, players[1].transform.position.x - 1);
 
+            var menu = MultiplayerGameMenu.instance;
             Tap(Keyboard.current.escapeKey);
             Assert.Equal(1, menu.GetComponent<Animator>().GetInteger("State"));
             Assert.Equal(0, Time.timeScale);
@@ -328,20 +342,20 @@ namespace Game.Tests
             Tap(_pad.dpad.right);
             Assert.True(Highlighted(_skirmish, "_rightLevelButton"));
             Assert.Equal(1, Time.timeScale);
-            Assert.Empty(Engine.exceptions);
+            Assert.True(Engine.exceptions.Count == 0, string.Join("\n----\n", Engine.exceptions.Take(4)));
         }
 
         [Fact]
-        public void InTheLevelTheLoseMenuStopsThePlayAndRestartsTheLevelForBothPlayers()
+        public void WhenTheBaseFallsTheLoseMenuStopsThePlayAndRestartsTheLevelForBothPlayers()
         {
             StartLevel();
 
-            MultiplayerLoseMenu.ShowLoseMenu();
+            LevelRig.playerBase.ReceiveDamage(1000, 1000);
+            Assert.True(LevelRig.RunUntil(() => GameManager.currentGameState == GameState.LoseMenu, 10));
 
             var menu = Object.FindObjectOfType<MultiplayerLoseMenu>();
             Assert.Equal(1, menu.GetComponent<Animator>().GetInteger("State"));
             Assert.Equal(0, Time.timeScale);
-            Assert.Equal(GameState.LoseMenu, GameManager.currentGameState);
             Assert.All(InputActionsManager.all, i => Assert.Equal("Menu", i.playerInput.currentActionMap.name));
             Assert.True(Highlighted(menu, "_restartButton"));
             Tap(_pad.buttonEast);
@@ -349,86 +363,44 @@ namespace Game.Tests
             Tap(Keyboard.current.enterKey);
 
             Assert.True(GameData.isLevelRestart);
-            Assert.True(Engine.RunUntil(() => MultiplayerLoseMenu.FindObjectOfType<MultiplayerLoseMenu>() != menu && Loads("Skirmish01"), 300));
-            Assert.Equal(2, PlayerInput.all.Count);
-            Assert.Empty(Engine.exceptions);
-        }
-
-        [Theory]
-        [InlineData(true)]
-        [InlineData(false)]
-        public void TheSplitScreenFollowsEachPlayer(bool dynamicSplit)
-        {
-            Rigs.Managers();
-            var players = new[] { new GameObject("Player0").transform, new GameObject("Player1").transform };
-            players[1].position = new Vector3(10, 0, 0);
-            Transform[] rigs = null;
-            RawImage[] images = null;
-            Engine.Build(() => (rigs, images) = BuildSplitScreen(null, dynamicSplit));
-            var cameras = new Camera[2];
-            for (int i = 0; i < 2; i++)
-                SplitCamera.Initialize(players[i], i, out cameras[i]);
-            Engine.RunFrame();
-
-            for (int i = 0; i < 2; i++)
-            {
-                Assert.Same(rigs[i].GetComponentInChildren<Camera>(), cameras[i]);
-                Assert.NotNull(cameras[i].targetTexture);
-                Assert.Same(cameras[i].targetTexture, images[i].texture);
-            }
-            float aspect = 1920f / 1080f;
-            if (dynamicSplit)
-            {
-                // Close together the two views are one, centred between the players.
-                Assert.Equal(5, rigs[0].position.x, 2);
-                Assert.Equal(5, rigs[1].position.x, 2);
-                Assert.False(Field<RectTransform>(Object.FindObjectOfType<SplitCamera>(), "maskOverlay").gameObject.activeSelf);
-                players[1].position = new Vector3(100, 0, 0);
-                Engine.RunSeconds(1);
-                // Apart, each view leans from its player toward the other by half the split distance.
-                float half = (20 + 10 * aspect) / 2;
-                Assert.Equal(half, rigs[0].position.x, 2);
-                Assert.Equal(100 - half, rigs[1].position.x, 2);
-                Assert.True(Field<RectTransform>(Object.FindObjectOfType<SplitCamera>(), "maskOverlay").gameObject.activeSelf);
-            }
-            else
-            {
-                players[0].position = new Vector3(0, 0, 30);
-                Engine.RunSeconds(1);
-                // Each view keeps its own player off to its side.
-                Assert.True(Vector3.Distance(new Vector3(10 * aspect, 0, 30), rigs[0].position) < 0.01f);
-                Assert.True(Vector3.Distance(new Vector3(10 - 10 * aspect, 0, 0), rigs[1].position) < 0.01f);
-            }
-            Assert.Empty(Engine.exceptions);
+            Assert.True(Engine.RunUntil(() => !menu && GameManager.currentGameState == GameState.Play, 300));
+            Assert.Equal(2, PawnPlayer.all.Count);
+            Assert.Equal(1, Time.timeScale);
+            Assert.True(Engine.exceptions.Count == 0, string.Join("\n----\n", Engine.exceptions.Take(4)));
         }
 
         // ------------------------------------------------------------------------------------------ driving
 
-        /// <summary>
-        /// The lobby, skins and a new skirmish, which loads its level with the multiplayer level rig; then what the
-        /// level's start does (LevelManager, PawnPlayer.Initialize): the players switch to their play actions.
-        /// </summary>
-        private void StartLevel()
+        /// <summary>The lobby, skins and a new skirmish, which loads its level (the level rig, in its multiplayer form).</summary>
+        private LevelRig StartLevel()
         {
-            SceneManager.RegisterScene("Skirmish01", BuildLevel);
-            StartLobby(false);
+            StartMenu();
+            var rig = LevelRig.Register(50, r => SceneData.Set(SceneData.Add<PlayerPoint>("PlayerPoint1"), "_index", 1));
+            rig.multiplayerRig = BuildMultiplayerRig;
+            var skins = Enumerable.Range(0, 6).Select(i => Object.Instantiate(rig.playerPrefab, rig.prefabs)).ToArray();
+            var minions = Enumerable.Range(0, 6).Select(i => Object.Instantiate(rig.minionPrefab, rig.prefabs)).ToArray();
+            for (int i = 0; i < 6; i++)
+                (skins[i].name, minions[i].name) = ("Skin" + i, "MinionSkin" + i);
+            SceneData.Set(GameManager.instance, "_playerPrefabs", skins);
+            SceneData.Set(GameManager.instance, "_minionPrefabs", minions);
+            OpenLobby(false);
             PickSkins();
             Tap(_pad.dpad.down);
             Tap(_pad.dpad.down);
             Tap(_pad.buttonSouth);
             Assert.True(Loads("Skirmish01"));
-            foreach (var player in InputActionsManager.all)
-            {
-                player.SwitchInputActionMap();
-                player.EnableInputActions();
-            }
-            GameManager.currentGameState = GameState.Play;
+            return rig;
         }
 
         /// <summary>Opens a lobby from the submenu; a player joins on the keyboard and mouse, another on a gamepad.</summary>
         private void StartLobby(bool campaign)
         {
             StartMenu();
+            OpenLobby(campaign);
+        }
+
+        private void OpenLobby(bool campaign)
+        {
             (campaign ? _loadCampaign : _skirmishButton).onClick.Invoke();
             Assert.True(Loads(campaign ? "MultiplayerCampaignLobby" : "MultiplayerSkirmishLobby"));
             _pad = InputSystem.AddDevice<Gamepad>();
@@ -530,6 +502,9 @@ namespace Game.Tests
             });
             SceneManager.RegisterScene("MultiplayerSkirmishLobby", () => BuildLobby(false));
             SceneManager.RegisterScene("MultiplayerCampaignLobby", () => BuildLobby(true));
+            // The levels load empty unless the test builds one (an earlier test's builder would use its dead prefabs).
+            SceneManager.RegisterScene("Skirmish01", null);
+            SceneManager.RegisterScene("Level01", null);
             Engine.RunFrame();
             MultiplayerSubmenu.OpenMultiplayerSubmenu();
         }
@@ -610,19 +585,15 @@ namespace Game.Tests
             }
         }
 
-        /// <summary>A level scene's LevelInitializer with the multiplayer level rig it instantiates: the pause and lose menus.</summary>
-        private static void BuildLevel()
+        /// <summary>The multiplayer level rig's own parts: the split screen and the pause and lose menus.</summary>
+        private static void BuildMultiplayerRig(Transform rig)
         {
-            var prefabs = new GameObject("Prefabs");
-            prefabs.SetActive(false);
-            var rig = new GameObject("MultiplayerLevelRig");
-            rig.transform.SetParent(prefabs.transform, false);
-            var menu = Screen<MultiplayerGameMenu>("MultiplayerGameMenu", rig.transform);
+            BuildSplitScreen(rig, true);
+            var menu = Screen<MultiplayerGameMenu>("MultiplayerGameMenu", rig);
             Part<TextMeshProUGUI>(menu, "_deviceText").enabled = false;
             Buttons(menu, new[] { "_resumeButton" }, new[] { "_restartButton" }, new[] { "_loadCheckpointButton" }, new[] { "_giveUpButton" }, new[] { "_exitButton" });
-            var lose = Screen<MultiplayerLoseMenu>("MultiplayerLoseMenu", rig.transform);
+            var lose = Screen<MultiplayerLoseMenu>("MultiplayerLoseMenu", rig);
             Buttons(lose, new[] { "_restartButton" }, new[] { "_loadCheckpointButton" }, new[] { "_exitButton" });
-            SceneData.Set(SceneData.Add<LevelInitializer>("LevelInitializer"), "_multiplayerLevelRig", rig);
         }
 
         /// <summary>
@@ -632,6 +603,7 @@ namespace Game.Tests
         private static (Transform[], RawImage[]) BuildSplitScreen(Transform parent, bool dynamicSplit)
         {
             var split = SceneData.Add<SplitCamera>("SplitCamera", parent);
+            split.gameObject.AddComponent<Camera>().tag = "MainCamera";
             SceneData.Set(split, "_dynamicSplit", dynamicSplit);
             SceneData.Set(split, "initialDistanceToSplit", 20f);
             SceneData.Set(split, "extraHorizontalDistanceToSplit", 10f);

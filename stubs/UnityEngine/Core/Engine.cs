@@ -321,7 +321,8 @@ namespace UnityEngine
 
         private static void RunPendingStarts()
         {
-            foreach (var mb in _pendingStart.ToArray())
+            // Script execution order applies to Start as to the other messages; equal orders keep their order.
+            foreach (var mb in _pendingStart.OrderBy(b => ExecutionOrder(b.GetType())).ToArray())
             {
                 if (mb._destroyed)
                 {
