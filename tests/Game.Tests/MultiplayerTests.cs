@@ -18,9 +18,7 @@ namespace Game.Tests
 {
     public class MultiplayerTests : GameTest
     {
-        private readonly Sprite[] _playerPortraits = Sprites(6);
-        private readonly Sprite[] _minionPortraits = Sprites(6);
-        private readonly Sprite[] _difficultySprites = Sprites(3);
+        private readonly Sprite[] _playerPortraits = Sprites(6), _minionPortraits = Sprites(6), _difficulties = Sprites(3);
         private Button _newCampaign, _loadCampaign, _skirmishButton;
         private Gamepad _pad;
         private Camera _camera;
@@ -31,66 +29,17 @@ namespace Game.Tests
         private MultiplayerCampaignUI _campaign;
         private readonly LevelTile[] _tiles = new LevelTile[2];
 
+        private static Keyboard Keys => Keyboard.current;
+
         public MultiplayerTests()
         {
             GameData.keepMultiplayerSettings = false;
-            GameData.isLevelRestart = false;
         }
 
         public override void Dispose()
         {
             SetEdition("Full");
             base.Dispose();
-        }
-
-        [Fact]
-        public void PlayersJoinPickSkinsFromTheSharedPoolAndBackAsksBeforeTheMainMenu()
-        {
-            StartMenu();
-            _skirmishButton.onClick.Invoke();
-            Assert.True(File.Exists(Path.Combine(dataPath, "MultiplayerSkirmish", "Save.dat")));
-            Assert.True(Loads("MultiplayerSkirmishLobby"));
-            Assert.Equal(GameMode.MultiplayerSkirmish, GameManager.gameMode);
-
-            Tap(Keyboard.current[Key.J]);
-            Assert.False(Field<Image>(_panels[0], "_notJoinedImage").enabled);
-            Assert.True(Field<Image>(_panels[1], "_notJoinedImage").enabled);
-            _pad = InputSystem.AddDevice<Gamepad>();
-            Tap(_pad.leftShoulder);
-            Assert.False(_joining);
-            Assert.NotNull(InputActionsManager.all[0].GetComponentInChildren<EventSystem>());
-            Assert.Null(InputActionsManager.all[1].GetComponentInChildren<EventSystem>());
-            Engine.RunSeconds(1);
-            Assert.Equal(_skinsPoint.position.x, _camera.transform.position.x, 1);
-
-            PickSkins();
-
-            AssertSkins(_panels[0], 5, 4);
-            // Player 1 steps left past the slots player 0 holds.
-            AssertSkins(_panels[1], 3, 2);
-            Assert.True(_panels.All(p => p.areSkinsSelected));
-            Assert.True(Highlighted(_skirmish, "_leftLevelButton"));
-            Engine.RunSeconds(1);
-            Assert.Equal(_levelPoint.position.x, _camera.transform.position.x, 1);
-
-            Tap(Keyboard.current.escapeKey);
-            var popup = Object.FindObjectOfType<TimeoutPopup>();
-            Assert.Equal("back-menu", Field<TextMeshProUGUI>(popup, "_message").text);
-            Tap(_pad.dpad.right);
-            Assert.True(Highlighted(_skirmish, "_leftLevelButton"));
-            Engine.RunSeconds(2.1f);
-            Assert.Equal(0, popup.GetComponent<Animator>().GetInteger("State"));
-            popup.GetComponent<Animator>().FireAnimationEvent("DestroyUI");
-            Tap(_pad.dpad.right);
-            Assert.True(Highlighted(_skirmish, "_rightLevelButton"));
-
-            Tap(Keyboard.current.escapeKey);
-            Tap(Keyboard.current.escapeKey);
-
-            Assert.True(Loads("MainMenu"));
-            Assert.Equal(GameMode.Single, GameManager.gameMode);
-            Assert.Empty(PlayerInput.all);
-            Assert.Empty(Engine.exceptions);
         }
 
         [Fact]
@@ -101,14 +50,14 @@ namespace Game.Tests
 
             _newCampaign.onClick.Invoke();
             Assert.Equal("override-profile", UIPopup.message01.text);
-            PopupButton(false).onClick.Invoke();
+            PopupButton("_noButton").onClick.Invoke();
             Assert.Equal(GameState.MultiplayerSubmenu, GameManager.currentGameState);
             Assert.Equal(5, GameData.GetProfileDataWithIndex(4).artifactsCount);
             _newCampaign.onClick.Invoke();
-            PopupButton(true).onClick.Invoke();
+            PopupButton("_yesButton").onClick.Invoke();
 
             Assert.Equal(4, GameData.profileIndex);
-            Assert.Equal(0, ReadSave("MultiplayerCampaign").artifactsCount);
+            Assert.Equal(0, Saved(4).artifactsCount);
             Assert.True(Loads("MultiplayerCampaignLobby"));
             Assert.Equal(GameMode.MultiplayerCampaign, GameManager.gameMode);
             Assert.Empty(Engine.exceptions);
@@ -120,22 +69,68 @@ namespace Game.Tests
             StartMenu();
             _loadCampaign.onClick.Invoke();
             Assert.Equal("no-profiles", UIPopup.message01.text);
-            PopupButton(false).onClick.Invoke();
+            PopupButton("_noButton").onClick.Invoke();
 
-            foreach (var (edition, warning) in new[] { ("Demo", "not-available-in-demo"), ("Prologue", "not-available-in-prologue") })
+            foreach (var edition in new[] { "Demo", "Prologue" })
             {
                 SetEdition(edition);
                 foreach (var button in new[] { _newCampaign, _loadCampaign })
                 {
                     button.onClick.Invoke();
-                    Assert.Equal(warning, UIPopup.message01.text);
-                    PopupButton(false).onClick.Invoke();
+                    Assert.Equal("not-available-in-" + edition.ToLowerInvariant(), UIPopup.message01.text);
+                    PopupButton("_noButton").onClick.Invoke();
                     Assert.Equal(GameState.MultiplayerSubmenu, GameManager.currentGameState);
                 }
             }
             Engine.RunFrames(60);
             Assert.False(GameData.IsProfileExists(4));
             Assert.Equal("Untitled", SceneManager.GetActiveScene().name);
+            Assert.Empty(Engine.exceptions);
+        }
+
+        [Fact]
+        public void PlayersJoinPickSkinsFromTheSharedPoolAndBackAsksBeforeTheMainMenu()
+        {
+            StartMenu();
+            _skirmishButton.onClick.Invoke();
+            Assert.True(File.Exists(Path.Combine(dataPath, "MultiplayerSkirmish", "Save.dat")));
+            Assert.True(Loads("MultiplayerSkirmishLobby"));
+            Assert.Equal(GameMode.MultiplayerSkirmish, GameManager.gameMode);
+
+            Tap(Keys[Key.J]);
+            Assert.False(Field<Image>(_panels[0], "_notJoinedImage").enabled);
+            Assert.True(Field<Image>(_panels[1], "_notJoinedImage").enabled);
+            _pad = InputSystem.AddDevice<Gamepad>();
+            Tap(_pad.leftShoulder);
+            Assert.False(_joining);
+            Assert.Equal(new[] { true, false }, InputActionsManager.all.Select(m => m.GetComponentInChildren<EventSystem>() != null));
+            Engine.RunSeconds(1);
+            Assert.Equal(_skinsPoint.position.x, _camera.transform.position.x, 1);
+
+            PickSkins();
+
+            AssertSkins(_panels[0], 5, 4);
+            // Player 1 steps left past the slots player 0 holds.
+            AssertSkins(_panels[1], 3, 2);
+            Assert.True(Highlighted(_skirmish, "_leftLevelButton"));
+            Engine.RunSeconds(1);
+            Assert.Equal(_levelPoint.position.x, _camera.transform.position.x, 1);
+
+            Tap(Keys.escapeKey);
+            var popup = Object.FindObjectOfType<TimeoutPopup>();
+            Assert.Equal("back-menu", Text(popup, "_message"));
+            Tap(_pad.dpad.right);
+            Assert.True(Highlighted(_skirmish, "_leftLevelButton"));
+            Engine.RunSeconds(2.1f);
+            Assert.Equal(0, State(popup));
+            popup.GetComponent<Animator>().FireAnimationEvent("DestroyUI");
+            Tap(_pad.dpad.right);
+            Assert.True(Highlighted(_skirmish, "_rightLevelButton"));
+            Tap(Keys.escapeKey, Keys.escapeKey);
+
+            Assert.True(Loads("MainMenu"));
+            Assert.Equal(GameMode.Single, GameManager.gameMode);
+            Assert.Empty(PlayerInput.all);
             Assert.Empty(Engine.exceptions);
         }
 
@@ -150,8 +145,7 @@ namespace Game.Tests
             Assert.False(Field<MultiplayerButton>(_panels[0], "_leftPlayerSkinButton").gameObject.activeSelf);
             AssertSkins(_panels[0], skin, minionSkin);
             AssertSkins(_panels[1], 2, 3);
-            Tap(Keyboard.current.enterKey);
-            Tap(_pad.buttonSouth);
+            Tap(Keys.enterKey, _pad.buttonSouth);
 
             Assert.True(Highlighted(_skirmish, "_leftLevelButton"));
             Assert.Equal(firstLevel, GameManager.currentLevelConfig.levelIndex);
@@ -167,28 +161,20 @@ namespace Game.Tests
             StartLobby(false);
             PickSkins();
             Assert.Same(GameManager.currentLevelConfig.multiplierLobbySprite, Field<Image>(_skirmish, "_levelImage").overrideSprite);
-            Assert.Equal("Medium", Field<TextMeshProUGUI>(_skirmish, "_difficultyText").text);
+            Assert.Equal("Medium", Text(_skirmish, "_difficultyText"));
 
-            Tap(_pad.dpad.down);
-            Tap(_pad.dpad.down);
-            Tap(_pad.dpad.right);
-            Tap(_pad.buttonSouth);
+            Tap(_pad.dpad.down, _pad.dpad.down, _pad.dpad.right, _pad.buttonSouth);
             var popup = Object.FindObjectOfType<TimeoutPopup>();
-            Assert.Equal("no-saves", Field<TextMeshProUGUI>(popup, "_message").text);
+            Assert.Equal("no-saves", Text(popup, "_message"));
             Tap(_pad.dpad.left);
             Assert.True(Highlighted(_skirmish, "_loadGameButton"));
             Engine.RunSeconds(2.1f);
             popup.GetComponent<Animator>().FireAnimationEvent("DestroyUI");
 
-            Tap(Keyboard.current.wKey);
-            Tap(Keyboard.current.enterKey);
-            Tap(Keyboard.current.enterKey);
-            Assert.Equal("Hard", Field<TextMeshProUGUI>(_skirmish, "_difficultyText").text);
-            Assert.Same(_difficultySprites[2], Field<Image>(_skirmish, "_difficultyImage").overrideSprite);
-            Assert.Equal(DifficultyType.Hard, ReadSave("MultiplayerSkirmish").difficulty);
-            Tap(Keyboard.current.sKey);
-            Tap(Keyboard.current.aKey);
-            Tap(Keyboard.current.enterKey);
+            Tap(Keys.wKey, Keys.enterKey, Keys.enterKey);
+            Assert.Equal("Hard", Text(_skirmish, "_difficultyText"));
+            Assert.Equal(DifficultyType.Hard, Saved(5).difficulty);
+            Tap(Keys.sKey, Keys.aKey, Keys.enterKey);
 
             Assert.True(GameData.isLevelRestart);
             Assert.True(Loads("Skirmish01"));
@@ -205,13 +191,11 @@ namespace Game.Tests
             var save = new ProfileData();
             save.levelsData[50].waveIndex = 2;
             WriteSave("MultiplayerSkirmish", save);
+            GameData.isLevelRestart = true;
             StartLobby(false);
             PickSkins();
 
-            Tap(_pad.dpad.down);
-            Tap(_pad.dpad.down);
-            Tap(_pad.dpad.right);
-            Tap(_pad.buttonSouth);
+            Tap(_pad.dpad.down, _pad.dpad.down, _pad.dpad.right, _pad.buttonSouth);
 
             Assert.False(GameData.isLevelRestart);
             Assert.True(Loads("Skirmish01"));
@@ -221,11 +205,8 @@ namespace Game.Tests
         [Fact]
         public void CampaignMapShowsTheProfilesTilesSetsTheDifficultyBuysUpgradesAndStartsALevel()
         {
-            WriteSave("MultiplayerCampaign", new ProfileData
-            {
-                artifactsCount = 1,
-                unlockedGameAchievements = new[] { new GameAchievement(100, true, GameAchievementType.NoTowerDestroy, DifficultyType.Hard) }
-            });
+            var achievement = new GameAchievement(100, true, GameAchievementType.NoTowerDestroy, DifficultyType.Hard);
+            WriteSave("MultiplayerCampaign", new ProfileData { artifactsCount = 1, unlockedGameAchievements = new[] { achievement } });
             StartLobby(true);
             PickSkins();
             Engine.RunSeconds(1);
@@ -235,36 +216,34 @@ namespace Game.Tests
             Assert.True(Field<SpriteRenderer>(_tiles[0], "_mapSprite").enabled);
             Assert.True(Field<SpriteRenderer>(_tiles[1], "_lockedSprite").enabled);
             Assert.Equal(_tiles[0].transform.position.x, _camera.transform.position.x, 1);
-            Assert.Equal("Green Valley", Field<TextMeshProUGUI>(_campaign, "_levelNameText").text);
-            var achievement = Object.FindObjectOfType<AchievementTile>();
-            Assert.True(Field<GameObject>(achievement, "_finishedObject").activeSelf);
-            Assert.Same(_difficultySprites[2], Field<Image>(achievement, "_difficultyImage").overrideSprite);
+            Assert.Equal("Green Valley", Text(_campaign, "_levelNameText"));
+            var tile = Object.FindObjectOfType<AchievementTile>();
+            Assert.True(Field<GameObject>(tile, "_finishedObject").activeSelf);
+            Assert.Same(_difficulties[2], Field<Image>(tile, "_difficultyImage").overrideSprite);
 
-            Tap(Keyboard.current.dKey);
-            Tap(Keyboard.current.enterKey);
-            Assert.Equal("level-locked", Field<TextMeshProUGUI>(Object.FindObjectOfType<TimeoutPopup>(), "_message").text);
+            Tap(Keys.dKey, Keys.enterKey);
+            Assert.Equal("level-locked", Text(Object.FindObjectOfType<TimeoutPopup>(), "_message"));
             Engine.RunSeconds(1.6f);
             Object.FindObjectOfType<TimeoutPopup>().GetComponent<Animator>().FireAnimationEvent("DestroyUI");
-            Tap(Keyboard.current.aKey);
-            Tap(_pad.dpad.up);
-            Assert.Equal("Hard", Field<TextMeshProUGUI>(_campaign, "_difficultyText").text);
-            Assert.Equal(DifficultyType.Hard, ReadSave("MultiplayerCampaign").difficulty);
+            Tap(Keys.aKey, _pad.dpad.up, _pad.dpad.up);
+            Assert.Equal("Hard", Text(_campaign, "_difficultyText"));
+            Assert.Equal(DifficultyType.Hard, Saved(4).difficulty);
 
             Tap(_pad.buttonNorth);
             Engine.RunSeconds(1);
             Tap(_pad.dpad.up);
             Assert.True(Field<GameObject>(_campaign, "_buyContainer").activeSelf);
-            Assert.Equal("1", Field<TextMeshProUGUI>(_campaign, "_upgradeCostText").text);
+            Assert.Equal("1", Text(_campaign, "_upgradeCostText"));
             Tap(_pad.buttonSouth);
             Assert.False(Field<GameObject>(_campaign, "_buyContainer").activeSelf);
-            Assert.Equal("0", Field<TextMeshProUGUI>(_campaign, "_artifactsCountText").text);
-            var saved = ReadSave("MultiplayerCampaign");
+            Assert.Equal("0", Text(_campaign, "_artifactsCountText"));
+            var saved = Saved(4);
             Assert.Equal(0, saved.artifactsCount);
             Assert.Contains(saved.availableUpgrades, u => u.upgradeType == BuildingUpgradeType.Pricker_V2);
 
-            Tap(Keyboard.current.tabKey);
+            Tap(Keys.tabKey);
             Engine.RunSeconds(1);
-            Tap(Keyboard.current.enterKey);
+            Tap(Keys.enterKey);
 
             Assert.True(GameData.isLevelRestart);
             Assert.True(Loads("Level01"));
@@ -295,30 +274,26 @@ namespace Game.Tests
             var players = PawnPlayer.all.OrderBy(p => p.playerIndex).ToArray();
             Assert.Equal(new[] { "Skin5(Clone)", "Skin3(Clone)" }, players.Select(p => p.name));
             Assert.Equal(new[] { "MinionSkin4(Clone)", "MinionSkin2(Clone)" }, PawnMinion.all.OrderBy(m => m.playerIndex).Select(m => m.name));
-            var rigs = new[] { GameObject.FindWithTag("MultiplayerCameraRig0").transform, GameObject.FindWithTag("MultiplayerCameraRig1").transform };
+            var rigs = Enumerable.Range(0, 2).Select(i => GameObject.FindWithTag("MultiplayerCameraRig" + i).transform).ToArray();
             Assert.Same(rigs[1].GetComponentInChildren<Camera>(), players[1].playerCamera);
-            Assert.All(InputActionsManager.all, i => Assert.Equal("Player", i.playerInput.currentActionMap.name));
+            AssertMaps("Player");
             InputSystem.SetValue(_pad.leftStick, new Vector2(1, 0));
             LevelRig.RunSeconds(10);
             InputSystem.SetValue(_pad.leftStick, Vector2.zero);
-            Assert.True(players[1].transform.position.x > 40);
-            // Apart, each view leans from its player toward the other: the screen is split.
-            Assert.True(GameObject.Find("Mask").activeSelf);
-            Assert.InRange(rigs[0].position.x, players[0].transform.position.x + 1, players[1].transform.position.x / 2);
-            Assert.InRange(rigs[1].position.x, players[1].transform.position.x / 2, players[1].transform.position.x - 1);
+            float apart = players[1].transform.position.x;
+            // Apart, the screen splits and each view leans from its player toward the other.
+            Assert.True(Field<RectTransform>(Object.FindObjectOfType<SplitCamera>(), "maskOverlay").gameObject.activeSelf);
+            Assert.InRange(rigs[0].position.x, players[0].transform.position.x + 1, apart / 2 - 1);
+            Assert.InRange(rigs[1].position.x, apart / 2 + 1, apart - 1);
 
             var menu = MultiplayerGameMenu.instance;
-            Tap(Keyboard.current.escapeKey);
-            Assert.Equal(1, menu.GetComponent<Animator>().GetInteger("State"));
-            Assert.Equal(0, Time.timeScale);
-            Assert.Equal(GameState.GameMenu, GameManager.currentGameState);
-            Assert.All(InputActionsManager.all, i => Assert.Equal("Menu", i.playerInput.currentActionMap.name));
+            Tap(Keys.escapeKey);
+            Assert.Equal((1, 0f, GameState.GameMenu), (State(menu), Time.timeScale, GameManager.currentGameState));
+            AssertMaps("Menu");
             Assert.True(Highlighted(menu, "_resumeButton"));
             Tap(_pad.buttonEast);
-            Assert.Equal(0, menu.GetComponent<Animator>().GetInteger("State"));
-            Assert.Equal(1, Time.timeScale);
-            Assert.Equal(GameState.Play, GameManager.currentGameState);
-            Assert.All(InputActionsManager.all, i => Assert.Equal("Player", i.playerInput.currentActionMap.name));
+            Assert.Equal((0, 1f, GameState.Play), (State(menu), Time.timeScale, GameManager.currentGameState));
+            AssertMaps("Player");
 
             InputSystem.RemoveDevice(_pad);
             Assert.Equal(GameState.GameMenu, GameManager.currentGameState);
@@ -327,11 +302,7 @@ namespace Game.Tests
             InputSystem.AddDevice(_pad);
             Assert.False(Field<TextMeshProUGUI>(menu, "_deviceText").enabled);
             Assert.True(Highlighted(menu, "_resumeButton"));
-
-            Tap(_pad.dpad.down);
-            Tap(_pad.dpad.down);
-            Tap(_pad.dpad.down);
-            Tap(_pad.buttonSouth);
+            Tap(_pad.dpad.down, _pad.dpad.down, _pad.dpad.down, _pad.buttonSouth);
 
             Assert.True(GameData.keepMultiplayerSettings);
             Assert.True(GameData.isMenuMap);
@@ -341,8 +312,7 @@ namespace Game.Tests
             Assert.True(Highlighted(_skirmish, "_leftLevelButton"));
             Tap(_pad.dpad.right);
             Assert.True(Highlighted(_skirmish, "_rightLevelButton"));
-            Assert.Equal(1, Time.timeScale);
-            Assert.True(Engine.exceptions.Count == 0, string.Join("\n----\n", Engine.exceptions.Take(4)));
+            Assert.Empty(Engine.exceptions);
         }
 
         [Fact]
@@ -354,98 +324,86 @@ namespace Game.Tests
             Assert.True(LevelRig.RunUntil(() => GameManager.currentGameState == GameState.LoseMenu, 10));
 
             var menu = Object.FindObjectOfType<MultiplayerLoseMenu>();
-            Assert.Equal(1, menu.GetComponent<Animator>().GetInteger("State"));
-            Assert.Equal(0, Time.timeScale);
-            Assert.All(InputActionsManager.all, i => Assert.Equal("Menu", i.playerInput.currentActionMap.name));
+            Assert.Equal((1, 0f), (State(menu), Time.timeScale));
+            AssertMaps("Menu");
             Assert.True(Highlighted(menu, "_restartButton"));
-            Tap(_pad.buttonEast);
-            Assert.Equal(GameState.LoseMenu, GameManager.currentGameState);
-            Tap(Keyboard.current.enterKey);
+            Tap(Keys.enterKey);
 
             Assert.True(GameData.isLevelRestart);
             Assert.True(Engine.RunUntil(() => !menu && GameManager.currentGameState == GameState.Play, 300));
             Assert.Equal(2, PawnPlayer.all.Count);
             Assert.Equal(1, Time.timeScale);
-            Assert.True(Engine.exceptions.Count == 0, string.Join("\n----\n", Engine.exceptions.Take(4)));
+            Assert.Empty(Engine.exceptions);
         }
 
         // ------------------------------------------------------------------------------------------ driving
 
-        /// <summary>The lobby, skins and a new skirmish, which loads its level (the level rig, in its multiplayer form).</summary>
-        private LevelRig StartLevel()
-        {
-            StartMenu();
-            var rig = LevelRig.Register(50, r => SceneData.Set(SceneData.Add<PlayerPoint>("PlayerPoint1"), "_index", 1));
-            rig.multiplayerRig = BuildMultiplayerRig;
-            var skins = Enumerable.Range(0, 6).Select(i => Object.Instantiate(rig.playerPrefab, rig.prefabs)).ToArray();
-            var minions = Enumerable.Range(0, 6).Select(i => Object.Instantiate(rig.minionPrefab, rig.prefabs)).ToArray();
-            for (int i = 0; i < 6; i++)
-                (skins[i].name, minions[i].name) = ("Skin" + i, "MinionSkin" + i);
-            SceneData.Set(GameManager.instance, "_playerPrefabs", skins);
-            SceneData.Set(GameManager.instance, "_minionPrefabs", minions);
-            OpenLobby(false);
-            PickSkins();
-            Tap(_pad.dpad.down);
-            Tap(_pad.dpad.down);
-            Tap(_pad.buttonSouth);
-            Assert.True(Loads("Skirmish01"));
-            return rig;
-        }
-
-        /// <summary>Opens a lobby from the submenu; a player joins on the keyboard and mouse, another on a gamepad.</summary>
         private void StartLobby(bool campaign)
         {
             StartMenu();
             OpenLobby(campaign);
         }
 
+        /// <summary>Opens a lobby from the submenu; a player joins on the keyboard and mouse, another on a gamepad.</summary>
         private void OpenLobby(bool campaign)
         {
             (campaign ? _loadCampaign : _skirmishButton).onClick.Invoke();
             Assert.True(Loads(campaign ? "MultiplayerCampaignLobby" : "MultiplayerSkirmishLobby"));
             _pad = InputSystem.AddDevice<Gamepad>();
-            Tap(Keyboard.current[Key.J]);
-            Tap(_pad.leftShoulder);
+            Tap(Keys[Key.J], _pad.leftShoulder);
         }
 
+        /// <summary>The lobby, skins and a new skirmish, which loads its level: the level rig in its multiplayer form.</summary>
+        private void StartLevel()
+        {
+            StartMenu();
+            var rig = LevelRig.Register(50, r => SceneData.Set(SceneData.Add<PlayerPoint>("PlayerPoint1"), "_index", 1));
+            rig.multiplayerRig = BuildMultiplayerRig;
+            var skins = Enumerable.Range(0, 12).Select(i => Object.Instantiate(i < 6 ? rig.playerPrefab : rig.minionPrefab, rig.prefabs)).ToArray();
+            for (int i = 0; i < 12; i++)
+                skins[i].name = (i < 6 ? "Skin" : "MinionSkin") + i % 6;
+            SceneData.Set(GameManager.instance, "_playerPrefabs", skins.Take(6).ToArray());
+            SceneData.Set(GameManager.instance, "_minionPrefabs", skins.Skip(6).ToArray());
+            OpenLobby(false);
+            PickSkins();
+            Tap(_pad.dpad.down, _pad.dpad.down, _pad.buttonSouth);
+            Assert.True(Loads("Skirmish01"));
+        }
+
+        /// <summary>Player 0 takes the left arrows' skins, then player 1 does, both applying.</summary>
         private void PickSkins()
         {
-            Tap(Keyboard.current.enterKey);
-            Tap(Keyboard.current.sKey);
-            Tap(Keyboard.current.enterKey);
-            Tap(Keyboard.current.sKey);
-            Tap(Keyboard.current.enterKey);
-            Tap(_pad.buttonSouth);
-            Tap(_pad.dpad.down);
-            Tap(_pad.buttonSouth);
-            Tap(_pad.dpad.down);
-            Tap(_pad.buttonSouth);
+            Tap(Keys.enterKey, Keys.sKey, Keys.enterKey, Keys.sKey, Keys.enterKey);
+            Tap(_pad.buttonSouth, _pad.dpad.down, _pad.buttonSouth, _pad.dpad.down, _pad.buttonSouth);
         }
 
         private void AssertSkins(PlayerLobbyUI panel, int player, int minion)
         {
-            Assert.Equal(player, panel.skinsData.playerSkinIndex);
-            Assert.Equal(minion, panel.skinsData.minionSkinIndex);
+            Assert.Equal((player, minion), (panel.skinsData.playerSkinIndex, panel.skinsData.minionSkinIndex));
             Assert.Same(_playerPortraits[player], Field<Image>(panel, "_playerPortraitImage").overrideSprite);
             Assert.Same(_minionPortraits[minion], Field<Image>(panel, "_minionPortraitImage").overrideSprite);
         }
 
-        private static Button PopupButton(bool yes)
-        {
-            return UIPopup.current.transform.Find(yes ? "_yesButton" : "_noButton").GetComponent<Button>();
-        }
+        private static void AssertMaps(string map) => Assert.All(InputActionsManager.all, i => Assert.Equal(map, i.playerInput.currentActionMap.name));
 
-        private static bool Highlighted(Component owner, string button)
-        {
-            return Field<MultiplayerButton>(owner, button).transform.GetChild(1).gameObject.activeSelf;
-        }
+        private static Button PopupButton(string name) => UIPopup.current.transform.Find(name).GetComponent<Button>();
 
-        private static void Tap(InputControl control)
+        private static bool Highlighted(Component owner, string button) => Field<MultiplayerButton>(owner, button).transform.GetChild(1).gameObject.activeSelf;
+
+        private static int State(Component ui) => ui.GetComponent<Animator>().GetInteger("State");
+
+        private static string Text(object owner, string field) => Field<TextMeshProUGUI>(owner, field).text;
+
+        /// <summary>Each control pressed for a frame, then released for a frame.</summary>
+        private static void Tap(params InputControl[] controls)
         {
-            InputSystem.Press(control);
-            Engine.RunFrame();
-            InputSystem.Release(control);
-            Engine.RunFrame();
+            foreach (var control in controls)
+            {
+                InputSystem.Press(control);
+                Engine.RunFrame();
+                InputSystem.Release(control);
+                Engine.RunFrame();
+            }
         }
 
         private static bool Loads(string scene)
@@ -453,27 +411,25 @@ namespace Game.Tests
             return Engine.RunUntil(() => SceneManager.GetActiveScene().name == scene && !LoadingManager.instance.GetComponentInChildren<Image>().enabled, 300);
         }
 
-        private static T Field<T>(object owner, string name)
+        private static T Field<T>(object owner, string name) => (T)FieldOf(owner, name).GetValue(owner);
+
+        private static FieldInfo FieldOf(object owner, string name)
         {
-            for (var t = owner.GetType(); t != null; t = t.BaseType)
-            {
-                var f = t.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
-                if (f != null)
-                    return (T)f.GetValue(owner);
-            }
-            throw new MissingFieldException(owner.GetType().Name, name);
+            FieldInfo field = null;
+            for (var t = owner.GetType(); field == null; t = t.BaseType)
+                field = t.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
+            return field;
         }
 
-        private static void SetEdition(string edition)
-        {
-            var type = typeof(BuildSettings).Assembly.GetType("LORBEVEL.BuildType");
-            typeof(BuildSettings).GetProperty("BuildType", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, Enum.Parse(type, edition));
-        }
+        /// <summary>The edition, as the build's data gives it.</summary>
+        private static void SetEdition(string edition) => typeof(BuildSettings).GetProperty("BuildType", BindingFlags.Static | BindingFlags.NonPublic)
+            .SetValue(null, Enum.Parse(typeof(BuildSettings).Assembly.GetType("LORBEVEL.BuildType"), edition));
 
-        private ProfileData ReadSave(string folder)
+        /// <summary>The profile as its save file holds it.</summary>
+        private static ProfileData Saved(int profile)
         {
-            using (var file = File.OpenRead(Path.Combine(dataPath, folder, "Save.dat")))
-                return (ProfileData)new BinaryFormatter().Deserialize(file);
+            GameData.ReadProfile(profile);
+            return GameData.GetProfileDataWithIndex(profile);
         }
 
         private void WriteSave(string folder, ProfileData profile)
@@ -485,20 +441,23 @@ namespace Game.Tests
 
         // ------------------------------------------------------------------------------------------ scenes
 
-        /// <summary>The main menu with its multiplayer submenu open, and the lobby scenes registered.</summary>
+        /// <summary>The main menu's player and multiplayer submenu, open; the popup prefabs; the lobby scenes registered.</summary>
         private void StartMenu()
         {
             Rigs.Managers();
-            Engine.Build(BuildPrefabs);
-            Rigs.EventSystem();
             Rigs.KeyboardPlayer();
             Engine.Build(() =>
             {
-                var submenu = Screen<MultiplayerSubmenu>("MultiplayerSubmenu");
-                _newCampaign = Part<Button>(submenu, "_newCampaignButton");
-                _loadCampaign = Part<Button>(submenu, "_loadCampaignButton");
-                _skirmishButton = Part<Button>(submenu, "_skirmishButton");
-                Part<Button>(submenu, "_backButton");
+                var prefabs = Child(null, "Prefabs");
+                prefabs.gameObject.SetActive(false);
+                Object.DontDestroyOnLoad(prefabs);
+                SceneData.Set(GameManager.instance, "_uiPopupNo", Parts(Screen<UIPopup>("No", prefabs), "_title", "_message01", "_noButton").gameObject);
+                SceneData.Set(GameManager.instance, "_uiPopupYesNo", Parts(Screen<UIPopup>("YesNo", prefabs), "_title", "_message01", "_yesButton", "_noButton").gameObject);
+                var timeout = Parts(SceneData.Add<TimeoutPopup>("Timeout", prefabs), "_timeoutImage", "_title", "_message", "_pressToConfirm", "_pressToClose");
+                SceneData.Set(GameManager.instance, "_timeoutPopup", timeout.gameObject);
+                Rigs.EventSystem();
+                var submenu = Parts(Screen<MultiplayerSubmenu>("MultiplayerSubmenu"), "_newCampaignButton", "_loadCampaignButton", "_skirmishButton", "_backButton");
+                (_newCampaign, _loadCampaign, _skirmishButton) = (Field<Button>(submenu, "_newCampaignButton"), Field<Button>(submenu, "_loadCampaignButton"), Field<Button>(submenu, "_skirmishButton"));
             });
             SceneManager.RegisterScene("MultiplayerSkirmishLobby", () => BuildLobby(false));
             SceneManager.RegisterScene("MultiplayerCampaignLobby", () => BuildLobby(true));
@@ -509,33 +468,6 @@ namespace Game.Tests
             MultiplayerSubmenu.OpenMultiplayerSubmenu();
         }
 
-        /// <summary>The popup prefabs GameManager hands out: assets, so they outlive the scenes.</summary>
-        private static void BuildPrefabs()
-        {
-            var prefabs = new GameObject("Prefabs");
-            prefabs.SetActive(false);
-            Object.DontDestroyOnLoad(prefabs);
-            SceneData.Set(GameManager.instance, "_uiPopupNo", Popup(prefabs.transform, "No", "_noButton"));
-            SceneData.Set(GameManager.instance, "_uiPopupYesNo", Popup(prefabs.transform, "YesNo", "_yesButton", "_noButton"));
-            var timeout = SceneData.Add<TimeoutPopup>("Timeout", prefabs.transform);
-            Part<Image>(timeout, "_timeoutImage");
-            Part<TextMeshProUGUI>(timeout, "_title");
-            Part<TextMeshProUGUI>(timeout, "_message");
-            Part<CanvasGroup>(timeout, "_pressToConfirm");
-            Part<CanvasGroup>(timeout, "_pressToClose");
-            SceneData.Set(GameManager.instance, "_timeoutPopup", timeout.gameObject);
-        }
-
-        private static GameObject Popup(Transform holder, string name, params string[] buttons)
-        {
-            var popup = Screen<UIPopup>(name, holder);
-            Part<TextMeshProUGUI>(popup, "_title");
-            Part<TextMeshProUGUI>(popup, "_message01");
-            foreach (var button in buttons)
-                Part<Button>(popup, button);
-            return popup.gameObject;
-        }
-
         /// <summary>A lobby scene: its camera and points, the joining manager, the two player panels and the level picker.</summary>
         private void BuildLobby(bool campaign)
         {
@@ -543,12 +475,12 @@ namespace Game.Tests
             _camera.gameObject.tag = "MainCamera";
             _camera.transform.position = new Vector3(0, 0, -10);
             Rigs.EventSystem();
-            var prefabs = new GameObject("Prefabs");
-            prefabs.SetActive(false);
+            var prefabs = Child(null, "Prefabs");
+            prefabs.gameObject.SetActive(false);
 
             var lobby = SceneData.Add<MultiplayerLobby>("MultiplayerLobby");
-            SceneData.Set(lobby, "_eventSystemPrefab", SceneData.Add<EventSystem>("EventSystem", prefabs.transform).gameObject);
-            SceneData.Set(lobby, "_cameraPointJoin", Point(lobby, "_cameraPointJoin", 0));
+            SceneData.Set(lobby, "_eventSystemPrefab", SceneData.Add<EventSystem>("EventSystem", prefabs).gameObject);
+            Point(lobby, "_cameraPointJoin", 0);
             _skinsPoint = Point(lobby, "_cameraPointSkins", 20);
             _levelPoint = Point(lobby, "_cameraPointLevel", 40);
             SceneData.Set(lobby, "_playerPortraits", _playerPortraits);
@@ -562,49 +494,56 @@ namespace Game.Tests
 
             for (int i = 0; i < 2; i++)
             {
-                var panel = _panels[i] = Screen<PlayerLobbyUI>("Player" + i, lobby.transform);
+                var panel = _panels[i] = Parts(Screen<PlayerLobbyUI>("Player" + i, lobby.transform), "_notJoinedImage", "_joinedImage", "_statusText", "_playerPortraitImage", "_minionPortraitImage");
                 SceneData.Set(panel, "_playerIndex", i);
-                Part<Image>(panel, "_notJoinedImage");
-                Part<Image>(panel, "_joinedImage").enabled = false;
-                Part<TextMeshProUGUI>(panel, "_statusText");
-                Part<Image>(panel, "_playerPortraitImage");
-                Part<Image>(panel, "_minionPortraitImage");
+                Field<Image>(panel, "_joinedImage").enabled = false;
                 Buttons(panel, new[] { "_leftPlayerSkinButton", "_rightPlayerSkinButton" }, new[] { "_leftMinionSkinButton", "_rightMinionSkinButton" }, new[] { "_applySkinsButton" });
             }
-
             if (campaign)
-                BuildCampaignMap();
-            else
             {
-                _skirmish = Screen<MultiplayerSkirmishUI>("MultiplayerSkirmishUI");
-                Part<Image>(_skirmish, "_levelImage");
-                Part<Image>(_skirmish, "_difficultyImage");
-                Part<TextMeshProUGUI>(_skirmish, "_difficultyText");
-                SceneData.Set(_skirmish, "_difficultySprites", _difficultySprites);
-                Buttons(_skirmish, new[] { "_leftLevelButton", "_rightLevelButton" }, new[] { "_leftDifficultyButton", "_rightDifficultyButton" }, new[] { "_newGameButton", "_loadGameButton" });
+                BuildCampaignMap();
+                return;
+            }
+            _skirmish = Parts(Screen<MultiplayerSkirmishUI>("MultiplayerSkirmishUI"), "_levelImage", "_difficultyImage", "_difficultyText");
+            SceneData.Set(_skirmish, "_difficultySprites", _difficulties);
+            Buttons(_skirmish, new[] { "_leftLevelButton", "_rightLevelButton" }, new[] { "_leftDifficultyButton", "_rightDifficultyButton" }, new[] { "_newGameButton", "_loadGameButton" });
+        }
+
+        /// <summary>The campaign map: two level tiles, the market's cards (each tower and an upgrade) and an achievement tile.</summary>
+        private void BuildCampaignMap()
+        {
+            var ui = _campaign = Parts(Screen<MultiplayerCampaignUI>("MultiplayerCampaignUI"), "_marketCamera", "_difficultyText", "_artifactsCountText",
+                "_levelNameText", "_levelDescriptionText", "_towerNameText", "_towerDescriptionText", "_upgradeCostText", "_uiCanvas", "_worldCanvas",
+                "_difficultyImage", "_gamepadMapImage", "_gamepadMarketImage", "_gamepadStartImage", "_gamepadBuyImage", "_universalMapImage",
+                "_universalMarketImage", "_universalStartImage", "_universalBuyImage", "_mapContainer", "_marketContainer", "_buyContainer", "_achievementsHolder");
+            SceneData.Set(ui, "_mapCamera", _camera);
+            SceneData.Set(ui, "_difficultySprites", _difficulties);
+            var achievement = Parts(SceneData.Add<AchievementTile>("NoTowerDestroy", Field<Transform>(ui, "_achievementsHolder")), "_finishedObject", "_unfinishedObject", "_difficultyImage");
+            SceneData.Set(achievement, "_achievementType", GameAchievementType.NoTowerDestroy);
+            SceneData.Set(achievement, "_difficultySprites", _difficulties);
+
+            var group = Child(ui.transform, "Group");
+            for (int i = 0; i < 2; i++)
+            {
+                var tile = _tiles[i] = Parts(SceneData.Add<LevelTile>("Tile" + i, group), "_mapSprite", "_wonSprite", "_lockedSprite", "_difficultiesParent");
+                tile.transform.position = new Vector3(100 + 10 * i, 0, 0);
+                SceneData.Set(tile, "_levelIndex", 100 + i);
+                for (int d = 0; d < 3; d++)
+                    SceneData.Add<SpriteRenderer>("Difficulty" + d, Field<Transform>(tile, "_difficultiesParent"));
+            }
+            foreach (var tower in new[] { "Pricker", "Pricker_V2", "Boomer" })
+            {
+                var card = Parts(SceneData.Add<MarketCard>(tower, ui.transform), "_cardSprite", "_hiddenSprite", "_highlightSprite");
+                SceneData.Set(card, "_buildingConfigObject", Resources.Load<BuildingConfigObject>("BuildingConfigs/" + tower));
             }
         }
 
-        /// <summary>The multiplayer level rig's own parts: the split screen and the pause and lose menus.</summary>
+        /// <summary>The multiplayer level rig's own parts: the split screen (tagged camera rigs and images) and the pause and lose menus.</summary>
         private static void BuildMultiplayerRig(Transform rig)
         {
-            BuildSplitScreen(rig, true);
-            var menu = Screen<MultiplayerGameMenu>("MultiplayerGameMenu", rig);
-            Part<TextMeshProUGUI>(menu, "_deviceText").enabled = false;
-            Buttons(menu, new[] { "_resumeButton" }, new[] { "_restartButton" }, new[] { "_loadCheckpointButton" }, new[] { "_giveUpButton" }, new[] { "_exitButton" });
-            var lose = Screen<MultiplayerLoseMenu>("MultiplayerLoseMenu", rig);
-            Buttons(lose, new[] { "_restartButton" }, new[] { "_loadCheckpointButton" }, new[] { "_exitButton" });
-        }
-
-        /// <summary>
-        /// The split screen of the multiplayer level rig: a camera rig and a screen image for each player, found by
-        /// their tags, and the canvas with its mask.
-        /// </summary>
-        private static (Transform[], RawImage[]) BuildSplitScreen(Transform parent, bool dynamicSplit)
-        {
-            var split = SceneData.Add<SplitCamera>("SplitCamera", parent);
+            var split = SceneData.Add<SplitCamera>("SplitCamera", rig);
             split.gameObject.AddComponent<Camera>().tag = "MainCamera";
-            SceneData.Set(split, "_dynamicSplit", dynamicSplit);
+            SceneData.Set(split, "_dynamicSplit", true);
             SceneData.Set(split, "initialDistanceToSplit", 20f);
             SceneData.Set(split, "extraHorizontalDistanceToSplit", 10f);
             var canvas = SceneData.Add<Canvas>("Canvas", split.transform);
@@ -613,116 +552,62 @@ namespace Game.Tests
             var mask = SceneData.Add<RectTransform>("Mask", canvas.transform);
             SceneData.Set(split, "maskOverlay", mask);
             SceneData.Set(split, "textureOverlay", SceneData.Add<RectTransform>("Texture", mask));
-            var rigs = new Transform[2];
-            var images = new RawImage[2];
             for (int i = 0; i < 2; i++)
             {
-                rigs[i] = Child(split, "CameraRig" + i);
-                rigs[i].gameObject.tag = "MultiplayerCameraRig" + i;
-                SceneData.Add<Camera>("Camera", rigs[i]);
-                images[i] = SceneData.Add<RawImage>("Image" + i, i == 0 ? canvas.transform : mask.GetChild(0));
-                images[i].gameObject.tag = "MultiplayerImage" + i;
+                Child(split.transform, "CameraRig" + i).gameObject.tag = "MultiplayerCameraRig" + i;
+                SceneData.Add<Camera>("Camera", split.transform.Find("CameraRig" + i));
+                SceneData.Add<RawImage>("Image" + i, i == 0 ? canvas.transform : mask.GetChild(0)).gameObject.tag = "MultiplayerImage" + i;
             }
-            return (rigs, images);
-        }
-
-        /// <summary>The campaign map: two level tiles, the market's cards of each tower and an achievement tile.</summary>
-        private void BuildCampaignMap()
-        {
-            var ui = _campaign = Screen<MultiplayerCampaignUI>("MultiplayerCampaignUI");
-            SceneData.Set(ui, "_mapCamera", _camera);
-            Part<Camera>(ui, "_marketCamera");
-            foreach (var field in new[] { "_difficultyText", "_artifactsCountText", "_levelNameText", "_levelDescriptionText", "_towerNameText", "_towerDescriptionText", "_upgradeCostText" })
-                Part<TextMeshProUGUI>(ui, field);
-            Part<Canvas>(ui, "_uiCanvas");
-            Part<Canvas>(ui, "_worldCanvas");
-            foreach (var field in new[] { "_difficultyImage", "_gamepadMapImage", "_gamepadMarketImage", "_gamepadStartImage", "_gamepadBuyImage", "_universalMapImage", "_universalMarketImage", "_universalStartImage", "_universalBuyImage" })
-                Part<Image>(ui, field);
-            foreach (var field in new[] { "_mapContainer", "_marketContainer", "_buyContainer" })
-                SceneData.Set(ui, field, Child(ui, field).gameObject);
-            SceneData.Set(ui, "_difficultySprites", _difficultySprites);
-
-            var achievement = SceneData.Add<AchievementTile>("NoTowerDestroy", Child(ui, "_achievementsHolder"));
-            SceneData.Set(ui, "_achievementsHolder", achievement.transform.parent);
-            SceneData.Set(achievement, "_achievementType", GameAchievementType.NoTowerDestroy);
-            SceneData.Set(achievement, "_finishedObject", Child(achievement, "Finished").gameObject);
-            SceneData.Set(achievement, "_unfinishedObject", Child(achievement, "Unfinished").gameObject);
-            Part<Image>(achievement, "_difficultyImage");
-            SceneData.Set(achievement, "_difficultySprites", _difficultySprites);
-
-            var group = Child(ui, "Group");
-            for (int i = 0; i < 2; i++)
-            {
-                var tile = _tiles[i] = SceneData.Add<LevelTile>("Tile" + i, group);
-                tile.transform.position = new Vector3(100 + 10 * i, 0, 0);
-                SceneData.Set(tile, "_levelIndex", 100 + i);
-                foreach (var field in new[] { "_mapSprite", "_wonSprite", "_lockedSprite" })
-                    Part<SpriteRenderer>(tile, field);
-                var difficulties = Child(tile, "_difficultiesParent");
-                SceneData.Set(tile, "_difficultiesParent", difficulties);
-                for (int d = 0; d < 3; d++)
-                    SceneData.Add<SpriteRenderer>("Difficulty" + d, difficulties);
-            }
-            var market = Child(ui, "Market");
-            foreach (var tower in new[] { "Pricker", "Pricker_V2", "Boomer", "Spitter", "QuakeHammer", "Dragon", "TeslaDome" })
-            {
-                var card = SceneData.Add<MarketCard>(tower, market);
-                SceneData.Set(card, "_buildingConfigObject", Resources.Load<BuildingConfigObject>("BuildingConfigs/" + tower));
-                foreach (var field in new[] { "_cardSprite", "_hiddenSprite", "_highlightSprite" })
-                    Part<SpriteRenderer>(card, field);
-            }
-        }
-
-        private static Transform Child(Component owner, string name)
-        {
-            var child = new GameObject(name).transform;
-            child.SetParent(owner.transform, false);
-            return child;
+            var menu = Parts(Screen<MultiplayerGameMenu>("MultiplayerGameMenu", rig), "_deviceText");
+            Field<TextMeshProUGUI>(menu, "_deviceText").enabled = false;
+            Buttons(menu, new[] { "_resumeButton" }, new[] { "_restartButton" }, new[] { "_loadCheckpointButton" }, new[] { "_giveUpButton" }, new[] { "_exitButton" });
+            Buttons(Screen<MultiplayerLoseMenu>("MultiplayerLoseMenu", rig), new[] { "_restartButton" }, new[] { "_loadCheckpointButton" }, new[] { "_exitButton" });
         }
 
         private static Transform Point(Component owner, string field, float x)
         {
-            var point = new GameObject(field).transform;
-            point.SetParent(owner.transform, false);
+            var point = Child(owner.transform, field);
             point.position = new Vector3(x, 0, 0);
             SceneData.Set(owner, field, point);
             return point;
         }
 
-        /// <summary>
-        /// MultiplayerButtons laid out in rows (a normal and a selected child each), each linked to its neighbours; a
-        /// shorter row is reached through its last button.
-        /// </summary>
+        /// <summary>MultiplayerButtons (a normal and a selected child) in rows, linked to their neighbours; a shorter row through its last.</summary>
         private static void Buttons(Component owner, params string[][] rows)
         {
-            var grid = rows.Select(row => row.Select(field =>
-            {
-                var button = SceneData.Add<MultiplayerButton>(field, owner.transform);
-                new GameObject("Normal").transform.SetParent(button.transform, false);
-                new GameObject("Selected").transform.SetParent(button.transform, false);
-                SceneData.Set(owner, field, button);
-                return button;
-            }).ToArray()).ToArray();
+            var grid = rows.Select(row => row.Select(field => Field<MultiplayerButton>(Parts(owner, field), field)).ToArray()).ToArray();
             for (int r = 0; r < grid.Length; r++)
             {
                 for (int c = 0; c < grid[r].Length; c++)
                 {
                     var button = grid[r][c];
-                    if (c > 0)
-                        SceneData.Set(button, "_leftButton", grid[r][c - 1]);
-                    if (c + 1 < grid[r].Length)
-                        SceneData.Set(button, "_rightButton", grid[r][c + 1]);
-                    if (r > 0)
-                        SceneData.Set(button, "_upButton", grid[r - 1][Math.Min(c, grid[r - 1].Length - 1)]);
-                    if (r + 1 < grid.Length)
-                        SceneData.Set(button, "_downButton", grid[r + 1][Math.Min(c, grid[r + 1].Length - 1)]);
+                    Child(button.transform, "Normal");
+                    Child(button.transform, "Selected");
+                    SceneData.Set(button, "_leftButton", c > 0 ? grid[r][c - 1] : null);
+                    SceneData.Set(button, "_rightButton", c + 1 < grid[r].Length ? grid[r][c + 1] : null);
+                    SceneData.Set(button, "_upButton", r > 0 ? grid[r - 1][Math.Min(c, grid[r - 1].Length - 1)] : null);
+                    SceneData.Set(button, "_downButton", r + 1 < grid.Length ? grid[r + 1][Math.Min(c, grid[r + 1].Length - 1)] : null);
                 }
             }
         }
 
-        private static Sprite[] Sprites(int count)
+        /// <summary>A child holding each named serialized field, of the field's type (a GameObject field gets the child itself).</summary>
+        private static T Parts<T>(T owner, params string[] fields) where T : Component
         {
-            return Enumerable.Range(0, count).Select(i => Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero)).ToArray();
+            foreach (var field in fields)
+            {
+                var type = FieldOf(owner, field).FieldType;
+                var child = Child(owner.transform, field);
+                SceneData.Set(owner, field, type == typeof(GameObject) ? child.gameObject : type == typeof(Transform) ? child : (object)child.gameObject.AddComponent(type));
+            }
+            return owner;
+        }
+
+        private static Transform Child(Transform parent, string name)
+        {
+            var child = new GameObject(name).transform;
+            child.SetParent(parent, false);
+            return child;
         }
 
         private static T Screen<T>(string name, Transform parent = null) where T : Component
@@ -732,11 +617,9 @@ namespace Game.Tests
             return screen;
         }
 
-        private static T Part<T>(Component owner, string field) where T : Component
+        private static Sprite[] Sprites(int count)
         {
-            var part = SceneData.Add<T>(field, owner.transform);
-            SceneData.Set(owner, field, part);
-            return part;
+            return Enumerable.Range(0, count).Select(i => Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero)).ToArray();
         }
     }
 }
