@@ -202,6 +202,7 @@ namespace Game.Tests
             SceneData.Set(options, "_chineseInputSprites", Resources.Load<InputSpritesLibrary>("Libraries/InputSprites/KeyboardChinese"));
             SceneData.Set(options, "_masterMixer", new UnityEngine.Audio.AudioMixer());
             Menu<SinglePlayerLoseMenu>("SinglePlayerLoseMenu", rig.transform);
+            Menu<SinglePlayerGameMenu>("SinglePlayerGameMenu", rig.transform);
             return rig;
         }
 
@@ -276,9 +277,9 @@ namespace Game.Tests
             foreach (var entry in Resources.Load<MinimapIconsLibrary>("Libraries/MinimapIconsLibrary").minimapIcons)
                 entry.iconPrefab = icon;
 
-            var bubble = Template("ComicPopupBubble");
-            bubble.AddComponent<Animator>();
-            SceneData.Set(Resources.Load<ComicPopupsData>("ComicPopupsData"), "_popupPrefab", Wire(bubble.AddComponent<ComicPopupBubble>()).gameObject);
+            var bubble = Template("ComicPopupBubble").AddComponent<ComicPopupBubble>();
+            SceneData.Set(bubble, "_animator", bubble.gameObject.AddComponent<Animator>());
+            SceneData.Set(Resources.Load<ComicPopupsData>("ComicPopupsData"), "_popupPrefab", Wire(bubble).gameObject);
 
             popupPrefab = Template("Popup");
             popupPrefab.AddComponent<Animator>();
