@@ -1,7 +1,7 @@
 using System.Linq;
 using Example;
-using TMPro;
 using Steamworks;
+using TMPro;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
@@ -52,7 +52,7 @@ namespace Game.Tests
         [Fact]
         public void LoadCheckpointResumesAtTheLastAutosaveAndRestartStartsTheLevelAnewBehindTheLoadingScreen()
         {
-            var rig = LevelRig.Build();
+            LevelRig.Build();
             TextMeshProUGUI progress = null;
             SceneManager.RegisterScene("Loading", () =>
             {
@@ -288,18 +288,27 @@ namespace Game.Tests
         [Fact]
         public void TheMinimapFollowsThePlayerEntitiesShowIconsAndBarsAndTheBuildingShadowShowsTheTowersRange()
         {
-            LevelRig.Build(0, ShadowPrefab);
+            LevelRig.Build(0, rig =>
+            {
+                ShadowPrefab(rig);
+                Object.FindObjectOfType<Tower>().maxArmor = 20;
+            });
             LevelRig.RunSeconds(2f);
             var player = LevelRig.player.transform.position;
             Assert.True(Vector3.Distance(new Vector3(player.x, 10f, player.z), Object.FindObjectOfType<Minimap>().transform.position) < 0.1f);
             var tower = Object.FindObjectOfType<Tower>();
             Assert.Equal(new Vector3(0f, 2f, 0f), tower.transform.Find("MinimapIcon(Clone)").localPosition);
 
-            var health = tower.GetComponentInChildren<EntityUI>().transform.Find("_healthBar").GetComponent<Image>();
-            Assert.False(health.gameObject.activeSelf);
+            var bars = tower.GetComponentInChildren<EntityUI>().transform;
+            var armor = bars.Find("_armorBar").GetComponent<Image>();
+            var health = bars.Find("_healthBar").GetComponent<Image>();
+            Assert.False(armor.gameObject.activeSelf || health.gameObject.activeSelf);
             tower.ReceiveDamage(10);
-            Assert.True(health.gameObject.activeSelf);
-            Assert.Equal((float)tower.health / tower.maxHealth, health.fillAmount);
+            Assert.True(armor.gameObject.activeSelf && health.gameObject.activeSelf);
+            Assert.Equal(new[] { (float)tower.armor / tower.maxArmor, 1f }, new[] { armor.fillAmount, health.fillAmount });
+            tower.ReceiveDamage(30);
+            Assert.Equal((float)tower.health / tower.maxHealth, health.fillAmount, 4);
+            Assert.InRange(health.fillAmount, 0.1f, 0.9f);
 
             LevelManager.AddResourceToInventory(new ResourcePackage(ResourceType.Wood, 3));
             Tap(Key.Tab);
