@@ -311,8 +311,10 @@ namespace Game.Tests
             foreach (var entry in Resources.Load<MinimapIconsLibrary>("Libraries/MinimapIconsLibrary").minimapIcons)
                 entry.iconPrefab = icon;
 
-            var bubble = Wire(Animated<ComicPopupBubble>("ComicPopupBubble", prefabs)).gameObject;
-            SceneData.Set(Resources.Load<ComicPopupsData>("ComicPopupsData"), "_popupPrefab", bubble);
+            // The bubble's animator is the one on its own object, where its clip's events land.
+            var bubble = Animated<ComicPopupBubble>("ComicPopupBubble", prefabs);
+            SceneData.Set(bubble, "_animator", bubble.GetComponent<Animator>());
+            SceneData.Set(Resources.Load<ComicPopupsData>("ComicPopupsData"), "_popupPrefab", Wire(bubble).gameObject);
             popupPrefab = Animated<Popup>("Popup", prefabs).gameObject;
             var achievements = Animated<AchievementPopup>("AchievementPopup", prefabs);
             foreach (var type in new[] { GameAchievementType.NoBaseDamage, GameAchievementType.NoPlayerKnockout, GameAchievementType.NoMinionKnockout })
