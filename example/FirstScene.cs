@@ -1,4 +1,6 @@
+using System.Reflection;
 using UnityEngine;
+using UnityEngine.Audio;
 using UnityEngine.UI;
 
 namespace Example
@@ -33,7 +35,7 @@ namespace Example
 
             SceneData.Add<SteamManager>("SteamManager");
             SceneData.Add<SteamAchievementsManager>("SteamAchievementsManager");
-            SceneData.Add<AudioManager>("AudioManager");
+            BuildAudioManager();
 
             var music = SceneData.Add<MusicPlayer>("MusicPlayer");
             var composites = new MusicComposite[3];
@@ -44,6 +46,28 @@ namespace Example
                 composites[i] = new MusicComposite { source = source, maxVolume = 1f };
             }
             SceneData.Set(music, "_musicComposites", composites);
+        }
+
+        /// <summary>
+        /// The audio manager with what its inspector holds: the mixer and its groups, the template source of pooled
+        /// sounds, the distance curve and a clip in every clip slot (sounds are not shipped: blank placeholders).
+        /// </summary>
+        private static void BuildAudioManager()
+        {
+            var audio = SceneData.Add<AudioManager>("AudioManager");
+            var mixer = new AudioMixer { name = "Master" };
+            SceneData.Set(audio, "_masterMixer", mixer);
+            SceneData.Set(audio, "_SFXMixerGroup", new AudioMixerGroup { name = "SFX" });
+            SceneData.Set(audio, "_musicMixerGroup", new AudioMixerGroup { name = "Music" });
+            SceneData.Set(audio, "_soundCurve", AnimationCurve.Linear(0f, 1f, 30f, 0f));
+            SceneData.Set(audio, "_genericSource", SceneData.Add<AudioSource>("GenericSource", audio.transform));
+            foreach (var field in typeof(AudioManager).GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
+            {
+                if (field.FieldType == typeof(AudioClip))
+                    field.SetValue(audio, new AudioClip { name = field.Name });
+                else if (field.FieldType == typeof(AudioClip[]))
+                    field.SetValue(audio, new[] { new AudioClip { name = field.Name } });
+            }
         }
     }
 }
