@@ -130,9 +130,13 @@ public class Building : EntityBase
 
     public override void ReceiveDamage(int armorDamage, int fleshDamage, bool notDamageAnim = true, EntityBase selfDamageEntity = null, bool playDamageAudio = true)
     {
+        // Only the hit that destroys the building drops its resources: later hits are ignored, as the
+        // base ignores them, and the player base never drops any.
+        if(isDestroyed)
+            return;
+
         base.ReceiveDamage(armorDamage, fleshDamage, notDamageAnim, selfDamageEntity, playDamageAudio);
 
-        // Drops happen only after destruction, and never for the player base.
         if(! isDestroyed || isPlayerBase)
             return;
         

@@ -64,13 +64,14 @@ public class DebuffManager : MonoBehaviour
             return;
         }
         // A lower-priority effect never replaces an active one; equal or higher priority renews
-        // it.
+        // it with its own parameters.
         if (debuffParameters.priority < activeEffectParameters.priority) { return; }
         // Keeps using the existing DebuffEffect object instead of spawning a second one.
         debuffParameters.debuffEffect = activeEffectParameters.debuffEffect;
         activeEffectParameters = new DebuffParameters(debuffParameters);
         if (activeEffectParameters.debuffEffect)
         {
+            activeEffectParameters.debuffEffect.SetEffectParameters(activeEffectParameters, entity);
             activeEffectParameters.debuffEffect.StartEffect();
         }
     }
@@ -91,7 +92,9 @@ public class DebuffManager : MonoBehaviour
             debuffEffect.transform.SetParent(null);
             debuffEffect.transform.position = position;
         }
-        debuffEffect.SetEffectParameters(debuffParameters, entity);
+        // The effect keeps its own copy, whose debuffEffect is this effect: the caller's parameters
+        // can be shared by several entities.
+        debuffEffect.SetEffectParameters(new DebuffParameters(debuffParameters), entity);
         debuffEffect.AddEffect();
         if (debuffParameters.visualEffectPrefab)
         {

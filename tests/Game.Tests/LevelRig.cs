@@ -291,6 +291,9 @@ namespace Game.Tests
             SceneData.Set(gameManager, "_thornsEffect", Template("Thorns"));
         }
 
+        /// <summary>A further entity template under the prefabs holder, built as the rig's own are (for a test's extra prefabs).</summary>
+        public T Prefab<T>(string name, bool pawn = false) where T : EntityBase => Entity<T>(name, prefabs, pawn, Vector3.zero);
+
         /// <summary>A popups library with each page's prefab set: the achievements page shows one tile per achievement.</summary>
         private PopupsLibrary PopupsLibrary(string path)
         {
