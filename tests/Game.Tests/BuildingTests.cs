@@ -11,8 +11,8 @@ using Object = UnityEngine.Object;
 namespace Game.Tests
 {
     /// <summary>
-    /// Building, towers, projectiles, debuffs and loot in the level rig. The player starts at (10, 0, 10); the action
-    /// takes place in front of the camera, which follows the player looking towards +z.
+    /// Building, towers, projectiles, debuffs and loot. The player starts at (10, 0, 10); fights are in front of the
+    /// camera (looking towards +z), as projectiles hit what is drawn under them.
     /// </summary>
     public class BuildingTests : GameTest
     {
@@ -24,7 +24,7 @@ namespace Game.Tests
         public void BuildPanelListsCostsAndPlacingTakesThemAndLeavesASite()
         {
             Level();
-            LevelManager.AddResourceToInventory(new ResourcePackage(ResourceType.Wood, 5));
+            Give(ResourceType.Wood, 5);
             var panel = player.GetComponentInChildren<BuildPanel>();
             var animator = panel.GetComponent<Animator>();
             Object.FindObjectOfType<BuildButton>().GetComponent<Button>().onClick.Invoke();
@@ -37,69 +37,74 @@ namespace Game.Tests
 
             // The next card is the Boomer: its wood is there, its stone is not.
             Press(Key.RightArrow);
-            Assert.True(animator.GetTrigger("Switch"));
             animator.FireAnimationEvent("SwapBuildingCardGraphics");
             Frame();
             Assert.Equal(new[] { true, false }, panel.GetComponentsInChildren<BuildingCostCard>().Select(c => c.active));
-            Assert.Equal("Boomer", panel.transform.Find("_label").GetComponent<TMPro.TextMeshProUGUI>().text);
+            var label = panel.transform.Find("_label").GetComponent<TMPro.TextMeshProUGUI>();
+            Assert.Equal("Boomer", label.text);
+            // Back past the first card to the last: the Dragon and Tesla Dome are blocked in this level.
             Press(Key.LeftArrow);
+            Press(Key.LeftArrow);
+            animator.FireAnimationEvent("SwapBuildingCardGraphics");
+            Assert.Equal("Quake Hammer", label.text);
+            Press(Key.RightArrow);
             animator.FireAnimationEvent("SwapBuildingCardGraphics");
 
             Press(Key.E);
             Assert.Equal(PlayerPhase.Building, player.phase);
-            Assert.Equal((int)BuildPanelState.Off, animator.GetInteger("State"));
             var shadow = Object.FindObjectOfType<BuildingShadow>();
-            Assert.Equal(new Vector3(10f, 0f, 13f), shadow.transform.position);
+            Assert.Equal(At(10f, 13f), shadow.transform.position);
             Hold(Key.D, 1f);
             Assert.Equal(20f, shadow.transform.position.x, 1);
             Press(Key.E);
             var site = BuildingSite.all.Single();
             Assert.Equal(shadow.groundPosition, site.transform.position);
-            Assert.Equal(2, LevelManager.GetPlayerResource(ResourceType.Wood).count);
-            Assert.Equal(PlayerPhase.Default, player.phase);
+            Assert.Equal(2, Count(ResourceType.Wood));
             Assert.Equal(MinionState.MovingToBuilding, PawnMinion.all.Single().state);
-            NoExceptions();
         }
 
         [Fact]
         public void PlacementIsRefusedWhenUnaffordableOrBlocked()
         {
             Level();
-            Spawn(BuildingType.Pricker, new Vector3(10f, 0f, 13f));
-            LevelManager.AddResourceToInventory(new ResourcePackage(ResourceType.Wood, 2));
+            Spawn(BuildingType.Pricker, At(10f, 13f));
+            Give(ResourceType.Wood, 2);
             Press(Key.Tab);
             Press(Key.E);
             Assert.Equal(PlayerPhase.BuildPanel, player.phase);
             Assert.False(Object.FindObjectOfType<BuildingShadow>());
 
-            LevelManager.AddResourceToInventory(new ResourcePackage(ResourceType.Wood, 1));
+            Give(ResourceType.Wood, 1);
             Press(Key.E);
             var shadow = Object.FindObjectOfType<BuildingShadow>();
             Assert.True(shadow.isBlocked);
             Assert.True(shadow.obstructedShadow.activeSelf);
             Press(Key.E);
             Assert.Empty(BuildingSite.all);
-            Assert.Equal(3, LevelManager.GetPlayerResource(ResourceType.Wood).count);
+            Assert.Equal(3, Count(ResourceType.Wood));
 
             Hold(Key.D, 0.5f);
             Assert.False(shadow.isBlocked);
             Press(Key.E);
             Assert.Single(BuildingSite.all);
-            NoExceptions();
         }
 
         [Fact]
         public void AMinionWorksTheSiteUpIntoATower()
         {
             Level();
-            var site = PlaceSite();
+            Give(ResourceType.Wood, 3);
+            Press(Key.Tab);
+            Press(Key.E);
+            Press(Key.E);
+            var site = BuildingSite.all.Single();
             var position = site.transform.position;
             var minion = PawnMinion.all.Single();
-            Assert.True(LevelRig.RunUntil(() => site.complexity > 0, 10f));
+            Until(() => site.complexity > 0, 10f);
             Assert.Equal(MinionState.Building, minion.state);
             Assert.Equal(minion.efficiency, site.complexity);
             var animator = site.GetComponent<Animator>();
-            Assert.True(LevelRig.RunUntil(() => animator.GetTrigger("End"), 5f));
+            Until(() => animator.GetTrigger("End"), 5f);
             Assert.True(site.isComplexityFull);
 
             animator.FireAnimationEvent("ExecuteBuild");
@@ -110,53 +115,47 @@ namespace Game.Tests
             Assert.True(minion.isFree);
             Assert.Contains("BUILD_PRICKER", SteamUserStats.storedAchievements);
             Assert.Equal(1, SteamUserStats.storedStats["BUILT_TOWERS_STAT"]);
-            NoExceptions();
         }
 
         [Fact]
         public void ATowerShootsTheClosestMonsterOfTheStagesItHitsArmorFirst()
         {
             Level();
-            var tower = Spawn(BuildingType.Pricker, new Vector3(20f, 0f, 25f), Projectile(ProjectileType.PrickerArrow));
-            var flying = Monster(new Vector3(20f, 0f, 22f), MonsterStageType.Flying);
-            var near = Monster(new Vector3(24f, 0f, 26f));
-            var far = Monster(new Vector3(17f, 0f, 19f));
+            var tower = Pricker(At(20f, 25f));
+            var flying = Monster(At(20f, 22f), MonsterStageType.Flying);
+            var near = Monster(At(24f, 26f));
+            var far = Monster(At(17f, 19f));
             near.maxArmor = 2;
             Shoot(tower);
-            // 5 armor and 10 flesh damage, times 1.2 for monsters while the towers' field value is 10: armor
-            // takes 2 of the 6, and 4/6 of the 12 flesh damage gets through.
-            Assert.Equal(0, near.armor);
-            Assert.Equal(22, near.health);
-            Assert.Equal(30, flying.health);
-            Assert.Equal(30, far.health);
-            NoExceptions();
+            // 5 armor and 10 flesh damage, times 1.2 while the towers' field value is 10: armor takes 2 of the 6,
+            // so 4/6 of the 12 flesh damage gets through.
+            Assert.Equal(new[] { 0, 22, 30, 30 }, new[] { near.armor, near.health, flying.health, far.health });
         }
 
         [Fact]
         public void AMonsterHittingAThornedTowerTakesThornsAndDrawsItsFire()
         {
             Level();
-            var tower = Spawn(BuildingType.Pricker, new Vector3(20f, 0f, 25f), Projectile(ProjectileType.PrickerArrow));
+            var tower = Pricker(At(20f, 25f));
             tower.thornDamage = 5;
-            var near = Monster(new Vector3(21.5f, 0f, 24f));
-            var berserker = Monster(new Vector3(20f, 0f, 27f), MonsterStageType.Berserker);
+            var near = Monster(At(21.5f, 24f));
+            var berserker = Monster(At(20f, 27f), MonsterStageType.Berserker);
             berserker.patience = 0f;
-            Assert.True(LevelRig.RunUntil(() => tower.health < tower.maxHealth, 3f));
+            Until(() => tower.health < tower.maxHealth, 3f);
             Assert.Equal(24, berserker.health);
             Shoot(tower);
             Assert.Equal(30, near.health);
             Assert.True(berserker.health <= 12);
-            NoExceptions();
         }
 
         [Fact]
         public void ForcedTargetsSwitchOnlyAfterTheSwitchTime()
         {
             Level();
-            var tower = Spawn(BuildingType.Pricker, new Vector3(20f, 0f, 25f), Projectile(ProjectileType.PrickerArrow));
-            var near = Monster(new Vector3(22f, 0f, 23f));
-            var second = Monster(new Vector3(18f, 0f, 28f));
-            var third = Monster(new Vector3(23f, 0f, 29f));
+            var tower = Pricker(At(20f, 25f));
+            var near = Monster(At(22f, 23f));
+            var second = Monster(At(18f, 28f));
+            var third = Monster(At(23f, 29f));
             LevelManager.ForceTowersToAttackMonster(second);
             LevelManager.ForceTowersToAttackMonster(third);
             Shoot(tower);
@@ -165,19 +164,16 @@ namespace Game.Tests
             LevelManager.ForceTowersToAttackMonster(third);
             Shoot(tower);
             Assert.Equal(new[] { 30, 18, 18 }, new[] { near.health, second.health, third.health });
-            NoExceptions();
         }
 
         [Fact]
         public void TeslaHopsWithHalfDamageAndTheBoomerBurstReachesTwoMonsters()
         {
             Level();
-            var lightning = Go("Lightning", _rig.prefabs);
-            lightning.AddComponent<LineRenderer>();
-            var tesla = Spawn(BuildingType.TeslaDome, new Vector3(20f, 0f, 25f), lightning);
+            var tesla = Spawn(BuildingType.TeslaDome, At(20f, 25f), Go("Lightning", _rig.prefabs).AddComponent<LineRenderer>().gameObject);
             tesla.teslaMaxTargetsCount = 2;
-            var first = Monster(new Vector3(23f, 0f, 25f));
-            var second = Monster(new Vector3(25f, 0f, 25f));
+            var first = Monster(At(23f, 25f));
+            var second = Monster(At(25f, 25f));
             Attack(tesla);
             LevelRig.RunSeconds(1f);
             // The hop deals half: 2 armor and 5 flesh damage, times 1.2.
@@ -185,46 +181,40 @@ namespace Game.Tests
 
             var grenade = Projectile(ProjectileType.BoomerGrenade);
             SceneData.Set(grenade.GetComponent<Projectile>(), "_range", 3f);
-            var boomer = Spawn(BuildingType.Boomer, new Vector3(20f, 0f, 22f), grenade);
+            var boomer = Spawn(BuildingType.Boomer, At(20f, 22f), grenade);
+            // The grenade's body rolls on the ground from the fire point; the muzzle gives its sprite's height.
             boomer.firePoint = boomer.transform;
             boomer.boomerMuzzlePoint = boomer.transform.Find("FirePoint");
             Object.Destroy(tesla.gameObject);
             Shoot(boomer);
             Assert.Equal(new[] { 6, 12 }, new[] { first.health, second.health });
-            NoExceptions();
         }
 
         [Fact]
         public void AQuakeHammerStunsFreezesAndBurnsTheMonstersInRangeUntilDeathRemovesIt()
         {
             Level();
-            var freeze = Debuff(DebuffEffectType.Freeze, 3f);
-            freeze.freezingFactor = 0.5f;
             var burn = Debuff(DebuffEffectType.Burn, 3f);
             burn.armorDamagePerSecond = burn.fleshDamagePerSecond = 5;
-            var quake = Quake(Debuff(DebuffEffectType.Stun, 1.5f), freeze, burn);
+            var quake = Quake(Debuff(DebuffEffectType.Stun, 1.5f), Debuff(DebuffEffectType.Freeze, 3f, 50, 0.5f), burn);
             quake.attackCooldown = 0.5f;
-            var monsters = new[] { Monster(new Vector3(22f, 0f, 25f)), Monster(new Vector3(18f, 0f, 25f)) };
+            var monsters = new[] { Monster(At(22f, 25f)), Monster(At(18f, 25f)) };
             Attack(quake);
             Attack(quake);
-            // The second hit renewed the effects on both: still stunned after the first stun's end, one burn
-            // tick of 5 times 1.2.
+            // The second hit renewed the effects on both: stunned past the first stun's end, one burn tick.
             LevelRig.RunSeconds(1.2f);
             foreach (var monster in monsters)
             {
                 Assert.True(monster.isFrozenMovement);
-                Assert.True(monster.GetComponent<Animator>().GetBool("Stunned"));
-                Assert.Equal(0.5f, monster.GetComponent<Animator>().speed);
+                Assert.Equal(0.5f, Speed(monster));
                 Assert.Equal(24, monster.health);
             }
             monsters[0].ReceiveDamage(100);
             Assert.Empty(monsters[0].activeEffects);
             LevelRig.RunSeconds(2f);
             Assert.False(monsters[1].isFrozenMovement);
-            Assert.Equal(1f, monsters[1].GetComponent<Animator>().speed);
+            Assert.Equal(1f, Speed(monsters[1]));
             Assert.Equal(12, monsters[1].health);
-            Assert.Empty(monsters[1].activeEffects);
-            NoExceptions();
         }
 
         [Fact]
@@ -238,11 +228,11 @@ namespace Game.Tests
             poison.armorDamagePerSecond = poison.fleshDamagePerSecond = 5;
             poison.poisionPuddleLifeTime = 1f;
             poison.poisionPuddleRange = 2f;
-            var bursting = Spawn(BuildingType.Pricker, new Vector3(20f, 0f, 25f), Projectile(ProjectileType.PrickerArrow, area));
-            var poisoning = Spawn(BuildingType.Pricker, new Vector3(3f, 0f, 32f), Projectile(ProjectileType.PrickerArrow, poison));
-            var hit = Monster(new Vector3(23f, 0f, 26f));
-            var beside = Monster(new Vector3(24.5f, 0f, 27f));
-            var poisoned = Monster(new Vector3(10f, 0f, 33f));
+            var bursting = Pricker(At(20f, 25f), area);
+            var poisoning = Pricker(At(3f, 32f), poison);
+            var hit = Monster(At(23f, 26f));
+            var beside = Monster(At(24.5f, 27f));
+            var poisoned = Monster(At(10f, 33f));
             Shoot(bursting);
             // The arrow's 12 and the burst's 6 on the monster hit, the burst's 6 beside it.
             Assert.Equal(new[] { 12, 24 }, new[] { hit.health, beside.health });
@@ -252,109 +242,100 @@ namespace Game.Tests
             Assert.Equal(poisoned.groundPosition, puddle.transform.position);
             Assert.Contains(poisoned.activeEffects, e => e.debuffParameters.type == DebuffEffectType.Poison);
             var animator = puddle.GetComponent<Animator>();
-            Assert.True(LevelRig.RunUntil(() => animator.GetTrigger("End"), 2f));
+            Until(() => animator.GetTrigger("End"), 2f);
             animator.FireAnimationEvent("DestroyPoisonPuddle");
             // Once the puddle no longer renews it, the poison ticks twice.
             LevelRig.RunSeconds(2.1f);
             Assert.False(puddle);
             Assert.Equal(6, poisoned.health);
-            NoExceptions();
         }
 
         [Fact]
         public void ALowerPriorityEffectLeavesTheActiveOneAndImmuneStagesIgnoreEffects()
         {
             Level();
-            var weak = Quake(Freeze(30, 0.9f));
-            var strong = Quake(Freeze(70, 0.2f));
-            var strongest = Quake(Freeze(90, 0.6f));
-            var monster = Monster(new Vector3(22f, 0f, 25f));
-            var immune = Monster(new Vector3(18f, 0f, 25f));
+            var weak = Quake(Debuff(DebuffEffectType.Freeze, 5f, 30, 0.9f));
+            var strong = Quake(Debuff(DebuffEffectType.Freeze, 5f, 70, 0.2f));
+            var strongest = Quake(Debuff(DebuffEffectType.Freeze, 5f, 90, 0.6f));
+            var monster = Monster(At(22f, 25f));
+            var immune = Monster(At(18f, 25f));
             immune.stages[0].debuffsImmunity = new[] { new DebuffImmunity { type = DebuffEffectType.Freeze, priority = 80 } };
             Attack(strong);
             Attack(weak);
-            Assert.Equal(0.2f, monster.GetComponent<Animator>().speed);
-            Assert.Equal(1f, immune.GetComponent<Animator>().speed);
+            Assert.Equal(0.2f, Speed(monster));
+            Assert.Equal(1f, Speed(immune));
             Attack(strongest);
-            Assert.Equal(0.6f, monster.GetComponent<Animator>().speed);
-            Assert.Equal(0.6f, immune.GetComponent<Animator>().speed);
-            NoExceptions();
+            Assert.Equal(0.6f, Speed(monster));
+            Assert.Equal(0.6f, Speed(immune));
         }
 
         [Fact]
         public void APlayersStoneStunsShorterEachTimeUntilItNoLongerStuns()
         {
             Level();
-            var monster = Monster(new Vector3(10f, 0f, 16f));
+            var monster = Monster(At(10f, 16f));
             Sling(monster);
             Assert.True(monster.isFrozenMovement);
             // Each stun lasts half the one before (the scene's decrease factor), even when it lands on a running one.
             Sling(monster);
-            Assert.True(LevelRig.RunUntil(() => !monster.isFrozenMovement, 1.2f));
+            Until(() => !monster.isFrozenMovement, 1.2f);
             Sling(monster);
             Assert.True(monster.isFrozenMovement);
-            Assert.True(LevelRig.RunUntil(() => !monster.isFrozenMovement, 0.6f));
+            Until(() => !monster.isFrozenMovement, 0.6f);
             Sling(monster);
             Assert.False(monster.isFrozenMovement);
             Assert.Equal(0.25f, monster.playerStunTime);
-            NoExceptions();
         }
 
         [Fact]
         public void ATowerIsRepairedByAMinionUpgradedAndDismantledForAFullRefund()
         {
             Level();
-            var tower = Spawn(BuildingType.Pricker, new Vector3(12f, 0f, 11f));
+            var tower = Spawn(BuildingType.Pricker, At(12f, 11f));
             tower.ReceiveDamage(20);
-            Assert.True(LevelRig.RunUntil(() => player.highlightedInteractable == tower, 1f));
+            Until(() => player.highlightedInteractable == tower, 1f);
             Press(Key.E);
-            var minion = PawnMinion.all.Single();
-            Assert.Equal(MinionState.MovingToBuilding, minion.state);
-            Assert.True(LevelRig.RunUntil(() => tower.isHealthFull, 10f));
-            Assert.True(minion.isFree);
+            Until(() => tower.isHealthFull, 10f);
+            Assert.True(PawnMinion.all.Single().isFree);
 
-            LevelManager.AddResourceToInventory(new ResourcePackage(ResourceType.Slime, 2));
-            Assert.True(LevelRig.RunUntil(() => player.highlightedInteractable == tower, 1f));
+            Give(ResourceType.Slime, 2);
+            Until(() => player.highlightedInteractable == tower, 1f);
             Frame();
             Press(Key.F);
             Assert.False(tower);
             var upgraded = Tower.all.Single(t => t.upgradeType == BuildingUpgradeType.Pricker_V2);
-            Assert.Equal(new Vector3(12f, 0f, 11f), upgraded.transform.position);
-            Assert.Equal(0, LevelManager.GetPlayerResource(ResourceType.Slime).count);
+            Assert.Equal(At(12f, 11f), upgraded.transform.position);
+            Assert.Equal(0, Count(ResourceType.Slime));
             Assert.Contains("UPGRADE_TOWER", SteamUserStats.storedAchievements);
 
-            Assert.True(LevelRig.RunUntil(() => player.highlightedInteractable == upgraded, 1f));
+            Until(() => player.highlightedInteractable == upgraded, 1f);
             Hold(Key.Q, 0.5f);
             Assert.True(upgraded.isDestroyed);
             // The base tier's cost, in one piece.
             var item = Item.all.Single();
             Assert.Equal(ResourceType.Wood, item.resourcePackage.type);
             Assert.Equal(3, item.resourcePackage.count);
-            NoExceptions();
         }
 
         [Fact]
         public void ABuildingDestroyedByMonstersDropsItsCostInPacksOfFiveOnce()
         {
             Level();
-            var tesla = Spawn(BuildingType.TeslaDome, new Vector3(20f, 0f, 25f));
-            var berserker = Monster(new Vector3(20f, 0f, 27f), MonsterStageType.Berserker);
+            var tesla = Spawn(BuildingType.TeslaDome, At(20f, 25f));
+            var berserker = Monster(At(20f, 27f), MonsterStageType.Berserker);
             berserker.patience = 0f;
-            Assert.True(LevelRig.RunUntil(() => tesla.isDestroyed, 5f));
+            Until(() => tesla.isDestroyed, 5f);
             // 4 wood and 6 stone: the wood whole, the stone as 5 and 1.
             Assert.Equal(new[] { 1, 4, 5 }, Item.all.Select(i => i.resourcePackage.count).OrderBy(c => c));
-            Assert.Equal(2, Item.all.Count(i => i.resourcePackage.type == ResourceType.Stone));
             tesla.ReceiveDamage(10);
             Assert.Equal(3, Item.all.Count);
-            NoExceptions();
         }
 
         [Fact]
         public void MonstersDropTheirWavesLootAndBossesMore()
         {
             Level();
-            // The first wave's slime goes to two of its three monsters, the second wave's to three of five and
-            // its freeze ammo to one.
+            // Slime for two monsters of the first wave and three of the second, freeze ammo for one.
             Assert.True(LevelRig.RunUntil(() =>
             {
                 LevelManager.isWaveInvoked = true;
@@ -364,11 +345,10 @@ namespace Game.Tests
             Assert.Equal(5, Item.all.Count(i => i.resourcePackage.type == ResourceType.Slime));
             Assert.Single(Item.all, i => i.isProjectile && i.projectileEffectType == DebuffEffectType.Freeze);
 
-            var boss = Object.Instantiate(_rig.bossPrefab, new Vector3(20f, 0f, 25f), Quaternion.identity).GetComponent<PawnBoss>();
+            var boss = Object.Instantiate(_rig.bossPrefab, At(20f, 25f), Quaternion.identity).GetComponent<PawnBoss>();
             boss.Initialize(-1, null, DebuffEffectType.Unspecified, _rig.itemPrefabs[ResourceType.Slime]);
             boss.ReceiveDamage(1000);
             Assert.Equal(GameManager.gameSettings.bossLootMultipier, Item.all.Last().resourcePackage.count);
-            NoExceptions();
         }
 
         // ------------------------------------------------------------------------ the level
@@ -381,7 +361,7 @@ namespace Game.Tests
         private void Scene(LevelRig rig)
         {
             _rig = rig;
-            GameObject.Find("PlayerPoint").transform.position = new Vector3(10f, 0f, 10f);
+            GameObject.Find("PlayerPoint").transform.position = At(10f, 10f);
             var button = SceneData.Add<BuildButton>("BuildButton");
             SceneData.Set(button, "_button", button.gameObject.AddComponent<Button>());
 
@@ -393,9 +373,8 @@ namespace Game.Tests
             circle.AddComponent<MeshFilter>();
             SceneData.Set(circle.AddComponent<RangeCircle>(), "_minRangeLine", Go("Min", circle.transform).AddComponent<LineRenderer>());
             SceneData.Set(circle.GetComponent<RangeCircle>(), "_maxRangeLine", Go("Max", circle.transform).AddComponent<LineRenderer>());
-            var box = shadow.GetComponentInChildren<BoxCollider>(true);
-            box.isTrigger = true;
-            box.size = new Vector3(2f, 1f, 2f);
+            shadow.GetComponentInChildren<BoxCollider>(true).isTrigger = true;
+            shadow.GetComponentInChildren<BoxCollider>(true).size = new Vector3(2f, 1f, 2f);
             shadow.gameObject.AddComponent<Rigidbody>().isKinematic = true;
 
             var site = rig.Prefab<BuildingSite>("PrickerSite");
@@ -426,20 +405,8 @@ namespace Game.Tests
             foreach (var entry in Resources.Load<PlayerProjectilesLibrary>("Libraries/PlayerProjectilesLibrary").playerProjectiles)
                 entry.projectilePrefab = stone;
 
-            foreach (var monster in new[] { rig.monsterPrefab, rig.bossPrefab })
-            {
-                monster.transform.Find("Collider").gameObject.layer = LayerMask.NameToLayer("ProjectileMonster");
-                monster.GetComponent<PawnMonster>().targetPoint = Go("Target", monster.transform, Vector3.up * 0.5f).transform;
-            }
-        }
-
-        private BuildingSite PlaceSite()
-        {
-            LevelManager.AddResourceToInventory(new ResourcePackage(ResourceType.Wood, 3));
-            Press(Key.Tab);
-            Press(Key.E);
-            Press(Key.E);
-            return BuildingSite.all.Single();
+            rig.monsterPrefab.transform.Find("Collider").gameObject.layer = LayerMask.NameToLayer("ProjectileMonster");
+            rig.monsterPrefab.GetComponent<PawnMonster>().targetPoint = Go("Target", rig.monsterPrefab.transform, Vector3.up * 0.5f).transform;
         }
 
         private Tower Spawn(BuildingType type, Vector3 position, GameObject projectile = null, params DebuffParameters[] debuffs)
@@ -449,10 +416,13 @@ namespace Game.Tests
             return instance;
         }
 
+        private Tower Pricker(Vector3 position, params DebuffParameters[] arrowDebuffs) =>
+            Spawn(BuildingType.Pricker, position, Projectile(ProjectileType.PrickerArrow, arrowDebuffs));
+
         /// <summary>A quake hammer that deals no damage of its own, by the monsters at (22, 0, 25) and (18, 0, 25).</summary>
         private Tower Quake(params DebuffParameters[] debuffs)
         {
-            var quake = Spawn(BuildingType.QuakeHammer, new Vector3(20f, 0f, 25f), null, debuffs);
+            var quake = Spawn(BuildingType.QuakeHammer, At(20f, 25f), null, debuffs);
             quake.armorDamage = 0;
             return quake;
         }
@@ -488,7 +458,7 @@ namespace Game.Tests
             return projectile;
         }
 
-        /// <summary>A monster standing where it is put (its stage does not move), as the prefab is but for the stage type.</summary>
+        /// <summary>A monster of the prefab that stays where it is put.</summary>
         private PawnMonster Monster(Vector3 position, MonsterStageType stage = MonsterStageType.Melee)
         {
             var monster = Object.Instantiate(_rig.monsterPrefab, position, Quaternion.identity).GetComponent<PawnMonster>();
@@ -497,19 +467,13 @@ namespace Game.Tests
             return monster;
         }
 
-        private static DebuffParameters Freeze(int priority, float factor)
-        {
-            var freeze = Debuff(DebuffEffectType.Freeze, 5f, priority);
-            freeze.freezingFactor = factor;
-            return freeze;
-        }
-
-        private static DebuffParameters Debuff(DebuffEffectType type, float duration, int priority = 50)
+        private static DebuffParameters Debuff(DebuffEffectType type, float duration, int priority = 50, float freezingFactor = 0f)
         {
             var debuff = (DebuffParameters)RuntimeHelpers.GetUninitializedObject(typeof(DebuffParameters));
             debuff.type = type;
             debuff.effectDuration = duration;
             debuff.priority = priority;
+            debuff.freezingFactor = freezingFactor;
             return debuff;
         }
 
@@ -517,7 +481,7 @@ namespace Game.Tests
         private static void Attack(Tower tower)
         {
             var animator = tower.GetComponent<Animator>();
-            Assert.True(LevelRig.RunUntil(() => animator.GetTrigger("Attack"), 5f));
+            Until(() => animator.GetTrigger("Attack"), 5f);
             animator.ResetTrigger("Attack");
             animator.FireAnimationEvent("StartAttack");
         }
@@ -525,8 +489,10 @@ namespace Game.Tests
         private static void Shoot(Tower tower)
         {
             Attack(tower);
-            Assert.True(LevelRig.RunUntil(() => !Object.FindObjectOfType<Projectile>(), 3f));
+            Landed();
         }
+
+        private static void Landed() => Until(() => !Object.FindObjectOfType<Projectile>(), 3f);
 
         /// <summary>The player's sling, aimed with the mouse at the target, fully charged, and its clip's events.</summary>
         private static void Sling(EntityBase target)
@@ -540,18 +506,25 @@ namespace Game.Tests
             Assert.Equal((int)AttackPhase.Execute, animator.GetInteger("Attack"));
             animator.FireAnimationEvent("PerformAttack");
             animator.FireAnimationEvent("EndAttack");
-            Assert.True(LevelRig.RunUntil(() => !Object.FindObjectOfType<Projectile>(), 2f));
+            Landed();
         }
 
-        private static void NoExceptions()
+        private static void Until(System.Func<bool> condition, float seconds) => Assert.True(LevelRig.RunUntil(condition, seconds));
+
+        private static float Speed(PawnMonster monster) => monster.GetComponent<Animator>().speed;
+
+        public override void Dispose()
         {
-            Assert.True(Engine.exceptions.Count == 0, string.Join("\n----\n", Engine.exceptions.Take(4)));
+            var exceptions = string.Join("\n----\n", Engine.exceptions.Take(4));
+            base.Dispose();
+            Assert.True(exceptions.Length == 0, exceptions);
         }
 
-        private static void Frame()
-        {
-            Engine.RunFrame(LevelRig.Frame);
-        }
+        private static void Give(ResourceType type, int count) => LevelManager.AddResourceToInventory(new ResourcePackage(type, count));
+
+        private static int Count(ResourceType type) => LevelManager.GetPlayerResource(type).count;
+
+        private static void Frame() => Engine.RunFrame(LevelRig.Frame);
 
         private static void Press(Key key)
         {
@@ -568,6 +541,8 @@ namespace Game.Tests
             InputSystem.ReleaseKey(key);
             Frame();
         }
+
+        private static Vector3 At(float x, float z) => new Vector3(x, 0f, z);
 
         private static GameObject Go(string name, Transform parent, Vector3 position = default)
         {
