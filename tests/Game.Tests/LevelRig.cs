@@ -341,6 +341,9 @@ namespace Game.Tests
             SceneData.Set(gameManager, "_thornsEffect", Template("Thorns"));
         }
 
+        /// <summary>A further entity template under the prefabs holder, built as the rig's own are (for a test's extra prefabs).</summary>
+        public T Prefab<T>(string name, bool pawn = false) where T : EntityBase => Entity<T>(name, prefabs, pawn, Vector3.zero);
+
         private T Friendly<T>(string name) where T : PawnFriendly
         {
             var pawn = Entity<T>(name, prefabs, true, Vector3.zero);
