@@ -33,7 +33,9 @@ namespace Example
 
             SceneData.Add<SteamManager>("SteamManager");
             SceneData.Add<SteamAchievementsManager>("SteamAchievementsManager");
-            SceneData.Add<AudioManager>("AudioManager");
+            var audio = SceneData.Add<AudioManager>("AudioManager");
+            SceneData.Set(audio, "_soundCurve", AnimationCurve.Linear(0f, 1f, 30f, 0f));
+            SceneData.Set(audio, "_genericSource", SceneData.Add<AudioSource>("GenericSource", audio.transform));
 
             var music = SceneData.Add<MusicPlayer>("MusicPlayer");
             var composites = new MusicComposite[3];

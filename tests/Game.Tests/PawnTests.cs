@@ -1,0 +1,449 @@
+using System;
+using System.Linq;
+using Steamworks;
+using UnityEngine;
+using UnityEngine.AI;
+using UnityEngine.InputSystem;
+using UnityEngine.UI;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace Game.Tests
+{
+    /// <summary>The player, minions, monsters, resources and items in a level, the player driven through its input actions.</summary>
+    public class PawnTests : GameTest
+    {
+        private static readonly Color Highlighted = new Color(0.7f, 0.7f, 0.7f, 0f);
+        private static readonly string[] WorkClips = { "AxeHarvest", "PickaxeHarvest", "PickUp" };
+
+        private static PawnPlayer player => LevelRig.player;
+
+        public override void Dispose()
+        {
+            NavMesh.areaAt = null;
+            base.Dispose();
+        }
+
+        // ------------------------------------------------------------------------ the player
+
+        [Fact]
+        public void ThePlayerWalksByTheAxisToAClickAndAfterAHeldCursorFasterOnTheRoadAndOpensTheBuildPanel()
+        {
+            LevelRig.Build();
+            NavMesh.areaAt = p => p.x > 6f ? 3 : 0;
+            LevelRig.RunSeconds(0.5f);
+
+            InputSystem.PressKey(Key.D);
+            LevelRig.RunSeconds(1f);
+            Assert.Equal(4f, player.navMeshAgent.speed, 3);
+            LevelRig.RunSeconds(1.5f);
+            InputSystem.ReleaseKey(Key.D);
+            Assert.Equal(5f, player.navMeshAgent.speed, 3);
+            Assert.InRange(player.transform.position.x, 9f, 12f);
+            Assert.Equal(4f, player.transform.position.z, 3);
+
+            var point = new Vector3(12f, 0f, -6f);
+            ClickAt(point);
+            Assert.True(LevelRig.RunUntil(() => Vector3.Distance(player.transform.position, point) <= 2f, 5f));
+
+            var from = player.transform.position;
+            InputSystem.SetValue(Mouse.current.position, (Vector2)player.playerCamera.WorldToScreenPoint(from + Vector3.forward * 8f));
+            InputSystem.Press(Mouse.current.leftButton);
+            LevelRig.RunSeconds(1.5f);
+            InputSystem.Release(Mouse.current.leftButton);
+            LevelRig.RunSeconds(0.1f);
+            var held = player.transform.position;
+            LevelRig.RunSeconds(0.5f);
+            Assert.True(held.z > from.z + 3f && Mathf.Abs(held.x - from.x) < 0.5f);
+            Assert.Equal(held, player.transform.position);
+
+            var panel = player.GetComponentInChildren<BuildPanel>().GetComponent<Animator>();
+            Tap(Key.Tab);
+            Assert.Equal(PlayerPhase.BuildPanel, player.phase);
+            Assert.Equal((int)BuildPanelState.InfoOff, panel.GetInteger("State"));
+            InputSystem.PressKey(Key.D);
+            LevelRig.RunSeconds(0.5f);
+            InputSystem.ReleaseKey(Key.D);
+            Assert.Equal(held, player.transform.position);
+            Tap(Key.Tab);
+            Assert.Equal(PlayerPhase.Default, player.phase);
+            Assert.Equal((int)BuildPanelState.Off, panel.GetInteger("State"));
+            Assert.Empty(Engine.exceptions);
+        }
+
+        [Fact]
+        public void TheNearestEntityShowsItsOptionsAndHeldOptionsFillThenInvokeTheWaveOrDestroyATower()
+        {
+            LevelRig.Build(0, BuildDetectionOnTower);
+            LevelRig.RunSeconds(0.5f);
+            var playerBase = LevelRig.playerBase;
+
+            Assert.Same(playerBase, player.highlightedInteractable);
+            Assert.Equal(Highlighted, playerBase.GetComponentInChildren<SpriteRenderer>().material.GetColor("_Highlight"));
+            var complete = Option(InteractOptionType.CompleteLevel);
+            var wave = Option(InteractOptionType.InvokeWave);
+            Assert.Equal(2, Object.FindObjectOfType<InteractionsHUBContainer>().interactOptions.Count);
+            Assert.False(complete.isOptionActive);
+            Assert.True(wave.isOptionActive);
+            Assert.Same(KeySprite(Key.E), Image(complete, "_inputImage").sprite);
+            Assert.Same(KeySprite(Key.Q), Image(wave, "_inputImage").sprite);
+
+            InputSystem.PressKey(Key.Q);
+            LevelRig.RunSeconds(0.2f);
+            Assert.Equal(PlayerPhase.HoldingAction, player.phase);
+            Assert.InRange(Image(wave, "_holdFillImage").fillAmount, 0.1f, 0.9f);
+            Assert.False(LevelManager.isWaveInvoked);
+            LevelRig.RunSeconds(0.4f);
+            InputSystem.ReleaseKey(Key.Q);
+            Assert.True(LevelManager.isWaveInvoked);
+            Assert.Equal(PlayerPhase.Default, player.phase);
+            var prize = Assert.Single(Item.all);
+            Assert.Equal(ResourceType.Slime, prize.resourcePackage.type);
+            Assert.Equal(3f, Vector3.Distance(prize.transform.position, playerBase.transform.position), 3);
+
+            var tower = Tower.all.Single();
+            ClickAt(tower.transform.position + new Vector3(0.5f, 0f, 0f));
+            Assert.True(LevelRig.RunUntil(() => player.highlightedInteractable == tower, 10f));
+            Assert.True(Option(InteractOptionType.DestroyBuilding).isOptionActive);
+            Assert.False(Option(InteractOptionType.SendMinionToRepair).isOptionActive);
+            InputSystem.PressKey(Key.Q);
+            LevelRig.RunSeconds(0.6f);
+            InputSystem.ReleaseKey(Key.Q);
+            Assert.True(tower.isDestroyed);
+            var refund = Item.all.Single(i => i != prize).resourcePackage;
+            Assert.Equal((ResourceType.Wood, 3), (refund.type, refund.count));
+
+            ClickAt(new Vector3(-30f, 0f, 34f));
+            Assert.True(LevelRig.RunUntil(() => !player.highlightedInteractable, 10f));
+            LevelRig.RunSeconds(0.1f);
+            Assert.Empty(Object.FindObjectsOfType<InteractionsHUBContainer>());
+            Assert.Empty(Engine.exceptions);
+        }
+
+        [Fact]
+        public void GatheredWoodIsCarriedSlowerIntoTheBaseAndItemsArePickedUpWithArtifactsStraightToTheInventory()
+        {
+            LevelRig.Build();
+            LevelRig.RunSeconds(0.5f);
+            var wood = LevelRig.Resource("wood-guid");
+            var animator = player.GetComponent<Animator>();
+
+            WalkTo(wood, new Vector3(-10f, 0f, 6f));
+            Tap(Key.R);
+            Assert.True(LevelRig.RunUntil(() => player.phase == PlayerPhase.IntaractionWithEntity, 5f));
+            Assert.True(animator.GetBool("AxeHarvest"));
+            Assert.True(wood.isLocked);
+            animator.FireAnimationEvent("ApplyInteractionHit");
+            Assert.Equal((10, 0), (wood.health, wood.stageIndex));
+            Assert.False(player.hasResources);
+            animator.FireAnimationEvent("ApplyInteractionHit");
+            Assert.Equal((20, 1), (wood.health, wood.stageIndex));
+            Assert.False(wood.isDestroyed || wood.isLocked);
+            Assert.Equal((ResourceType.Wood, 5), (player.resourcePackage.type, player.resourcePackage.count));
+            Assert.True(animator.GetBool("Carrying"));
+            LevelRig.RunSeconds(0.3f);
+            Assert.Equal(3.6f, player.navMeshAgent.speed, 3);
+
+            ClickAt(new Vector3(0f, 0f, 5f));
+            Assert.True(LevelRig.RunUntil(() => !player.hasResources, 10f));
+            Assert.Equal(5, LevelManager.GetPlayerResource(ResourceType.Wood).count);
+            Assert.True(LevelRig.playerBase.GetComponent<Animator>().GetTrigger("Interact"));
+            Assert.False(animator.GetBool("Carrying"));
+
+            var itemPoint = player.transform.position + new Vector3(0f, 0f, 3f);
+            LootManager.SpawnResourceLoot(GameManager.GetItemPrefab(ResourceType.Slime), itemPoint, 2);
+            LootManager.SpawnResourceLoot(GameManager.GetItemPrefab(ResourceType.Artifact), itemPoint + new Vector3(3f, 0f, 0f));
+            var slime = Item.all.Single(i => i.resourcePackage.type == ResourceType.Slime);
+            WalkTo(slime, itemPoint);
+            Tap(Key.R);
+            Assert.True(RunWorking(() => player.hasResources, 5f));
+            Assert.Equal((ResourceType.Slime, 2), (player.resourcePackage.type, player.resourcePackage.count));
+            var artifact = Item.all.Single(i => i.resourcePackage.isArtifact);
+            WalkTo(artifact, artifact.transform.position);
+            Tap(Key.R);
+            Assert.True(RunWorking(() => LevelManager.GetPlayerResource(ResourceType.Artifact).count > 0, 5f));
+            Assert.Equal(1, LevelManager.GetPlayerResource(ResourceType.Artifact).count);
+            Assert.Equal(ResourceType.Slime, player.resourcePackage.type);
+            LevelRig.RunSeconds(0.1f);
+            Assert.Empty(Item.all);
+            Assert.Empty(Engine.exceptions);
+        }
+
+        [Fact]
+        public void AChargedSlingShotFliesByItsChargeAndPickedUpAmmoLastsItsTimeOnThePanel()
+        {
+            var rig = LevelRig.Build();
+            PlayerProjectilePrefab(rig);
+            LevelRig.RunSeconds(0.5f);
+            var animator = player.GetComponent<Animator>();
+            var camera = Object.FindObjectOfType<StrategyCamera>().transform;
+
+            InputSystem.SetValue(Mouse.current.position, (Vector2)player.playerCamera.WorldToScreenPoint(player.transform.position + Vector3.right * 10f));
+            InputSystem.Press(Mouse.current.rightButton);
+            LevelRig.RunSeconds(0.3f);
+            Assert.Equal(PlayerPhase.Attack, player.phase);
+            Assert.Equal((int)AttackPhase.Charge, animator.GetInteger("Attack"));
+            Assert.False(Cursor.visible);
+            Assert.Equal(4f * 0.85f, player.navMeshAgent.speed, 3);
+            Assert.True(camera.position.x > player.transform.position.x + 2f);
+            InputSystem.Release(Mouse.current.rightButton);
+            LevelRig.RunSeconds(0.1f);
+            Assert.Equal((int)AttackPhase.Execute, animator.GetInteger("Attack"));
+
+            animator.FireAnimationEvent("PerformAttack");
+            animator.FireAnimationEvent("EndAttack");
+            var shot = Object.FindObjectsOfType<Projectile>().Single(p => p.gameObject.activeInHierarchy);
+            Assert.Equal(player.firePoint.position, shot.transform.position);
+            Assert.InRange(shot.speed, 1f, 19f);
+            Assert.Equal(shot.speed / 20f, shot.lifeTime / 2f, 3);
+            Assert.Equal(PlayerPhase.Default, player.phase);
+            Assert.True(Cursor.visible);
+            LevelRig.RunSeconds(0.2f);
+            Assert.True(shot.transform.position.x > player.transform.position.x + 1f);
+
+            var panel = player.GetComponentInChildren<AmmoPanel>().GetComponent<Animator>();
+            Assert.Equal((int)AmmoPanelState.Off, panel.GetInteger("State"));
+            LootManager.SpawnProjectileLoot(DebuffEffectType.Freeze, player.transform.position + Vector3.right * 2f);
+            Assert.True(LevelRig.RunUntil(() => player.highlightedInteractable is Item, 1f));
+            Tap(Key.R);
+            Assert.True(RunWorking(() => player.playerProjectile.effectType == DebuffEffectType.Freeze, 5f));
+            Assert.False(player.hasResources);
+            Assert.Equal((int)AmmoPanelState.On, panel.GetInteger("State"));
+            LevelRig.RunSeconds(16f);
+            Assert.Equal((int)AmmoPanelState.LastSeconds, panel.GetInteger("State"));
+            Assert.True(LevelRig.RunUntil(() => player.playerProjectile.isDefault, 5f));
+            Assert.Equal((int)AmmoPanelState.Off, panel.GetInteger("State"));
+            Assert.Empty(Engine.exceptions);
+        }
+
+        [Fact]
+        public void AKnockedOutPlayerDropsItsLoadStaysDownAndRisesAfterItsTime()
+        {
+            LevelRig.Build();
+            LevelRig.RunSeconds(0.5f);
+            var wood = LevelRig.Resource("wood-guid");
+            WalkTo(wood, new Vector3(-10f, 0f, 6f));
+            Tap(Key.R);
+            Assert.True(RunWorking(() => player.hasResources, 5f));
+
+            player.ReceiveDamage(120);
+            float downAt = Time.time;
+            Assert.Equal(PlayerPhase.Stunned, player.phase);
+            Assert.False(player.hasResources);
+            var dropped = Item.all.Single();
+            Assert.Equal((ResourceType.Wood, 5), (dropped.resourcePackage.type, dropped.resourcePackage.count));
+            Assert.Equal(player.groundPosition, dropped.transform.position);
+            Assert.False(GameAchievementsManager.currentLevelAchievements.Single(a => a.type == GameAchievementType.NoPlayerKnockout).unlocked);
+            var down = player.transform.position;
+            InputSystem.PressKey(Key.D);
+            LevelRig.RunSeconds(1f);
+            InputSystem.ReleaseKey(Key.D);
+            Assert.Equal(down, player.transform.position);
+
+            Assert.True(LevelRig.RunUntil(() => player.phase == PlayerPhase.Default, 12f));
+            Assert.InRange(Time.time - downAt, 10f, 11f);
+            Assert.Equal(player.maxHealth, player.health);
+            InputSystem.PressKey(Key.D);
+            LevelRig.RunSeconds(0.5f);
+            InputSystem.ReleaseKey(Key.D);
+            Assert.True(player.transform.position.x > down.x + 1f);
+            Assert.Empty(Engine.exceptions);
+        }
+
+        // ------------------------------------------------------------------------ minions
+
+        [Fact]
+        public void ASentMinionGathersTheWoodToItsLastStageShowsItOnItsCardAndRisesAfterAKnockout()
+        {
+            LevelRig.Build();
+            LevelRig.RunSeconds(0.5f);
+            var minion = PawnMinion.all.Single();
+            var wood = LevelRig.Resource("wood-guid");
+            var stone = LevelRig.Resource("stone-guid");
+            Assert.Equal(0, CardSprite(minion));
+
+            WalkTo(wood, new Vector3(-10f, 0f, 6f));
+            Tap(Key.E);
+            Assert.Equal(MinionState.MovingToResourceOrItem, minion.state);
+            Assert.Equal(1, CardSprite(minion));
+            Assert.True(wood.isLocked);
+
+            WalkTo(stone, new Vector3(-10f, 0f, -6f));
+            Assert.False(Option(InteractOptionType.SendMinionToGather).isOptionActive);
+            Tap(Key.E);
+            Assert.False(stone.isLocked);
+            Assert.Same(wood, minion.interactedEntity);
+
+            Assert.True(RunWorking(() => LevelManager.GetPlayerResource(ResourceType.Wood) != null, 30f));
+            Assert.Equal(5, LevelManager.GetPlayerResource(ResourceType.Wood).count);
+            Assert.Equal(MinionState.MovingToResourceOrItem, minion.state);
+            Assert.True(RunWorking(() => wood.isDestroyed, 30f));
+            Assert.DoesNotContain(wood, IngameResource.all);
+            Assert.True(wood.GetComponent<Animator>().GetBool("LastStage"));
+            Assert.True(RunWorking(() => minion.isFree, 30f));
+            Assert.Equal(10, LevelManager.GetPlayerResource(ResourceType.Wood).count);
+            Assert.Equal(0, CardSprite(minion));
+            LevelRig.RunSeconds(2f);
+            Assert.InRange(Vector3.Distance(minion.transform.position, player.transform.position), 0f, 9f);
+
+            minion.ReceiveDamage(150);
+            Assert.True(minion.isStunned);
+            Assert.Equal(2, CardSprite(minion));
+            Assert.False(GameAchievementsManager.currentLevelAchievements.Single(a => a.type == GameAchievementType.NoMinionKnockout).unlocked);
+            Assert.True(LevelRig.RunUntil(() => minion.isFree, 12f));
+            Assert.Equal(0, CardSprite(minion));
+            Assert.Equal(minion.maxHealth, minion.health);
+            Assert.Empty(Engine.exceptions);
+        }
+
+        // ------------------------------------------------------------------------ monsters
+
+        [Fact]
+        public void AMonsterChasesAMinionThatFleesKnocksThePlayerDownTurnsToTheBaseAndFliesAfterItsStage()
+        {
+            var rig = LevelRig.Build();
+            NavMesh.areaAt = p => 3;
+            var stages = rig.monsterPrefab.GetComponent<PawnMonster>().stages;
+            var ornament = new GameObject("Ornament");
+            ornament.transform.SetParent(rig.prefabs, false);
+            stages[0].condition = ConditionType.Health;
+            stages[0].conditionValue = 15;
+            stages[0].drop = ornament;
+            rig.monsterPrefab.GetComponent<PawnMonster>().stages = stages.Append(new MonsterStage { type = MonsterStageType.Flying, terrainSpeed = 5f, debuffsImmunity = new DebuffImmunity[0] }).ToArray();
+            LevelRig.RunSeconds(0.5f);
+            var minion = PawnMinion.all.Single();
+            player.navMeshAgent.Warp(new Vector3(30f, 0f, 16f));
+
+            LevelManager.isWaveInvoked = true;
+            Assert.True(LevelRig.RunUntil(() => LevelRig.monsters.Count > 0, 10f));
+            var monster = LevelRig.monsters[0];
+            Assert.Equal(5f, monster.navMeshAgent.speed, 3);
+            Assert.True(LevelRig.RunUntil(() => minion.isRetreating, 20f));
+            Assert.Same(minion, monster.target);
+            Assert.True(LevelRig.RunUntil(() => !minion.isRetreating, 5f));
+            Assert.True(minion.isFree);
+            Assert.True(LevelRig.RunUntil(() => player.phase == PlayerPhase.Stunned, 20f));
+            Assert.True(LevelRig.RunUntil(() => monster.target == LevelRig.playerBase, 30f));
+
+            monster.ReceiveDamage(15);
+            LevelRig.RunSeconds(0.5f);
+            Assert.Equal(MonsterStageType.Flying, monster.stage.type);
+            Assert.Equal(1, monster.GetComponent<Animator>().GetInteger("Stage"));
+            Assert.Single(Object.FindObjectsOfType<Transform>(), t => t.name == "Ornament(Clone)");
+            Assert.Equal(4f, monster.navMeshAgent.speed, 3);
+
+            monster.ReceiveDamage(100);
+            Assert.DoesNotContain(monster, PawnMonster.all);
+            Assert.Equal(1, SteamUserStats.storedStats["KILLED_MONSTERS_STAT"]);
+            Assert.Empty(Engine.exceptions);
+        }
+
+        [Fact]
+        public void ABossShowsItsHealthOnTheTopBarAndItsKillUnlocksItsAchievement()
+        {
+            var rig = LevelRig.Build(2);
+            rig.bossPrefab.GetComponent<PawnBoss>().achievementType = AchievementType.KILL_BOSS00;
+            LevelRig.RunSeconds(0.5f);
+            LevelManager.isWaveInvoked = true;
+            for (int i = 0; i < 6; i++)
+            {
+                Assert.True(LevelRig.RunUntil(() => LevelRig.monsters.Count > 0, 10f));
+                LevelRig.monsters[0].ReceiveDamage(1000);
+            }
+            Assert.True(LevelRig.RunUntil(() => !LevelManager.isWaveInvoked, 5f));
+            LevelManager.isWaveInvoked = true;
+            Assert.True(LevelRig.RunUntil(() => LevelRig.monsters.Count > 0, 10f));
+            var boss = Assert.IsType<PawnBoss>(LevelRig.monsters.Single());
+            Assert.Equal(GameState.GamePopup, GameManager.currentGameState);
+            Tap(Key.Escape);
+            Assert.Equal(GameState.Play, GameManager.currentGameState);
+
+            boss.ReceiveDamage(50);
+            var bar = Image(Object.FindObjectOfType<LevelTopUI>(), "_bossBarFill");
+            Assert.Equal(boss.health / (float)boss.maxHealth, bar.fillAmount, 3);
+            Assert.InRange(bar.fillAmount, 0.1f, 0.9f);
+            boss.ReceiveDamage(1000);
+            Assert.Equal(0f, bar.fillAmount);
+            Assert.Contains("KILL_BOSS00", SteamUserStats.storedAchievements);
+            Assert.Equal(7, SteamUserStats.storedStats["KILLED_MONSTERS_STAT"]);
+            Assert.Empty(Engine.exceptions);
+        }
+
+        // ------------------------------------------------------------------------ helpers
+
+        /// <summary>A click on the ground point, seen through the player's camera.</summary>
+        private static void ClickAt(Vector3 point)
+        {
+            LevelRig.RunSeconds(0.1f);
+            InputSystem.SetValue(Mouse.current.position, (Vector2)player.playerCamera.WorldToScreenPoint(point));
+            InputSystem.PressAndRelease(Mouse.current.leftButton);
+        }
+
+        private static void WalkTo(EntityBase entity, Vector3 point)
+        {
+            ClickAt(point);
+            Assert.True(LevelRig.RunUntil(() => player.highlightedInteractable == entity && !player.navMeshAgent.hasPath, 10f));
+        }
+
+        private static void Tap(Key key)
+        {
+            InputSystem.PressKey(key);
+            LevelRig.RunSeconds(0.1f);
+            InputSystem.ReleaseKey(key);
+            LevelRig.RunSeconds(0.1f);
+        }
+
+        /// <summary>Runs frames and plays the work clips the code started: each calls ApplyInteractionHit every half second.</summary>
+        private static bool RunWorking(Func<bool> condition, float seconds)
+        {
+            for (float t = 0f; t < seconds; t += 0.5f)
+            {
+                if (LevelRig.RunUntil(condition, 0.5f))
+                    return true;
+                foreach (var pawn in PawnPlayer.all.Cast<PawnFriendly>().Concat(PawnMinion.all).ToArray())
+                {
+                    var animator = pawn.GetComponent<Animator>();
+                    if (WorkClips.Any(animator.GetBool))
+                        animator.FireAnimationEvent("ApplyInteractionHit");
+                }
+            }
+            return condition();
+        }
+
+        private static InteractOption Option(InteractOptionType type) =>
+            Object.FindObjectsOfType<InteractionsHUBContainer>().Single().GetInteractOptionOfType(type);
+
+        private static Image Image(Component holder, string field) => holder.transform.Find(field).GetComponent<Image>();
+
+        private static Sprite KeySprite(Key key) => GameOptions.GetCurrentKeyboardSprites().inputSprites.First(s => s.key == key).sprite;
+
+        private static int CardSprite(PawnMinion minion) =>
+            Array.IndexOf(minion.minionUISprites, Object.FindObjectsOfType<MinionCard>().Single(c => c.index == minion.minionIndex).GetComponentInChildren<Image>().sprite);
+
+        /// <summary>The tower's drop area: a child box on the BuildDetection layer, as the tower prefab holds it.</summary>
+        private static void BuildDetectionOnTower(LevelRig rig)
+        {
+            var area = new GameObject("BuildDetection");
+            area.transform.SetParent(GameObject.Find("Tower").transform, false);
+            area.layer = LayerMask.NameToLayer("BuildDetection");
+            area.AddComponent<BoxCollider>().size = new Vector3(2f, 1f, 2f);
+        }
+
+        /// <summary>The sling's projectile prefab, set on each ammo type of the library as the inspector would.</summary>
+        private static void PlayerProjectilePrefab(LevelRig rig)
+        {
+            var prefab = new GameObject("PlayerProjectile");
+            prefab.transform.SetParent(rig.prefabs, false);
+            var sprite = new GameObject("Sprite");
+            sprite.transform.SetParent(prefab.transform, false);
+            var projectile = prefab.AddComponent<Projectile>();
+            Example.SceneData.Set(projectile, "_type", ProjectileType.PlayerProjectile);
+            Example.SceneData.Set(projectile, "_speed", 20f);
+            Example.SceneData.Set(projectile, "_lifeTime", 2f);
+            Example.SceneData.Set(projectile, "_animatedSprite", sprite.AddComponent<SpriteRenderer>());
+            Example.SceneData.Set(projectile, "_debuffsParameters", new DebuffParameters[0]);
+            foreach (var entry in Resources.Load<PlayerProjectilesLibrary>("Libraries/PlayerProjectilesLibrary").playerProjectiles)
+                entry.projectilePrefab = prefab;
+        }
+    }
+}
