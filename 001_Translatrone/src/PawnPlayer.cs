@@ -163,9 +163,11 @@ public class PawnPlayer : PawnFriendly
     {
         base.DestroyEntity();
 
-        // Default runs first so its cleanup happens before the stun: the shadow is destroyed, the
-        // aim rect is hidden and the highlight is cleared. Neither call is forced, so if the
-        // player is already in Default that cleanup is skipped.
+        // A charging attack is cancelled as every other interruption does, which brings a mouse
+        // player's cursor back. Default runs first so its cleanup happens before the stun: the
+        // shadow is destroyed, the aim rect is hidden and the highlight is cleared. Neither call
+        // is forced, so if the player is already in Default that cleanup is skipped.
+        CancelAttack();
         SetPhase(PlayerPhase.Default, false);
         SetPhase(PlayerPhase.Stunned, false);
 

@@ -164,8 +164,17 @@ namespace Game.Tests
             Assert.True(RunWorking(() => LevelManager.GetPlayerResource(ResourceType.Artifact).count > 0, 5f));
             Assert.Equal(1, LevelManager.GetPlayerResource(ResourceType.Artifact).count);
             Assert.Equal(ResourceType.Slime, player.resourcePackage.type);
-            LevelRig.RunSeconds(0.1f);
-            Assert.Empty(Item.all);
+
+            LevelRig.RunSeconds(0.2f);
+            InputSystem.PressKey(Key.Q);
+            LevelRig.RunSeconds(0.2f);
+            Assert.InRange(Image(Option(InteractOptionType.DropCarryResources), "_holdFillImage").fillAmount, 0.1f, 0.9f);
+            LevelRig.RunSeconds(0.4f);
+            InputSystem.ReleaseKey(Key.Q);
+            Assert.False(player.hasResources);
+            var dropped = Item.all.Single(i => !i.isDestroyed);
+            Assert.Equal((ResourceType.Slime, 2), (dropped.resourcePackage.type, dropped.resourcePackage.count));
+            Assert.Equal(player.groundPosition, dropped.transform.position);
             Assert.Empty(Engine.exceptions);
         }
 
@@ -217,7 +226,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AKnockedOutPlayerDropsItsLoadStaysDownAndRisesAfterItsTime()
+        public void APlayerKnockedOutWhileChargingDropsItsLoadStaysDownAndRisesAfterItsTimeWithItsCursor()
         {
             LevelRig.Build();
             LevelRig.RunSeconds(0.5f);
@@ -225,8 +234,13 @@ namespace Game.Tests
             WalkTo(wood, new Vector3(-10f, 0f, 6f));
             Tap(Key.R);
             Assert.True(RunWorking(() => player.hasResources, 5f));
+            InputSystem.Press(Mouse.current.rightButton);
+            LevelRig.RunSeconds(0.3f);
+            Assert.Equal(PlayerPhase.Attack, player.phase);
+            Assert.Equal(4f * 0.9f * 0.85f, player.navMeshAgent.speed, 3);
 
             player.ReceiveDamage(120);
+            InputSystem.Release(Mouse.current.rightButton);
             float downAt = Time.time;
             Assert.Equal(PlayerPhase.Stunned, player.phase);
             Assert.False(player.hasResources);
@@ -243,6 +257,8 @@ namespace Game.Tests
             Assert.True(LevelRig.RunUntil(() => player.phase == PlayerPhase.Default, 12f));
             Assert.InRange(Time.time - downAt, 10f, 11f);
             Assert.Equal(player.maxHealth, player.health);
+            Assert.True(Cursor.visible);
+            Assert.False(Image(player.GetComponentInChildren<AimRect>(), "_crosshairImage").enabled);
             InputSystem.PressKey(Key.D);
             LevelRig.RunSeconds(0.5f);
             InputSystem.ReleaseKey(Key.D);
