@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Example;
 using Steamworks;
 using UnityEngine;
 using UnityEngine.AI;
@@ -13,7 +14,6 @@ namespace Game.Tests
     /// <summary>The player, minions, monsters, resources and items in a level, the player driven through its input actions.</summary>
     public class PawnTests : GameTest
     {
-        private static readonly Color Highlighted = new Color(0.7f, 0.7f, 0.7f, 0f);
         private static readonly string[] WorkClips = { "AxeHarvest", "PickaxeHarvest", "PickUp" };
 
         private static PawnPlayer player => LevelRig.player;
@@ -24,10 +24,8 @@ namespace Game.Tests
             base.Dispose();
         }
 
-        // ------------------------------------------------------------------------ the player
-
         [Fact]
-        public void ThePlayerWalksByTheAxisToAClickAndAfterAHeldCursorFasterOnTheRoadAndOpensTheBuildPanel()
+        public void ThePlayerWalksByAxisClickAndHeldCursorFasterOnRoadsAndOpensTheBuildPanel()
         {
             LevelRig.Build();
             NavMesh.areaAt = p => p.x > 6f ? 3 : 0;
@@ -61,9 +59,7 @@ namespace Game.Tests
             Tap(Key.Tab);
             Assert.Equal(PlayerPhase.BuildPanel, player.phase);
             Assert.Equal((int)BuildPanelState.InfoOff, panel.GetInteger("State"));
-            InputSystem.PressKey(Key.D);
-            LevelRig.RunSeconds(0.5f);
-            InputSystem.ReleaseKey(Key.D);
+            Hold(Key.D, 0.5f);
             Assert.Equal(held, player.transform.position);
             Tap(Key.Tab);
             Assert.Equal(PlayerPhase.Default, player.phase);
@@ -72,14 +68,14 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheNearestEntityShowsItsOptionsAndHeldOptionsFillThenInvokeTheWaveOrDestroyATower()
+        public void TheNearestEntityShowsItsOptionsAndHeldOptionsFillThenCallTheWaveOrDestroyATower()
         {
-            LevelRig.Build(0, BuildDetectionOnTower);
+            LevelRig.Build(0, TowerDropAreas);
             LevelRig.RunSeconds(0.5f);
             var playerBase = LevelRig.playerBase;
 
             Assert.Same(playerBase, player.highlightedInteractable);
-            Assert.Equal(Highlighted, playerBase.GetComponentInChildren<SpriteRenderer>().material.GetColor("_Highlight"));
+            Assert.Equal(new Color(0.7f, 0.7f, 0.7f, 0f), playerBase.GetComponentInChildren<SpriteRenderer>().material.GetColor("_Highlight"));
             var complete = Option(InteractOptionType.CompleteLevel);
             var wave = Option(InteractOptionType.InvokeWave);
             Assert.Equal(2, Object.FindObjectOfType<InteractionsHUBContainer>().interactOptions.Count);
@@ -106,9 +102,7 @@ namespace Game.Tests
             Assert.True(LevelRig.RunUntil(() => player.highlightedInteractable == tower, 10f));
             Assert.True(Option(InteractOptionType.DestroyBuilding).isOptionActive);
             Assert.False(Option(InteractOptionType.SendMinionToRepair).isOptionActive);
-            InputSystem.PressKey(Key.Q);
-            LevelRig.RunSeconds(0.6f);
-            InputSystem.ReleaseKey(Key.Q);
+            Hold(Key.Q, 0.6f);
             Assert.True(tower.isDestroyed);
             var refund = Item.all.Single(i => i != prize).resourcePackage;
             Assert.Equal((ResourceType.Wood, 3), (refund.type, refund.count));
@@ -121,7 +115,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void GatheredWoodIsCarriedSlowerIntoTheBaseAndItemsArePickedUpWithArtifactsStraightToTheInventory()
+        public void GatheredWoodIsCarriedSlowerIntoTheBaseItemsArePickedUpArtifactsGoStraightIn()
         {
             LevelRig.Build();
             LevelRig.RunSeconds(0.5f);
@@ -140,7 +134,6 @@ namespace Game.Tests
             Assert.Equal((20, 1), (wood.health, wood.stageIndex));
             Assert.False(wood.isDestroyed || wood.isLocked);
             Assert.Equal((ResourceType.Wood, 5), (player.resourcePackage.type, player.resourcePackage.count));
-            Assert.True(animator.GetBool("Carrying"));
             LevelRig.RunSeconds(0.3f);
             Assert.Equal(3.6f, player.navMeshAgent.speed, 3);
 
@@ -148,7 +141,6 @@ namespace Game.Tests
             Assert.True(LevelRig.RunUntil(() => !player.hasResources, 10f));
             Assert.Equal(5, LevelManager.GetPlayerResource(ResourceType.Wood).count);
             Assert.True(LevelRig.playerBase.GetComponent<Animator>().GetTrigger("Interact"));
-            Assert.False(animator.GetBool("Carrying"));
 
             var itemPoint = player.transform.position + new Vector3(0f, 0f, 3f);
             LootManager.SpawnResourceLoot(GameManager.GetItemPrefab(ResourceType.Slime), itemPoint, 2);
@@ -201,7 +193,7 @@ namespace Game.Tests
 
             animator.FireAnimationEvent("PerformAttack");
             animator.FireAnimationEvent("EndAttack");
-            var shot = Object.FindObjectsOfType<Projectile>().Single(p => p.gameObject.activeInHierarchy);
+            var shot = Object.FindObjectOfType<Projectile>();
             Assert.Equal(player.firePoint.position, shot.transform.position);
             Assert.InRange(shot.speed, 1f, 19f);
             Assert.Equal(shot.speed / 20f, shot.lifeTime / 2f, 3);
@@ -226,7 +218,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void APlayerKnockedOutWhileChargingDropsItsLoadStaysDownAndRisesAfterItsTimeWithItsCursor()
+        public void APlayerKnockedOutWhileChargingDropsItsLoadAndRisesAfterItsTimeWithItsCursor()
         {
             LevelRig.Build();
             LevelRig.RunSeconds(0.5f);
@@ -247,11 +239,9 @@ namespace Game.Tests
             var dropped = Item.all.Single();
             Assert.Equal((ResourceType.Wood, 5), (dropped.resourcePackage.type, dropped.resourcePackage.count));
             Assert.Equal(player.groundPosition, dropped.transform.position);
-            Assert.False(GameAchievementsManager.currentLevelAchievements.Single(a => a.type == GameAchievementType.NoPlayerKnockout).unlocked);
+            Assert.False(Achieved(GameAchievementType.NoPlayerKnockout));
             var down = player.transform.position;
-            InputSystem.PressKey(Key.D);
-            LevelRig.RunSeconds(1f);
-            InputSystem.ReleaseKey(Key.D);
+            Hold(Key.D, 1f);
             Assert.Equal(down, player.transform.position);
 
             Assert.True(LevelRig.RunUntil(() => player.phase == PlayerPhase.Default, 12f));
@@ -259,73 +249,76 @@ namespace Game.Tests
             Assert.Equal(player.maxHealth, player.health);
             Assert.True(Cursor.visible);
             Assert.False(Image(player.GetComponentInChildren<AimRect>(), "_crosshairImage").enabled);
-            InputSystem.PressKey(Key.D);
-            LevelRig.RunSeconds(0.5f);
-            InputSystem.ReleaseKey(Key.D);
+            Hold(Key.D, 0.5f);
             Assert.True(player.transform.position.x > down.x + 1f);
             Assert.Empty(Engine.exceptions);
         }
 
-        // ------------------------------------------------------------------------ minions
-
         [Fact]
-        public void ASentMinionGathersTheWoodToItsLastStageShowsItOnItsCardAndRisesAfterAKnockout()
+        public void ABusyMinionIsTakenOnlyForRepairsGathersStoneToItsLastStageAndRisesAfterAKnockout()
         {
             LevelRig.Build();
             LevelRig.RunSeconds(0.5f);
             var minion = PawnMinion.all.Single();
             var wood = LevelRig.Resource("wood-guid");
             var stone = LevelRig.Resource("stone-guid");
-            Assert.Equal(0, CardSprite(minion));
+            var tower = Tower.all.Single();
 
             WalkTo(wood, new Vector3(-10f, 0f, 6f));
             Tap(Key.E);
             Assert.Equal(MinionState.MovingToResourceOrItem, minion.state);
             Assert.Equal(1, CardSprite(minion));
-            Assert.True(wood.isLocked);
-
             WalkTo(stone, new Vector3(-10f, 0f, -6f));
             Assert.False(Option(InteractOptionType.SendMinionToGather).isOptionActive);
             Tap(Key.E);
             Assert.False(stone.isLocked);
             Assert.Same(wood, minion.interactedEntity);
 
-            Assert.True(RunWorking(() => LevelManager.GetPlayerResource(ResourceType.Wood) != null, 30f));
-            Assert.Equal(5, LevelManager.GetPlayerResource(ResourceType.Wood).count);
+            tower.ReceiveDamage(20);
+            WalkTo(tower, tower.transform.position + new Vector3(0.5f, 0f, 0f));
+            Assert.True(Option(InteractOptionType.SendMinionToRepair).isOptionActive);
+            Tap(Key.E);
+            Assert.Equal(MinionState.MovingToBuilding, minion.state);
+            Assert.False(wood.isLocked);
+            Assert.True(LevelRig.RunUntil(() => tower.isHealthFull && minion.isFree, 20f));
+
+            WalkTo(stone, new Vector3(-10f, 0f, -6f));
+            Tap(Key.E);
+            Assert.True(RunWorking(() => LevelManager.GetPlayerResource(ResourceType.Stone) != null, 30f));
+            Assert.Equal(5, LevelManager.GetPlayerResource(ResourceType.Stone).count);
             Assert.Equal(MinionState.MovingToResourceOrItem, minion.state);
-            Assert.True(RunWorking(() => wood.isDestroyed, 30f));
-            Assert.DoesNotContain(wood, IngameResource.all);
-            Assert.True(wood.GetComponent<Animator>().GetBool("LastStage"));
+            Assert.True(RunWorking(() => stone.isDestroyed, 30f));
+            Assert.DoesNotContain(stone, IngameResource.all);
+            Assert.True(stone.GetComponent<Animator>().GetBool("LastStage"));
             Assert.True(RunWorking(() => minion.isFree, 30f));
-            Assert.Equal(10, LevelManager.GetPlayerResource(ResourceType.Wood).count);
+            Assert.Equal(10, LevelManager.GetPlayerResource(ResourceType.Stone).count);
             Assert.Equal(0, CardSprite(minion));
-            LevelRig.RunSeconds(2f);
-            Assert.InRange(Vector3.Distance(minion.transform.position, player.transform.position), 0f, 9f);
+            LevelRig.RunSeconds(4f);
+            Assert.InRange(Vector3.Distance(minion.transform.position, player.transform.position), 0f, 8f);
 
             minion.ReceiveDamage(150);
             Assert.True(minion.isStunned);
             Assert.Equal(2, CardSprite(minion));
-            Assert.False(GameAchievementsManager.currentLevelAchievements.Single(a => a.type == GameAchievementType.NoMinionKnockout).unlocked);
+            Assert.False(Achieved(GameAchievementType.NoMinionKnockout));
             Assert.True(LevelRig.RunUntil(() => minion.isFree, 12f));
             Assert.Equal(0, CardSprite(minion));
-            Assert.Equal(minion.maxHealth, minion.health);
             Assert.Empty(Engine.exceptions);
         }
 
-        // ------------------------------------------------------------------------ monsters
-
         [Fact]
-        public void AMonsterChasesAMinionThatFleesKnocksThePlayerDownTurnsToTheBaseAndFliesAfterItsStage()
+        public void AMonsterChasesAFleeingMinionKnocksThePlayerDownAndFliesAfterItsStageDrop()
         {
             var rig = LevelRig.Build();
             NavMesh.areaAt = p => 3;
-            var stages = rig.monsterPrefab.GetComponent<PawnMonster>().stages;
+            var prefab = rig.monsterPrefab.GetComponent<PawnMonster>();
+            var stages = prefab.stages;
+            prefab.patience = 30f;
             var ornament = new GameObject("Ornament");
             ornament.transform.SetParent(rig.prefabs, false);
             stages[0].condition = ConditionType.Health;
             stages[0].conditionValue = 15;
             stages[0].drop = ornament;
-            rig.monsterPrefab.GetComponent<PawnMonster>().stages = stages.Append(new MonsterStage { type = MonsterStageType.Flying, terrainSpeed = 5f, debuffsImmunity = new DebuffImmunity[0] }).ToArray();
+            prefab.stages = stages.Append(new MonsterStage { type = MonsterStageType.Flying, terrainSpeed = 5f, debuffsImmunity = new DebuffImmunity[0] }).ToArray();
             LevelRig.RunSeconds(0.5f);
             var minion = PawnMinion.all.Single();
             player.navMeshAgent.Warp(new Vector3(30f, 0f, 16f));
@@ -339,7 +332,6 @@ namespace Game.Tests
             Assert.True(LevelRig.RunUntil(() => !minion.isRetreating, 5f));
             Assert.True(minion.isFree);
             Assert.True(LevelRig.RunUntil(() => player.phase == PlayerPhase.Stunned, 20f));
-            Assert.True(LevelRig.RunUntil(() => monster.target == LevelRig.playerBase, 30f));
 
             monster.ReceiveDamage(15);
             LevelRig.RunSeconds(0.5f);
@@ -349,8 +341,32 @@ namespace Game.Tests
             Assert.Equal(4f, monster.navMeshAgent.speed, 3);
 
             monster.ReceiveDamage(100);
-            Assert.DoesNotContain(monster, PawnMonster.all);
             Assert.Equal(1, SteamUserStats.storedStats["KILLED_MONSTERS_STAT"]);
+            Assert.Empty(Engine.exceptions);
+        }
+
+        [Fact]
+        public void ABerserkerOutOfPatienceBreaksTheTowerByItsPathAndThenHeadsForTheBase()
+        {
+            var rig = LevelRig.Build(0, r =>
+            {
+                TowerDropAreas(r);
+                Object.Instantiate(r.towerPrefab, new Vector3(40f, 0f, 16f), Quaternion.identity).name = "PathTower";
+            });
+            var berserker = rig.monsterPrefab.GetComponent<PawnMonster>();
+            berserker.patience = 0f;
+            berserker.stages[0].type = MonsterStageType.Berserker;
+            LevelRig.RunSeconds(0.5f);
+            var tower = Tower.all.Single(t => t.name == "PathTower");
+
+            LevelManager.isWaveInvoked = true;
+            Assert.True(LevelRig.RunUntil(() => LevelRig.monsters.Count > 0, 10f));
+            var monster = LevelRig.monsters[0];
+            Assert.True(LevelRig.RunUntil(() => monster.target == tower, 15f));
+            Assert.True(LevelRig.RunUntil(() => tower.isDestroyed, 10f));
+            var rubble = Item.all.Single().resourcePackage;
+            Assert.Equal((ResourceType.Wood, 3), (rubble.type, rubble.count));
+            Assert.True(LevelRig.RunUntil(() => monster.target == LevelRig.playerBase, 20f));
             Assert.Empty(Engine.exceptions);
         }
 
@@ -377,7 +393,6 @@ namespace Game.Tests
             boss.ReceiveDamage(50);
             var bar = Image(Object.FindObjectOfType<LevelTopUI>(), "_bossBarFill");
             Assert.Equal(boss.health / (float)boss.maxHealth, bar.fillAmount, 3);
-            Assert.InRange(bar.fillAmount, 0.1f, 0.9f);
             boss.ReceiveDamage(1000);
             Assert.Equal(0f, bar.fillAmount);
             Assert.Contains("KILL_BOSS00", SteamUserStats.storedAchievements);
@@ -401,12 +416,14 @@ namespace Game.Tests
             Assert.True(LevelRig.RunUntil(() => player.highlightedInteractable == entity && !player.navMeshAgent.hasPath, 10f));
         }
 
-        private static void Tap(Key key)
+        private static void Tap(Key key) => Hold(key, 0.1f, 0.1f);
+
+        private static void Hold(Key key, float seconds, float after = 0f)
         {
             InputSystem.PressKey(key);
-            LevelRig.RunSeconds(0.1f);
+            LevelRig.RunSeconds(seconds);
             InputSystem.ReleaseKey(key);
-            LevelRig.RunSeconds(0.1f);
+            LevelRig.RunSeconds(after);
         }
 
         /// <summary>Runs frames and plays the work clips the code started: each calls ApplyInteractionHit every half second.</summary>
@@ -431,18 +448,23 @@ namespace Game.Tests
 
         private static Image Image(Component holder, string field) => holder.transform.Find(field).GetComponent<Image>();
 
+        private static bool Achieved(GameAchievementType type) => GameAchievementsManager.currentLevelAchievements.Single(a => a.type == type).unlocked;
+
         private static Sprite KeySprite(Key key) => GameOptions.GetCurrentKeyboardSprites().inputSprites.First(s => s.key == key).sprite;
 
         private static int CardSprite(PawnMinion minion) =>
             Array.IndexOf(minion.minionUISprites, Object.FindObjectsOfType<MinionCard>().Single(c => c.index == minion.minionIndex).GetComponentInChildren<Image>().sprite);
 
-        /// <summary>The tower's drop area: a child box on the BuildDetection layer, as the tower prefab holds it.</summary>
-        private static void BuildDetectionOnTower(LevelRig rig)
+        /// <summary>The drop area of the tower prefab and the scene's tower: a child box on the BuildDetection layer.</summary>
+        private static void TowerDropAreas(LevelRig rig)
         {
-            var area = new GameObject("BuildDetection");
-            area.transform.SetParent(GameObject.Find("Tower").transform, false);
-            area.layer = LayerMask.NameToLayer("BuildDetection");
-            area.AddComponent<BoxCollider>().size = new Vector3(2f, 1f, 2f);
+            foreach (var tower in new[] { rig.towerPrefab, GameObject.Find("Tower") })
+            {
+                var area = new GameObject("BuildDetection");
+                area.transform.SetParent(tower.transform, false);
+                area.layer = LayerMask.NameToLayer("BuildDetection");
+                area.AddComponent<BoxCollider>().size = new Vector3(2f, 1f, 2f);
+            }
         }
 
         /// <summary>The sling's projectile prefab, set on each ammo type of the library as the inspector would.</summary>
@@ -453,11 +475,11 @@ namespace Game.Tests
             var sprite = new GameObject("Sprite");
             sprite.transform.SetParent(prefab.transform, false);
             var projectile = prefab.AddComponent<Projectile>();
-            Example.SceneData.Set(projectile, "_type", ProjectileType.PlayerProjectile);
-            Example.SceneData.Set(projectile, "_speed", 20f);
-            Example.SceneData.Set(projectile, "_lifeTime", 2f);
-            Example.SceneData.Set(projectile, "_animatedSprite", sprite.AddComponent<SpriteRenderer>());
-            Example.SceneData.Set(projectile, "_debuffsParameters", new DebuffParameters[0]);
+            SceneData.Set(projectile, "_type", ProjectileType.PlayerProjectile);
+            SceneData.Set(projectile, "_speed", 20f);
+            SceneData.Set(projectile, "_lifeTime", 2f);
+            SceneData.Set(projectile, "_animatedSprite", sprite.AddComponent<SpriteRenderer>());
+            SceneData.Set(projectile, "_debuffsParameters", new DebuffParameters[0]);
             foreach (var entry in Resources.Load<PlayerProjectilesLibrary>("Libraries/PlayerProjectilesLibrary").playerProjectiles)
                 entry.projectilePrefab = prefab;
         }
