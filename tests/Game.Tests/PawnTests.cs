@@ -83,6 +83,7 @@ namespace Game.Tests
             Assert.True(wave.isOptionActive);
             Assert.Same(KeySprite(Key.E), Image(complete, "_inputImage").sprite);
             Assert.Same(KeySprite(Key.Q), Image(wave, "_inputImage").sprite);
+            Tap(Key.E);
 
             InputSystem.PressKey(Key.Q);
             LevelRig.RunSeconds(0.2f);
