@@ -164,10 +164,12 @@ public class PawnPlayer : PawnFriendly
         base.DestroyEntity();
 
         // A charging attack is cancelled as every other interruption does, which brings a mouse
-        // player's cursor back. Default runs first so its cleanup happens before the stun: the
-        // shadow is destroyed, the aim rect is hidden and the highlight is cleared. Neither call
-        // is forced, so if the player is already in Default that cleanup is skipped.
+        // player's cursor back.
         CancelAttack();
+
+        // Default runs first so its cleanup happens before the stun: the shadow is destroyed, the
+        // aim rect is hidden and the highlight is cleared. Neither call is forced, so if the
+        // player is already in Default that cleanup is skipped.
         SetPhase(PlayerPhase.Default, false);
         SetPhase(PlayerPhase.Stunned, false);
 
