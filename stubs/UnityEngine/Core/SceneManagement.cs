@@ -157,6 +157,8 @@ namespace UnityEngine.SceneManagement
             _names.Clear();
             _loaded.Clear();
             _pending.Clear();
+            _builders.Clear();
+            _buildScenes.Clear();
             _names[-1] = "DontDestroyOnLoad";
             _names[1] = "Untitled";
             _loaded.Add(1);
