@@ -170,7 +170,7 @@ namespace Game.Tests
         public void TeslaHopsWithHalfDamageAndTheBoomerBurstReachesTwoMonsters()
         {
             Level();
-            var tesla = Spawn(BuildingType.TeslaDome, At(20f, 25f), Go("Lightning", _rig.prefabs).AddComponent<LineRenderer>().gameObject);
+            var tesla = Spawn(BuildingType.TeslaDome, At(20f, 25f), LevelRig.Child("Lightning", _rig.prefabs).AddComponent<LineRenderer>().gameObject);
             tesla.teslaMaxTargetsCount = 2;
             var first = Monster(At(23f, 25f));
             var second = Monster(At(25f, 25f));
@@ -367,12 +367,12 @@ namespace Game.Tests
 
             var shadow = rig.Prefab<BuildingShadow>("PrickerShadow");
             shadow.movementSpeed = 10f;
-            shadow.clearShadow = Go("Clear", shadow.transform);
-            shadow.obstructedShadow = Go("Obstructed", shadow.transform);
-            var circle = Go("RangeCircle", shadow.transform);
+            shadow.clearShadow = LevelRig.Child("Clear", shadow.transform);
+            shadow.obstructedShadow = LevelRig.Child("Obstructed", shadow.transform);
+            var circle = LevelRig.Child("RangeCircle", shadow.transform);
             circle.AddComponent<MeshFilter>();
-            SceneData.Set(circle.AddComponent<RangeCircle>(), "_minRangeLine", Go("Min", circle.transform).AddComponent<LineRenderer>());
-            SceneData.Set(circle.GetComponent<RangeCircle>(), "_maxRangeLine", Go("Max", circle.transform).AddComponent<LineRenderer>());
+            SceneData.Set(circle.AddComponent<RangeCircle>(), "_minRangeLine", LevelRig.Child("Min", circle.transform).AddComponent<LineRenderer>());
+            SceneData.Set(circle.GetComponent<RangeCircle>(), "_maxRangeLine", LevelRig.Child("Max", circle.transform).AddComponent<LineRenderer>());
             shadow.GetComponentInChildren<BoxCollider>(true).isTrigger = true;
             shadow.GetComponentInChildren<BoxCollider>(true).size = new Vector3(2f, 1f, 2f);
             shadow.gameObject.AddComponent<Rigidbody>().isKinematic = true;
@@ -381,7 +381,7 @@ namespace Game.Tests
             site.buildingType = BuildingType.BuildingSite;
             site.maxComplexity = 30;
             site.workingMinionsLimit = 1;
-            site.noMinionIndicator = Go("NoMinion", site.transform);
+            site.noMinionIndicator = LevelRig.Child("NoMinion", site.transform);
             SceneData.Set(site.GetComponentInChildren<EntityUI>(true), "_barColorConfigs", new[] { new BarColorConfig { barColor = BarColor.Complexity, color = Color.yellow } });
 
             var pricker = Resources.Load<BuildingConfigObject>("BuildingConfigs/Pricker").buildingConfig;
@@ -393,8 +393,8 @@ namespace Game.Tests
             upgrade.buildingPrefab = TowerPrefab(BuildingType.Pricker, null);
             upgrade.buildingPrefab.GetComponent<Tower>().upgradeType = BuildingUpgradeType.Pricker_V2;
 
-            SceneData.Set(GameManager.instance, "_upgradeEffectPrefab", Go("UpgradeEffect", rig.prefabs));
-            var puddle = Go("PoisonPuddle", rig.prefabs);
+            SceneData.Set(GameManager.instance, "_upgradeEffectPrefab", LevelRig.Child("UpgradeEffect", rig.prefabs));
+            var puddle = LevelRig.Child("PoisonPuddle", rig.prefabs);
             puddle.AddComponent<Animator>();
             puddle.AddComponent<PoisonPuddle>();
             var debuffs = Object.FindObjectOfType<DebuffManager>();
@@ -406,7 +406,7 @@ namespace Game.Tests
                 entry.projectilePrefab = stone;
 
             rig.monsterPrefab.transform.Find("Collider").gameObject.layer = LayerMask.NameToLayer("ProjectileMonster");
-            rig.monsterPrefab.GetComponent<PawnMonster>().targetPoint = Go("Target", rig.monsterPrefab.transform, Vector3.up * 0.5f).transform;
+            rig.monsterPrefab.GetComponent<PawnMonster>().targetPoint = LevelRig.Child("Target", rig.monsterPrefab.transform, Vector3.up * 0.5f).transform;
         }
 
         private Tower Spawn(BuildingType type, Vector3 position, GameObject projectile = null, params DebuffParameters[] debuffs)
@@ -437,10 +437,10 @@ namespace Game.Tests
             tower.fleshDamage = 10;
             tower.attackCooldown = 1f;
             tower.fieldValue = 0f;
-            tower.firePoint = Go("FirePoint", tower.transform, Vector3.up * 2f).transform;
+            tower.firePoint = LevelRig.Child("FirePoint", tower.transform, Vector3.up * 2f).transform;
             tower.projectilePrefab = projectile;
             tower.debuffsParameters = debuffs;
-            var detection = Go("BuildDetection", tower.transform);
+            var detection = LevelRig.Child("BuildDetection", tower.transform);
             detection.layer = LayerMask.NameToLayer("BuildDetection");
             detection.AddComponent<BoxCollider>().size = new Vector3(2f, 1f, 2f);
             return tower.gameObject;
@@ -448,13 +448,13 @@ namespace Game.Tests
 
         private GameObject Projectile(ProjectileType type, params DebuffParameters[] debuffs)
         {
-            var projectile = Go(type.ToString(), _rig.prefabs);
+            var projectile = LevelRig.Child(type.ToString(), _rig.prefabs);
             projectile.layer = LayerMask.NameToLayer("ProjectilePlayer");
             var component = projectile.AddComponent<Projectile>();
             SceneData.Set(component, "_type", type);
             SceneData.Set(component, "_speed", 20f);
             SceneData.Set(component, "_debuffsParameters", debuffs);
-            SceneData.Set(component, "_animatedSprite", Go("Sprite", projectile.transform).AddComponent<SpriteRenderer>());
+            SceneData.Set(component, "_animatedSprite", LevelRig.Child("Sprite", projectile.transform).AddComponent<SpriteRenderer>());
             return projectile;
         }
 
@@ -543,13 +543,5 @@ namespace Game.Tests
         }
 
         private static Vector3 At(float x, float z) => new Vector3(x, 0f, z);
-
-        private static GameObject Go(string name, Transform parent, Vector3 position = default)
-        {
-            var go = new GameObject(name);
-            go.transform.SetParent(parent, false);
-            go.transform.localPosition = position;
-            return go;
-        }
     }
 }

@@ -101,18 +101,6 @@ namespace Game.Tests
             Engine.RunFrame(Frame);
         }
 
-        /// <summary>A serialized field of a scene object, as the inspector shows it (a menu's button, a card's text).</summary>
-        public static T Field<T>(object target, string name)
-        {
-            for (var type = target.GetType(); type != null; type = type.BaseType)
-            {
-                var field = type.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (field != null)
-                    return (T)field.GetValue(target);
-            }
-            throw new MissingFieldException(target.GetType().Name, name);
-        }
-
         /// <summary>
         /// The animation events of the clips the code has started: a monster's attack clip (its hit, then the end of
         /// its frozen movement) and a knocked-out pawn's rise.
@@ -439,7 +427,7 @@ namespace Game.Tests
 
         private static Sprite Sprite() => UnityEngine.Sprite.Create(new Texture2D(1, 1), new Rect(0f, 0f, 1f, 1f), Vector2.one * 0.5f);
 
-        private static GameObject Child(string name, Transform parent, Vector3 position = default)
+        public static GameObject Child(string name, Transform parent, Vector3 position = default)
         {
             var go = new GameObject(name);
             if (parent != null)

@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using System.Runtime.Serialization.Formatters.Binary;
+using Example;
 using TMPro;
 using UnityEngine;
 using UnityEngine.InputSystem;
@@ -137,7 +138,7 @@ namespace Game.Tests
             Assert.Equal(0f, Time.timeScale);
             Assert.True(GameData.playTime > 60);
 
-            LevelRig.Field<Button>(loseMenu, "_exitButton").onClick.Invoke();
+            SceneData.Get<Button>(loseMenu, "_exitButton").onClick.Invoke();
             Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "MenuMap", 600));
             Assert.Empty(Engine.exceptions);
         }
@@ -157,7 +158,7 @@ namespace Game.Tests
 
             LevelRig.Press(Key.E);
             var popup = Assert.IsType<AchievementPopup>(GamePopupManager.currentPopup);
-            Assert.All(popup.GetComponentsInChildren<AchievementTile>(), t => Assert.True(LevelRig.Field<GameObject>(t, "_finishedObject").activeSelf));
+            Assert.All(popup.GetComponentsInChildren<AchievementTile>(), t => Assert.True(SceneData.Get<GameObject>(t, "_finishedObject").activeSelf));
             Assert.Equal(0f, Time.timeScale);
 
             LevelRig.Press(Key.Escape);
@@ -197,7 +198,7 @@ namespace Game.Tests
             PlayerBase.instance.ReceiveDamage(1000);
             LevelRig.RunSeconds(3.1f);
             var loseMenu = Object.FindObjectOfType<SinglePlayerLoseMenu>();
-            LevelRig.Field<Button>(loseMenu, "_loadCheckpointButton").onClick.Invoke();
+            SceneData.Get<Button>(loseMenu, "_loadCheckpointButton").onClick.Invoke();
             Assert.True(Engine.RunUntil(() => !loseMenu && GameManager.isPlay, 600));
 
             Assert.Equal(1, LevelManager.currentWaveIndex);
@@ -226,7 +227,7 @@ namespace Game.Tests
             PlayerBase.instance.ReceiveDamage(1000);
             LevelRig.RunSeconds(3.1f);
             var loseMenu = Object.FindObjectOfType<SinglePlayerLoseMenu>();
-            LevelRig.Field<Button>(loseMenu, "_restartButton").onClick.Invoke();
+            SceneData.Get<Button>(loseMenu, "_restartButton").onClick.Invoke();
             Assert.True(Engine.RunUntil(() => !loseMenu && GameManager.isPlay, 600));
 
             Assert.Equal(0, LevelManager.currentWaveIndex);
@@ -279,6 +280,6 @@ namespace Game.Tests
 
         private static WaveCard[] WaveCards() => Object.FindObjectOfType<WaveCardsBar>().GetComponentsInChildren<WaveCard>();
 
-        private static string CardText(WaveCard card) => LevelRig.Field<TextMeshProUGUI>(card, "_monstersText").text;
+        private static string CardText(WaveCard card) => SceneData.Get<TextMeshProUGUI>(card, "_monstersText").text;
     }
 }

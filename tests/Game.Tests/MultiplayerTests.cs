@@ -98,8 +98,8 @@ namespace Game.Tests
             Assert.Equal(GameMode.MultiplayerSkirmish, GameManager.gameMode);
 
             Tap(Keys[Key.J]);
-            Assert.False(Field<Image>(_panels[0], "_notJoinedImage").enabled);
-            Assert.True(Field<Image>(_panels[1], "_notJoinedImage").enabled);
+            Assert.False(SceneData.Get<Image>(_panels[0], "_notJoinedImage").enabled);
+            Assert.True(SceneData.Get<Image>(_panels[1], "_notJoinedImage").enabled);
             _pad = InputSystem.AddDevice<Gamepad>();
             Tap(_pad.leftShoulder);
             Assert.False(_joining);
@@ -142,7 +142,7 @@ namespace Game.Tests
             SetEdition(edition);
             StartLobby(false);
 
-            Assert.False(Field<MultiplayerButton>(_panels[0], "_leftPlayerSkinButton").gameObject.activeSelf);
+            Assert.False(SceneData.Get<MultiplayerButton>(_panels[0], "_leftPlayerSkinButton").gameObject.activeSelf);
             AssertSkins(_panels[0], skin, minionSkin);
             AssertSkins(_panels[1], 2, 3);
             Tap(Keys.enterKey, _pad.buttonSouth);
@@ -160,7 +160,7 @@ namespace Game.Tests
             WriteSave("MultiplayerSkirmish", save);
             StartLobby(false);
             PickSkins();
-            Assert.Same(GameManager.currentLevelConfig.multiplierLobbySprite, Field<Image>(_skirmish, "_levelImage").overrideSprite);
+            Assert.Same(GameManager.currentLevelConfig.multiplierLobbySprite, SceneData.Get<Image>(_skirmish, "_levelImage").overrideSprite);
             Assert.Equal("Medium", Text(_skirmish, "_difficultyText"));
 
             Tap(_pad.dpad.down, _pad.dpad.down, _pad.dpad.right, _pad.buttonSouth);
@@ -211,15 +211,15 @@ namespace Game.Tests
             PickSkins();
             Engine.RunSeconds(1);
 
-            Assert.True(Field<Canvas>(_campaign, "_uiCanvas").enabled);
-            Assert.True(Field<Image>(_campaign, "_universalMarketImage").gameObject.activeSelf);
-            Assert.True(Field<SpriteRenderer>(_tiles[0], "_mapSprite").enabled);
-            Assert.True(Field<SpriteRenderer>(_tiles[1], "_lockedSprite").enabled);
+            Assert.True(SceneData.Get<Canvas>(_campaign, "_uiCanvas").enabled);
+            Assert.True(SceneData.Get<Image>(_campaign, "_universalMarketImage").gameObject.activeSelf);
+            Assert.True(SceneData.Get<SpriteRenderer>(_tiles[0], "_mapSprite").enabled);
+            Assert.True(SceneData.Get<SpriteRenderer>(_tiles[1], "_lockedSprite").enabled);
             Assert.Equal(_tiles[0].transform.position.x, _camera.transform.position.x, 1);
             Assert.Equal("Green Valley", Text(_campaign, "_levelNameText"));
             var tile = Object.FindObjectOfType<AchievementTile>();
-            Assert.True(Field<GameObject>(tile, "_finishedObject").activeSelf);
-            Assert.Same(_difficulties[2], Field<Image>(tile, "_difficultyImage").overrideSprite);
+            Assert.True(SceneData.Get<GameObject>(tile, "_finishedObject").activeSelf);
+            Assert.Same(_difficulties[2], SceneData.Get<Image>(tile, "_difficultyImage").overrideSprite);
 
             Tap(Keys.dKey, Keys.enterKey);
             Assert.Equal("level-locked", Text(Object.FindObjectOfType<TimeoutPopup>(), "_message"));
@@ -232,10 +232,10 @@ namespace Game.Tests
             Tap(_pad.buttonNorth);
             Engine.RunSeconds(1);
             Tap(_pad.dpad.up);
-            Assert.True(Field<GameObject>(_campaign, "_buyContainer").activeSelf);
+            Assert.True(SceneData.Get<GameObject>(_campaign, "_buyContainer").activeSelf);
             Assert.Equal("1", Text(_campaign, "_upgradeCostText"));
             Tap(_pad.buttonSouth);
-            Assert.False(Field<GameObject>(_campaign, "_buyContainer").activeSelf);
+            Assert.False(SceneData.Get<GameObject>(_campaign, "_buyContainer").activeSelf);
             Assert.Equal("0", Text(_campaign, "_artifactsCountText"));
             var saved = Saved(4);
             Assert.Equal(0, saved.artifactsCount);
@@ -260,7 +260,7 @@ namespace Game.Tests
             PickSkins();
 
             Assert.False(ScreenFader.IsActive);
-            Assert.False(Field<Canvas>(_campaign, "_uiCanvas").enabled);
+            Assert.False(SceneData.Get<Canvas>(_campaign, "_uiCanvas").enabled);
             Assert.True(Loads("Level01"));
             Assert.Equal(2, PlayerInput.all.Count);
             Assert.Equal(4, GameData.GetSkinsData(0).minionSkinIndex);
@@ -282,7 +282,7 @@ namespace Game.Tests
             InputSystem.SetValue(_pad.leftStick, Vector2.zero);
             float apart = players[1].transform.position.x;
             // Apart, the screen splits and each view leans from its player toward the other.
-            Assert.True(Field<RectTransform>(Object.FindObjectOfType<SplitCamera>(), "maskOverlay").gameObject.activeSelf);
+            Assert.True(SceneData.Get<RectTransform>(Object.FindObjectOfType<SplitCamera>(), "maskOverlay").gameObject.activeSelf);
             Assert.InRange(rigs[0].position.x, players[0].transform.position.x + 1, apart / 2 - 1);
             Assert.InRange(rigs[1].position.x, apart / 2 + 1, apart - 1);
 
@@ -297,10 +297,10 @@ namespace Game.Tests
 
             InputSystem.RemoveDevice(_pad);
             Assert.Equal(GameState.GameMenu, GameManager.currentGameState);
-            Assert.True(Field<TextMeshProUGUI>(menu, "_deviceText").enabled);
+            Assert.True(SceneData.Get<TextMeshProUGUI>(menu, "_deviceText").enabled);
             Assert.False(Highlighted(menu, "_resumeButton"));
             InputSystem.AddDevice(_pad);
-            Assert.False(Field<TextMeshProUGUI>(menu, "_deviceText").enabled);
+            Assert.False(SceneData.Get<TextMeshProUGUI>(menu, "_deviceText").enabled);
             Assert.True(Highlighted(menu, "_resumeButton"));
             Tap(_pad.dpad.down, _pad.dpad.down, _pad.dpad.down, _pad.buttonSouth);
 
@@ -380,19 +380,19 @@ namespace Game.Tests
         private void AssertSkins(PlayerLobbyUI panel, int player, int minion)
         {
             Assert.Equal((player, minion), (panel.skinsData.playerSkinIndex, panel.skinsData.minionSkinIndex));
-            Assert.Same(_playerPortraits[player], Field<Image>(panel, "_playerPortraitImage").overrideSprite);
-            Assert.Same(_minionPortraits[minion], Field<Image>(panel, "_minionPortraitImage").overrideSprite);
+            Assert.Same(_playerPortraits[player], SceneData.Get<Image>(panel, "_playerPortraitImage").overrideSprite);
+            Assert.Same(_minionPortraits[minion], SceneData.Get<Image>(panel, "_minionPortraitImage").overrideSprite);
         }
 
         private static void AssertMaps(string map) => Assert.All(InputActionsManager.all, i => Assert.Equal(map, i.playerInput.currentActionMap.name));
 
         private static Button PopupButton(string name) => UIPopup.current.transform.Find(name).GetComponent<Button>();
 
-        private static bool Highlighted(Component owner, string button) => Field<MultiplayerButton>(owner, button).transform.GetChild(1).gameObject.activeSelf;
+        private static bool Highlighted(Component owner, string button) => SceneData.Get<MultiplayerButton>(owner, button).transform.GetChild(1).gameObject.activeSelf;
 
         private static int State(Component ui) => ui.GetComponent<Animator>().GetInteger("State");
 
-        private static string Text(object owner, string field) => Field<TextMeshProUGUI>(owner, field).text;
+        private static string Text(object owner, string field) => SceneData.Get<TextMeshProUGUI>(owner, field).text;
 
         /// <summary>Each control pressed for a frame, then released for a frame.</summary>
         private static void Tap(params InputControl[] controls)
@@ -409,16 +409,6 @@ namespace Game.Tests
         private static bool Loads(string scene)
         {
             return Engine.RunUntil(() => SceneManager.GetActiveScene().name == scene && !LoadingManager.instance.GetComponentInChildren<Image>().enabled, 300);
-        }
-
-        private static T Field<T>(object owner, string name) => (T)FieldOf(owner, name).GetValue(owner);
-
-        private static FieldInfo FieldOf(object owner, string name)
-        {
-            FieldInfo field = null;
-            for (var t = owner.GetType(); field == null; t = t.BaseType)
-                field = t.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
-            return field;
         }
 
         /// <summary>The edition, as the build's data gives it.</summary>
@@ -457,7 +447,7 @@ namespace Game.Tests
                 SceneData.Set(GameManager.instance, "_timeoutPopup", timeout.gameObject);
                 Rigs.EventSystem();
                 var submenu = Parts(Screen<MultiplayerSubmenu>("MultiplayerSubmenu"), "_newCampaignButton", "_loadCampaignButton", "_skirmishButton", "_backButton");
-                (_newCampaign, _loadCampaign, _skirmishButton) = (Field<Button>(submenu, "_newCampaignButton"), Field<Button>(submenu, "_loadCampaignButton"), Field<Button>(submenu, "_skirmishButton"));
+                (_newCampaign, _loadCampaign, _skirmishButton) = (SceneData.Get<Button>(submenu, "_newCampaignButton"), SceneData.Get<Button>(submenu, "_loadCampaignButton"), SceneData.Get<Button>(submenu, "_skirmishButton"));
             });
             SceneManager.RegisterScene("MultiplayerSkirmishLobby", () => BuildLobby(false));
             SceneManager.RegisterScene("MultiplayerCampaignLobby", () => BuildLobby(true));
@@ -496,7 +486,7 @@ namespace Game.Tests
             {
                 var panel = _panels[i] = Parts(Screen<PlayerLobbyUI>("Player" + i, lobby.transform), "_notJoinedImage", "_joinedImage", "_statusText", "_playerPortraitImage", "_minionPortraitImage");
                 SceneData.Set(panel, "_playerIndex", i);
-                Field<Image>(panel, "_joinedImage").enabled = false;
+                SceneData.Get<Image>(panel, "_joinedImage").enabled = false;
                 Buttons(panel, new[] { "_leftPlayerSkinButton", "_rightPlayerSkinButton" }, new[] { "_leftMinionSkinButton", "_rightMinionSkinButton" }, new[] { "_applySkinsButton" });
             }
             if (campaign)
@@ -518,7 +508,7 @@ namespace Game.Tests
                 "_universalMarketImage", "_universalStartImage", "_universalBuyImage", "_mapContainer", "_marketContainer", "_buyContainer", "_achievementsHolder");
             SceneData.Set(ui, "_mapCamera", _camera);
             SceneData.Set(ui, "_difficultySprites", _difficulties);
-            var achievement = Parts(SceneData.Add<AchievementTile>("NoTowerDestroy", Field<Transform>(ui, "_achievementsHolder")), "_finishedObject", "_unfinishedObject", "_difficultyImage");
+            var achievement = Parts(SceneData.Add<AchievementTile>("NoTowerDestroy", SceneData.Get<Transform>(ui, "_achievementsHolder")), "_finishedObject", "_unfinishedObject", "_difficultyImage");
             SceneData.Set(achievement, "_achievementType", GameAchievementType.NoTowerDestroy);
             SceneData.Set(achievement, "_difficultySprites", _difficulties);
 
@@ -529,7 +519,7 @@ namespace Game.Tests
                 tile.transform.position = new Vector3(100 + 10 * i, 0, 0);
                 SceneData.Set(tile, "_levelIndex", 100 + i);
                 for (int d = 0; d < 3; d++)
-                    SceneData.Add<SpriteRenderer>("Difficulty" + d, Field<Transform>(tile, "_difficultiesParent"));
+                    SceneData.Add<SpriteRenderer>("Difficulty" + d, SceneData.Get<Transform>(tile, "_difficultiesParent"));
             }
             foreach (var tower in new[] { "Pricker", "Pricker_V2", "Boomer" })
             {
@@ -559,7 +549,7 @@ namespace Game.Tests
                 SceneData.Add<RawImage>("Image" + i, i == 0 ? canvas.transform : mask.GetChild(0)).gameObject.tag = "MultiplayerImage" + i;
             }
             var menu = Parts(Screen<MultiplayerGameMenu>("MultiplayerGameMenu", rig), "_deviceText");
-            Field<TextMeshProUGUI>(menu, "_deviceText").enabled = false;
+            SceneData.Get<TextMeshProUGUI>(menu, "_deviceText").enabled = false;
             Buttons(menu, new[] { "_resumeButton" }, new[] { "_restartButton" }, new[] { "_loadCheckpointButton" }, new[] { "_giveUpButton" }, new[] { "_exitButton" });
             Buttons(Screen<MultiplayerLoseMenu>("MultiplayerLoseMenu", rig), new[] { "_restartButton" }, new[] { "_loadCheckpointButton" }, new[] { "_exitButton" });
         }
@@ -575,7 +565,7 @@ namespace Game.Tests
         /// <summary>MultiplayerButtons (a normal and a selected child) in rows, linked to their neighbours; a shorter row through its last.</summary>
         private static void Buttons(Component owner, params string[][] rows)
         {
-            var grid = rows.Select(row => row.Select(field => Field<MultiplayerButton>(Parts(owner, field), field)).ToArray()).ToArray();
+            var grid = rows.Select(row => row.Select(field => SceneData.Get<MultiplayerButton>(Parts(owner, field), field)).ToArray()).ToArray();
             for (int r = 0; r < grid.Length; r++)
             {
                 for (int c = 0; c < grid[r].Length; c++)
@@ -596,7 +586,7 @@ namespace Game.Tests
         {
             foreach (var field in fields)
             {
-                var type = FieldOf(owner, field).FieldType;
+                var type = SceneData.Field(owner, field).FieldType;
                 var child = Child(owner.transform, field);
                 SceneData.Set(owner, field, type == typeof(GameObject) ? child.gameObject : type == typeof(Transform) ? child : (object)child.gameObject.AddComponent(type));
             }

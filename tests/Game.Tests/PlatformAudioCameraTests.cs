@@ -240,7 +240,7 @@ namespace Game.Tests
             SceneData.Set(options, "_masterMixer", mixer);
             GameOptions.OpenOptions();
 
-            ((Slider)Field(options, "_musicVolumeSlider")).value = 0.5f;
+            ((Slider)SceneData.Get<object>(options, "_musicVolumeSlider")).value = 0.5f;
             mixer.GetFloat("MusicVolume", out float music);
             Assert.Equal(-6.02f, music, 2);
 
@@ -344,8 +344,8 @@ namespace Game.Tests
             Assert.Equal(Vector3.zero, lens.localPosition);
 
             GameOptions.OpenOptions();
-            ((Toggle)Field(options, "_cameraShakeToggle")).isOn = false;
-            ((Button)Field(options, "_applyButton")).onClick.Invoke();
+            ((Toggle)SceneData.Get<object>(options, "_cameraShakeToggle")).isOn = false;
+            ((Button)SceneData.Get<object>(options, "_applyButton")).onClick.Invoke();
             StrategyCamera.ShakeCamera(1f);
             Engine.RunFrames(5);
 
@@ -379,9 +379,6 @@ namespace Game.Tests
         }
 
         // ------------------------------------------------------------------------ scene objects
-
-        private static object Field(object target, string name) =>
-            target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
 
         /// <summary>A child object with a T, referenced by the owner's serialized field.</summary>
         private static T Add<T>(Component owner, string field, string name = null) where T : Component
