@@ -8,11 +8,6 @@ namespace NaughtyAttributes
     [AttributeUsage(AttributeTargets.Method, AllowMultiple = false, Inherited = true)]
     public class ButtonAttribute : Attribute
     {
-        public ButtonAttribute(string text = null)
-        {
-            Text = text;
-        }
-
         public string Text { get; private set; }
     }
 }

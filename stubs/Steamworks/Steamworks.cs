@@ -22,16 +22,6 @@ namespace Steamworks
             m_AppId = value;
         }
 
-        public static explicit operator AppId_t(uint value)
-        {
-            return new AppId_t(value);
-        }
-
-        public static explicit operator uint(AppId_t that)
-        {
-            return that.m_AppId;
-        }
-
         public bool Equals(AppId_t other)
         {
             return m_AppId == other.m_AppId;
@@ -52,16 +42,6 @@ namespace Steamworks
             return m_AppId.CompareTo(other.m_AppId);
         }
 
-        public static bool operator ==(AppId_t x, AppId_t y)
-        {
-            return x.m_AppId == y.m_AppId;
-        }
-
-        public static bool operator !=(AppId_t x, AppId_t y)
-        {
-            return !(x == y);
-        }
-
         public override string ToString()
         {
             return m_AppId.ToString();
@@ -71,8 +51,6 @@ namespace Steamworks
     /// <summary>Sent when the Steam overlay opens (m_bActive 1) or closes (0).</summary>
     public struct GameOverlayActivated_t
     {
-        public const int k_iCallback = 331;
-
         public byte m_bActive;
         public bool m_bUserInitiated;
         public AppId_t m_nAppID;
@@ -99,11 +77,6 @@ namespace Steamworks
         public static bool RestartAppIfNecessary(AppId_t unOwnAppID)
         {
             return false;
-        }
-
-        public static bool IsSteamRunning()
-        {
-            return true;
         }
 
         /// <summary>Delivers the callbacks posted since the last call to the Callback objects registered for them.</summary>
@@ -143,11 +116,6 @@ namespace Steamworks
         private static Dictionary<string, object> _storedStats = new Dictionary<string, object>();
         private static int _storeCount;
 
-        public static bool RequestCurrentStats()
-        {
-            return SteamAPI.initialized;
-        }
-
         public static bool SetAchievement(string pchName)
         {
             if (!SteamAPI.initialized || string.IsNullOrEmpty(pchName))
@@ -165,27 +133,11 @@ namespace Steamworks
             return true;
         }
 
-        public static bool ClearAchievement(string pchName)
-        {
-            if (!SteamAPI.initialized || string.IsNullOrEmpty(pchName))
-                return false;
-            _achievements[pchName] = false;
-            return true;
-        }
-
         public static bool SetStat(string pchName, int nData)
         {
             if (!SteamAPI.initialized || string.IsNullOrEmpty(pchName) || _floatStats.ContainsKey(pchName))
                 return false;
             _intStats[pchName] = nData;
-            return true;
-        }
-
-        public static bool SetStat(string pchName, float fData)
-        {
-            if (!SteamAPI.initialized || string.IsNullOrEmpty(pchName) || _intStats.ContainsKey(pchName))
-                return false;
-            _floatStats[pchName] = fData;
             return true;
         }
 
@@ -196,15 +148,6 @@ namespace Steamworks
             if (!SteamAPI.initialized || string.IsNullOrEmpty(pchName) || _floatStats.ContainsKey(pchName))
                 return false;
             _intStats.TryGetValue(pchName, out pData);
-            return true;
-        }
-
-        public static bool GetStat(string pchName, out float pData)
-        {
-            pData = 0f;
-            if (!SteamAPI.initialized || string.IsNullOrEmpty(pchName) || _intStats.ContainsKey(pchName))
-                return false;
-            _floatStats.TryGetValue(pchName, out pData);
             return true;
         }
 
@@ -318,11 +261,6 @@ namespace Steamworks
         public static Callback<T> Create(DispatchDelegate func)
         {
             return new Callback<T>(func);
-        }
-
-        public static Callback<T> CreateGameServer(DispatchDelegate func)
-        {
-            return new Callback<T>(func, true);
         }
 
         public void Register(DispatchDelegate func)

@@ -9,7 +9,6 @@ namespace UnityEngine.AI
     public enum NavMeshPathStatus
     {
         PathComplete = 0,
-        PathPartial = 1,
         PathInvalid = 2
     }
 
@@ -62,24 +61,6 @@ namespace UnityEngine.AI
         public Vector3[] corners
         {
             get { return (Vector3[])_corners.Clone(); }
-        }
-
-        public NavMeshPathStatus status
-        {
-            get { return _status; }
-        }
-
-        public int GetCornersNonAlloc(Vector3[] results)
-        {
-            int n = Math.Min(results.Length, _corners.Length);
-            Array.Copy(_corners, results, n);
-            return n;
-        }
-
-        public void ClearCorners()
-        {
-            _corners = new Vector3[0];
-            _status = NavMeshPathStatus.PathInvalid;
         }
 
         internal void Set(Vector3[] corners, NavMeshPathStatus status)

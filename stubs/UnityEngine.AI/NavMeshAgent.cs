@@ -36,7 +36,6 @@ namespace UnityEngine.AI
         [SerializeField] private int m_WalkableMask = NavMesh.AllAreas;
 
         [NonSerialized] private bool _updatePosition = true;
-        [NonSerialized] private bool _updateRotation = true;
         [NonSerialized] private bool _hasPath;
         [NonSerialized] private bool _isStopped;
         [NonSerialized] private Vector3 _destination;
@@ -63,82 +62,16 @@ namespace UnityEngine.AI
             set { m_Speed = value; }
         }
 
-        public float angularSpeed
-        {
-            get { return m_AngularSpeed; }
-            set { m_AngularSpeed = value; }
-        }
-
-        public float acceleration
-        {
-            get { return m_Acceleration; }
-            set { m_Acceleration = value; }
-        }
-
         public float stoppingDistance
         {
             get { return m_StoppingDistance; }
             set { m_StoppingDistance = value; }
         }
 
-        public bool autoBraking
-        {
-            get { return m_AutoBraking; }
-            set { m_AutoBraking = value; }
-        }
-
-        public float radius
-        {
-            get { return m_Radius; }
-            set { m_Radius = value; }
-        }
-
-        public float height
-        {
-            get { return m_Height; }
-            set { m_Height = value; }
-        }
-
-        public float baseOffset
-        {
-            get { return m_BaseOffset; }
-            set { m_BaseOffset = value; }
-        }
-
         public int avoidancePriority
         {
             get { return m_AvoidancePriority; }
             set { m_AvoidancePriority = value; }
-        }
-
-        public ObstacleAvoidanceType obstacleAvoidanceType
-        {
-            get { return m_ObstacleAvoidanceType; }
-            set { m_ObstacleAvoidanceType = value; }
-        }
-
-        public int areaMask
-        {
-            get { return m_WalkableMask; }
-            set { m_WalkableMask = value; }
-        }
-
-        /// <summary>When false the agent moves only its own simulated position (nextPosition), not the transform.</summary>
-        public bool updatePosition
-        {
-            get { return _updatePosition; }
-            set
-            {
-                if (value && !_updatePosition && _gameObject != null)
-                    transform.position = nextPosition;
-                _updatePosition = value;
-            }
-        }
-
-        public bool updateRotation
-        {
-            get { return _updateRotation; }
-            set { _updateRotation = value; }
         }
 
         // ------------------------------------------------------------------------ state
@@ -194,16 +127,6 @@ namespace UnityEngine.AI
             get { return false; }
         }
 
-        public bool isPathStale
-        {
-            get { return false; }
-        }
-
-        public NavMeshPathStatus pathStatus
-        {
-            get { return _hasPath ? NavMeshPathStatus.PathComplete : NavMeshPathStatus.PathInvalid; }
-        }
-
         /// <summary>Straight-line distance left to the destination; 0 without a path.</summary>
         public float remainingDistance
         {
@@ -225,24 +148,6 @@ namespace UnityEngine.AI
                     p.Set(new[] { nextPosition, _destination }, NavMeshPathStatus.PathComplete);
                 return p;
             }
-        }
-
-        public Vector3 steeringTarget
-        {
-            get { return _hasPath ? _destination : nextPosition; }
-        }
-
-        /// <summary>The displacement per second of the agent's last step.</summary>
-        public Vector3 velocity
-        {
-            get { return _velocity; }
-            set { _velocity = value; }
-        }
-
-        /// <summary>The velocity the agent wants toward its destination: full speed until it is within stoppingDistance.</summary>
-        public Vector3 desiredVelocity
-        {
-            get { return _desiredVelocity; }
         }
 
         public Vector3 nextPosition
@@ -272,7 +177,7 @@ namespace UnityEngine.AI
             _desiredVelocity = Vector3.zero;
         }
 
-        /// <summary>Moves the agent by offset at once (and the transform with it while updatePosition is on).</summary>
+        /// <summary>Moves the agent by offset at once, and the transform with it.</summary>
         public void Move(Vector3 offset)
         {
             if (!Usable("Move"))

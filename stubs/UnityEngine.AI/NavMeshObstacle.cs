@@ -15,12 +15,6 @@ namespace UnityEngine.AI
         [SerializeField] private Vector3 m_Size = Vector3.one;
         [SerializeField] private bool m_Carve;
 
-        public NavMeshObstacleShape shape
-        {
-            get { return m_Shape; }
-            set { m_Shape = value; }
-        }
-
         public Vector3 center
         {
             get { return m_Center; }
@@ -31,12 +25,6 @@ namespace UnityEngine.AI
         {
             get { return m_Size; }
             set { m_Size = value; }
-        }
-
-        public bool carving
-        {
-            get { return m_Carve; }
-            set { m_Carve = value; }
         }
     }
 }

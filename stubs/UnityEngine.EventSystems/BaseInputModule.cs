@@ -5,11 +5,6 @@ namespace UnityEngine.EventSystems
     [RequireComponent(typeof(EventSystem))]
     public abstract class BaseInputModule : UIBehaviour
     {
-        protected EventSystem eventSystem
-        {
-            get { return GetComponent<EventSystem>(); }
-        }
-
         /// <summary>Handles input for the frame; called by the event system while this module is its current one.</summary>
         public abstract void Process();
 

@@ -32,20 +32,9 @@ namespace UnityEngine.EventSystems
             }
         }
 
-        public GameObject firstSelectedGameObject
-        {
-            get { return m_FirstSelected; }
-            set { m_FirstSelected = value; }
-        }
-
         public GameObject currentSelectedGameObject
         {
             get { return _currentSelected; }
-        }
-
-        public BaseInputModule currentInputModule
-        {
-            get { return _currentInputModule; }
         }
 
         /// <summary>True while a selection change is being sent.</summary>

@@ -26,16 +26,6 @@ namespace UnityEngine.Events
             m_Argument = argument;
         }
 
-        public Object target
-        {
-            get { return m_Target; }
-        }
-
-        public string methodName
-        {
-            get { return m_MethodName; }
-        }
-
         // A call to a destroyed target, or to a method it does not have, does nothing. A method with one parameter
         // gets the event's argument when its type fits, or the static argument the inspector holds for the call.
         internal void Invoke(object[] args)
@@ -78,11 +68,6 @@ namespace UnityEngine.Events
     {
         [SerializeField] private List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
 
-        public int GetPersistentEventCount()
-        {
-            return m_PersistentCalls == null ? 0 : m_PersistentCalls.Count;
-        }
-
         /// <summary>
         /// Stand-in only: wires a call as the inspector does (a public method of the target, by name). Such calls
         /// are serialized, so Instantiate copies them, pointed at the copy when the target is inside the copied
@@ -119,11 +104,6 @@ namespace UnityEngine.Events
             listeners.Add(call);
         }
 
-        public void RemoveListener(UnityAction call)
-        {
-            listeners.RemoveAll(l => l.Equals(call));
-        }
-
         public void RemoveAllListeners()
         {
             listeners.Clear();
@@ -151,16 +131,6 @@ namespace UnityEngine.Events
         public void AddListener(UnityAction<T0> call)
         {
             listeners.Add(call);
-        }
-
-        public void RemoveListener(UnityAction<T0> call)
-        {
-            listeners.RemoveAll(l => l.Equals(call));
-        }
-
-        public void RemoveAllListeners()
-        {
-            listeners.Clear();
         }
 
         public void Invoke(T0 arg0)

@@ -4,7 +4,7 @@
 // performs when pressed and cancels when released; a Value starts and performs when actuated, performs on every change
 // and cancels when back to zero; a PassThrough performs on every change. Press, Hold, Tap and SlowTap interactions are
 // modelled (timed ones advance with the frame loop, on Time.realtimeSinceStartup).
-// Stand-in only: Perform/Start/Cancel raise the same callbacks a device would, with a given value.
+// Stand-in only: Start (with a given value) and Cancel raise the same callbacks a device would.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -71,18 +71,6 @@ namespace UnityEngine.InputSystem
             m_Id = Guid.NewGuid().ToString();
         }
 
-        public InputAction(string name = null, InputActionType type = default, string binding = null, string interactions = null, string processors = null, string expectedControlType = null)
-            : this()
-        {
-            m_Name = name;
-            m_Type = type;
-            m_Interactions = interactions;
-            m_Processors = processors;
-            m_ExpectedControlType = expectedControlType;
-            if (!string.IsNullOrEmpty(binding))
-                this.AddBinding(binding);
-        }
-
         public string name
         {
             get { return m_Name; }
@@ -119,12 +107,6 @@ namespace UnityEngine.InputSystem
             get { return m_Interactions; }
         }
 
-        public bool wantsInitialStateCheck
-        {
-            get { return m_Type == InputActionType.Value || m_InitialStateCheck; }
-            set { m_InitialStateCheck = value; }
-        }
-
         /// <summary>The map the action belongs to; null for an action made on its own.</summary>
         public InputActionMap actionMap
         {
@@ -156,38 +138,9 @@ namespace UnityEngine.InputSystem
             }
         }
 
-        public ReadOnlyArray<InputControl> controls
-        {
-            get
-            {
-                Resolve();
-                return new ReadOnlyArray<InputControl>(_controls.ToArray());
-            }
-        }
-
         public bool enabled
         {
             get { return _enabled; }
-        }
-
-        public InputActionPhase phase
-        {
-            get { return _enabled ? _phase : InputActionPhase.Disabled; }
-        }
-
-        public InputControl activeControl
-        {
-            get { return _enabled && (_phase == InputActionPhase.Started || _phase == InputActionPhase.Performed) ? _activeControl : null; }
-        }
-
-        public bool triggered
-        {
-            get { return WasPerformedThisFrame(); }
-        }
-
-        public bool inProgress
-        {
-            get { return IsInProgress(); }
         }
 
         public override string ToString()
@@ -259,24 +212,9 @@ namespace UnityEngine.InputSystem
             return InputValueConversion.Convert<TValue>(_value, "action '" + this + "'");
         }
 
-        public object ReadValueAsObject()
-        {
-            return _enabled ? _value : null;
-        }
-
         public bool IsPressed()
         {
             return _enabled && _isPressed;
-        }
-
-        public bool IsInProgress()
-        {
-            return _enabled && (_phase == InputActionPhase.Started || _phase == InputActionPhase.Performed);
-        }
-
-        public bool WasPressedThisFrame()
-        {
-            return _enabled && _pressStamp == InputRuntime.frame;
         }
 
         public bool WasReleasedThisFrame()
@@ -289,39 +227,7 @@ namespace UnityEngine.InputSystem
             return _enabled && _performStamp == InputRuntime.frame;
         }
 
-        /// <summary>How far a timed interaction (Hold, Tap, SlowTap) has come, from 0 to 1.</summary>
-        public float GetTimeoutCompletionPercentage()
-        {
-            if (!_enabled)
-                return 0f;
-            if (_phase == InputActionPhase.Performed)
-                return 1f;
-            if (_phase != InputActionPhase.Started || _spec.Kind == InteractionKind.Default || _spec.Kind == InteractionKind.Press || _spec.Duration <= 0f)
-                return 0f;
-            return Mathf.Clamp01((float)((InputRuntime.now - _startTime) / _spec.Duration));
-        }
-
         // ------------------------------------------------------------------------------------------ stand-in driving
-
-        /// <summary>
-        /// Stand-in only: performs the action with a value (1 when none is given), as a device actuating a bound control
-        /// would: started first when the action was waiting (not for PassThrough), then performed. The action stays in
-        /// progress until Cancel() or until a bound control changes. False (and nothing raised) when disabled.
-        /// </summary>
-        public bool Perform(object value = null)
-        {
-            if (!_enabled)
-                return false;
-            SetSimulatedValue(value ?? 1f);
-            if (m_Type != InputActionType.PassThrough && _phase == InputActionPhase.Waiting)
-            {
-                Raise(InputActionPhase.Started);
-                if (!_enabled)
-                    return true;
-            }
-            Raise(InputActionPhase.Performed);
-            return true;
-        }
 
         /// <summary>Stand-in only: starts the action (started callback) with a value (1 when none is given).</summary>
         public bool Start(object value = null)
@@ -374,11 +280,6 @@ namespace UnityEngine.InputSystem
             var m = map;
             m.EnsureBindingIndices();
             return m_BindingIndices;
-        }
-
-        internal void InvalidateResolution()
-        {
-            _resolvedVersion = -1;
         }
 
         internal bool ListensTo(InputDevice device)
@@ -924,20 +825,10 @@ namespace UnityEngine.InputSystem
                 get { return phase == InputActionPhase.Canceled; }
             }
 
-            /// <summary>The control that drove the action; null when the stand-in's Perform/Start/Cancel raised it.</summary>
+            /// <summary>The control that drove the action; null when the stand-in's Start/Cancel raised it.</summary>
             public InputControl control
             {
                 get { return _control; }
-            }
-
-            public double time
-            {
-                get { return _time; }
-            }
-
-            public double startTime
-            {
-                get { return _startTime; }
             }
 
             public double duration
@@ -945,31 +836,9 @@ namespace UnityEngine.InputSystem
                 get { return _time - _startTime; }
             }
 
-            /// <summary>The name of the interaction that drives the action ("Hold", "Tap" …); null for the default one.</summary>
-            public string interactionName
-            {
-                get { return _interaction; }
-            }
-
-            public Type valueType
-            {
-                get { return _value?.GetType(); }
-            }
-
             public TValue ReadValue<TValue>() where TValue : struct
             {
                 return InputValueConversion.Convert<TValue>(_value, "action '" + _action + "'");
-            }
-
-            public object ReadValueAsObject()
-            {
-                return _value;
-            }
-
-            public bool ReadValueAsButton()
-            {
-                float pp = _control is ButtonControl b ? b.pressPointOrDefault : InputSystem.settings.defaultButtonPressPoint;
-                return _magnitude >= pp && _magnitude > 0f;
             }
 
             public override string ToString()

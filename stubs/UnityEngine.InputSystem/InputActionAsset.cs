@@ -1,11 +1,10 @@
 // Engine stand-in: UnityEngine.InputSystem.InputActionAsset (an .inputactions file: action maps, their actions and
-// bindings, and control schemes), read from and written to Unity's JSON format. Resources.Load<InputActionAsset> of an
-// .inputactions file reaches it through the static FromJson(string).
+// bindings, and control schemes), read from Unity's JSON format. Resources.Load<InputActionAsset> of an .inputactions
+// file reaches it through the static FromJson(string).
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using UnityEngine.InputSystem.Utilities;
 
@@ -13,8 +12,6 @@ namespace UnityEngine.InputSystem
 {
     public class InputActionAsset : ScriptableObject, IInputActionCollection2
     {
-        public const string Extension = "inputactions";
-
         [SerializeField] internal InputActionMap[] m_ActionMaps = new InputActionMap[0];
         [SerializeField] internal InputControlScheme[] m_ControlSchemes = new InputControlScheme[0];
 
@@ -118,53 +115,6 @@ namespace UnityEngine.InputSystem
             Relink();
         }
 
-        public string ToJson()
-        {
-            var root = new JObject
-            {
-                ["name"] = name ?? string.Empty,
-                ["maps"] = new JArray((m_ActionMaps ?? new InputActionMap[0]).Select(m => new JObject
-                {
-                    ["name"] = m.name ?? string.Empty,
-                    ["id"] = m.id.ToString(),
-                    ["actions"] = new JArray((m.m_Actions ?? new InputAction[0]).Select(a => new JObject
-                    {
-                        ["name"] = a.m_Name ?? string.Empty,
-                        ["type"] = a.m_Type.ToString(),
-                        ["id"] = a.id.ToString(),
-                        ["expectedControlType"] = a.m_ExpectedControlType ?? string.Empty,
-                        ["processors"] = a.m_Processors ?? string.Empty,
-                        ["interactions"] = a.m_Interactions ?? string.Empty,
-                        ["initialStateCheck"] = a.m_InitialStateCheck
-                    })),
-                    ["bindings"] = new JArray((m.m_Bindings ?? new InputBinding[0]).Select(b => new JObject
-                    {
-                        ["name"] = b.name ?? string.Empty,
-                        ["id"] = b.m_Id ?? string.Empty,
-                        ["path"] = b.path ?? string.Empty,
-                        ["interactions"] = b.interactions ?? string.Empty,
-                        ["processors"] = b.processors ?? string.Empty,
-                        ["groups"] = b.groups ?? string.Empty,
-                        ["action"] = b.action ?? string.Empty,
-                        ["isComposite"] = b.isComposite,
-                        ["isPartOfComposite"] = b.isPartOfComposite
-                    }))
-                })),
-                ["controlSchemes"] = new JArray((m_ControlSchemes ?? new InputControlScheme[0]).Select(s => new JObject
-                {
-                    ["name"] = s.name ?? string.Empty,
-                    ["bindingGroup"] = s.bindingGroup ?? string.Empty,
-                    ["devices"] = new JArray((s.m_DeviceRequirements ?? new InputControlScheme.DeviceRequirement[0]).Select(d => new JObject
-                    {
-                        ["devicePath"] = d.controlPath ?? string.Empty,
-                        ["isOptional"] = d.isOptional,
-                        ["isOR"] = d.isOR
-                    }))
-                }))
-            };
-            return root.ToString(Formatting.Indented);
-        }
-
         private static InputActionType ParseType(string text)
         {
             if (!string.IsNullOrEmpty(text) && Enum.TryParse(text, true, out InputActionType type))
@@ -185,11 +135,6 @@ namespace UnityEngine.InputSystem
 
         // ------------------------------------------------------------------------------------------ queries
 
-        public ReadOnlyArray<InputActionMap> actionMaps
-        {
-            get { return new ReadOnlyArray<InputActionMap>((InputActionMap[])(m_ActionMaps ?? new InputActionMap[0]).Clone()); }
-        }
-
         public ReadOnlyArray<InputControlScheme> controlSchemes
         {
             get { return new ReadOnlyArray<InputControlScheme>((InputControlScheme[])(m_ControlSchemes ?? new InputControlScheme[0]).Clone()); }
@@ -198,11 +143,6 @@ namespace UnityEngine.InputSystem
         public IEnumerable<InputBinding> bindings
         {
             get { return (m_ActionMaps ?? new InputActionMap[0]).SelectMany(m => m.m_Bindings ?? new InputBinding[0]); }
-        }
-
-        public bool enabled
-        {
-            get { return (m_ActionMaps ?? new InputActionMap[0]).Any(m => m.enabled); }
         }
 
         public ReadOnlyArray<InputDevice>? devices
@@ -225,17 +165,6 @@ namespace UnityEngine.InputSystem
             }
         }
 
-        public InputAction this[string actionNameOrId]
-        {
-            get
-            {
-                var action = FindAction(actionNameOrId);
-                if (action == null)
-                    throw new KeyNotFoundException("Cannot find action '" + actionNameOrId + "' in '" + this + "'");
-                return action;
-            }
-        }
-
         public InputActionMap FindActionMap(string nameOrId, bool throwIfNotFound = false)
         {
             if (nameOrId == null)
@@ -246,12 +175,6 @@ namespace UnityEngine.InputSystem
             if (map == null && throwIfNotFound)
                 throw new ArgumentException("Cannot find action map '" + nameOrId + "' in '" + this + "'", nameof(nameOrId));
             return map;
-        }
-
-        public InputActionMap FindActionMap(Guid id)
-        {
-            var s = id.ToString();
-            return (m_ActionMaps ?? new InputActionMap[0]).FirstOrDefault(m => string.Equals(m.m_Id, s, StringComparison.OrdinalIgnoreCase));
         }
 
         /// <summary>Finds "Map/Action", a bare action name (first map that has it) or an action id.</summary>
@@ -278,31 +201,6 @@ namespace UnityEngine.InputSystem
             if (found == null && throwIfNotFound)
                 throw new ArgumentException("No action '" + actionNameOrId + "' in '" + this + "'", nameof(actionNameOrId));
             return found;
-        }
-
-        public InputAction FindAction(Guid guid)
-        {
-            foreach (var map in m_ActionMaps ?? new InputActionMap[0])
-            {
-                var a = map.FindAction(guid);
-                if (a != null)
-                    return a;
-            }
-            return null;
-        }
-
-        public int FindBinding(InputBinding mask, out InputAction action)
-        {
-            int offset = 0;
-            foreach (var map in m_ActionMaps ?? new InputActionMap[0])
-            {
-                int i = map.FindBinding(mask, out action);
-                if (i >= 0)
-                    return offset + i;
-                offset += (map.m_Bindings ?? new InputBinding[0]).Length;
-            }
-            action = null;
-            return -1;
         }
 
         public InputControlScheme? FindControlScheme(string name)
@@ -351,11 +249,6 @@ namespace UnityEngine.InputSystem
         {
             foreach (var map in (m_ActionMaps ?? new InputActionMap[0]).ToArray())
                 map.Disable();
-        }
-
-        public bool Contains(InputAction action)
-        {
-            return action != null && action.actionMap != null && action.actionMap.asset == this;
         }
 
         public IEnumerator<InputAction> GetEnumerator()

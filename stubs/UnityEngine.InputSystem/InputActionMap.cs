@@ -10,19 +10,13 @@ namespace UnityEngine.InputSystem
 {
     public interface IInputActionCollection : IEnumerable<InputAction>
     {
-        InputBinding? bindingMask { get; set; }
         ReadOnlyArray<InputDevice>? devices { get; set; }
         ReadOnlyArray<InputControlScheme> controlSchemes { get; }
-        bool Contains(InputAction action);
-        void Enable();
-        void Disable();
     }
 
     public interface IInputActionCollection2 : IInputActionCollection
     {
         IEnumerable<InputBinding> bindings { get; }
-        InputAction FindAction(string actionNameOrId, bool throwIfNotFound = false);
-        int FindBinding(InputBinding mask, out InputAction action);
     }
 
     [Serializable]
@@ -95,11 +89,6 @@ namespace UnityEngine.InputSystem
             get { return m_Asset == null ? new ReadOnlyArray<InputControlScheme>(new InputControlScheme[0]) : m_Asset.controlSchemes; }
         }
 
-        public bool enabled
-        {
-            get { return (m_Actions ?? new InputAction[0]).Any(a => a.enabled); }
-        }
-
         public ReadOnlyArray<InputDevice>? devices
         {
             get { return m_Devices ?? m_Asset?.devices; }
@@ -120,17 +109,6 @@ namespace UnityEngine.InputSystem
             }
         }
 
-        public InputAction this[string actionNameOrId]
-        {
-            get
-            {
-                var action = FindAction(actionNameOrId);
-                if (action == null)
-                    throw new KeyNotFoundException("Cannot find action '" + actionNameOrId + "' in map '" + m_Name + "'");
-                return action;
-            }
-        }
-
         public void Enable()
         {
             foreach (var a in (m_Actions ?? new InputAction[0]).ToArray())
@@ -146,11 +124,6 @@ namespace UnityEngine.InputSystem
         public void Dispose()
         {
             Disable();
-        }
-
-        public bool Contains(InputAction action)
-        {
-            return action != null && action.m_ActionMap == this;
         }
 
         public InputAction FindAction(string actionNameOrId, bool throwIfNotFound = false)
@@ -172,26 +145,6 @@ namespace UnityEngine.InputSystem
             if (found == null && throwIfNotFound)
                 throw new ArgumentException("No action '" + actionNameOrId + "' in map '" + m_Name + "'", nameof(actionNameOrId));
             return found;
-        }
-
-        public InputAction FindAction(Guid id)
-        {
-            var s = id.ToString();
-            return (m_Actions ?? new InputAction[0]).FirstOrDefault(a => string.Equals(a.m_Id, s, StringComparison.OrdinalIgnoreCase));
-        }
-
-        public int FindBinding(InputBinding mask, out InputAction action)
-        {
-            action = null;
-            var all = m_Bindings ?? new InputBinding[0];
-            for (int i = 0; i < all.Length; i++)
-            {
-                if (!mask.Matches(all[i]))
-                    continue;
-                action = ActionForBinding(all[i]);
-                return i;
-            }
-            return -1;
         }
 
         public IEnumerator<InputAction> GetEnumerator()
@@ -288,12 +241,6 @@ namespace UnityEngine.InputSystem
         {
             InputRuntime.InvokeSafely(actionTriggered, context);
             InputRuntime.InvokeSafely(actionTriggeredInternal, context);
-        }
-
-        internal void ThrowIfEnabled(string what)
-        {
-            if (enabled)
-                throw new InvalidOperationException("Cannot " + what + " while the action map '" + this + "' is enabled");
         }
     }
 }

@@ -1,5 +1,5 @@
 // Engine stand-in: UnityEngine.InputSystem.InputActionRebindingExtensions (Unity's binding overrides, their JSON save
-// and load, binding display strings, and interactive rebinding). A started RebindingOperation waits for the next
+// and load, and interactive rebinding). A started RebindingOperation waits for the next
 // control actuated through the stand-in's driving calls (InputSystem.Press/SetValue …): a control on its canceling path
 // cancels it; otherwise a control that passes its filters becomes the binding's override path and OnComplete runs.
 using System;
@@ -8,7 +8,6 @@ using System.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using UnityEngine.InputSystem.Controls;
-using UnityEngine.InputSystem.Utilities;
 
 namespace UnityEngine.InputSystem
 {
@@ -24,36 +23,6 @@ namespace UnityEngine.InputSystem
             for (int i = 0; i < list.Count; i++)
             {
                 if (bindingMask.Matches(list[i]))
-                    return i;
-            }
-            return -1;
-        }
-
-        public static int GetBindingIndex(this InputAction action, string group = default, string path = default)
-        {
-            if (action == null)
-                throw new ArgumentNullException(nameof(action));
-            var list = action.bindings;
-            for (int i = 0; i < list.Count; i++)
-            {
-                var b = list[i];
-                if (group != null && !InputBinding.GroupsOverlap(group, b.groups))
-                    continue;
-                if (path != null && !string.Equals(path, b.path, StringComparison.OrdinalIgnoreCase) && !string.Equals(path, b.effectivePath, StringComparison.OrdinalIgnoreCase))
-                    continue;
-                return i;
-            }
-            return -1;
-        }
-
-        public static int GetBindingIndexForControl(this InputAction action, InputControl control)
-        {
-            if (action == null)
-                throw new ArgumentNullException(nameof(action));
-            var list = action.bindings;
-            for (int i = 0; i < list.Count; i++)
-            {
-                if (!list[i].isComposite && InputControlPath.Matches(list[i].effectivePath, control))
                     return i;
             }
             return -1;
@@ -86,47 +55,6 @@ namespace UnityEngine.InputSystem
             map.m_Bindings[i].overrideInteractions = bindingOverride.overrideInteractions;
             map.m_Bindings[i].overrideProcessors = bindingOverride.overrideProcessors;
             OverridesChanged(action);
-        }
-
-        public static void ApplyBindingOverride(this InputAction action, string newPath, string group = null, string path = null)
-        {
-            if (action == null)
-                throw new ArgumentNullException(nameof(action));
-            int index = action.GetBindingIndex(group, path);
-            if (index < 0)
-                return;
-            ApplyBindingOverride(action, index, newPath);
-        }
-
-        public static void ApplyBindingOverride(this InputAction action, InputBinding bindingOverride)
-        {
-            if (action == null)
-                throw new ArgumentNullException(nameof(action));
-            var mask = bindingOverride;
-            mask.overridePath = null;
-            mask.overrideInteractions = null;
-            mask.overrideProcessors = null;
-            var list = action.bindings;
-            for (int i = 0; i < list.Count; i++)
-            {
-                if (mask.Matches(list[i]))
-                    ApplyBindingOverride(action, i, bindingOverride);
-            }
-        }
-
-        public static void RemoveBindingOverride(this InputAction action, int bindingIndex)
-        {
-            ApplyBindingOverride(action, bindingIndex, new InputBinding());
-        }
-
-        public static void RemoveBindingOverride(this InputAction action, InputBinding bindingMask)
-        {
-            var list = action.bindings;
-            for (int i = 0; i < list.Count; i++)
-            {
-                if (bindingMask.Matches(list[i]))
-                    RemoveBindingOverride(action, i);
-            }
         }
 
         public static void RemoveAllBindingOverrides(this InputAction action)
@@ -171,15 +99,6 @@ namespace UnityEngine.InputSystem
             return new JObject { ["bindings"] = list }.ToString(Formatting.None);
         }
 
-        public static string SaveBindingOverridesAsJson(this InputAction action)
-        {
-            if (action == null)
-                throw new ArgumentNullException(nameof(action));
-            var list = new JArray();
-            AddOverrides(action, list);
-            return new JObject { ["bindings"] = list }.ToString(Formatting.None);
-        }
-
         private static void AddOverrides(InputAction action, JArray list)
         {
             var map = action.map;
@@ -208,15 +127,6 @@ namespace UnityEngine.InputSystem
                 actions.RemoveAllBindingOverrides();
             foreach (var action in actions.ToArray())
                 ApplyOverridesFromJson(action, json);
-        }
-
-        public static void LoadBindingOverridesFromJson(this InputAction action, string json, bool removeExisting = true)
-        {
-            if (action == null)
-                throw new ArgumentNullException(nameof(action));
-            if (removeExisting)
-                action.RemoveAllBindingOverrides();
-            ApplyOverridesFromJson(action, json);
         }
 
         private static void ApplyOverridesFromJson(InputAction action, string json)
@@ -258,91 +168,6 @@ namespace UnityEngine.InputSystem
             return s;
         }
 
-        // ------------------------------------------------------------------------------------------ display
-
-        public static string GetBindingDisplayString(this InputAction action, InputBinding.DisplayStringOptions options = default, string group = null)
-        {
-            if (action == null)
-                throw new ArgumentNullException(nameof(action));
-            var list = action.bindings;
-            var parts = new List<string>();
-            for (int i = 0; i < list.Count; i++)
-            {
-                if (list[i].isPartOfComposite)
-                    continue;
-                if (group != null && !list[i].isComposite && !InputBinding.GroupsOverlap(group, list[i].groups))
-                    continue;
-                if (group != null && list[i].isComposite && !CompositePartsInGroup(list, i, group))
-                    continue;
-                var text = action.GetBindingDisplayString(i, options);
-                if (!string.IsNullOrEmpty(text))
-                    parts.Add(text);
-            }
-            return string.Join(" | ", parts);
-        }
-
-        private static bool CompositePartsInGroup(ReadOnlyArray<InputBinding> list, int index, string group)
-        {
-            for (int j = index + 1; j < list.Count && list[j].isPartOfComposite; j++)
-            {
-                if (InputBinding.GroupsOverlap(group, list[j].groups))
-                    return true;
-            }
-            return false;
-        }
-
-        public static string GetBindingDisplayString(this InputAction action, int bindingIndex, InputBinding.DisplayStringOptions options = default)
-        {
-            return GetBindingDisplayString(action, bindingIndex, out _, out _, options);
-        }
-
-        public static string GetBindingDisplayString(this InputAction action, int bindingIndex, out string deviceLayoutName, out string controlPath, InputBinding.DisplayStringOptions options = default)
-        {
-            if (action == null)
-                throw new ArgumentNullException(nameof(action));
-            deviceLayoutName = null;
-            controlPath = null;
-            var list = action.bindings;
-            if (bindingIndex < 0 || bindingIndex >= list.Count)
-                throw new ArgumentOutOfRangeException(nameof(bindingIndex));
-            var b = list[bindingIndex];
-            if (!b.isComposite)
-                return b.ToDisplayString(out deviceLayoutName, out controlPath, options);
-            var parts = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-            var order = new List<string>();
-            for (int j = bindingIndex + 1; j < list.Count && list[j].isPartOfComposite; j++)
-            {
-                var name = list[j].name ?? string.Empty;
-                var text = list[j].ToDisplayString(options);
-                if (parts.ContainsKey(name))
-                    parts[name] += "|" + text;
-                else
-                {
-                    parts[name] = text;
-                    order.Add(name);
-                }
-            }
-            var composite = NameAndParameters.Parse(b.effectivePath ?? string.Empty).Name.ToLowerInvariant();
-            string Part(string n) => parts.TryGetValue(n, out var s) ? s : string.Empty;
-            switch (composite)
-            {
-                case "2dvector":
-                case "dpad":
-                    return Part("up") + "/" + Part("left") + "/" + Part("down") + "/" + Part("right");
-                case "1daxis":
-                case "axis":
-                    return Part("negative") + "/" + Part("positive");
-                case "buttonwithonemodifier":
-                case "onemodifier":
-                    return Part("modifier") + "+" + (parts.ContainsKey("button") ? Part("button") : Part("binding"));
-                case "buttonwithtwomodifiers":
-                case "twomodifiers":
-                    return Part("modifier1") + "+" + Part("modifier2") + "+" + (parts.ContainsKey("button") ? Part("button") : Part("binding"));
-                default:
-                    return string.Join("/", order.Select(Part));
-            }
-        }
-
         // ------------------------------------------------------------------------------------------ rebinding
 
         public static RebindingOperation PerformInteractiveRebinding(this InputAction action, int bindingIndex = -1)
@@ -364,7 +189,6 @@ namespace UnityEngine.InputSystem
             private InputAction _action;
             private int _targetBinding = -1;
             private InputBinding? _bindingMask;
-            private string _bindingGroup;
             private string _expectedControlType;
             private readonly List<string> _excludePaths = new List<string>();
             private readonly List<string> _includePaths = new List<string>();
@@ -395,54 +219,14 @@ namespace UnityEngine.InputSystem
                 get { return _action; }
             }
 
-            public InputBinding? bindingMask
-            {
-                get { return _bindingMask; }
-            }
-
             public string expectedControlType
             {
                 get { return _expectedControlType; }
             }
 
-            public float magnitudeThreshold
-            {
-                get { return _magnitudeThreshold; }
-            }
-
-            public ReadOnlyArray<InputControl> candidates
-            {
-                get { return new ReadOnlyArray<InputControl>(_candidates.ToArray()); }
-            }
-
-            public InputControl selectedControl
-            {
-                get { return _selected; }
-            }
-
             public bool started
             {
                 get { return _started; }
-            }
-
-            public bool completed
-            {
-                get { return _completed; }
-            }
-
-            public bool canceled
-            {
-                get { return _canceled; }
-            }
-
-            public double startTime
-            {
-                get { return _startTime; }
-            }
-
-            public float timeout
-            {
-                get { return _timeout; }
             }
 
             public RebindingOperation WithAction(InputAction action)
@@ -459,37 +243,6 @@ namespace UnityEngine.InputSystem
                 return this;
             }
 
-            public RebindingOperation WithBindingMask(InputBinding? bindingMask)
-            {
-                ThrowIfStarted();
-                _bindingMask = bindingMask;
-                return this;
-            }
-
-            public RebindingOperation WithBindingGroup(string group)
-            {
-                ThrowIfStarted();
-                _bindingGroup = group;
-                return WithBindingMask(InputBinding.MaskByGroup(group));
-            }
-
-            public RebindingOperation WithExpectedControlType(string layoutName)
-            {
-                ThrowIfStarted();
-                _expectedControlType = layoutName;
-                return this;
-            }
-
-            public RebindingOperation WithExpectedControlType(Type type)
-            {
-                return WithExpectedControlType(InputControlPath.LayoutName(type));
-            }
-
-            public RebindingOperation WithExpectedControlType<TControl>() where TControl : InputControl
-            {
-                return WithExpectedControlType(typeof(TControl));
-            }
-
             public RebindingOperation WithControlsHavingToMatchPath(string path)
             {
                 ThrowIfStarted();
@@ -497,66 +250,10 @@ namespace UnityEngine.InputSystem
                 return this;
             }
 
-            public RebindingOperation WithControlsExcluding(string path)
-            {
-                ThrowIfStarted();
-                _excludePaths.Add(path);
-                return this;
-            }
-
             public RebindingOperation WithCancelingThrough(string binding)
             {
                 ThrowIfStarted();
                 _cancelPaths.Add(binding);
-                return this;
-            }
-
-            public RebindingOperation WithCancelingThrough(InputControl control)
-            {
-                ThrowIfStarted();
-                _cancelControls.Add(control);
-                return this;
-            }
-
-            public RebindingOperation WithMagnitudeHavingToBeGreaterThan(float magnitude)
-            {
-                ThrowIfStarted();
-                _magnitudeThreshold = magnitude;
-                return this;
-            }
-
-            public RebindingOperation WithoutIgnoringNoisyControls()
-            {
-                ThrowIfStarted();
-                _ignoreNoisy = false;
-                return this;
-            }
-
-            public RebindingOperation WithoutGeneralizingPathOfSelectedControl()
-            {
-                ThrowIfStarted();
-                _generalizePath = false;
-                return this;
-            }
-
-            public RebindingOperation WithRebindAddingNewBinding(string group = null)
-            {
-                ThrowIfStarted();
-                _addNewBinding = true;
-                _newBindingGroup = group;
-                return this;
-            }
-
-            public RebindingOperation WithMatchingEventsBeingSuppressed(bool value = true)
-            {
-                ThrowIfStarted();
-                return this;
-            }
-
-            public RebindingOperation WithTimeout(float timeInSeconds)
-            {
-                ThrowIfStarted();
-                _timeout = timeInSeconds;
                 return this;
             }
 
@@ -569,31 +266,6 @@ namespace UnityEngine.InputSystem
             public RebindingOperation OnCancel(Action<RebindingOperation> callback)
             {
                 _onCancel = callback;
-                return this;
-            }
-
-            /// <summary>With a potential-match callback set the operation does not complete by itself: the callback calls Complete() (or Cancel()).</summary>
-            public RebindingOperation OnPotentialMatch(Action<RebindingOperation> callback)
-            {
-                _onPotentialMatch = callback;
-                return this;
-            }
-
-            public RebindingOperation OnGeneratePath(Func<InputControl, string> callback)
-            {
-                _onGeneratePath = callback;
-                return this;
-            }
-
-            public RebindingOperation OnApplyBinding(Action<RebindingOperation, string> callback)
-            {
-                _onApplyBinding = callback;
-                return this;
-            }
-
-            public RebindingOperation OnMatchWaitForAnother(float seconds)
-            {
-                _waitForAnother = seconds;
                 return this;
             }
 
@@ -662,11 +334,6 @@ namespace UnityEngine.InputSystem
                 else
                     ApplyPath(path);
                 InputRuntime.InvokeSafely(_onComplete, this);
-            }
-
-            public void RemoveCandidate(InputControl control)
-            {
-                _candidates.Remove(control);
             }
 
             public RebindingOperation Reset()
@@ -775,7 +442,7 @@ namespace UnityEngine.InputSystem
                 return true;
             }
 
-            /// <summary>Timeouts and OnMatchWaitForAnother, once per frame before Update.</summary>
+            /// <summary>Timeouts and the wait for another match, once per frame before Update.</summary>
             internal static void Tick()
             {
                 if (_active.Count == 0)

@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using UnityEngine.InputSystem.Utilities;
 
 namespace UnityEngine.InputSystem
 {
@@ -18,15 +17,6 @@ namespace UnityEngine.InputSystem
             None = 0,
             Composite = 1 << 2,
             PartOfComposite = 1 << 3
-        }
-
-        [Flags]
-        public enum DisplayStringOptions
-        {
-            DontUseShortDisplayNames = 1 << 0,
-            DontOmitDevice = 1 << 1,
-            DontIncludeInteractions = 1 << 2,
-            IgnoreBindingOverrides = 1 << 3
         }
 
         [SerializeField] private string m_Name;
@@ -153,11 +143,6 @@ namespace UnityEngine.InputSystem
             return new InputBinding { groups = group };
         }
 
-        public static InputBinding MaskByGroups(params string[] groups)
-        {
-            return new InputBinding { groups = string.Join(Separator.ToString(), groups.Where(g => !string.IsNullOrEmpty(g))) };
-        }
-
         /// <summary>Treats this binding as a mask: every field set on it must match the given binding.</summary>
         public bool Matches(InputBinding binding)
         {
@@ -205,26 +190,6 @@ namespace UnityEngine.InputSystem
             return slash >= 0 && string.Equals(mask.Substring(slash + 1), action, StringComparison.OrdinalIgnoreCase);
         }
 
-        public string ToDisplayString(DisplayStringOptions options = default, InputControl control = null)
-        {
-            return ToDisplayString(out _, out _, options, control);
-        }
-
-        public string ToDisplayString(out string deviceLayoutName, out string controlPath, DisplayStringOptions options = default, InputControl control = null)
-        {
-            deviceLayoutName = null;
-            controlPath = null;
-            if (isComposite)
-                return string.Empty;
-            var p = (options & DisplayStringOptions.IgnoreBindingOverrides) != 0 ? path : effectivePath;
-            var readable = InputControlPath.HumanReadableStringOptions.None;
-            if ((options & DisplayStringOptions.DontOmitDevice) == 0)
-                readable |= InputControlPath.HumanReadableStringOptions.OmitDevice;
-            if ((options & DisplayStringOptions.DontUseShortDisplayNames) == 0)
-                readable |= InputControlPath.HumanReadableStringOptions.UseShortNames;
-            return InputControlPath.ToHumanReadableString(p, out deviceLayoutName, out controlPath, readable, control);
-        }
-
         public bool Equals(InputBinding other)
         {
             return string.Equals(effectivePath, other.effectivePath, StringComparison.OrdinalIgnoreCase)
@@ -242,16 +207,6 @@ namespace UnityEngine.InputSystem
         public override int GetHashCode()
         {
             return (effectivePath ?? string.Empty).ToLowerInvariant().GetHashCode() ^ (action ?? string.Empty).ToLowerInvariant().GetHashCode();
-        }
-
-        public static bool operator ==(InputBinding left, InputBinding right)
-        {
-            return left.Equals(right);
-        }
-
-        public static bool operator !=(InputBinding left, InputBinding right)
-        {
-            return !left.Equals(right);
         }
 
         public override string ToString()
@@ -292,11 +247,6 @@ namespace UnityEngine.InputSystem
         {
             get { return m_BindingGroup; }
             set { m_BindingGroup = value; }
-        }
-
-        public ReadOnlyArray<DeviceRequirement> deviceRequirements
-        {
-            get { return new ReadOnlyArray<DeviceRequirement>(m_DeviceRequirements ?? new DeviceRequirement[0]); }
         }
 
         public bool SupportsDevice(InputDevice device)
@@ -357,16 +307,6 @@ namespace UnityEngine.InputSystem
             return (m_Name ?? string.Empty).ToLowerInvariant().GetHashCode();
         }
 
-        public static bool operator ==(InputControlScheme left, InputControlScheme right)
-        {
-            return left.Equals(right);
-        }
-
-        public static bool operator !=(InputControlScheme left, InputControlScheme right)
-        {
-            return !left.Equals(right);
-        }
-
         public override string ToString()
         {
             return m_Name + "(" + string.Join(",", (m_DeviceRequirements ?? new DeviceRequirement[0]).Select(r => r.ToString())) + ")";
@@ -402,12 +342,6 @@ namespace UnityEngine.InputSystem
             {
                 get { return (m_Flags & Flags.Or) != 0; }
                 set { m_Flags = value ? m_Flags | Flags.Or : m_Flags & ~Flags.Or; }
-            }
-
-            public bool isAND
-            {
-                get { return !isOR; }
-                set { isOR = !value; }
             }
 
             public bool Equals(DeviceRequirement other)

@@ -2,8 +2,6 @@
 // path, device, children, value reading. The control types themselves are in Controls.cs.
 using System;
 using System.Collections.Generic;
-using UnityEngine.InputSystem.Controls;
-using UnityEngine.InputSystem.Utilities;
 
 namespace UnityEngine.InputSystem
 {
@@ -11,7 +9,6 @@ namespace UnityEngine.InputSystem
     {
         internal string _name;
         internal string _displayName;
-        internal string _shortDisplayName;
         internal InputDevice _device;
         internal InputControl _parent;
         internal readonly List<InputControl> _children = new List<InputControl>();
@@ -27,11 +24,6 @@ namespace UnityEngine.InputSystem
         public string displayName
         {
             get { return _displayName ?? _name; }
-        }
-
-        public string shortDisplayName
-        {
-            get { return _shortDisplayName; }
         }
 
         /// <summary>The full path, e.g. "/Keyboard/space" or "/Gamepad1/leftStick/x".</summary>
@@ -60,16 +52,6 @@ namespace UnityEngine.InputSystem
             get { return _parent; }
         }
 
-        public ReadOnlyArray<InputControl> children
-        {
-            get { return new ReadOnlyArray<InputControl>(_children.ToArray()); }
-        }
-
-        public ReadOnlyArray<string> aliases
-        {
-            get { return new ReadOnlyArray<string>(_aliases); }
-        }
-
         public bool noisy
         {
             get { return _noisy; }
@@ -80,60 +62,12 @@ namespace UnityEngine.InputSystem
             get { return _synthetic; }
         }
 
-        public float magnitude
-        {
-            get { return EvaluateMagnitude(); }
-        }
-
-        public abstract Type valueType { get; }
-
         public virtual float EvaluateMagnitude()
         {
             return -1f;
         }
 
         public abstract object ReadValueAsObject();
-
-        public InputControl this[string path]
-        {
-            get
-            {
-                var control = TryGetChildControl(path);
-                if (control == null)
-                    throw new KeyNotFoundException("Cannot find control '" + path + "' as child of '" + this + "'");
-                return control;
-            }
-        }
-
-        public InputControl TryGetChildControl(string path)
-        {
-            if (string.IsNullOrEmpty(path))
-                return null;
-            InputControl current = this;
-            foreach (var part in path.Split('/'))
-            {
-                if (part.Length == 0)
-                    continue;
-                InputControl next = null;
-                foreach (var child in current._children)
-                {
-                    if (child.MatchesName(part))
-                    {
-                        next = child;
-                        break;
-                    }
-                }
-                if (next == null)
-                    return null;
-                current = next;
-            }
-            return current;
-        }
-
-        public TControl TryGetChildControl<TControl>(string path) where TControl : InputControl
-        {
-            return TryGetChildControl(path) as TControl;
-        }
 
         public override string ToString()
         {
@@ -177,24 +111,9 @@ namespace UnityEngine.InputSystem
 
     public abstract class InputControl<TValue> : InputControl where TValue : struct
     {
-        public override Type valueType
-        {
-            get { return typeof(TValue); }
-        }
-
-        public TValue value
-        {
-            get { return ReadValue(); }
-        }
-
         public TValue ReadValue()
         {
             return ProcessValue(ReadUnprocessedValue());
-        }
-
-        public TValue ReadDefaultValue()
-        {
-            return default(TValue);
         }
 
         public abstract TValue ReadUnprocessedValue();
@@ -208,27 +127,6 @@ namespace UnityEngine.InputSystem
         public override object ReadValueAsObject()
         {
             return ReadValue();
-        }
-    }
-
-    public static class InputControlExtensions
-    {
-        /// <summary>True when the control is actuated at or above the press point (the default one when 0).</summary>
-        public static bool IsPressed(this InputControl control, float buttonPressPoint = 0f)
-        {
-            if (control == null)
-                throw new ArgumentNullException(nameof(control));
-            if (control is ButtonControl button && buttonPressPoint <= 0f)
-                return button.isPressed;
-            if (buttonPressPoint <= 0f)
-                buttonPressPoint = InputSystem.settings.defaultButtonPressPoint;
-            return control.EvaluateMagnitude() >= buttonPressPoint;
-        }
-
-        public static bool IsActuated(this InputControl control, float threshold = 0f)
-        {
-            float m = control.EvaluateMagnitude();
-            return threshold <= 0f ? m > 0f : m >= threshold;
         }
     }
 }

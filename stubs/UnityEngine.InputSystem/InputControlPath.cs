@@ -1,9 +1,8 @@
 // Engine stand-in: UnityEngine.InputSystem.InputControlPath (Unity's control paths such as "<Gamepad>/buttonSouth",
-// "<Keyboard>/space", "/Mouse/position", "*/leftStick/x"): matching a path against controls, finding the controls a
-// path names, and the readable form of a path. Usages ("{Submit}") are not modelled and match nothing.
+// "<Keyboard>/space", "/Mouse/position", "*/leftStick/x"): matching a path against controls and finding the controls a
+// path names. Usages ("{Submit}") are not modelled and match nothing.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using UnityEngine.InputSystem.Controls;
 
 namespace UnityEngine.InputSystem
@@ -13,14 +12,6 @@ namespace UnityEngine.InputSystem
         public const char Separator = '/';
         public const string Wildcard = "*";
 
-        [Flags]
-        public enum HumanReadableStringOptions
-        {
-            None = 0,
-            OmitDevice = 1 << 1,
-            UseShortNames = 1 << 2
-        }
-
         private struct Component
         {
             public string Layout;
@@ -29,8 +20,6 @@ namespace UnityEngine.InputSystem
             public string DisplayName;
             public bool Wild;
         }
-
-        private static readonly Dictionary<string, InputDevice> _prototypes = new Dictionary<string, InputDevice>(StringComparer.OrdinalIgnoreCase);
 
         /// <summary>"ButtonControl" → "Button", "Gamepad" → "Gamepad".</summary>
         internal static string LayoutName(Type type)
@@ -91,26 +80,6 @@ namespace UnityEngine.InputSystem
             for (var c = control; c != null; c = c.parent)
             {
                 if (Matches(expected, c))
-                    return true;
-            }
-            return false;
-        }
-
-        public static string TryGetDeviceLayout(string path)
-        {
-            if (string.IsNullOrEmpty(path))
-                return null;
-            var components = Parse(path, out bool byDeviceName);
-            if (components.Count == 0 || byDeviceName)
-                return null;
-            return components[0].Layout;
-        }
-
-        internal static bool IsBelow(InputControl c, InputControl ancestor)
-        {
-            for (var p = c.parent; p != null; p = p.parent)
-            {
-                if (p == ancestor)
                     return true;
             }
             return false;
@@ -268,96 +237,6 @@ namespace UnityEngine.InputSystem
                 }
             }
             return c;
-        }
-
-        // ------------------------------------------------------------------------------------------ display
-
-        public static string ToHumanReadableString(string path, HumanReadableStringOptions options = HumanReadableStringOptions.None, InputControl control = null)
-        {
-            return ToHumanReadableString(path, out _, out _, options, control);
-        }
-
-        public static string ToHumanReadableString(string path, out string deviceLayoutName, out string controlPath, HumanReadableStringOptions options = HumanReadableStringOptions.None, InputControl control = null)
-        {
-            deviceLayoutName = null;
-            controlPath = null;
-            if (string.IsNullOrEmpty(path))
-                return string.Empty;
-            var components = Parse(path, out bool byDeviceName);
-            if (components.Count == 0)
-                return string.Empty;
-            var first = components[0];
-            deviceLayoutName = first.Layout ?? (byDeviceName ? null : first.Name);
-            controlPath = string.Join("/", Split(path).Where(s => s.Length > 0).Skip(1));
-
-            InputControl found = null;
-            if (control != null && Matches(path, control))
-                found = control;
-            if (found == null)
-            {
-                var list = new List<InputControl>();
-                FindControls(path, InputSystem.DeviceList(), list);
-                if (list.Count == 0)
-                {
-                    var prototype = Prototype(deviceLayoutName);
-                    if (prototype != null)
-                        FindControls(path, new[] { prototype }, list);
-                }
-                found = list.FirstOrDefault();
-            }
-
-            string controlText;
-            if (found != null && !(found is InputDevice))
-            {
-                controlText = (options & HumanReadableStringOptions.UseShortNames) != 0 && !string.IsNullOrEmpty(found.shortDisplayName)
-                    ? found.shortDisplayName
-                    : found.displayName;
-                // A child of a compound control reads "Left Stick/Up", as Unity shows it.
-                var parts = new List<string> { controlText };
-                for (var p = found.parent; p != null && !(p is InputDevice); p = p.parent)
-                    parts.Insert(0, p.displayName);
-                controlText = string.Join("/", parts);
-            }
-            else
-            {
-                var names = components.Skip(1).Select(c => c.DisplayName ?? c.Name ?? c.Layout ?? c.Usage ?? "*").Select(InputDevice.Words);
-                controlText = string.Join("/", names);
-            }
-
-            if ((options & HumanReadableStringOptions.OmitDevice) != 0 || components.Count == 1)
-                return components.Count == 1 ? DeviceText(first, byDeviceName) : controlText;
-            return controlText + " [" + DeviceText(first, byDeviceName) + "]";
-        }
-
-        private static string DeviceText(Component first, bool byDeviceName)
-        {
-            if (first.Wild)
-                return "Any";
-            if (first.Layout != null)
-                return InputDevice.Words(first.Layout);
-            return first.Name ?? string.Empty;
-        }
-
-        /// <summary>An unattached device of a layout, used only to look up control names for display.</summary>
-        private static InputDevice Prototype(string layout)
-        {
-            if (string.IsNullOrEmpty(layout))
-                return null;
-            if (_prototypes.TryGetValue(layout, out var device))
-                return device;
-            Type type = null;
-            foreach (var t in typeof(InputDevice).Assembly.GetTypes().Concat(InputSystem.DeviceList().Select(d => d.GetType())))
-            {
-                if (typeof(InputDevice).IsAssignableFrom(t) && !t.IsAbstract && string.Equals(LayoutName(t), layout, StringComparison.OrdinalIgnoreCase)
-                    && t.GetConstructor(Type.EmptyTypes) != null)
-                {
-                    type = t;
-                    break;
-                }
-            }
-            device = type == null ? null : (InputDevice)Activator.CreateInstance(type);
-            _prototypes[layout] = device;
-            return device;
         }
     }
 }

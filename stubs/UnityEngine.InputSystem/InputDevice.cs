@@ -27,11 +27,6 @@ namespace UnityEngine.InputSystem
             _name = InputControlPath.LayoutName(GetType());
         }
 
-        public int deviceId
-        {
-            get { return _deviceId; }
-        }
-
         public bool added
         {
             get { return _added; }
@@ -42,34 +37,14 @@ namespace UnityEngine.InputSystem
             get { return _enabled; }
         }
 
-        public bool native
-        {
-            get { return false; }
-        }
-
-        public bool remote
-        {
-            get { return false; }
-        }
-
         public double lastUpdateTime
         {
             get { return _lastUpdateTime; }
         }
 
-        public bool wasUpdatedThisFrame
-        {
-            get { return _updateStamp == InputRuntime.frame; }
-        }
-
         public ReadOnlyArray<InputControl> allControls
         {
             get { return new ReadOnlyArray<InputControl>(AllControlsList().ToArray()); }
-        }
-
-        public override Type valueType
-        {
-            get { return typeof(byte[]); }
         }
 
         public override object ReadValueAsObject()
@@ -349,28 +324,11 @@ namespace UnityEngine.InputSystem
         public ButtonControl ctrlKey { get; private set; }
         public ButtonControl altKey { get; private set; }
 
-        public KeyControl spaceKey => this[Key.Space];
         public KeyControl enterKey => this[Key.Enter];
         public KeyControl tabKey => this[Key.Tab];
-        public KeyControl backquoteKey => this[Key.Backquote];
         public KeyControl escapeKey => this[Key.Escape];
-        public KeyControl backspaceKey => this[Key.Backspace];
-        public KeyControl deleteKey => this[Key.Delete];
-        public KeyControl leftArrowKey => this[Key.LeftArrow];
-        public KeyControl rightArrowKey => this[Key.RightArrow];
-        public KeyControl upArrowKey => this[Key.UpArrow];
-        public KeyControl downArrowKey => this[Key.DownArrow];
-        public KeyControl leftShiftKey => this[Key.LeftShift];
-        public KeyControl rightShiftKey => this[Key.RightShift];
-        public KeyControl leftCtrlKey => this[Key.LeftCtrl];
-        public KeyControl rightCtrlKey => this[Key.RightCtrl];
-        public KeyControl leftAltKey => this[Key.LeftAlt];
-        public KeyControl rightAltKey => this[Key.RightAlt];
         public KeyControl aKey => this[Key.A];
         public KeyControl dKey => this[Key.D];
-        public KeyControl eKey => this[Key.E];
-        public KeyControl qKey => this[Key.Q];
-        public KeyControl rKey => this[Key.R];
         public KeyControl sKey => this[Key.S];
         public KeyControl wKey => this[Key.W];
 
@@ -549,12 +507,6 @@ namespace UnityEngine.InputSystem
             if (current == this)
                 current = null;
         }
-
-        /// <summary>Moves the system pointer (here: sets the position control, as the OS would report it).</summary>
-        public void WarpCursorPosition(Vector2 position)
-        {
-            InputSystem.SetValue(this.position, position);
-        }
     }
 
     // ---------------------------------------------------------------------------------------------------- gamepad
@@ -607,15 +559,6 @@ namespace UnityEngine.InputSystem
         public ButtonControl leftTrigger { get; private set; }
         public ButtonControl rightTrigger { get; private set; }
 
-        public ButtonControl aButton => buttonSouth;
-        public ButtonControl bButton => buttonEast;
-        public ButtonControl xButton => buttonWest;
-        public ButtonControl yButton => buttonNorth;
-        public ButtonControl crossButton => buttonSouth;
-        public ButtonControl circleButton => buttonEast;
-        public ButtonControl squareButton => buttonWest;
-        public ButtonControl triangleButton => buttonNorth;
-
         public ButtonControl this[GamepadButton button]
         {
             get
@@ -658,14 +601,6 @@ namespace UnityEngine.InputSystem
                         throw new ArgumentException("The value " + (int)button + " is not a GamepadButton.", nameof(button));
                 }
             }
-        }
-
-        public void SetMotorSpeeds(float lowFrequency, float highFrequency)
-        {
-        }
-
-        public void ResetHaptics()
-        {
         }
 
         public override void MakeCurrent()

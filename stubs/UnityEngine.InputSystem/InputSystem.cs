@@ -17,14 +17,6 @@ namespace UnityEngine.InputSystem
     {
         Added,
         Removed,
-        Disconnected,
-        Reconnected,
-        Enabled,
-        Disabled,
-        UsageChanged,
-        ConfigurationChanged,
-        SoftReset,
-        HardReset
     }
 
     public class InputSettings : ScriptableObject
@@ -36,8 +28,6 @@ namespace UnityEngine.InputSystem
         public float defaultTapTime { get; set; } = 0.2f;
         public float defaultSlowTapTime { get; set; } = 0.5f;
         public float defaultHoldTime { get; set; } = 0.4f;
-        public float tapRadius { get; set; } = 5f;
-        public float multiTapDelayTime { get; set; } = 0.75f;
     }
 
     public static class InputSystem
@@ -139,42 +129,6 @@ namespace UnityEngine.InputSystem
             PlayerInput.OnDeviceRemoved(device);
         }
 
-        public static void EnableDevice(InputDevice device)
-        {
-            if (device == null || device._enabled)
-                return;
-            device._enabled = true;
-            InputRuntime.BumpVersion();
-            InputRuntime.InvokeSafely(onDeviceChange, device, InputDeviceChange.Enabled);
-        }
-
-        public static void DisableDevice(InputDevice device, bool keepSendingEvents = false)
-        {
-            if (device == null || !device._enabled)
-                return;
-            device._enabled = false;
-            InputRuntime.BumpVersion();
-            InputRuntime.ReevaluateActions(null);
-            InputRuntime.InvokeSafely(onDeviceChange, device, InputDeviceChange.Disabled);
-        }
-
-        public static InputDevice GetDevice(string nameOrLayout)
-        {
-            return _devices.FirstOrDefault(d => string.Equals(d.name, nameOrLayout, StringComparison.OrdinalIgnoreCase))
-                ?? _devices.FirstOrDefault(d => InputControlPath.LayoutChain(d).Any(l => string.Equals(l, nameOrLayout, StringComparison.OrdinalIgnoreCase)));
-        }
-
-        public static TDevice GetDevice<TDevice>() where TDevice : InputDevice
-        {
-            // The most recently used device of the type, as Unity picks it.
-            return _devices.OfType<TDevice>().OrderByDescending(d => d.lastUpdateTime).ThenByDescending(d => d.deviceId).FirstOrDefault();
-        }
-
-        public static InputDevice GetDeviceById(int deviceId)
-        {
-            return _devices.FirstOrDefault(d => d.deviceId == deviceId);
-        }
-
         private static string UniqueName(string baseName)
         {
             string candidate = baseName;
@@ -220,12 +174,6 @@ namespace UnityEngine.InputSystem
         {
             Press(control);
             Release(control);
-        }
-
-        /// <summary>Stand-in only: sets a button or axis control to a value.</summary>
-        public static void SetValue(InputControl control, float value)
-        {
-            Write(control, value);
         }
 
         /// <summary>Stand-in only: sets a 2D control (stick, d-pad, mouse position, delta, scroll) to a value.</summary>

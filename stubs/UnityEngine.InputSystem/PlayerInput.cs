@@ -3,9 +3,9 @@
 // does when several players join), pairs devices (those a PlayerInputManager join hands it, or for a lone player the
 // first control scheme the available devices satisfy), limits its actions to those devices and the scheme's binding
 // group, and enables its default action map. Action, device-lost/regained and controls-changed notifications go out as
-// its notificationBehavior says: messages, UnityEvents (actionEvents, wired by hosts with AddPersistentListener, or
-// with the stand-in's AddActionEventListener) or C# events. A lone player switches control scheme when a device of
-// another scheme is used, unless neverAutoSwitchControlSchemes is set.
+// its notificationBehavior says: messages, UnityEvents (the action events, wired by hosts with the stand-in's
+// AddActionEventListener) or C# events. A lone player switches control scheme when a device of another scheme is
+// used, unless its serialized never-auto-switch setting is on.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -27,21 +27,6 @@ namespace UnityEngine.InputSystem
     public class InputValue
     {
         internal InputAction.CallbackContext _context;
-
-        public object Get()
-        {
-            return _context.ReadValueAsObject();
-        }
-
-        public TValue Get<TValue>() where TValue : struct
-        {
-            return _context.ReadValue<TValue>();
-        }
-
-        public bool isPressed
-        {
-            get { return _context.ReadValueAsButton(); }
-        }
     }
 
     public class PlayerInput : MonoBehaviour
@@ -132,11 +117,6 @@ namespace UnityEngine.InputSystem
             return all.FirstOrDefault(p => p.m_PlayerIndex == playerIndex);
         }
 
-        public static PlayerInput FindFirstPairedToDevice(InputDevice device)
-        {
-            return all.FirstOrDefault(p => p.m_Devices.Contains(device));
-        }
-
         public static PlayerInput Instantiate(GameObject prefab, int playerIndex = -1, string controlScheme = null, int splitScreenIndex = -1, InputDevice pairWithDevice = null)
         {
             return Instantiate(prefab, playerIndex, controlScheme, splitScreenIndex, pairWithDevice == null ? new InputDevice[0] : new[] { pairWithDevice });
@@ -184,11 +164,6 @@ namespace UnityEngine.InputSystem
             get { return m_PlayerIndex; }
         }
 
-        public int splitScreenIndex
-        {
-            get { return m_SplitScreenIndex; }
-        }
-
         public InputActionAsset actions
         {
             get
@@ -224,12 +199,6 @@ namespace UnityEngine.InputSystem
             get { return m_CurrentControlScheme; }
         }
 
-        public string defaultControlScheme
-        {
-            get { return m_DefaultControlScheme; }
-            set { m_DefaultControlScheme = value; }
-        }
-
         public string defaultActionMap
         {
             get { return m_DefaultActionMap; }
@@ -254,44 +223,16 @@ namespace UnityEngine.InputSystem
             get { return new ReadOnlyArray<InputDevice>(m_Devices.ToArray()); }
         }
 
-        public bool hasMissingRequiredDevices
-        {
-            get { return m_LostDevices.Count > 0; }
-        }
-
-        public bool inputIsActive
-        {
-            get { return m_InputActive; }
-        }
-
         public PlayerNotifications notificationBehavior
         {
             get { return m_NotificationBehavior; }
             set { m_NotificationBehavior = value; }
         }
 
-        public bool neverAutoSwitchControlSchemes
-        {
-            get { return m_NeverAutoSwitchControlSchemes; }
-            set { m_NeverAutoSwitchControlSchemes = value; }
-        }
-
         public InputSystemUIInputModule uiInputModule
         {
             get { return m_UIInputModule; }
             set { m_UIInputModule = value; }
-        }
-
-        public Camera camera
-        {
-            get { return m_Camera; }
-            set { m_Camera = value; }
-        }
-
-        public ReadOnlyArray<ActionEvent> actionEvents
-        {
-            get { return new ReadOnlyArray<ActionEvent>(m_ActionEvents.ToArray()); }
-            set { m_ActionEvents = value.ToList(); }
         }
 
         public DeviceLostEvent deviceLostEvent
@@ -307,11 +248,6 @@ namespace UnityEngine.InputSystem
         public ControlsChangedEvent controlsChangedEvent
         {
             get { return m_ControlsChangedEvent ?? (m_ControlsChangedEvent = new ControlsChangedEvent()); }
-        }
-
-        public TDevice GetDevice<TDevice>() where TDevice : InputDevice
-        {
-            return m_Devices.OfType<TDevice>().FirstOrDefault();
         }
 
         /// <summary>
@@ -400,44 +336,6 @@ namespace UnityEngine.InputSystem
                 return;
             }
             currentActionMap = map;
-        }
-
-        public bool SwitchCurrentControlScheme(params InputDevice[] devices)
-        {
-            if (devices == null || devices.Length == 0)
-                throw new ArgumentException("Must supply at least one device", nameof(devices));
-            if (m_Actions == null)
-                throw new InvalidOperationException("Must have actions asset to switch control schemes (player '" + name + "')");
-            foreach (var scheme in m_Actions.controlSchemes)
-            {
-                if (devices.All(scheme.SupportsDevice))
-                {
-                    SetControlScheme(scheme, devices);
-                    return true;
-                }
-            }
-            return false;
-        }
-
-        public bool SwitchCurrentControlScheme(string controlScheme, params InputDevice[] devices)
-        {
-            if (string.IsNullOrEmpty(controlScheme))
-                throw new ArgumentNullException(nameof(controlScheme));
-            if (m_Actions == null)
-                throw new InvalidOperationException("Must have actions asset to switch control schemes (player '" + name + "')");
-            var scheme = m_Actions.FindControlScheme(controlScheme);
-            if (!scheme.HasValue)
-                throw new ArgumentException("Cannot find control scheme '" + controlScheme + "' in actions '" + m_Actions + "'", nameof(controlScheme));
-            var list = (devices ?? new InputDevice[0]).ToList();
-            if (list.Count == 0)
-            {
-                var picked = new List<InputDevice>();
-                if (!scheme.Value.PickDevices(AvailableDevices(), picked))
-                    return false;
-                list = picked;
-            }
-            SetControlScheme(scheme.Value, list);
-            return true;
         }
 
         // ------------------------------------------------------------------------------------------ internals
@@ -825,12 +723,6 @@ namespace UnityEngine.InputSystem
                     throw new ArgumentNullException(nameof(action));
                 m_ActionId = action.id.ToString();
                 m_ActionName = action.actionMap != null ? action.actionMap.name + "/" + action.name : action.name;
-            }
-
-            public ActionEvent(Guid actionGUID, string name = null)
-            {
-                m_ActionId = actionGUID.ToString();
-                m_ActionName = name;
             }
 
             public string actionId

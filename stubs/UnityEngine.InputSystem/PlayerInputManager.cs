@@ -1,8 +1,8 @@
 // Engine stand-in: UnityEngine.InputSystem.PlayerInputManager (Unity's local-multiplayer join manager). With
 // JoinPlayersWhenButtonIsPressed and joining enabled, a button pressed on a device no player has joins a new player:
 // the player prefab is instantiated (its Awake/OnEnable run) and its PlayerInput gets that device (plus the other
-// devices its control scheme requires). Joins and leaves are announced as notificationBehavior says (the
-// "OnPlayerJoined"/"OnPlayerLeft" messages to this object, playerJoinedEvent/playerLeftEvent, or the C# events).
+// devices its control scheme requires). Joins and leaves are announced as its notification behaviour says (the
+// "OnPlayerJoined"/"OnPlayerLeft" messages to this object, the joined/left UnityEvents, or the C# events).
 using System;
 using System.Linq;
 using UnityEngine.Events;
@@ -54,58 +54,9 @@ namespace UnityEngine.InputSystem
             get { return m_AllowJoining; }
         }
 
-        public PlayerJoinBehavior joinBehavior
-        {
-            get { return m_JoinBehavior; }
-            set { m_JoinBehavior = value; }
-        }
-
-        public GameObject playerPrefab
-        {
-            get { return m_PlayerPrefab; }
-            set { m_PlayerPrefab = value; }
-        }
-
-        public PlayerNotifications notificationBehavior
-        {
-            get { return m_NotificationBehavior; }
-            set { m_NotificationBehavior = value; }
-        }
-
-        public bool splitScreen
-        {
-            get { return m_SplitScreen; }
-            set { m_SplitScreen = value; }
-        }
-
-        public bool maintainAspectRatioInSplitScreen
-        {
-            get { return m_MaintainAspectRatioInSplitScreen; }
-        }
-
-        public int fixedNumberOfSplitScreens
-        {
-            get { return m_FixedNumberOfSplitScreens; }
-        }
-
         public PlayerJoinedEvent playerJoinedEvent
         {
             get { return m_PlayerJoinedEvent ?? (m_PlayerJoinedEvent = new PlayerJoinedEvent()); }
-        }
-
-        public PlayerLeftEvent playerLeftEvent
-        {
-            get { return m_PlayerLeftEvent ?? (m_PlayerLeftEvent = new PlayerLeftEvent()); }
-        }
-
-        public void EnableJoining()
-        {
-            m_AllowJoining = true;
-        }
-
-        public void DisableJoining()
-        {
-            m_AllowJoining = false;
         }
 
         public PlayerInput JoinPlayer(int playerIndex = -1, int splitScreenIndex = -1, string controlScheme = null, InputDevice pairWithDevice = null)
@@ -113,13 +64,6 @@ namespace UnityEngine.InputSystem
             if (!CheckIfPlayerCanJoin(playerIndex))
                 return null;
             return PlayerInput.Instantiate(m_PlayerPrefab, playerIndex, controlScheme, splitScreenIndex, pairWithDevice);
-        }
-
-        public PlayerInput JoinPlayer(int playerIndex = -1, int splitScreenIndex = -1, string controlScheme = null, params InputDevice[] pairWithDevices)
-        {
-            if (!CheckIfPlayerCanJoin(playerIndex))
-                return null;
-            return PlayerInput.Instantiate(m_PlayerPrefab, playerIndex, controlScheme, splitScreenIndex, pairWithDevices);
         }
 
         private bool CheckIfPlayerCanJoin(int playerIndex = -1)

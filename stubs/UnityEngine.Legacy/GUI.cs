@@ -3,8 +3,8 @@
 // behaviour once per queued input event (key presses from the keyboard stand-in, a host's clicks and typing), then
 // once for Layout and once for Repaint, with Event.current set. Drawing draws nothing: labels, buttons and fields only
 // leave their texts in GUI.drawnTexts (the latest Repaint pass). A button returns true in the pass of a click a host
-// made on it; a focused text field takes typed characters; a field's value set by a host is returned once.
-// Stand-in only: GUI.ClickButton, GUI.TypeText, GUI.SetTextField, GUI.drawnTexts.
+// made on it; a focused text field takes typed characters.
+// Stand-in only: GUI.ClickButton, GUI.drawnTexts.
 using System;
 using System.Collections.Generic;
 
@@ -12,25 +12,13 @@ namespace UnityEngine
 {
     public enum EventType
     {
-        MouseDown = 0,
         MouseUp = 1,
-        MouseMove = 2,
-        MouseDrag = 3,
         KeyDown = 4,
         KeyUp = 5,
         ScrollWheel = 6,
         Repaint = 7,
         Layout = 8,
-        DragUpdated = 9,
-        DragPerform = 10,
-        Ignore = 11,
         Used = 12,
-        ValidateCommand = 13,
-        ExecuteCommand = 14,
-        DragExited = 15,
-        ContextClick = 16,
-        MouseEnterWindow = 20,
-        MouseLeaveWindow = 21
     }
 
     public sealed class Event
@@ -41,34 +29,16 @@ namespace UnityEngine
         {
         }
 
-        public Event(Event other)
-        {
-            if (other == null)
-                throw new ArgumentNullException(nameof(other));
-            type = other.type;
-            keyCode = other.keyCode;
-            character = other.character;
-            mousePosition = other.mousePosition;
-            button = other.button;
-            _clickText = other._clickText;
-        }
-
         public static Event current { get; set; }
 
         public EventType type { get; set; }
         public KeyCode keyCode { get; set; }
         public char character { get; set; }
-        public Vector2 mousePosition { get; set; }
         public int button { get; set; }
 
         public bool isKey
         {
             get { return type == EventType.KeyDown || type == EventType.KeyUp; }
-        }
-
-        public bool isMouse
-        {
-            get { return type == EventType.MouseDown || type == EventType.MouseUp || type == EventType.MouseMove || type == EventType.MouseDrag; }
         }
 
         public void Use()
@@ -94,26 +64,9 @@ namespace UnityEngine
         {
         }
 
-        public GUIStyle(GUIStyle other)
-        {
-            if (other == null)
-                return;
-            name = other.name;
-            fontSize = other.fontSize;
-            wordWrap = other.wordWrap;
-            richText = other.richText;
-            normal = new GUIStyleState { background = other.normal.background, textColor = other.normal.textColor };
-            hover = new GUIStyleState { background = other.hover.background, textColor = other.hover.textColor };
-            active = new GUIStyleState { background = other.active.background, textColor = other.active.textColor };
-        }
-
         public string name { get; set; } = string.Empty;
         public int fontSize { get; set; }
-        public bool wordWrap { get; set; }
-        public bool richText { get; set; } = true;
         public GUIStyleState normal { get; set; } = new GUIStyleState();
-        public GUIStyleState hover { get; set; } = new GUIStyleState();
-        public GUIStyleState active { get; set; } = new GUIStyleState();
 
         public static GUIStyle none
         {
@@ -127,7 +80,6 @@ namespace UnityEngine
         public GUIStyle button { get; set; } = new GUIStyle { name = "button" };
         public GUIStyle label { get; set; } = new GUIStyle { name = "label" };
         public GUIStyle textField { get; set; } = new GUIStyle { name = "textfield" };
-        public GUIStyle textArea { get; set; } = new GUIStyle { name = "textarea" };
         public GUIStyle toggle { get; set; } = new GUIStyle { name = "toggle" };
         public GUIStyle window { get; set; } = new GUIStyle { name = "window" };
     }
@@ -153,12 +105,8 @@ namespace UnityEngine
             set { _skin = value; }
         }
 
-        public static Color color { get; set; } = Color.white;
-        public static Color backgroundColor { get; set; } = Color.white;
-        public static Color contentColor { get; set; } = Color.white;
         public static bool enabled { get; set; } = true;
         public static bool changed { get; set; }
-        public static int depth { get; set; }
 
         /// <summary>Stand-in only: the texts of the labels, buttons and fields drawn in the latest Repaint pass.</summary>
         public static IReadOnlyList<string> drawnTexts
@@ -174,13 +122,6 @@ namespace UnityEngine
         }
 
         public static void Label(Rect position, string text, GUIStyle style)
-        {
-            CheckInOnGUI();
-            TakeControlName();
-            Draw(text);
-        }
-
-        public static void Box(Rect position, string text)
         {
             CheckInOnGUI();
             TakeControlName();
@@ -204,19 +145,9 @@ namespace UnityEngine
             return true;
         }
 
-        public static string TextField(Rect position, string text)
-        {
-            return TextField(position, text, -1, skin.textField);
-        }
-
         public static string TextField(Rect position, string text, int maxLength)
         {
             return TextField(position, text, maxLength, skin.textField);
-        }
-
-        public static string TextField(Rect position, string text, GUIStyle style)
-        {
-            return TextField(position, text, -1, style);
         }
 
         public static string TextField(Rect position, string text, int maxLength, GUIStyle style)
@@ -264,11 +195,6 @@ namespace UnityEngine
             _focusedControl = name ?? string.Empty;
         }
 
-        public static string GetNameOfFocusedControl()
-        {
-            return _focusedControl;
-        }
-
         private static Event CheckInOnGUI()
         {
             var e = Event.current;
@@ -296,21 +222,6 @@ namespace UnityEngine
         public static void ClickButton(string text)
         {
             _queue.Add(new Event { type = EventType.MouseUp, button = 0, _clickText = text });
-        }
-
-        /// <summary>Stand-in only: types characters into the focused text field in the next frame's GUI passes.</summary>
-        public static void TypeText(string text)
-        {
-            foreach (var c in text ?? string.Empty)
-                _queue.Add(new Event { type = EventType.KeyDown, keyCode = KeyCode.None, character = c });
-        }
-
-        /// <summary>Stand-in only: the next TextField drawn under this control name returns this value (once).</summary>
-        public static void SetTextField(string controlName, string value)
-        {
-            if (controlName == null)
-                throw new ArgumentNullException(nameof(controlName));
-            _fieldValues[controlName] = value;
         }
 
         internal static void QueueKeyEvent(KeyCode key, bool down, char character)

@@ -1,10 +1,7 @@
 // Engine stand-in: UnityEngine.Input (the legacy input manager, read by the game's debug tools). Keys and mouse buttons
 // follow the Input System stand-in's Keyboard and Mouse (the project reads both, as Unity's "Both" input handling
 // does): a key pressed through InputSystem.PressKey is down here too, and sends an IMGUI KeyDown event to OnGUI.
-// GetKeyDown/GetKeyUp count for the frame in progress, or for the next frame when pressed between frames.
-// Stand-in only: Input.PressKey/ReleaseKey(KeyCode) press a key (through Keyboard.current/Mouse.current when there is
-// one, otherwise on the legacy side alone).
-using System;
+// GetKeyDown counts for the frame in progress, or for the next frame when pressed between frames.
 using System.Collections.Generic;
 using UnityEngine.InputSystem;
 using UnityEngine.InputSystem.Controls;
@@ -32,34 +29,9 @@ namespace UnityEngine
             return state;
         }
 
-        public static bool GetKey(KeyCode key)
-        {
-            return _keys.TryGetValue(key, out var s) && s.Down;
-        }
-
         public static bool GetKeyDown(KeyCode key)
         {
             return _keys.TryGetValue(key, out var s) && s.PressStamp == InputRuntime.frame;
-        }
-
-        public static bool GetKeyUp(KeyCode key)
-        {
-            return _keys.TryGetValue(key, out var s) && s.ReleaseStamp == InputRuntime.frame;
-        }
-
-        public static bool GetMouseButton(int button)
-        {
-            return GetKey(MouseKey(button));
-        }
-
-        public static bool GetMouseButtonDown(int button)
-        {
-            return GetKeyDown(MouseKey(button));
-        }
-
-        public static bool GetMouseButtonUp(int button)
-        {
-            return GetKeyUp(MouseKey(button));
         }
 
         public static bool anyKey
@@ -75,98 +47,7 @@ namespace UnityEngine
             }
         }
 
-        public static bool anyKeyDown
-        {
-            get
-            {
-                foreach (var s in _keys.Values)
-                {
-                    if (s.PressStamp == InputRuntime.frame)
-                        return true;
-                }
-                return false;
-            }
-        }
-
-        public static Vector3 mousePosition
-        {
-            get
-            {
-                var mouse = Mouse.current;
-                if (mouse == null)
-                    return Vector3.zero;
-                var p = mouse.position.ReadValue();
-                return new Vector3(p.x, p.y, 0f);
-            }
-        }
-
-        public static Vector2 mouseScrollDelta
-        {
-            get
-            {
-                var mouse = Mouse.current;
-                return mouse == null ? Vector2.zero : mouse.scroll.ReadValue();
-            }
-        }
-
-        private static KeyCode MouseKey(int button)
-        {
-            if (button < 0 || button > 6)
-                throw new ArgumentException("Invalid mouse button index " + button, nameof(button));
-            return KeyCode.Mouse0 + button;
-        }
-
         // ------------------------------------------------------------------------------------------ stand-in driving
-
-        /// <summary>Stand-in only: presses a key (or a KeyCode.MouseN button).</summary>
-        public static void PressKey(KeyCode key)
-        {
-            var control = InputSystemControl(key);
-            if (control != null)
-                UnityEngine.InputSystem.InputSystem.Press(control);
-            else
-                SetKey(key, true);
-        }
-
-        /// <summary>Stand-in only: releases a key (or a KeyCode.MouseN button).</summary>
-        public static void ReleaseKey(KeyCode key)
-        {
-            var control = InputSystemControl(key);
-            if (control != null)
-                UnityEngine.InputSystem.InputSystem.Release(control);
-            else
-                SetKey(key, false);
-        }
-
-        private static ButtonControl InputSystemControl(KeyCode key)
-        {
-            if (key >= KeyCode.Mouse0 && key <= KeyCode.Mouse6)
-            {
-                var mouse = Mouse.current;
-                if (mouse == null || !mouse.added)
-                    return null;
-                switch (key)
-                {
-                    case KeyCode.Mouse0:
-                        return mouse.leftButton;
-                    case KeyCode.Mouse1:
-                        return mouse.rightButton;
-                    case KeyCode.Mouse2:
-                        return mouse.middleButton;
-                    case KeyCode.Mouse3:
-                        return mouse.backButton;
-                    case KeyCode.Mouse4:
-                        return mouse.forwardButton;
-                    default:
-                        return null;
-                }
-            }
-            var keyboard = Keyboard.current;
-            if (keyboard == null || !keyboard.added)
-                return null;
-            var k = ToKey(key);
-            return k == Key.None ? null : keyboard[k];
-        }
 
         private static void SetKey(KeyCode key, bool down)
         {
@@ -224,7 +105,6 @@ namespace UnityEngine
         // ------------------------------------------------------------------------------------------ key mapping
 
         private static readonly Dictionary<Key, KeyCode> _toKeyCode = BuildMap();
-        private static Dictionary<KeyCode, Key> _toKey;
 
         private static Dictionary<Key, KeyCode> BuildMap()
         {
@@ -293,17 +173,6 @@ namespace UnityEngine
         internal static KeyCode ToKeyCode(Key key)
         {
             return _toKeyCode.TryGetValue(key, out var code) ? code : KeyCode.None;
-        }
-
-        internal static Key ToKey(KeyCode code)
-        {
-            if (_toKey == null)
-            {
-                _toKey = new Dictionary<KeyCode, Key>();
-                foreach (var pair in _toKeyCode)
-                    _toKey[pair.Value] = pair.Key;
-            }
-            return _toKey.TryGetValue(code, out var key) ? key : Key.None;
         }
 
         /// <summary>The character a key types on a US layout without modifiers; '\0' for keys that type none.</summary>

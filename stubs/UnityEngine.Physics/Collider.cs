@@ -72,12 +72,6 @@ namespace UnityEngine
             get { return new Bounds(transform.position, Vector3.zero); }
         }
 
-        /// <summary>The point of the shape nearest to a position; the position itself when it is inside.</summary>
-        public Vector3 ClosestPoint(Vector3 position)
-        {
-            return ClosestPointOnShape(position);
-        }
-
         internal virtual Vector3 ClosestPointOnShape(Vector3 position)
         {
             return transform.position;
@@ -232,18 +226,6 @@ namespace UnityEngine
     {
         [SerializeField] private Vector3 m_Center;
         [SerializeField] private float m_Radius = 0.5f;
-
-        public Vector3 center
-        {
-            get { return m_Center; }
-            set { m_Center = value; }
-        }
-
-        public float radius
-        {
-            get { return m_Radius; }
-            set { m_Radius = value; }
-        }
 
         internal Vector3 worldCenter
         {

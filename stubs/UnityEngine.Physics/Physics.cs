@@ -10,7 +10,6 @@ namespace UnityEngine
     public enum QueryTriggerInteraction
     {
         UseGlobal = 0,
-        Ignore = 1,
         Collide = 2
     }
 
@@ -51,16 +50,6 @@ namespace UnityEngine
         {
             get { return m_Collider; }
         }
-
-        public Transform transform
-        {
-            get { return m_Collider != null ? m_Collider.transform : null; }
-        }
-
-        public Rigidbody rigidbody
-        {
-            get { return m_Collider != null ? m_Collider.attachedRigidbody : null; }
-        }
     }
 
     public static class Physics
@@ -70,13 +59,6 @@ namespace UnityEngine
         public const int AllLayers = ~0;
 
         private static bool _queriesHitTriggers = true;
-
-        /// <summary>Whether queries that say UseGlobal include trigger colliders (true by default, as in Unity).</summary>
-        public static bool queriesHitTriggers
-        {
-            get { return _queriesHitTriggers; }
-            set { _queriesHitTriggers = value; }
-        }
 
         private static IEnumerable<Collider> Candidates(int layerMask, QueryTriggerInteraction triggers)
         {
@@ -121,12 +103,6 @@ namespace UnityEngine
             return Raycast(new Ray(origin, direction), out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
         }
 
-        public static bool Raycast(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers,
-            QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            return CastAll(ray, maxDistance, layerMask, queryTriggerInteraction).Count > 0;
-        }
-
         /// <summary>The nearest hit along the ray within maxDistance.</summary>
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers,
             QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
@@ -134,19 +110,6 @@ namespace UnityEngine
             var hits = CastAll(ray, maxDistance, layerMask, queryTriggerInteraction);
             hitInfo = hits.Count > 0 ? hits[0] : default(RaycastHit);
             return hits.Count > 0;
-        }
-
-        /// <summary>Every collider the ray enters within maxDistance (the stand-in lists them nearest first).</summary>
-        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers,
-            QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            return CastAll(ray, maxDistance, layerMask, queryTriggerInteraction).ToArray();
-        }
-
-        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers,
-            QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            return RaycastAll(new Ray(origin, direction), maxDistance, layerMask, queryTriggerInteraction);
         }
 
         // ------------------------------------------------------------------------ overlaps

@@ -1,9 +1,9 @@
-// Engine stand-in: UnityEngine.Animator, RuntimeAnimatorController, AnimatorControllerParameter(Type) and
-// AnimatorStateInfo (Unity's state-machine animation). Nothing is played: the animator keeps its parameters and the
-// state last asked for by Play/CrossFade. Parameters come from the controller's list when the stand-in controller
-// holds one (then unknown names are warned about and ignored, as in Unity); otherwise a parameter becomes known the
-// first time it is set. A trigger stays set until ResetTrigger (no transition consumes it). As in Unity, disabling
-// the animator (or its object) returns parameters to their defaults unless keepAnimatorStateOnDisable is set.
+// Engine stand-in: UnityEngine.Animator, RuntimeAnimatorController and AnimatorControllerParameter(Type) (Unity's
+// state-machine animation). Nothing is played: the animator keeps its parameters. Parameters come from the
+// controller's list when the stand-in controller holds one (then unknown names are warned about and ignored, as in
+// Unity); otherwise a parameter becomes known the first time it is set. A trigger stays set until ResetTrigger (no
+// transition consumes it). As in Unity, disabling the animator (or its object) returns parameters to their defaults
+// unless its serialized keep-state-on-disable setting is on.
 // Animation events are methods that clips call by name: FireAnimationEvent (stand-in only) calls one as a clip would.
 using System;
 using System.Collections.Generic;
@@ -32,11 +32,6 @@ namespace UnityEngine
         {
             get { return m_Name; }
             set { m_Name = value ?? string.Empty; }
-        }
-
-        public int nameHash
-        {
-            get { return Animator.StringToHash(m_Name); }
         }
 
         public AnimatorControllerParameterType type
@@ -87,68 +82,10 @@ namespace UnityEngine
             get { return m_Parameters.Select(p => p.Copy()).ToArray(); }
             set { m_Parameters = value == null ? new List<AnimatorControllerParameter>() : value.Select(p => p.Copy()).ToList(); }
         }
-
-        /// <summary>Stand-in only: declares one parameter.</summary>
-        public void AddParameter(string name, AnimatorControllerParameterType type)
-        {
-            m_Parameters.RemoveAll(p => p.name == name);
-            m_Parameters.Add(new AnimatorControllerParameter { name = name, type = type });
-        }
-    }
-
-    public struct AnimatorStateInfo
-    {
-        private readonly string _name;
-        private readonly float _normalizedTime;
-        private readonly float _length;
-        private readonly float _speed;
-
-        internal AnimatorStateInfo(string name, float normalizedTime, float length, float speed)
-        {
-            _name = name ?? string.Empty;
-            _normalizedTime = normalizedTime;
-            _length = length;
-            _speed = speed;
-        }
-
-        /// <summary>Matches the state's name or its "Layer.State" path.</summary>
-        public bool IsName(string name)
-        {
-            if (string.IsNullOrEmpty(name) || string.IsNullOrEmpty(_name))
-                return false;
-            return name == _name || name.EndsWith("." + _name, StringComparison.Ordinal);
-        }
-
-        public float normalizedTime
-        {
-            get { return _normalizedTime; }
-        }
-
-        public float length
-        {
-            get { return _length; }
-        }
-
-        public float speed
-        {
-            get { return _speed; }
-        }
-
-        public int shortNameHash
-        {
-            get { return Animator.StringToHash(_name ?? string.Empty); }
-        }
-
-        public int fullPathHash
-        {
-            get { return Animator.StringToHash("Base Layer." + (_name ?? string.Empty)); }
-        }
     }
 
     public class Animator : Behaviour
     {
-        private static readonly Dictionary<int, string> _hashNames = new Dictionary<int, string>();
-
         private sealed class Parameter
         {
             public AnimatorControllerParameterType Type;
@@ -173,63 +110,13 @@ namespace UnityEngine
 
         // ------------------------------------------------------------------------ settings
 
-        public RuntimeAnimatorController runtimeAnimatorController
-        {
-            get { return m_Controller; }
-            set
-            {
-                m_Controller = value;
-                _loaded = false;
-            }
-        }
-
         public float speed
         {
             get { return m_Speed; }
             set { m_Speed = value; }
         }
 
-        public bool applyRootMotion
-        {
-            get { return m_ApplyRootMotion; }
-            set { m_ApplyRootMotion = value; }
-        }
-
-        public bool keepAnimatorStateOnDisable
-        {
-            get { return m_KeepAnimatorStateOnDisable; }
-            set { m_KeepAnimatorStateOnDisable = value; }
-        }
-
-        public bool isInitialized
-        {
-            get { return isActiveAndEnabled; }
-        }
-
         // ------------------------------------------------------------------------ parameters
-
-        public static int StringToHash(string name)
-        {
-            // FNV-1a over the UTF-16 code units: stable within and across runs.
-            unchecked
-            {
-                uint h = 2166136261;
-                foreach (char ch in name ?? string.Empty)
-                {
-                    h ^= ch;
-                    h *= 16777619;
-                }
-                int id = (int)h;
-                if (name != null)
-                    _hashNames[id] = name;
-                return id;
-            }
-        }
-
-        private static string NameOf(int id)
-        {
-            return _hashNames.TryGetValue(id, out var n) ? n : "Hash " + id;
-        }
 
         private bool Declares()
         {
@@ -316,15 +203,6 @@ namespace UnityEngine
             }
         }
 
-        public int parameterCount
-        {
-            get
-            {
-                Load();
-                return _order.Count;
-            }
-        }
-
         public void SetBool(string name, bool value)
         {
             var p = Write(name, AnimatorControllerParameterType.Bool);
@@ -332,20 +210,10 @@ namespace UnityEngine
                 p.Bool = value;
         }
 
-        public void SetBool(int id, bool value)
-        {
-            SetBool(NameOf(id), value);
-        }
-
         public bool GetBool(string name)
         {
             var p = Read(name, AnimatorControllerParameterType.Bool);
             return p != null && p.Bool;
-        }
-
-        public bool GetBool(int id)
-        {
-            return GetBool(NameOf(id));
         }
 
         public void SetInteger(string name, int value)
@@ -355,43 +223,10 @@ namespace UnityEngine
                 p.Int = value;
         }
 
-        public void SetInteger(int id, int value)
-        {
-            SetInteger(NameOf(id), value);
-        }
-
         public int GetInteger(string name)
         {
             var p = Read(name, AnimatorControllerParameterType.Int);
             return p != null ? p.Int : 0;
-        }
-
-        public int GetInteger(int id)
-        {
-            return GetInteger(NameOf(id));
-        }
-
-        public void SetFloat(string name, float value)
-        {
-            var p = Write(name, AnimatorControllerParameterType.Float);
-            if (p != null)
-                p.Float = value;
-        }
-
-        public void SetFloat(int id, float value)
-        {
-            SetFloat(NameOf(id), value);
-        }
-
-        public float GetFloat(string name)
-        {
-            var p = Read(name, AnimatorControllerParameterType.Float);
-            return p != null ? p.Float : 0f;
-        }
-
-        public float GetFloat(int id)
-        {
-            return GetFloat(NameOf(id));
         }
 
         public void SetTrigger(string name)
@@ -404,11 +239,6 @@ namespace UnityEngine
             _triggerCounts[name] = count + 1;
         }
 
-        public void SetTrigger(int id)
-        {
-            SetTrigger(NameOf(id));
-        }
-
         public void ResetTrigger(string name)
         {
             var p = Write(name, AnimatorControllerParameterType.Trigger);
@@ -416,22 +246,11 @@ namespace UnityEngine
                 p.Bool = false;
         }
 
-        public void ResetTrigger(int id)
-        {
-            ResetTrigger(NameOf(id));
-        }
-
         /// <summary>Stand-in only: whether the trigger is set (it stays set until ResetTrigger).</summary>
         public bool GetTrigger(string name)
         {
             var p = Read(name, AnimatorControllerParameterType.Trigger);
             return p != null && p.Bool;
-        }
-
-        /// <summary>Stand-in only: how many times SetTrigger was called for this name on this animator.</summary>
-        public int GetTriggerSetCount(string name)
-        {
-            return name != null && _triggerCounts.TryGetValue(name, out int count) ? count : 0;
         }
 
         /// <summary>Stand-in only: calls an animation event's function on the scripts of this animator's object, as a clip would.</summary>
@@ -460,34 +279,6 @@ namespace UnityEngine
         }
 
         // ------------------------------------------------------------------------ states
-
-        /// <summary>Records the state to play; normalizedTime defaults to the start.</summary>
-        public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity)
-        {
-            _state = stateName ?? string.Empty;
-            _stateTime = float.IsNegativeInfinity(normalizedTime) ? 0f : normalizedTime;
-        }
-
-        public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity)
-        {
-            Play(NameOf(stateNameHash), layer, normalizedTime);
-        }
-
-        public void CrossFade(string stateName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = float.NegativeInfinity)
-        {
-            Play(stateName, layer, normalizedTimeOffset);
-        }
-
-        public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration, int layer = -1, float fixedTimeOffset = 0f)
-        {
-            Play(stateName, layer, 0f);
-        }
-
-        /// <summary>The state last asked for by Play/CrossFade (empty name when none); a stand-in state has length 1 s.</summary>
-        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
-        {
-            return new AnimatorStateInfo(_state, _stateTime, 1f, m_Speed);
-        }
 
         /// <summary>Evaluates the animator by hand in Unity; the stand-in has nothing to evaluate.</summary>
         public void Update(float deltaTime)

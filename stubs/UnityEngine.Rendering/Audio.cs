@@ -99,12 +99,6 @@ namespace UnityEngine
             set { m_Mute = value; }
         }
 
-        public bool playOnAwake
-        {
-            get { return m_PlayOnAwake; }
-            set { m_PlayOnAwake = value; }
-        }
-
         public float spatialBlend
         {
             get { return m_SpatialBlend; }
@@ -123,12 +117,6 @@ namespace UnityEngine
             set { m_Spread = Mathf.Clamp(value, 0f, 360f); }
         }
 
-        public float minDistance
-        {
-            get { return m_MinDistance; }
-            set { m_MinDistance = Mathf.Max(0f, value); }
-        }
-
         public float maxDistance
         {
             get { return m_MaxDistance; }
@@ -141,17 +129,6 @@ namespace UnityEngine
         public bool isPlaying
         {
             get { return !_paused && (_playing || _oneShots.Count > 0); }
-        }
-
-        /// <summary>Playback position in the clip, in seconds.</summary>
-        public float time
-        {
-            get { return _time; }
-            set
-            {
-                float length = Object.IsAlive(m_Clip) ? m_Clip.length : 0f;
-                _time = Mathf.Clamp(value, 0f, length);
-            }
         }
 
         /// <summary>Plays the clip from its start; a source without a clip, or not active and enabled, plays nothing.</summary>
@@ -167,27 +144,6 @@ namespace UnityEngine
                 return;
             _playing = true;
             _time = 0f;
-        }
-
-        public void PlayOneShot(AudioClip clip)
-        {
-            PlayOneShot(clip, 1f);
-        }
-
-        /// <summary>Plays a clip once alongside whatever this source plays, leaving its clip unchanged.</summary>
-        public void PlayOneShot(AudioClip clip, float volumeScale)
-        {
-            if (!Object.IsAlive(clip))
-            {
-                Debug.LogError("PlayOneShot was called with a null AudioClip.");
-                return;
-            }
-            if (!isActiveAndEnabled)
-            {
-                Debug.LogWarning("Can not play a disabled audio source");
-                return;
-            }
-            _oneShots.Add(clip.length);
         }
 
         public void Stop()

@@ -30,12 +30,6 @@ namespace UnityEngine.Audio
             value = 0f;
             return false;
         }
-
-        /// <summary>Returns the parameter to its snapshot value (the stand-in forgets the value set).</summary>
-        public bool ClearFloat(string name)
-        {
-            return name != null && _exposed.Remove(name);
-        }
     }
 
     public class AudioMixerGroup : Object
@@ -45,11 +39,6 @@ namespace UnityEngine.Audio
         /// <summary>Stand-in only: a blank group (in Unity, groups are parts of mixer assets).</summary>
         public AudioMixerGroup()
         {
-        }
-
-        public AudioMixer audioMixer
-        {
-            get { return m_AudioMixer; }
         }
     }
 }

@@ -44,7 +44,7 @@ namespace UnityEngine
         [SerializeField] private TransparencySortMode m_TransparencySortMode = TransparencySortMode.Default;
         [SerializeField] private Vector3 m_TransparencySortAxis = new Vector3(0f, 0f, 1f);
 
-        // An aspect set by code holds until ResetAspect; otherwise it follows the pixel size.
+        // An aspect set by code holds; otherwise it follows the pixel size.
         [NonSerialized] private float _aspectOverride = -1f;
 
         public Camera()
@@ -66,22 +66,10 @@ namespace UnityEngine
 
         // ------------------------------------------------------------------------ settings
 
-        public bool orthographic
-        {
-            get { return m_Orthographic; }
-            set { m_Orthographic = value; }
-        }
-
         public float orthographicSize
         {
             get { return m_OrthographicSize; }
             set { m_OrthographicSize = value; }
-        }
-
-        public float fieldOfView
-        {
-            get { return m_FieldOfView; }
-            set { m_FieldOfView = Mathf.Clamp(value, 1e-5f, 179f); }
         }
 
         public float nearClipPlane
@@ -94,37 +82,6 @@ namespace UnityEngine
         {
             get { return m_FarClipPlane; }
             set { m_FarClipPlane = value; }
-        }
-
-        /// <summary>The part of the screen (or target texture) drawn to, in 0..1 viewport units.</summary>
-        public Rect rect
-        {
-            get { return m_Rect; }
-            set { m_Rect = value; }
-        }
-
-        public float depth
-        {
-            get { return m_Depth; }
-            set { m_Depth = value; }
-        }
-
-        public int cullingMask
-        {
-            get { return m_CullingMask; }
-            set { m_CullingMask = value; }
-        }
-
-        public CameraClearFlags clearFlags
-        {
-            get { return m_ClearFlags; }
-            set { m_ClearFlags = value; }
-        }
-
-        public Color backgroundColor
-        {
-            get { return m_BackgroundColor; }
-            set { m_BackgroundColor = value; }
         }
 
         public RenderTexture targetTexture
@@ -161,16 +118,6 @@ namespace UnityEngine
             }
         }
 
-        public int pixelWidth
-        {
-            get { return Mathf.RoundToInt(pixelRect.width); }
-        }
-
-        public int pixelHeight
-        {
-            get { return Mathf.RoundToInt(pixelRect.height); }
-        }
-
         /// <summary>Width over height of the pixel area, unless code set another aspect.</summary>
         public float aspect
         {
@@ -182,11 +129,6 @@ namespace UnityEngine
                 return r.height > 0f ? r.width / r.height : 1f;
             }
             set { _aspectOverride = value; }
-        }
-
-        public void ResetAspect()
-        {
-            _aspectOverride = -1f;
         }
 
         // ------------------------------------------------------------------------ projection
@@ -232,11 +174,6 @@ namespace UnityEngine
         public Vector3 WorldToScreenPoint(Vector3 position)
         {
             return ViewportToScreenPoint(WorldToViewportPoint(position));
-        }
-
-        public Vector3 ScreenToWorldPoint(Vector3 position)
-        {
-            return ViewportToWorldPoint(ScreenToViewportPoint(position));
         }
 
         public Vector3 ViewportToScreenPoint(Vector3 position)

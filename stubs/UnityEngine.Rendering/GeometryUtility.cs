@@ -6,14 +6,6 @@ namespace UnityEngine
 {
     public static class GeometryUtility
     {
-        /// <summary>The camera's six frustum planes, normals pointing inward, in Unity's order: left, right, bottom, top, near, far.</summary>
-        public static Plane[] CalculateFrustumPlanes(Camera camera)
-        {
-            var planes = new Plane[6];
-            CalculateFrustumPlanes(camera, planes);
-            return planes;
-        }
-
         public static void CalculateFrustumPlanes(Camera camera, Plane[] planes)
         {
             if (camera == null)

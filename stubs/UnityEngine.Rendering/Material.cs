@@ -8,8 +8,6 @@ namespace UnityEngine
     public sealed class Shader : Object
     {
         private static readonly Dictionary<string, Shader> _byName = new Dictionary<string, Shader>();
-        private static readonly Dictionary<string, int> _ids = new Dictionary<string, int>();
-        private static readonly List<string> _names = new List<string>();
 
         private Shader()
         {
@@ -28,29 +26,10 @@ namespace UnityEngine
             }
             return shader;
         }
-
-        /// <summary>A number that stands for a property name; the same name always gives the same number.</summary>
-        public static int PropertyToID(string name)
-        {
-            name = name ?? string.Empty;
-            if (!_ids.TryGetValue(name, out int id))
-            {
-                id = _names.Count + 1;
-                _ids[name] = id;
-                _names.Add(name);
-            }
-            return id;
-        }
-
-        internal static string NameOfID(int id)
-        {
-            return id >= 1 && id <= _names.Count ? _names[id - 1] : "#" + id;
-        }
     }
 
     public class Material : Object
     {
-        private const string ColorProperty = "_Color";
         private const string MainTextureProperty = "_MainTex";
 
         [Serializable]
@@ -65,9 +44,7 @@ namespace UnityEngine
         }
 
         private const int KindColor = 0;
-        private const int KindFloat = 1;
         private const int KindTexture = 2;
-        private const int KindVector = 3;
 
         [SerializeField] private Shader m_Shader;
         [SerializeField] private int m_RenderQueue = -1;
@@ -97,25 +74,6 @@ namespace UnityEngine
         {
         }
 
-        public Shader shader
-        {
-            get { return m_Shader; }
-            set { m_Shader = value; }
-        }
-
-        /// <summary>-1 means the shader's own queue.</summary>
-        public int renderQueue
-        {
-            get { return m_RenderQueue; }
-            set { m_RenderQueue = value; }
-        }
-
-        public Color color
-        {
-            get { return GetColor(ColorProperty); }
-            set { SetColor(ColorProperty, value); }
-        }
-
         public Texture mainTexture
         {
             get { return GetTexture(MainTextureProperty); }
@@ -138,25 +96,9 @@ namespace UnityEngine
             return added;
         }
 
-        /// <summary>True once the property has been given a value.</summary>
-        public bool HasProperty(string propertyName)
-        {
-            return m_Properties.Exists(p => p.name == propertyName);
-        }
-
-        public bool HasProperty(int nameID)
-        {
-            return HasProperty(Shader.NameOfID(nameID));
-        }
-
         public void SetColor(string propertyName, Color value)
         {
             Find(propertyName, KindColor, true).color = value;
-        }
-
-        public void SetColor(int nameID, Color value)
-        {
-            SetColor(Shader.NameOfID(nameID), value);
         }
 
         /// <summary>The colour set under this name; white when none was set (the stand-in has no shader defaults).</summary>
@@ -166,62 +108,15 @@ namespace UnityEngine
             return p != null ? p.color : Color.white;
         }
 
-        public Color GetColor(int nameID)
-        {
-            return GetColor(Shader.NameOfID(nameID));
-        }
-
-        public void SetFloat(string propertyName, float value)
-        {
-            Find(propertyName, KindFloat, true).number = value;
-        }
-
-        public void SetFloat(int nameID, float value)
-        {
-            SetFloat(Shader.NameOfID(nameID), value);
-        }
-
-        public float GetFloat(string propertyName)
-        {
-            var p = Find(propertyName, KindFloat, false);
-            return p != null ? p.number : 0f;
-        }
-
-        public float GetFloat(int nameID)
-        {
-            return GetFloat(Shader.NameOfID(nameID));
-        }
-
-        public void SetVector(string propertyName, Vector4 value)
-        {
-            Find(propertyName, KindVector, true).vector = value;
-        }
-
-        public Vector4 GetVector(string propertyName)
-        {
-            var p = Find(propertyName, KindVector, false);
-            return p != null ? p.vector : default(Vector4);
-        }
-
         public void SetTexture(string propertyName, Texture value)
         {
             Find(propertyName, KindTexture, true).texture = value;
-        }
-
-        public void SetTexture(int nameID, Texture value)
-        {
-            SetTexture(Shader.NameOfID(nameID), value);
         }
 
         public Texture GetTexture(string propertyName)
         {
             var p = Find(propertyName, KindTexture, false);
             return p != null ? p.texture : null;
-        }
-
-        public Texture GetTexture(int nameID)
-        {
-            return GetTexture(Shader.NameOfID(nameID));
         }
     }
 }

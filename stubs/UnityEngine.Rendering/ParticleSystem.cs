@@ -6,12 +6,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum ParticleSystemStopBehavior
-    {
-        StopEmittingAndClear = 0,
-        StopEmitting = 1
-    }
-
     public sealed class ParticleSystem : Component
     {
         private static readonly List<ParticleSystem> _all = new List<ParticleSystem>();
@@ -43,31 +37,9 @@ namespace UnityEngine
             get { return new MainModule(this); }
         }
 
-        public bool isPlaying
-        {
-            get { return _playing && !_paused; }
-        }
-
-        public bool isPaused
-        {
-            get { return _paused; }
-        }
-
         public bool isStopped
         {
             get { return !_playing && !_paused; }
-        }
-
-        public bool isEmitting
-        {
-            get { return _emitting && !_paused; }
-        }
-
-        /// <summary>Seconds played in the current cycle.</summary>
-        public float time
-        {
-            get { return _time; }
-            set { _time = Mathf.Max(0f, value); }
         }
 
         public void Play()
@@ -79,22 +51,6 @@ namespace UnityEngine
         {
             foreach (var ps in Targets(withChildren))
                 ps.BeginPlaying();
-        }
-
-        public void Stop()
-        {
-            Stop(true, ParticleSystemStopBehavior.StopEmitting);
-        }
-
-        public void Stop(bool withChildren)
-        {
-            Stop(withChildren, ParticleSystemStopBehavior.StopEmitting);
-        }
-
-        public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior)
-        {
-            foreach (var ps in Targets(withChildren))
-                ps.Halt();
         }
 
         public void Pause()
@@ -119,21 +75,6 @@ namespace UnityEngine
         /// <summary>Removes live particles; the stand-in simulates none, so there is nothing to remove.</summary>
         public void Clear(bool withChildren)
         {
-        }
-
-        public bool IsAlive()
-        {
-            return IsAlive(true);
-        }
-
-        public bool IsAlive(bool withChildren)
-        {
-            foreach (var ps in Targets(withChildren))
-            {
-                if (ps._playing)
-                    return true;
-            }
-            return false;
         }
 
         private IEnumerable<ParticleSystem> Targets(bool withChildren)
@@ -215,18 +156,6 @@ namespace UnityEngine
             {
                 get { return _system.m_Duration; }
                 set { _system.m_Duration = value; }
-            }
-
-            public bool playOnAwake
-            {
-                get { return _system.m_PlayOnAwake; }
-                set { _system.m_PlayOnAwake = value; }
-            }
-
-            public float simulationSpeed
-            {
-                get { return _system.m_SimulationSpeed; }
-                set { _system.m_SimulationSpeed = value; }
             }
         }
     }

@@ -9,14 +9,13 @@ namespace UnityEngine
     public class Renderer : Component
     {
         private static readonly Dictionary<string, Material> _defaultMaterials = new Dictionary<string, Material>();
-        private static readonly List<string> _sortingLayers = new List<string> { "Default" };
 
         [SerializeField] private bool m_Enabled = true;
         [SerializeField] private int m_SortingOrder;
         [SerializeField] private string m_SortingLayerName = "Default";
         [SerializeField] private Material[] m_Materials;
 
-        // Which entries of m_Materials are this renderer's own copies (made by reading .material/.materials).
+        // Which entries of m_Materials are this renderer's own copies (made by reading .material).
         [NonSerialized] private bool[] _ownsInstance = new bool[0];
 
         public Renderer()
@@ -49,38 +48,10 @@ namespace UnityEngine
             set { m_Enabled = value; }
         }
 
-        /// <summary>True while enabled on an active object (the stand-in has no cameras that could miss it).</summary>
-        public bool isVisible
-        {
-            get { return m_Enabled && !_destroyed && _gameObject != null && _gameObject.activeInHierarchy; }
-        }
-
         public int sortingOrder
         {
             get { return m_SortingOrder; }
             set { m_SortingOrder = value; }
-        }
-
-        public string sortingLayerName
-        {
-            get { return m_SortingLayerName; }
-            set { m_SortingLayerName = string.IsNullOrEmpty(value) ? "Default" : value; }
-        }
-
-        /// <summary>Stand-in ids for sorting layers: "Default" is 0, other names get the next number when first used.</summary>
-        public int sortingLayerID
-        {
-            get
-            {
-                int i = _sortingLayers.IndexOf(m_SortingLayerName);
-                if (i < 0)
-                {
-                    _sortingLayers.Add(m_SortingLayerName);
-                    i = _sortingLayers.Count - 1;
-                }
-                return i;
-            }
-            set { m_SortingLayerName = value >= 0 && value < _sortingLayers.Count ? _sortingLayers[value] : "Default"; }
         }
 
         // ------------------------------------------------------------------------ materials
@@ -94,16 +65,6 @@ namespace UnityEngine
                     m_Materials = new Material[1];
                 m_Materials[0] = value;
                 SetOwned(0, false);
-            }
-        }
-
-        public Material[] sharedMaterials
-        {
-            get { return (Material[])m_Materials.Clone(); }
-            set
-            {
-                m_Materials = value != null ? (Material[])value.Clone() : new Material[0];
-                _ownsInstance = new bool[m_Materials.Length];
             }
         }
 
@@ -123,18 +84,6 @@ namespace UnityEngine
                 return Instance(0);
             }
             set { sharedMaterial = value; }
-        }
-
-        public Material[] materials
-        {
-            get
-            {
-                var result = new Material[m_Materials.Length];
-                for (int i = 0; i < result.Length; i++)
-                    result[i] = Instance(i);
-                return result;
-            }
-            set { sharedMaterials = value; }
         }
 
         private Material Instance(int index)
@@ -244,31 +193,6 @@ namespace UnityEngine
             set { m_Color = value; }
         }
 
-        public bool flipX
-        {
-            get { return m_FlipX; }
-            set { m_FlipX = value; }
-        }
-
-        public bool flipY
-        {
-            get { return m_FlipY; }
-            set { m_FlipY = value; }
-        }
-
-        public SpriteDrawMode drawMode
-        {
-            get { return m_DrawMode; }
-            set { m_DrawMode = value; }
-        }
-
-        /// <summary>The drawn size in sliced and tiled modes.</summary>
-        public Vector2 size
-        {
-            get { return m_Size; }
-            set { m_Size = value; }
-        }
-
         internal override Bounds LocalContentBounds()
         {
             if (m_DrawMode != SpriteDrawMode.Simple)
@@ -336,56 +260,10 @@ namespace UnityEngine
             Array.Copy(positions, m_Positions, n);
         }
 
-        /// <summary>Copies the positions into the array as far as it reaches; returns how many were copied.</summary>
-        public int GetPositions(Vector3[] positions)
-        {
-            if (positions == null)
-                throw new ArgumentNullException(nameof(positions));
-            int n = Math.Min(positions.Length, m_Positions.Length);
-            Array.Copy(m_Positions, positions, n);
-            return n;
-        }
-
-        public bool useWorldSpace
-        {
-            get { return m_UseWorldSpace; }
-            set { m_UseWorldSpace = value; }
-        }
-
-        public bool loop
-        {
-            get { return m_Loop; }
-            set { m_Loop = value; }
-        }
-
         public float widthMultiplier
         {
             get { return m_WidthMultiplier; }
             set { m_WidthMultiplier = value; }
-        }
-
-        public float startWidth
-        {
-            get { return m_StartWidth; }
-            set { m_StartWidth = value; }
-        }
-
-        public float endWidth
-        {
-            get { return m_EndWidth; }
-            set { m_EndWidth = value; }
-        }
-
-        public Color startColor
-        {
-            get { return m_StartColor; }
-            set { m_StartColor = value; }
-        }
-
-        public Color endColor
-        {
-            get { return m_EndColor; }
-            set { m_EndColor = value; }
         }
 
         internal override string DefaultMaterialName

@@ -7,9 +7,7 @@ namespace UnityEngine
 {
     public enum FullScreenMode
     {
-        ExclusiveFullScreen = 0,
         FullScreenWindow = 1,
-        MaximizedWindow = 2,
         Windowed = 3
     }
 
@@ -87,11 +85,6 @@ namespace UnityEngine
             get { return _height; }
         }
 
-        public static float dpi
-        {
-            get { return 96f; }
-        }
-
         public static Resolution currentResolution
         {
             get { return _current; }
@@ -120,25 +113,9 @@ namespace UnityEngine
             }
         }
 
-        public static FullScreenMode fullScreenMode
-        {
-            get { return _mode; }
-            set { _mode = value; }
-        }
-
         public static void SetResolution(int width, int height, bool fullscreen)
         {
             SetResolution(width, height, fullscreen ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed, 0);
-        }
-
-        public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate)
-        {
-            SetResolution(width, height, fullscreen ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed, preferredRefreshRate);
-        }
-
-        public static void SetResolution(int width, int height, FullScreenMode fullscreenMode)
-        {
-            SetResolution(width, height, fullscreenMode, 0);
         }
 
         public static void SetResolution(int width, int height, FullScreenMode fullscreenMode, int preferredRefreshRate)

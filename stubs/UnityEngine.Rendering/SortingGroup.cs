@@ -12,11 +12,5 @@ namespace UnityEngine.Rendering
             get { return m_SortingOrder; }
             set { m_SortingOrder = value; }
         }
-
-        public string sortingLayerName
-        {
-            get { return m_SortingLayerName; }
-            set { m_SortingLayerName = string.IsNullOrEmpty(value) ? "Default" : value; }
-        }
     }
 }

@@ -27,11 +27,6 @@ namespace UnityEngine.Experimental.U2D.Animation
 
         [SerializeField] private List<Category> m_Labels = new List<Category>();
 
-        public IEnumerable<string> GetCategoryNames()
-        {
-            return m_Labels.Select(c => c.m_Name).ToArray();
-        }
-
         /// <summary>The labels of a category, in order; empty for an unknown category.</summary>
         public IEnumerable<string> GetCategoryLabelNames(string category)
         {
@@ -44,24 +39,6 @@ namespace UnityEngine.Experimental.U2D.Animation
             var c = m_Labels.FirstOrDefault(x => x.m_Name == category);
             var e = c?.m_CategoryList.FirstOrDefault(x => x.m_Name == label);
             return e?.m_Sprite;
-        }
-
-        /// <summary>Adds (or replaces) the sprite under a category and label.</summary>
-        public void AddCategoryLabel(Sprite sprite, string category, string label)
-        {
-            var c = m_Labels.FirstOrDefault(x => x.m_Name == category);
-            if (c == null)
-            {
-                c = new Category { m_Name = category };
-                m_Labels.Add(c);
-            }
-            var e = c.m_CategoryList.FirstOrDefault(x => x.m_Name == label);
-            if (e == null)
-            {
-                e = new Entry { m_Name = label };
-                c.m_CategoryList.Add(e);
-            }
-            e.m_Sprite = sprite;
         }
     }
 
@@ -97,11 +74,6 @@ namespace UnityEngine.Experimental.U2D.Animation
         public string GetCategory()
         {
             return m_Category;
-        }
-
-        public string GetLabel()
-        {
-            return m_Label;
         }
 
         public void SetCategoryAndLabel(string category, string label)

@@ -24,18 +24,6 @@ namespace UnityEngine
     {
         [SerializeField] private FilterMode m_FilterMode = FilterMode.Bilinear;
         [SerializeField] private TextureWrapMode m_WrapMode = TextureWrapMode.Repeat;
-
-        public FilterMode filterMode
-        {
-            get { return m_FilterMode; }
-            set { m_FilterMode = value; }
-        }
-
-        public TextureWrapMode wrapMode
-        {
-            get { return m_WrapMode; }
-            set { m_WrapMode = value; }
-        }
     }
 
     public partial class Texture2D
@@ -80,11 +68,6 @@ namespace UnityEngine
             SetPixels(0, 0, width, height, colors);
         }
 
-        public void SetPixels(Color[] colors, int miplevel)
-        {
-            SetPixels(colors);
-        }
-
         public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
         {
             if (colors == null)
@@ -104,40 +87,6 @@ namespace UnityEngine
                 }
             }
         }
-
-        public Color[] GetPixels()
-        {
-            return (Color[])Pixels().Clone();
-        }
-
-        public void SetPixel(int x, int y, Color color)
-        {
-            if (x < 0 || y < 0 || x >= width || y >= height)
-                return;
-            Pixels()[y * width + x] = color;
-        }
-
-        public Color GetPixel(int x, int y)
-        {
-            if (width <= 0 || height <= 0)
-                return default(Color);
-            x = Mathf.Clamp(x, 0, width - 1);
-            y = Mathf.Clamp(y, 0, height - 1);
-            return Pixels()[y * width + x];
-        }
-
-        /// <summary>Uploads to the GPU in Unity; the stand-in's pixels are already where they are read.</summary>
-        public void Apply()
-        {
-        }
-
-        public void Apply(bool updateMipmaps)
-        {
-        }
-
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable)
-        {
-        }
     }
 
     public partial class Sprite
@@ -147,26 +96,10 @@ namespace UnityEngine
         [SerializeField] private Vector2 m_Pivot;
         [SerializeField] private float m_PixelsPerUnit = 100f;
 
-        public Texture2D texture
-        {
-            get { return m_Texture; }
-        }
-
         /// <summary>The sprite's area of its texture, in pixels.</summary>
         public Rect rect
         {
             get { return m_Rect; }
-        }
-
-        /// <summary>The pivot in pixels from the rect's bottom-left corner.</summary>
-        public Vector2 pivot
-        {
-            get { return m_Pivot; }
-        }
-
-        public float pixelsPerUnit
-        {
-            get { return m_PixelsPerUnit; }
         }
 
         /// <summary>Local bounds in world units around the pivot.</summary>
@@ -202,8 +135,6 @@ namespace UnityEngine
 
     public class RenderTexture : Texture
     {
-        private static RenderTexture _active;
-
         [SerializeField] private int m_Depth;
         [NonSerialized] private bool _created;
 
@@ -214,25 +145,8 @@ namespace UnityEngine
             m_Depth = depth;
         }
 
-        public RenderTexture(int width, int height) : this(width, height, 0)
-        {
-        }
-
         protected RenderTexture() : this(256, 256, 0)
         {
-        }
-
-        /// <summary>The render texture drawn to, or null for the screen.</summary>
-        public static RenderTexture active
-        {
-            get { return _active; }
-            set { _active = value; }
-        }
-
-        public int depth
-        {
-            get { return m_Depth; }
-            set { m_Depth = value; }
         }
 
         public bool Create()
@@ -240,24 +154,10 @@ namespace UnityEngine
             _created = true;
             return true;
         }
-
-        public void Release()
-        {
-            _created = false;
-        }
-
-        public bool IsCreated()
-        {
-            return _created;
-        }
     }
 
     public class CustomRenderTexture : RenderTexture
     {
-        public CustomRenderTexture(int width, int height) : base(width, height, 0)
-        {
-        }
-
         protected CustomRenderTexture()
         {
         }

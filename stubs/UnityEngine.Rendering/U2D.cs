@@ -8,9 +8,6 @@ namespace UnityEngine.U2D
 {
     public enum ShapeTangentMode
     {
-        Linear = 0,
-        Continuous = 1,
-        Broken = 2
     }
 
     [Serializable]
@@ -28,12 +25,6 @@ namespace UnityEngine.U2D
         [SerializeField] private bool m_IsOpenEnded;
         [SerializeField] private List<ControlPoint> m_ControlPoints = new List<ControlPoint>();
 
-        public bool isOpenEnded
-        {
-            get { return m_IsOpenEnded; }
-            set { m_IsOpenEnded = value; }
-        }
-
         public int GetPointCount()
         {
             return m_ControlPoints.Count;
@@ -46,20 +37,6 @@ namespace UnityEngine.U2D
             return m_ControlPoints[index];
         }
 
-        /// <summary>Adds a point before index (index == count appends).</summary>
-        public void InsertPointAt(int index, Vector3 point)
-        {
-            if (index < 0 || index > m_ControlPoints.Count)
-                throw new ArgumentOutOfRangeException(nameof(index));
-            m_ControlPoints.Insert(index, new ControlPoint { position = point });
-        }
-
-        public void RemovePointAt(int index)
-        {
-            At(index);
-            m_ControlPoints.RemoveAt(index);
-        }
-
         public void Clear()
         {
             m_ControlPoints.Clear();
@@ -70,41 +47,16 @@ namespace UnityEngine.U2D
             return At(index).position;
         }
 
-        public void SetPosition(int index, Vector3 point)
-        {
-            At(index).position = point;
-        }
-
         /// <summary>The incoming tangent, as an offset from the point.</summary>
         public Vector3 GetLeftTangent(int index)
         {
             return At(index).leftTangent;
         }
 
-        public void SetLeftTangent(int index, Vector3 tangent)
-        {
-            At(index).leftTangent = tangent;
-        }
-
         /// <summary>The outgoing tangent, as an offset from the point.</summary>
         public Vector3 GetRightTangent(int index)
         {
             return At(index).rightTangent;
-        }
-
-        public void SetRightTangent(int index, Vector3 tangent)
-        {
-            At(index).rightTangent = tangent;
-        }
-
-        public ShapeTangentMode GetTangentMode(int index)
-        {
-            return At(index).mode;
-        }
-
-        public void SetTangentMode(int index, ShapeTangentMode mode)
-        {
-            At(index).mode = mode;
         }
     }
 

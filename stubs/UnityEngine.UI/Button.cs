@@ -1,5 +1,5 @@
-// Engine stand-in: UnityEngine.UI.Button (Unity's push button). A click (OnPointerClick with the left button, or
-// OnSubmit) runs onClick while the button is active and interactable; onClick.Invoke() runs it regardless.
+// Engine stand-in: UnityEngine.UI.Button (Unity's push button). A host clicks it with onClick.Invoke(), which runs the
+// listeners whatever the button's state.
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -26,18 +26,6 @@ namespace UnityEngine.UI
             if (!IsActive() || !IsInteractable())
                 return;
             m_OnClick.Invoke();
-        }
-
-        public virtual void OnPointerClick(PointerEventData eventData)
-        {
-            if (eventData != null && eventData.button != PointerEventData.InputButton.Left)
-                return;
-            Press();
-        }
-
-        public virtual void OnSubmit(BaseEventData eventData)
-        {
-            Press();
         }
     }
 }

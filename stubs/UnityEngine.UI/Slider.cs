@@ -1,5 +1,5 @@
 // Engine stand-in: UnityEngine.UI.Slider (Unity's slider). Its value is kept within minValue..maxValue (rounded when
-// wholeNumbers is on); setting it to a new value raises onValueChanged, SetValueWithoutNotify does not.
+// its whole-numbers setting is on); setting it to a new value raises onValueChanged.
 using System;
 using UnityEngine.Events;
 
@@ -48,27 +48,10 @@ namespace UnityEngine.UI
             }
         }
 
-        public bool wholeNumbers
-        {
-            get { return m_WholeNumbers; }
-            set
-            {
-                if (m_WholeNumbers == value)
-                    return;
-                m_WholeNumbers = value;
-                Set(m_Value, true);
-            }
-        }
-
         public virtual float value
         {
             get { return m_WholeNumbers ? Mathf.Round(m_Value) : m_Value; }
             set { Set(value, true); }
-        }
-
-        public virtual void SetValueWithoutNotify(float input)
-        {
-            Set(input, false);
         }
 
         protected virtual void Set(float input, bool sendCallback)

@@ -1,6 +1,4 @@
-// Engine stand-in: UnityEngine.UI.Toggle (Unity's check box). Setting isOn to a new value raises onValueChanged;
-// SetIsOnWithoutNotify does not. A click (OnPointerClick with the left button, or OnSubmit) flips it while the toggle
-// is active and interactable.
+// Engine stand-in: UnityEngine.UI.Toggle (Unity's check box). Setting isOn to a new value raises onValueChanged.
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -24,11 +22,6 @@ namespace UnityEngine.UI
             set { Set(value, true); }
         }
 
-        public void SetIsOnWithoutNotify(bool value)
-        {
-            Set(value, false);
-        }
-
         private void Set(bool value, bool sendCallback)
         {
             if (m_IsOn == value)
@@ -36,25 +29,6 @@ namespace UnityEngine.UI
             m_IsOn = value;
             if (sendCallback)
                 onValueChanged.Invoke(m_IsOn);
-        }
-
-        private void InternalToggle()
-        {
-            if (!IsActive() || !IsInteractable())
-                return;
-            isOn = !isOn;
-        }
-
-        public virtual void OnPointerClick(PointerEventData eventData)
-        {
-            if (eventData != null && eventData.button != PointerEventData.InputButton.Left)
-                return;
-            InternalToggle();
-        }
-
-        public virtual void OnSubmit(BaseEventData eventData)
-        {
-            InternalToggle();
         }
     }
 }

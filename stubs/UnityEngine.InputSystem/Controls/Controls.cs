@@ -60,16 +60,6 @@ namespace UnityEngine.InputSystem.Controls
             get { return _pressStamp == InputRuntime.frame; }
         }
 
-        public bool wasReleasedThisFrame
-        {
-            get { return _releaseStamp == InputRuntime.frame; }
-        }
-
-        public bool IsValueConsideredPressed(float value)
-        {
-            return value >= pressPointOrDefault;
-        }
-
         /// <summary>Updates the pressed state from the value; true when the button has just been pressed.</summary>
         internal bool RefreshPressedState()
         {
@@ -93,11 +83,6 @@ namespace UnityEngine.InputSystem.Controls
     public class KeyControl : ButtonControl
     {
         public Key keyCode { get; internal set; }
-
-        public int scanCode
-        {
-            get { return (int)keyCode; }
-        }
     }
 
     public class AnyKeyControl : ButtonControl

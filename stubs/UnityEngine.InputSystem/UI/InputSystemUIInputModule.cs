@@ -12,12 +12,6 @@ namespace UnityEngine.InputSystem.UI
         /// <summary>Stand-in: true between ActivateModule and DeactivateModule.</summary>
         public bool isModuleActive { get; private set; }
 
-        public InputActionAsset actionsAsset
-        {
-            get { return m_ActionsAsset; }
-            set { m_ActionsAsset = value; }
-        }
-
         public override void ActivateModule()
         {
             base.ActivateModule();

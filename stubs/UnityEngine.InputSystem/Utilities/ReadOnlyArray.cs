@@ -19,13 +19,6 @@ namespace UnityEngine.InputSystem.Utilities
             _count = array == null ? 0 : array.Length;
         }
 
-        public ReadOnlyArray(TValue[] array, int index, int length)
-        {
-            _array = array;
-            _offset = index;
-            _count = length;
-        }
-
         public int Count
         {
             get { return _count; }
@@ -49,16 +42,6 @@ namespace UnityEngine.InputSystem.Utilities
             return result;
         }
 
-        public int IndexOf(Predicate<TValue> predicate)
-        {
-            for (int i = 0; i < _count; i++)
-            {
-                if (predicate(_array[_offset + i]))
-                    return i;
-            }
-            return -1;
-        }
-
         public Enumerator GetEnumerator()
         {
             return new Enumerator(_array, _offset, _count);
@@ -72,11 +55,6 @@ namespace UnityEngine.InputSystem.Utilities
         IEnumerator IEnumerable.GetEnumerator()
         {
             return GetEnumerator();
-        }
-
-        public static implicit operator ReadOnlyArray<TValue>(TValue[] array)
-        {
-            return new ReadOnlyArray<TValue>(array);
         }
 
         public override string ToString()
@@ -124,34 +102,6 @@ namespace UnityEngine.InputSystem.Utilities
             public void Dispose()
             {
             }
-        }
-    }
-
-    public static class ReadOnlyArrayExtensions
-    {
-        public static bool Contains<TValue>(this ReadOnlyArray<TValue> array, TValue value) where TValue : IEquatable<TValue>
-        {
-            for (int i = 0; i < array.Count; i++)
-            {
-                if (array[i].Equals(value))
-                    return true;
-            }
-            return false;
-        }
-
-        public static bool ContainsReference<TValue>(this ReadOnlyArray<TValue> array, TValue value) where TValue : class
-        {
-            return IndexOfReference(array, value) != -1;
-        }
-
-        public static int IndexOfReference<TValue>(this ReadOnlyArray<TValue> array, TValue value) where TValue : class
-        {
-            for (int i = 0; i < array.Count; i++)
-            {
-                if (ReferenceEquals(array[i], value))
-                    return i;
-            }
-            return -1;
         }
     }
 }

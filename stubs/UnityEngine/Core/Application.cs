@@ -8,18 +8,7 @@ namespace UnityEngine
 {
     public enum RuntimePlatform
     {
-        OSXEditor = 0,
-        OSXPlayer = 1,
-        WindowsPlayer = 2,
-        WindowsEditor = 7,
         LinuxPlayer = 13,
-        LinuxEditor = 16
-    }
-
-    public enum SystemLanguage
-    {
-        English = 10,
-        Unknown = 43
     }
 
     public static class Application
@@ -50,29 +39,12 @@ namespace UnityEngine
             set { _persistentDataPath = value; }
         }
 
-        public static string dataPath
-        {
-            get { return AppContext.BaseDirectory; }
-        }
-
-        public static string streamingAssetsPath
-        {
-            get { return Path.Combine(AppContext.BaseDirectory, "StreamingAssets"); }
-        }
-
         public static bool isEditor
         {
             get { return false; }
         }
 
-        public static bool isPlaying
-        {
-            get { return true; }
-        }
-
         public static bool isFocused { get; private set; } = true;
-
-        public static bool runInBackground { get; set; }
 
         public static int targetFrameRate { get; set; } = -1;
 
@@ -81,18 +53,7 @@ namespace UnityEngine
             get { return RuntimePlatform.LinuxPlayer; }
         }
 
-        public static SystemLanguage systemLanguage
-        {
-            get { return SystemLanguage.English; }
-        }
-
         public static string version { get; set; } = "1.0";
-        public static string productName { get; set; } = "Game";
-        public static string companyName { get; set; } = "Company";
-        public static string unityVersion
-        {
-            get { return "stand-in"; }
-        }
 
         public static void Quit()
         {

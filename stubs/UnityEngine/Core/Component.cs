@@ -42,11 +42,6 @@ namespace UnityEngine
             return _gameObject.GetComponent<T>();
         }
 
-        public Component GetComponent(Type type)
-        {
-            return _gameObject.GetComponent(type);
-        }
-
         public bool TryGetComponent<T>(out T component)
         {
             return _gameObject.TryGetComponent(out component);
@@ -55,11 +50,6 @@ namespace UnityEngine
         public T[] GetComponents<T>()
         {
             return _gameObject.GetComponents<T>();
-        }
-
-        public void GetComponents<T>(List<T> results)
-        {
-            _gameObject.GetComponents(results);
         }
 
         public T GetComponentInChildren<T>()
@@ -82,11 +72,6 @@ namespace UnityEngine
             return _gameObject.GetComponentsInChildren<T>(includeInactive);
         }
 
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
-        {
-            _gameObject.GetComponentsInChildren(includeInactive, results);
-        }
-
         public T GetComponentInParent<T>()
         {
             return _gameObject.GetComponentInParent<T>();
@@ -95,21 +80,6 @@ namespace UnityEngine
         public T GetComponentInParent<T>(bool includeInactive)
         {
             return _gameObject.GetComponentInParent<T>(includeInactive);
-        }
-
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
-        {
-            return _gameObject.GetComponentsInParent<T>(includeInactive);
-        }
-
-        public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            _gameObject.SendMessage(methodName, value, options);
-        }
-
-        public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            _gameObject.BroadcastMessage(methodName, value, options);
         }
     }
 
@@ -141,8 +111,6 @@ namespace UnityEngine
         [NonSerialized] internal readonly List<Coroutine> _coroutines = new List<Coroutine>();
         [NonSerialized] internal readonly List<Engine.InvokeTimer> _invokes = new List<Engine.InvokeTimer>();
 
-        public bool useGUILayout { get; set; }
-
         public Coroutine StartCoroutine(IEnumerator routine)
         {
             if (routine == null)
@@ -158,76 +126,15 @@ namespace UnityEngine
             return c;
         }
 
-        public Coroutine StartCoroutine(string methodName, object value = null)
-        {
-            var m = Messages.Find(GetType(), methodName);
-            var routine = (IEnumerator)m.Invoke(this, m.GetParameters().Length == 0 ? null : new[] { value });
-            return StartCoroutine(routine);
-        }
-
         public void StopCoroutine(Coroutine routine)
         {
             if (routine != null)
                 routine.Stop();
         }
 
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (var c in _coroutines.ToArray())
-            {
-                if (c.Root == routine)
-                    c.Stop();
-            }
-        }
-
-        public void StopCoroutine(string methodName)
-        {
-            foreach (var c in _coroutines.ToArray())
-            {
-                if (c.Root != null && c.Root.GetType().Name.Contains("<" + methodName + ">"))
-                    c.Stop();
-            }
-        }
-
-        public void StopAllCoroutines()
-        {
-            foreach (var c in _coroutines.ToArray())
-                c.Stop();
-        }
-
         public void Invoke(string methodName, float time)
         {
             _invokes.Add(new Engine.InvokeTimer(this, methodName, Time.time + time, -1f));
-        }
-
-        public void InvokeRepeating(string methodName, float time, float repeatRate)
-        {
-            _invokes.Add(new Engine.InvokeTimer(this, methodName, Time.time + time, repeatRate));
-        }
-
-        public void CancelInvoke()
-        {
-            _invokes.Clear();
-        }
-
-        public void CancelInvoke(string methodName)
-        {
-            _invokes.RemoveAll(i => i.Method == methodName);
-        }
-
-        public bool IsInvoking()
-        {
-            return _invokes.Count > 0;
-        }
-
-        public bool IsInvoking(string methodName)
-        {
-            return _invokes.Exists(i => i.Method == methodName);
-        }
-
-        public static void print(object message)
-        {
-            Debug.Log(message);
         }
     }
 }

@@ -18,7 +18,6 @@ namespace UnityEngine
         [NonSerialized] internal readonly List<Component> ComponentList = new List<Component>();
         [NonSerialized] private bool _activeSelf = true;
         [NonSerialized] internal Scene _scene;
-        [NonSerialized] internal bool _awakeDone;
 
         public GameObject() : this("New Game Object")
         {
@@ -62,16 +61,9 @@ namespace UnityEngine
             get { return (Transform)ComponentList[0]; }
         }
 
-        public GameObject gameObject
-        {
-            get { return this; }
-        }
-
         public string tag { get; set; }
 
         public int layer { get; set; }
-
-        public bool isStatic { get; set; }
 
         public Scene scene
         {
@@ -160,11 +152,6 @@ namespace UnityEngine
             return null;
         }
 
-        public Component GetComponent(string type)
-        {
-            return ComponentList.FirstOrDefault(c => !c._destroyed && c.GetType().Name == type);
-        }
-
         public bool TryGetComponent<T>(out T component)
         {
             component = GetComponent<T>();
@@ -174,12 +161,6 @@ namespace UnityEngine
         public T[] GetComponents<T>()
         {
             return ComponentList.Where(c => !c._destroyed).OfType<T>().ToArray();
-        }
-
-        public void GetComponents<T>(List<T> results)
-        {
-            results.Clear();
-            results.AddRange(GetComponents<T>());
         }
 
         public Component[] GetComponents(Type type)
@@ -197,11 +178,6 @@ namespace UnityEngine
             return GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
         }
 
-        public Component GetComponentInChildren(Type type, bool includeInactive = false)
-        {
-            return GetComponentsInChildren(type, includeInactive).FirstOrDefault();
-        }
-
         public T[] GetComponentsInChildren<T>()
         {
             return GetComponentsInChildren<T>(false);
@@ -210,12 +186,6 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>(bool includeInactive)
         {
             return GetComponentsInChildren(typeof(T), includeInactive).Cast<T>().ToArray();
-        }
-
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
-        {
-            results.Clear();
-            results.AddRange(GetComponentsInChildren<T>(includeInactive));
         }
 
         public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
@@ -256,21 +226,6 @@ namespace UnityEngine
         }
 
         // ------------------------------------------------------------------------ messages
-
-        public void SendMessage(string methodName)
-        {
-            SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
-        }
-
-        public void SendMessage(string methodName, object value)
-        {
-            SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
-        }
-
-        public void SendMessage(string methodName, SendMessageOptions options)
-        {
-            SendMessage(methodName, null, options);
-        }
 
         public void SendMessage(string methodName, object value, SendMessageOptions options)
         {
@@ -315,11 +270,6 @@ namespace UnityEngine
         public static GameObject FindGameObjectWithTag(string tag)
         {
             return Engine.AllGameObjects().FirstOrDefault(g => g.activeInHierarchy && g.tag == tag);
-        }
-
-        public static GameObject[] FindGameObjectsWithTag(string tag)
-        {
-            return Engine.AllGameObjects().Where(g => g.activeInHierarchy && g.tag == tag).ToArray();
         }
 
         internal void MoveToScene(Scene target)

@@ -25,11 +25,6 @@ namespace UnityEngine
             ReferenceLoopHandling = ReferenceLoopHandling.Ignore
         };
 
-        public static string ToJson(object obj)
-        {
-            return ToJson(obj, false);
-        }
-
         public static string ToJson(object obj, bool prettyPrint)
         {
             if (obj == null)
@@ -56,13 +51,6 @@ namespace UnityEngine
             if (typeof(Object).IsAssignableFrom(type))
                 throw new ArgumentException("Cannot deserialize JSON to new instances of type '" + type.Name + ".'");
             return JsonConvert.DeserializeObject(json, type, Settings);
-        }
-
-        public static void FromJsonOverwrite(string json, object objectToOverwrite)
-        {
-            if (string.IsNullOrEmpty(json))
-                return;
-            JsonConvert.PopulateObject(json, objectToOverwrite, Settings);
         }
 
         internal static Type FindType(string name)

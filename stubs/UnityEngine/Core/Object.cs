@@ -6,31 +6,6 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum HideFlags
-    {
-        None = 0,
-        HideInHierarchy = 1,
-        HideInInspector = 2,
-        DontSaveInEditor = 4,
-        NotEditable = 8,
-        DontSaveInBuild = 16,
-        DontUnloadUnusedAsset = 32,
-        DontSave = 52,
-        HideAndDontSave = 61
-    }
-
-    public enum FindObjectsSortMode
-    {
-        None,
-        InstanceID
-    }
-
-    public enum FindObjectsInactive
-    {
-        Exclude,
-        Include
-    }
-
     public class Object
     {
         private static int _nextInstanceId;
@@ -50,8 +25,6 @@ namespace UnityEngine
             get { return _name; }
             set { _name = value ?? string.Empty; }
         }
-
-        public HideFlags hideFlags { get; set; }
 
         public int GetInstanceID()
         {
@@ -149,11 +122,6 @@ namespace UnityEngine
             return (T)Cloner.Clone(original, parent, false, null, null);
         }
 
-        public static T Instantiate<T>(T original, Transform parent, bool instantiateInWorldSpace) where T : Object
-        {
-            return (T)Cloner.Clone(original, parent, instantiateInWorldSpace, null, null);
-        }
-
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
         {
             return (T)Cloner.Clone(original, null, true, position, rotation);
@@ -164,41 +132,11 @@ namespace UnityEngine
             return (T)Cloner.Clone(original, parent, true, position, rotation);
         }
 
-        public static Object Instantiate(Object original)
-        {
-            return Cloner.Clone(original, null, false, null, null);
-        }
-
-        public static Object Instantiate(Object original, Transform parent)
-        {
-            return Cloner.Clone(original, parent, false, null, null);
-        }
-
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
-        {
-            return Cloner.Clone(original, null, true, position, rotation);
-        }
-
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent)
-        {
-            return Cloner.Clone(original, parent, true, position, rotation);
-        }
-
         // ------------------------------------------------------------------------ queries
 
         public static T FindObjectOfType<T>() where T : Object
         {
             return FindObjectsOfType<T>(false).FirstOrDefault();
-        }
-
-        public static T FindObjectOfType<T>(bool includeInactive) where T : Object
-        {
-            return FindObjectsOfType<T>(includeInactive).FirstOrDefault();
-        }
-
-        public static Object FindObjectOfType(Type type)
-        {
-            return FindObjectsOfType(type, false).FirstOrDefault();
         }
 
         public static T[] FindObjectsOfType<T>() where T : Object
@@ -209,26 +147,6 @@ namespace UnityEngine
         public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object
         {
             return FindObjectsOfType(typeof(T), includeInactive).Cast<T>().ToArray();
-        }
-
-        public static T FindFirstObjectByType<T>() where T : Object
-        {
-            return FindObjectOfType<T>();
-        }
-
-        public static T FindAnyObjectByType<T>() where T : Object
-        {
-            return FindObjectOfType<T>();
-        }
-
-        public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object
-        {
-            return FindObjectsOfType<T>();
-        }
-
-        public static T[] FindObjectsByType<T>(FindObjectsInactive findObjectsInactive, FindObjectsSortMode sortMode) where T : Object
-        {
-            return FindObjectsOfType<T>(findObjectsInactive == FindObjectsInactive.Include);
         }
 
         public static Object[] FindObjectsOfType(Type type, bool includeInactive = false)

@@ -42,11 +42,6 @@ namespace UnityEngine
             return (T)Load(path, typeof(T));
         }
 
-        public static Object Load(string path)
-        {
-            return Load(path, typeof(Object));
-        }
-
         public static Object Load(string path, Type systemTypeInstance)
         {
             if (string.IsNullOrEmpty(path))
@@ -72,11 +67,6 @@ namespace UnityEngine
             return LoadAll(path, typeof(T)).Cast<T>().ToArray();
         }
 
-        public static Object[] LoadAll(string path)
-        {
-            return LoadAll(path, typeof(Object));
-        }
-
         public static Object[] LoadAll(string path, Type systemTypeInstance)
         {
             string full = Path.Combine(root, (path ?? string.Empty).Replace('\\', '/'));
@@ -99,17 +89,6 @@ namespace UnityEngine
                     result.Add(single);
             }
             return result.ToArray();
-        }
-
-        public static AsyncOperation UnloadUnusedAssets()
-        {
-            var op = new AsyncOperation();
-            op.Complete();
-            return op;
-        }
-
-        public static void UnloadAsset(Object assetToUnload)
-        {
         }
 
         /// <summary>
@@ -213,11 +192,6 @@ namespace UnityEngine
             get { return (byte[])_bytes.Clone(); }
         }
 
-        public long dataSize
-        {
-            get { return _bytes.LongLength; }
-        }
-
         public override string ToString()
         {
             return text;
@@ -239,19 +213,10 @@ namespace UnityEngine
             return so;
         }
 
-        public static ScriptableObject CreateInstance(string className)
-        {
-            return CreateInstance(JsonUtility.FindType(className));
-        }
-
         internal void OnCreated()
         {
             Messages.Send(this, "Awake", null);
             Messages.Send(this, "OnEnable", null);
-        }
-
-        public void SetDirty()
-        {
         }
     }
 

@@ -20,8 +20,6 @@ namespace UnityEngine
 
         public bool allowSceneActivation { get; set; } = true;
 
-        public int priority { get; set; }
-
         public event Action<AsyncOperation> completed;
 
         internal void Complete()
@@ -45,45 +43,14 @@ namespace UnityEngine.SceneManagement
     {
         internal int _handle;
 
-        public int handle
-        {
-            get { return _handle; }
-        }
-
         public string name
         {
             get { return SceneManager.NameOf(_handle); }
         }
 
-        public int buildIndex
-        {
-            get { return SceneManager.BuildIndexOf(name); }
-        }
-
         public string path
         {
             get { return "Assets/Scenes/" + name + ".unity"; }
-        }
-
-        public bool isLoaded
-        {
-            get { return SceneManager.IsLoaded(_handle); }
-        }
-
-        public bool IsValid()
-        {
-            return _handle != 0;
-        }
-
-        public int rootCount
-        {
-            get { return GetRootGameObjects().Length; }
-        }
-
-        public GameObject[] GetRootGameObjects()
-        {
-            int h = _handle;
-            return Engine.AllGameObjects().Where(g => g.transform.parent == null && g._scene._handle == h).ToArray();
         }
 
         public bool Equals(Scene other)
@@ -99,16 +66,6 @@ namespace UnityEngine.SceneManagement
         public override int GetHashCode()
         {
             return _handle;
-        }
-
-        public static bool operator ==(Scene a, Scene b)
-        {
-            return a._handle == b._handle;
-        }
-
-        public static bool operator !=(Scene a, Scene b)
-        {
-            return a._handle != b._handle;
         }
     }
 
@@ -171,49 +128,9 @@ namespace UnityEngine.SceneManagement
             return _names.TryGetValue(handle, out var n) ? n : null;
         }
 
-        internal static int BuildIndexOf(string name)
-        {
-            return name == null ? -1 : _buildScenes.IndexOf(name);
-        }
-
-        internal static bool IsLoaded(int handle)
-        {
-            return handle == -1 || _loaded.Contains(handle);
-        }
-
-        public static int sceneCount
-        {
-            get { return _loaded.Count; }
-        }
-
-        public static int sceneCountInBuildSettings
-        {
-            get { return _buildScenes.Count; }
-        }
-
         public static Scene GetActiveScene()
         {
             return new Scene { _handle = _building != 0 ? _building : _active };
-        }
-
-        public static bool SetActiveScene(Scene scene)
-        {
-            if (!_loaded.Contains(scene._handle))
-                return false;
-            var old = new Scene { _handle = _active };
-            _active = scene._handle;
-            activeSceneChanged?.Invoke(old, scene);
-            return true;
-        }
-
-        public static Scene GetSceneAt(int index)
-        {
-            return new Scene { _handle = _loaded[index] };
-        }
-
-        public static Scene GetSceneByName(string name)
-        {
-            return new Scene { _handle = _loaded.FirstOrDefault(h => _names[h] == name) };
         }
 
         public static void MoveGameObjectToScene(GameObject go, Scene scene)
@@ -233,11 +150,6 @@ namespace UnityEngine.SceneManagement
             Queue(sceneName, mode);
         }
 
-        public static void LoadScene(int sceneBuildIndex)
-        {
-            Queue(_buildScenes[sceneBuildIndex], LoadSceneMode.Single);
-        }
-
         public static AsyncOperation LoadSceneAsync(string sceneName)
         {
             return LoadSceneAsync(sceneName, LoadSceneMode.Single);
@@ -246,21 +158,6 @@ namespace UnityEngine.SceneManagement
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
         {
             return Queue(sceneName, mode);
-        }
-
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex)
-        {
-            return Queue(_buildScenes[sceneBuildIndex], LoadSceneMode.Single);
-        }
-
-        public static AsyncOperation UnloadSceneAsync(string sceneName)
-        {
-            var op = new AsyncOperation();
-            var scene = GetSceneByName(sceneName);
-            if (scene.IsValid())
-                Unload(scene._handle);
-            op.Complete();
-            return op;
         }
 
         private static AsyncOperation Queue(string name, LoadSceneMode mode)

@@ -12,24 +12,12 @@ namespace UnityEngine
         public static float time { get; private set; }
         public static float unscaledTime { get; private set; }
         public static float realtimeSinceStartup { get; private set; }
-        public static float timeSinceLevelLoad
-        {
-            get { return time - _levelLoadTime; }
-        }
         public static float fixedTime { get; private set; }
         public static float fixedUnscaledTime { get; private set; }
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float fixedUnscaledDeltaTime
-        {
-            get { return fixedDeltaTime; }
-        }
         public static float maximumDeltaTime { get; set; } = 0.3333333f;
         public static int frameCount { get; private set; }
         public static bool inFixedTimeStep { get; private set; }
-        public static float smoothDeltaTime
-        {
-            get { return deltaTime; }
-        }
 
         private static float _levelLoadTime;
 

@@ -25,23 +25,6 @@ namespace UnityEngine
             SetKeys(keys);
         }
 
-        /// <summary>A copy of the keys; assigning replaces them all (they are sorted by time).</summary>
-        public Keyframe[] keys
-        {
-            get { return m_Keys.ToArray(); }
-            set { SetKeys(value); }
-        }
-
-        public Keyframe this[int index]
-        {
-            get { return m_Keys[index]; }
-        }
-
-        public int length
-        {
-            get { return m_Keys.Count; }
-        }
-
         private void SetKeys(Keyframe[] keys)
         {
             m_Keys.Clear();
@@ -193,106 +176,7 @@ namespace UnityEngine
             return v * v * v * p0 + 3.0 * v * v * u * p1 + 3.0 * v * u * u * p2 + u * u * u * p3;
         }
 
-        // ---- editing ----
-
-        /// <summary>
-        /// Adds a key with smooth tangents (the slope between its neighbours, or toward its single
-        /// neighbour at an end). Returns its index, or -1 when a key already sits at that time.
-        /// </summary>
-        public int AddKey(float time, float value)
-        {
-            int index = AddKey(new Keyframe(time, value));
-            if (index >= 0)
-            {
-                SmoothTangentsAt(index);
-            }
-            return index;
-        }
-
-        /// <summary>Adds the key as given; returns its index, or -1 when a key already sits at that time.</summary>
-        public int AddKey(Keyframe key)
-        {
-            int index = 0;
-            while (index < m_Keys.Count && m_Keys[index].time < key.time)
-            {
-                index++;
-            }
-            if (index < m_Keys.Count && m_Keys[index].time == key.time)
-            {
-                return -1;
-            }
-            m_Keys.Insert(index, key);
-            return index;
-        }
-
-        /// <summary>
-        /// Replaces the key at index with the given one. If another key already sits at the new
-        /// time, the moved key keeps its old time. Returns the key's new index.
-        /// </summary>
-        public int MoveKey(int index, Keyframe key)
-        {
-            Keyframe old = m_Keys[index];
-            m_Keys.RemoveAt(index);
-            foreach (Keyframe other in m_Keys)
-            {
-                if (other.time == key.time)
-                {
-                    key.time = old.time;
-                    break;
-                }
-            }
-            int newIndex = AddKey(key);
-            if (newIndex < 0)
-            {
-                m_Keys.Insert(index, old);
-                return index;
-            }
-            return newIndex;
-        }
-
-        public void RemoveKey(int index)
-        {
-            m_Keys.RemoveAt(index);
-        }
-
-        public void ClearKeys()
-        {
-            m_Keys.Clear();
-        }
-
-        /// <summary>Gives the key at index the same in and out slope, the slope between its neighbours.</summary>
-        public void SmoothTangents(int index, float weight)
-        {
-            SmoothTangentsAt(index);
-        }
-
-        private void SmoothTangentsAt(int index)
-        {
-            int count = m_Keys.Count;
-            Keyframe key = m_Keys[index];
-            float slope = 0f;
-            if (count > 1)
-            {
-                Keyframe before = m_Keys[Math.Max(0, index - 1)];
-                Keyframe after = m_Keys[Math.Min(count - 1, index + 1)];
-                float span = after.time - before.time;
-                if (span > 0f)
-                {
-                    slope = (after.value - before.value) / span;
-                }
-            }
-            key.inTangent = slope;
-            key.outTangent = slope;
-            m_Keys[index] = key;
-        }
-
         // ---- ready-made curves ----
-
-        /// <summary>A flat curve at value from timeStart to timeEnd.</summary>
-        public static AnimationCurve Constant(float timeStart, float timeEnd, float value)
-        {
-            return Linear(timeStart, value, timeEnd, value);
-        }
 
         /// <summary>A straight line from (timeStart, valueStart) to (timeEnd, valueEnd).</summary>
         public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
@@ -305,18 +189,6 @@ namespace UnityEngine
             return new AnimationCurve(
                 new Keyframe(timeStart, valueStart, 0f, slope),
                 new Keyframe(timeEnd, valueEnd, slope, 0f));
-        }
-
-        /// <summary>An S-shaped curve from (timeStart, valueStart) to (timeEnd, valueEnd), flat at both ends.</summary>
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            if (timeStart == timeEnd)
-            {
-                return new AnimationCurve(new Keyframe(timeStart, valueStart));
-            }
-            return new AnimationCurve(
-                new Keyframe(timeStart, valueStart, 0f, 0f),
-                new Keyframe(timeEnd, valueEnd, 0f, 0f));
         }
 
         // ---- equality ----

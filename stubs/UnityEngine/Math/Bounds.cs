@@ -64,34 +64,6 @@ namespace UnityEngine
             SetMinMax(Vector3.Min(min, point), Vector3.Max(max, point));
         }
 
-        /// <summary>Grows the box just enough to hold the other box.</summary>
-        public void Encapsulate(Bounds bounds)
-        {
-            Encapsulate(bounds.m_Center - bounds.m_Extents);
-            Encapsulate(bounds.m_Center + bounds.m_Extents);
-        }
-
-        /// <summary>Grows the size by amount along every axis (half on each side).</summary>
-        public void Expand(float amount)
-        {
-            float half = amount * 0.5f;
-            m_Extents += new Vector3(half, half, half);
-        }
-
-        public void Expand(Vector3 amount)
-        {
-            m_Extents += amount * 0.5f;
-        }
-
-        public bool Contains(Vector3 point)
-        {
-            Vector3 low = min;
-            Vector3 high = max;
-            return point.x >= low.x && point.x <= high.x
-                && point.y >= low.y && point.y <= high.y
-                && point.z >= low.z && point.z <= high.z;
-        }
-
         public bool Intersects(Bounds bounds)
         {
             Vector3 low = min;
@@ -101,89 +73,6 @@ namespace UnityEngine
             return low.x <= otherHigh.x && high.x >= otherLow.x
                 && low.y <= otherHigh.y && high.y >= otherLow.y
                 && low.z <= otherHigh.z && high.z >= otherLow.z;
-        }
-
-        /// <summary>The point of the box nearest to the given point (the point itself when inside).</summary>
-        public Vector3 ClosestPoint(Vector3 point)
-        {
-            Vector3 low = min;
-            Vector3 high = max;
-            return new Vector3(
-                Mathf.Clamp(point.x, low.x, high.x),
-                Mathf.Clamp(point.y, low.y, high.y),
-                Mathf.Clamp(point.z, low.z, high.z));
-        }
-
-        /// <summary>The squared distance from the point to the box (0 when inside).</summary>
-        public float SqrDistance(Vector3 point)
-        {
-            return (ClosestPoint(point) - point).sqrMagnitude;
-        }
-
-        public bool IntersectRay(Ray ray)
-        {
-            float distance;
-            return IntersectRay(ray, out distance);
-        }
-
-        /// <summary>
-        /// True when the ray hits the box; distance is how far along the ray it enters (0 when the
-        /// origin is inside). A box wholly behind the origin is a miss.
-        /// </summary>
-        public bool IntersectRay(Ray ray, out float distance)
-        {
-            Vector3 origin = ray.origin;
-            Vector3 direction = ray.direction;
-            Vector3 low = min;
-            Vector3 high = max;
-            float enter = float.NegativeInfinity;
-            float exit = float.PositiveInfinity;
-            for (int axis = 0; axis < 3; axis++)
-            {
-                float o = origin[axis];
-                float d = direction[axis];
-                if (Math.Abs(d) < 1e-12f)
-                {
-                    if (o < low[axis] || o > high[axis])
-                    {
-                        distance = 0f;
-                        return false;
-                    }
-                    continue;
-                }
-                float t1 = (low[axis] - o) / d;
-                float t2 = (high[axis] - o) / d;
-                if (t1 > t2)
-                {
-                    float swap = t1;
-                    t1 = t2;
-                    t2 = swap;
-                }
-                enter = Math.Max(enter, t1);
-                exit = Math.Min(exit, t2);
-                if (enter > exit)
-                {
-                    distance = 0f;
-                    return false;
-                }
-            }
-            if (exit < 0f)
-            {
-                distance = 0f;
-                return false;
-            }
-            distance = Math.Max(enter, 0f);
-            return true;
-        }
-
-        public static bool operator ==(Bounds lhs, Bounds rhs)
-        {
-            return lhs.m_Center == rhs.m_Center && lhs.m_Extents == rhs.m_Extents;
-        }
-
-        public static bool operator !=(Bounds lhs, Bounds rhs)
-        {
-            return !(lhs == rhs);
         }
 
         public bool Equals(Bounds other)
@@ -204,11 +93,6 @@ namespace UnityEngine
         public override string ToString()
         {
             return ToString(null, null);
-        }
-
-        public string ToString(string format)
-        {
-            return ToString(format, null);
         }
 
         /// <summary>"Center: (…), Extents: (…)" with two decimals unless another format is given.</summary>

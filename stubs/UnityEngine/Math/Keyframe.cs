@@ -47,17 +47,6 @@ namespace UnityEngine
             m_OutWeight = DefaultWeight;
         }
 
-        public Keyframe(float time, float value, float inTangent, float outTangent, float inWeight, float outWeight)
-        {
-            m_Time = time;
-            m_Value = value;
-            m_InTangent = inTangent;
-            m_OutTangent = outTangent;
-            m_WeightedMode = WeightedMode.Both;
-            m_InWeight = inWeight;
-            m_OutWeight = outWeight;
-        }
-
         public float time
         {
             get { return m_Time; }

@@ -38,13 +38,6 @@ namespace UnityEngine
             s_Indices[name] = layer;
         }
 
-        /// <summary>The mask's bits as an int.</summary>
-        public int value
-        {
-            get { return m_Mask; }
-            set { m_Mask = value; }
-        }
-
         public static implicit operator int(LayerMask mask)
         {
             return mask.m_Mask;

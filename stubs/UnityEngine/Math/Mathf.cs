@@ -11,7 +11,6 @@ namespace UnityEngine
     {
         public const float PI = 3.14159265358979f;
         public const float Infinity = float.PositiveInfinity;
-        public const float NegativeInfinity = float.NegativeInfinity;
         public const float Deg2Rad = PI / 180f;
         public const float Rad2Deg = 180f / PI;
 
@@ -40,16 +39,6 @@ namespace UnityEngine
             return (float)Math.Asin(f);
         }
 
-        public static float Acos(float f)
-        {
-            return (float)Math.Acos(f);
-        }
-
-        public static float Atan(float f)
-        {
-            return (float)Math.Atan(f);
-        }
-
         public static float Atan2(float y, float x)
         {
             return (float)Math.Atan2(y, x);
@@ -63,21 +52,6 @@ namespace UnityEngine
         public static float Pow(float f, float p)
         {
             return (float)Math.Pow(f, p);
-        }
-
-        public static float Exp(float power)
-        {
-            return (float)Math.Exp(power);
-        }
-
-        public static float Log(float f)
-        {
-            return (float)Math.Log(f);
-        }
-
-        public static float Log(float f, float p)
-        {
-            return (float)Math.Log(f, p);
         }
 
         public static float Log10(float f)
@@ -95,12 +69,6 @@ namespace UnityEngine
         public static int Abs(int value)
         {
             return Math.Abs(value);
-        }
-
-        /// <summary>1 for zero or a positive value, -1 for a negative one.</summary>
-        public static float Sign(float f)
-        {
-            return f >= 0f ? 1f : -1f;
         }
 
         public static float Min(float a, float b)
@@ -198,19 +166,9 @@ namespace UnityEngine
             return (float)Math.Floor(f);
         }
 
-        public static float Ceil(float f)
-        {
-            return (float)Math.Ceiling(f);
-        }
-
         public static float Round(float f)
         {
             return (float)Math.Round(f, MidpointRounding.ToEven);
-        }
-
-        public static int FloorToInt(float f)
-        {
-            return (int)Math.Floor(f);
         }
 
         public static int CeilToInt(float f)
@@ -281,65 +239,11 @@ namespace UnityEngine
             return a + (b - a) * Clamp01(t);
         }
 
-        public static float LerpUnclamped(float a, float b, float t)
-        {
-            return a + (b - a) * t;
-        }
-
-        /// <summary>Where value lies between a and b, clamped to 0..1; 0 when a equals b.</summary>
-        public static float InverseLerp(float a, float b, float value)
-        {
-            if (a == b)
-            {
-                return 0f;
-            }
-            return Clamp01((value - a) / (b - a));
-        }
-
-        /// <summary>Lerp between two angles in degrees, going the short way round.</summary>
-        public static float LerpAngle(float a, float b, float t)
-        {
-            return a + DeltaAngle(a, b) * Clamp01(t);
-        }
-
-        public static float MoveTowards(float current, float target, float maxDelta)
-        {
-            float difference = target - current;
-            if (Math.Abs(difference) <= maxDelta)
-            {
-                return target;
-            }
-            return current + Sign(difference) * maxDelta;
-        }
-
-        public static float MoveTowardsAngle(float current, float target, float maxDelta)
-        {
-            float delta = DeltaAngle(current, target);
-            if (-maxDelta < delta && delta < maxDelta)
-            {
-                return target;
-            }
-            return MoveTowards(current, current + delta, maxDelta);
-        }
-
-        /// <summary>Interpolates from 'from' to 'to' with a smooth start and end (t clamped).</summary>
-        public static float SmoothStep(float from, float to, float t)
-        {
-            t = Clamp01(t);
-            t = t * t * (3f - 2f * t);
-            return from + (to - from) * t;
-        }
-
         // ---- damping ----
 
         public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime)
         {
             return SmoothDamp(current, target, ref currentVelocity, smoothTime, Infinity, Time.deltaTime);
-        }
-
-        public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed)
-        {
-            return SmoothDamp(current, target, ref currentVelocity, smoothTime, maxSpeed, Time.deltaTime);
         }
 
         /// <summary>
@@ -375,11 +279,6 @@ namespace UnityEngine
             return SmoothDampAngle(current, target, ref currentVelocity, smoothTime, Infinity, Time.deltaTime);
         }
 
-        public static float SmoothDampAngle(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed)
-        {
-            return SmoothDampAngle(current, target, ref currentVelocity, smoothTime, maxSpeed, Time.deltaTime);
-        }
-
         public static float SmoothDampAngle(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
         {
             target = current + DeltaAngle(current, target);
@@ -403,13 +302,6 @@ namespace UnityEngine
             return Clamp(t - Floor(t / length) * length, 0f, length);
         }
 
-        /// <summary>Bounces t back and forth between 0 and length.</summary>
-        public static float PingPong(float t, float length)
-        {
-            t = Repeat(t, length * 2f);
-            return length - Math.Abs(t - length);
-        }
-
         /// <summary>The shortest signed difference from current to target, in degrees (-180..180].</summary>
         public static float DeltaAngle(float current, float target)
         {
@@ -419,38 +311,6 @@ namespace UnityEngine
                 delta -= 360f;
             }
             return delta;
-        }
-
-        // ---- powers of two ----
-
-        public static bool IsPowerOfTwo(int value)
-        {
-            return value > 0 && (value & (value - 1)) == 0;
-        }
-
-        public static int NextPowerOfTwo(int value)
-        {
-            if (value <= 1)
-            {
-                return 1;
-            }
-            int result = 1;
-            while (result < value && result > 0)
-            {
-                result <<= 1;
-            }
-            return result;
-        }
-
-        public static int ClosestPowerOfTwo(int value)
-        {
-            if (value <= 1)
-            {
-                return 1;
-            }
-            int upper = NextPowerOfTwo(value);
-            int lower = upper >> 1;
-            return (value - lower) < (upper - value) ? lower : upper;
         }
 
         // ---- noise ----

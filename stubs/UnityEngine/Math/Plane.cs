@@ -21,13 +21,6 @@ namespace UnityEngine
             m_Distance = d;
         }
 
-        /// <summary>The plane with the given normal through the given point.</summary>
-        public Plane(Vector3 inNormal, Vector3 inPoint)
-        {
-            m_Normal = inNormal.normalized;
-            m_Distance = -Vector3.Dot(m_Normal, inPoint);
-        }
-
         /// <summary>The plane through three points; seen from the normal's side, a, b, c go round clockwise.</summary>
         public Plane(Vector3 a, Vector3 b, Vector3 c)
         {
@@ -47,21 +40,6 @@ namespace UnityEngine
             set { m_Distance = value; }
         }
 
-        /// <summary>The same plane facing the other way.</summary>
-        public Plane flipped { get { return new Plane(-m_Normal, -m_Distance); } }
-
-        public void SetNormalAndPosition(Vector3 inNormal, Vector3 inPoint)
-        {
-            m_Normal = inNormal.normalized;
-            m_Distance = -Vector3.Dot(m_Normal, inPoint);
-        }
-
-        public void Set3Points(Vector3 a, Vector3 b, Vector3 c)
-        {
-            m_Normal = Vector3.Cross(b - a, c - a).normalized;
-            m_Distance = -Vector3.Dot(m_Normal, a);
-        }
-
         public void Flip()
         {
             m_Normal = -m_Normal;
@@ -74,34 +52,10 @@ namespace UnityEngine
             m_Distance -= Vector3.Dot(m_Normal, translation);
         }
 
-        public static Plane Translate(Plane plane, Vector3 translation)
-        {
-            plane.Translate(translation);
-            return plane;
-        }
-
         /// <summary>The signed distance from the plane to the point, positive on the normal's side.</summary>
         public float GetDistanceToPoint(Vector3 point)
         {
             return Vector3.Dot(m_Normal, point) + m_Distance;
-        }
-
-        public Vector3 ClosestPointOnPlane(Vector3 point)
-        {
-            return point - m_Normal * GetDistanceToPoint(point);
-        }
-
-        /// <summary>True when the point is on the positive side.</summary>
-        public bool GetSide(Vector3 point)
-        {
-            return GetDistanceToPoint(point) > 0f;
-        }
-
-        public bool SameSide(Vector3 inPt0, Vector3 inPt1)
-        {
-            float d0 = GetDistanceToPoint(inPt0);
-            float d1 = GetDistanceToPoint(inPt1);
-            return (d0 > 0f && d1 > 0f) || (d0 <= 0f && d1 <= 0f);
         }
 
         /// <summary>
@@ -125,11 +79,6 @@ namespace UnityEngine
         public override string ToString()
         {
             return ToString(null, null);
-        }
-
-        public string ToString(string format)
-        {
-            return ToString(format, null);
         }
 
         /// <summary>"(normal:(…), distance:…)" with two decimals unless another format is given.</summary>

@@ -13,8 +13,6 @@ namespace UnityEngine
     [Serializable]
     public struct Quaternion : IEquatable<Quaternion>, IFormattable
     {
-        public const float kEpsilon = 0.000001f;
-
         public float x;
         public float y;
         public float z;
@@ -28,41 +26,7 @@ namespace UnityEngine
             this.w = w;
         }
 
-        public float this[int index]
-        {
-            get
-            {
-                switch (index)
-                {
-                    case 0: return x;
-                    case 1: return y;
-                    case 2: return z;
-                    case 3: return w;
-                    default: throw new IndexOutOfRangeException("Invalid Quaternion index!");
-                }
-            }
-            set
-            {
-                switch (index)
-                {
-                    case 0: x = value; break;
-                    case 1: y = value; break;
-                    case 2: z = value; break;
-                    case 3: w = value; break;
-                    default: throw new IndexOutOfRangeException("Invalid Quaternion index!");
-                }
-            }
-        }
-
         public static Quaternion identity { get { return new Quaternion(0f, 0f, 0f, 1f); } }
-
-        public void Set(float newX, float newY, float newZ, float newW)
-        {
-            x = newX;
-            y = newY;
-            z = newZ;
-            w = newW;
-        }
 
         // ---- euler angles ----
 
@@ -158,26 +122,6 @@ namespace UnityEngine
             return AxisTurn(unit.x, unit.y, unit.z, angle * Mathf.Deg2Rad);
         }
 
-        /// <summary>The angle in degrees and the unit axis of this rotation.</summary>
-        public void ToAngleAxis(out float angle, out Vector3 axis)
-        {
-            Quaternion q = NormalizeSafe(this);
-            if (q.w < 0f)
-            {
-                q = new Quaternion(-q.x, -q.y, -q.z, -q.w);
-            }
-            float sinHalf = (float)Math.Sqrt(q.x * q.x + q.y * q.y + q.z * q.z);
-            angle = 2f * (float)Math.Atan2(sinHalf, q.w) * Mathf.Rad2Deg;
-            if (sinHalf < 1e-6f)
-            {
-                axis = Vector3.right;
-            }
-            else
-            {
-                axis = new Vector3(q.x / sinHalf, q.y / sinHalf, q.z / sinHalf);
-            }
-        }
-
         /// <summary>The shortest rotation that turns the direction fromDirection onto toDirection.</summary>
         public static Quaternion FromToRotation(Vector3 fromDirection, Vector3 toDirection)
         {
@@ -206,11 +150,6 @@ namespace UnityEngine
             return NormalizeSafe(new Quaternion(cross.x, cross.y, cross.z, 1f + cos));
         }
 
-        public void SetFromToRotation(Vector3 fromDirection, Vector3 toDirection)
-        {
-            this = FromToRotation(fromDirection, toDirection);
-        }
-
         public static Quaternion LookRotation(Vector3 forward)
         {
             return LookRotation(forward, Vector3.up);
@@ -236,16 +175,6 @@ namespace UnityEngine
             xAxis = xAxis.normalized;
             Vector3 yAxis = Vector3.Cross(zAxis, xAxis);
             return FromAxes(xAxis, yAxis, zAxis);
-        }
-
-        public void SetLookRotation(Vector3 view)
-        {
-            this = LookRotation(view);
-        }
-
-        public void SetLookRotation(Vector3 view, Vector3 up)
-        {
-            this = LookRotation(view, up);
         }
 
         /// <summary>The rotation that maps the x, y and z axes onto the given orthonormal axes.</summary>
@@ -287,17 +216,6 @@ namespace UnityEngine
             return a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
         }
 
-        /// <summary>The angle in degrees (0..180) of the turn that takes a to b.</summary>
-        public static float Angle(Quaternion a, Quaternion b)
-        {
-            float dot = Math.Min(Math.Abs(Dot(a, b)), 1f);
-            if (dot > 1f - kEpsilon)
-            {
-                return 0f;
-            }
-            return (float)Math.Acos(dot) * 2f * Mathf.Rad2Deg;
-        }
-
         public static Quaternion Inverse(Quaternion rotation)
         {
             float sqrLength = Dot(rotation, rotation);
@@ -308,18 +226,6 @@ namespace UnityEngine
             float scale = 1f / sqrLength;
             return new Quaternion(-rotation.x * scale, -rotation.y * scale, -rotation.z * scale, rotation.w * scale);
         }
-
-        public static Quaternion Normalize(Quaternion q)
-        {
-            return NormalizeSafe(q);
-        }
-
-        public void Normalize()
-        {
-            this = NormalizeSafe(this);
-        }
-
-        public Quaternion normalized { get { return NormalizeSafe(this); } }
 
         /// <summary>The unit quaternion in q's direction, or identity for a (near) zero one.</summary>
         private static Quaternion NormalizeSafe(Quaternion q)
@@ -365,12 +271,6 @@ namespace UnityEngine
                 a.w * wa + b.w * wb));
         }
 
-        /// <summary>Interpolates the components (shorter arc) and normalizes, t clamped to 0..1.</summary>
-        public static Quaternion Lerp(Quaternion a, Quaternion b, float t)
-        {
-            return LerpUnclamped(a, b, Mathf.Clamp01(t));
-        }
-
         public static Quaternion LerpUnclamped(Quaternion a, Quaternion b, float t)
         {
             if (Dot(a, b) < 0f)
@@ -382,17 +282,6 @@ namespace UnityEngine
                 a.y + (b.y - a.y) * t,
                 a.z + (b.z - a.z) * t,
                 a.w + (b.w - a.w) * t));
-        }
-
-        /// <summary>Turns from toward to by at most maxDegreesDelta degrees.</summary>
-        public static Quaternion RotateTowards(Quaternion from, Quaternion to, float maxDegreesDelta)
-        {
-            float angle = Angle(from, to);
-            if (angle == 0f)
-            {
-                return to;
-            }
-            return SlerpUnclamped(from, to, Math.Min(1f, maxDegreesDelta / angle));
         }
 
         // ---- operators ----
@@ -421,16 +310,6 @@ namespace UnityEngine
                 point.z + qw * tz + (qx * ty - qy * tx));
         }
 
-        public static bool operator ==(Quaternion lhs, Quaternion rhs)
-        {
-            return Dot(lhs, rhs) > 1f - kEpsilon;
-        }
-
-        public static bool operator !=(Quaternion lhs, Quaternion rhs)
-        {
-            return !(lhs == rhs);
-        }
-
         // ---- equality and text ----
 
         public bool Equals(Quaternion other)
@@ -451,11 +330,6 @@ namespace UnityEngine
         public override string ToString()
         {
             return ToString(null, null);
-        }
-
-        public string ToString(string format)
-        {
-            return ToString(format, null);
         }
 
         /// <summary>"(x, y, z, w)" with five decimals unless another format is given.</summary>

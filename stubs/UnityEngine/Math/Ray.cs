@@ -40,11 +40,6 @@ namespace UnityEngine
             return ToString(null, null);
         }
 
-        public string ToString(string format)
-        {
-            return ToString(format, null);
-        }
-
         /// <summary>"Origin: (…), Dir: (…)" with two decimals unless another format is given.</summary>
         public string ToString(string format, IFormatProvider formatProvider)
         {
