@@ -1,71 +1,36 @@
-// Engine stand-in: SteamManager, the companion script of Steamworks.NET (global namespace). One persistent instance
-// (DontDestroyOnLoad) initialises the Steam API in Awake, runs its callbacks each Update and shuts it down in
-// OnDestroy. Reading Initialized when there is no instance creates one, as the script does.
+// Engine stand-in: SteamManager, the script of the Steamworks.NET package that a game keeps in its first scene (global
+// namespace). That scene's SteamManager starts the Steam stand-in once, stays alive across scene loads and runs the
+// Steam callbacks every frame; a second one removes itself.
 using Steamworks;
 using UnityEngine;
 
-[DisallowMultipleComponent]
 public class SteamManager : MonoBehaviour
 {
-    protected static SteamManager s_instance;
+    private static SteamManager instance;
 
-    protected bool m_bInitialized;
+    private bool _isSteamStarted;
 
-    protected static SteamManager Instance
-    {
-        get
-        {
-            if (s_instance == null)
-                return new GameObject("SteamManager").AddComponent<SteamManager>();
-            return s_instance;
-        }
-    }
-
+    /// <summary>True while the first scene's SteamManager lives and Steam started for it.</summary>
     public static bool Initialized
     {
-        get { return Instance.m_bInitialized; }
+        get { return instance != null && instance._isSteamStarted; }
     }
 
-    protected virtual void Awake()
+    private void Awake()
     {
-        // Only one instance may exist; a later one removes itself.
-        if (s_instance != null)
+        if (instance != null)
         {
             Destroy(gameObject);
             return;
         }
-        s_instance = this;
+        instance = this;
         DontDestroyOnLoad(gameObject);
-        if (SteamAPI.RestartAppIfNecessary(AppId_t.Invalid))
-        {
-            Application.Quit();
-            return;
-        }
-        m_bInitialized = SteamAPI.Init();
-        if (!m_bInitialized)
-            Debug.LogError("[Steamworks.NET] SteamAPI_Init() failed.", this);
+        _isSteamStarted = SteamAPI.Init();
     }
 
-    protected virtual void OnEnable()
+    private void Update()
     {
-        if (s_instance == null)
-            s_instance = this;
-    }
-
-    protected virtual void OnDestroy()
-    {
-        if (s_instance != this)
-            return;
-        s_instance = null;
-        if (!m_bInitialized)
-            return;
-        SteamAPI.Shutdown();
-    }
-
-    protected virtual void Update()
-    {
-        if (!m_bInitialized)
-            return;
-        SteamAPI.RunCallbacks();
+        if (_isSteamStarted)
+            SteamAPI.RunCallbacks();
     }
 }

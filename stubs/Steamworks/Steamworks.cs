@@ -13,14 +13,7 @@ namespace Steamworks
     [Serializable]
     public struct AppId_t : IEquatable<AppId_t>, IComparable<AppId_t>
     {
-        public static readonly AppId_t Invalid = new AppId_t(0u);
-
         public uint m_AppId;
-
-        public AppId_t(uint value)
-        {
-            m_AppId = value;
-        }
 
         public bool Equals(AppId_t other)
         {
@@ -72,11 +65,6 @@ namespace Steamworks
         {
             initialized = false;
             _pending.Clear();
-        }
-
-        public static bool RestartAppIfNecessary(AppId_t unOwnAppID)
-        {
-            return false;
         }
 
         /// <summary>Delivers the callbacks posted since the last call to the Callback objects registered for them.</summary>

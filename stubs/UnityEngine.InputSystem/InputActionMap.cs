@@ -99,16 +99,6 @@ namespace UnityEngine.InputSystem
             }
         }
 
-        public InputBinding? bindingMask
-        {
-            get { return m_BindingMask; }
-            set
-            {
-                m_BindingMask = value;
-                InputRuntime.BumpVersion();
-            }
-        }
-
         public void Enable()
         {
             foreach (var a in (m_Actions ?? new InputAction[0]).ToArray())
