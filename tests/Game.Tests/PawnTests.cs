@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading;
 using Example;
 using Steamworks;
 using UnityEngine;
@@ -401,6 +402,23 @@ namespace Game.Tests
             Assert.Empty(Engine.exceptions);
         }
 
+        [Fact]
+        public void AMinionSentToGatherConfirmsAfterItsDelayInsideAFrame()
+        {
+            LevelRig.Build();
+            LevelRig.RunSeconds(0.5f);
+            WalkTo(LevelRig.Resource("wood-guid"), new Vector3(-10f, 0f, 6f));
+            InputSystem.PressKey(Key.E);
+            Assert.Equal(MinionState.MovingToResourceOrItem, PawnMinion.all.Single().state);
+
+            // The confirm waits half a second of real time, then comes back to the thread that runs the frames.
+            Thread.Sleep(700);
+            Assert.DoesNotContain(AudioSourceHolder.all, IsConfirm);
+            Engine.RunFrame();
+            Assert.Contains(AudioSourceHolder.all, IsConfirm);
+            Assert.Empty(Engine.exceptions);
+        }
+
         // ------------------------------------------------------------------------ helpers
 
         /// <summary>A click on the ground point, seen through the player's camera.</summary>
@@ -443,6 +461,8 @@ namespace Game.Tests
             }
             return condition();
         }
+
+        private static bool IsConfirm(AudioSourceHolder holder) => holder.audioSource.isPlaying && holder.audioSource.clip.name.EndsWith("Confirm");
 
         private static InteractOption Option(InteractOptionType type) =>
             Object.FindObjectsOfType<InteractionsHUBContainer>().Single().GetInteractOptionOfType(type);

@@ -1,10 +1,11 @@
 // Engine stand-in: Unity's player loop. Stand-in only: a host or a test calls Engine.RunFrame(s) to run frames in
-// Unity's order (fixed steps with triggers, Start, Update, Invoke, coroutines, LateUpdate, end of frame, destruction).
-// It also keeps the object registry and runs the lifecycle messages that Unity sends.
+// Unity's order (fixed steps with triggers, Start, Update, Invoke, coroutines, awaited code, LateUpdate, end of frame,
+// destruction). It also keeps the object registry and runs the lifecycle messages that Unity sends.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using UnityEngine.SceneManagement;
 
 namespace UnityEngine
@@ -33,6 +34,34 @@ namespace UnityEngine
             public float Due;
         }
 
+        /// <summary>
+        /// The main thread's synchronization context, as Unity has one: what code awaited on the thread that runs the
+        /// frames posts back, from any thread, is queued and runs inside the next frame, on that thread.
+        /// </summary>
+        private sealed class MainThreadContext : SynchronizationContext
+        {
+            private readonly Queue<(SendOrPostCallback Callback, object State)> _posted = new Queue<(SendOrPostCallback, object)>();
+
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                lock (_posted)
+                    _posted.Enqueue((d, state));
+            }
+
+            /// <summary>Runs what was posted before this call; what that posts in turn waits for the next frame.</summary>
+            public void RunPosted()
+            {
+                (SendOrPostCallback Callback, object State)[] due;
+                lock (_posted)
+                {
+                    due = _posted.ToArray();
+                    _posted.Clear();
+                }
+                foreach (var posted in due)
+                    Call(() => posted.Callback(posted.State));
+            }
+        }
+
         private static readonly List<GameObject> _objects = new List<GameObject>();
         private static readonly List<MonoBehaviour> _behaviours = new List<MonoBehaviour>();
         private static readonly List<MonoBehaviour> _pendingStart = new List<MonoBehaviour>();
@@ -42,6 +71,8 @@ namespace UnityEngine
         private static readonly List<Component> _deferred = new List<Component>();
         private static int _buildDepth;
         private static bool _behavioursSorted = true;
+        // A reset starts a new queue, so what an earlier run left waiting never runs.
+        private static MainThreadContext _mainThreadContext = new MainThreadContext();
 
         /// <summary>Exceptions thrown by the game's messages and coroutines, logged as Unity logs them.</summary>
         public static readonly List<Exception> exceptions = new List<Exception>();
@@ -59,6 +90,7 @@ namespace UnityEngine
 
         public static void RunFrame(float deltaTime = 1f / 60f)
         {
+            SynchronizationContext.SetSynchronizationContext(_mainThreadContext);
             Time.Advance(deltaTime);
             SceneManager.ProcessLoads();
 
@@ -76,6 +108,7 @@ namespace UnityEngine
             ForEachBehaviour("Update");
             RunInvokes();
             ResumeCoroutines(Phase.Update);
+            _mainThreadContext.RunPosted();
             RunPendingStarts();
             ForEachBehaviour("LateUpdate");
             afterUpdate?.Invoke();
@@ -200,6 +233,7 @@ namespace UnityEngine
             _deferred.Clear();
             exceptions.Clear();
             _buildDepth = 0;
+            _mainThreadContext = new MainThreadContext();
             Time.Reset();
             Screen.Reset();
             SceneManager.Reset();
