@@ -111,9 +111,12 @@ namespace Game.Tests
         [Fact]
         public void ThePlayerBaseMovesAlongItsRouteOnAWaveThatSaysSo()
         {
-            LevelRig.Build(0, rig => rig.config.enemyWaves[0].movePlayerBase = true);
-
-            Assert.True(LevelRig.RunUntil(() => PlayerBase.instance.isInMotion, 1f));
+            // The shipped first level moves the base on its second wave, once the first wave is cleared.
+            LevelRig.Build();
+            LevelRig.RunSeconds(0.5f);
+            LevelManager.isWaveInvoked = true;
+            Assert.True(LevelRig.RunUntil(() => KillUnless(PlayerBase.instance.isInMotion), 60f));
+            Assert.Equal(1, LevelManager.currentWaveIndex);
             Assert.True(LevelRig.RunUntil(() => !PlayerBase.instance.isInMotion, 10f));
             Assert.Equal(1, PlayerBase.instance.waypointIndex);
             Assert.True(Vector3.Distance(PlayerBase.instance.transform.position, new Vector3(0f, 0f, -15f)) < 2f);
@@ -153,6 +156,8 @@ namespace Game.Tests
                 GameData.profileData.availableUpgrades = new[] { upgrade };
             });
             Assert.True(LevelRig.RunUntil(() => KillUnless(LevelManager.isLevelCompleted), 300f));
+            // The base has moved on along its route: the player goes after it.
+            LevelRig.player.navMeshAgent.Warp(PlayerBase.instance.transform.position + new Vector3(0f, 0f, 4f));
             LevelRig.RunSeconds(1f);
             float played = Time.time;
 
