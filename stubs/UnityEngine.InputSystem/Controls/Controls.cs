@@ -154,29 +154,11 @@ namespace UnityEngine.InputSystem.Controls
             left._sink = v => WriteComponent(0, -v);
             right._sink = v => WriteComponent(0, v);
             up._synthetic = down._synthetic = left._synthetic = right._synthetic = true;
-            SetDirections(up, down, left, right);
-        }
-
-        internal virtual void SetDirections(ButtonControl up, ButtonControl down, ButtonControl left, ButtonControl right)
-        {
         }
     }
 
     public class DeltaControl : Vector2Control
     {
-        public ButtonControl up { get; private set; }
-        public ButtonControl down { get; private set; }
-        public ButtonControl left { get; private set; }
-        public ButtonControl right { get; private set; }
-
-        internal override void SetDirections(ButtonControl up, ButtonControl down, ButtonControl left, ButtonControl right)
-        {
-            this.up = up;
-            this.down = down;
-            this.left = left;
-            this.right = right;
-        }
-
         internal override void WriteVector(Vector2 v)
         {
             base.WriteVector(v);
@@ -189,19 +171,6 @@ namespace UnityEngine.InputSystem.Controls
     /// <summary>A thumbstick: reads with Unity's default radial deadzone (InputSettings.defaultDeadzoneMin/Max).</summary>
     public class StickControl : Vector2Control
     {
-        public ButtonControl up { get; private set; }
-        public ButtonControl down { get; private set; }
-        public ButtonControl left { get; private set; }
-        public ButtonControl right { get; private set; }
-
-        internal override void SetDirections(ButtonControl up, ButtonControl down, ButtonControl left, ButtonControl right)
-        {
-            this.up = up;
-            this.down = down;
-            this.left = left;
-            this.right = right;
-        }
-
         public override Vector2 ProcessValue(Vector2 value)
         {
             return InputProcessing.StickDeadzone(value, InputSystem.settings.defaultDeadzoneMin, InputSystem.settings.defaultDeadzoneMax);
@@ -222,14 +191,7 @@ namespace UnityEngine.InputSystem.Controls
             down = InputDevice.AddControl(device, this, new ButtonControl(), "down", "Down");
             left = InputDevice.AddControl(device, this, new ButtonControl(), "left", "Left");
             right = InputDevice.AddControl(device, this, new ButtonControl(), "right", "Right");
-            x = InputDevice.AddControl(device, this, new AxisControl(), "x", "X");
-            y = InputDevice.AddControl(device, this, new AxisControl(), "y", "Y");
-            x._source = () => ReadValue().x;
-            x._sink = v => WriteComponent(0, v);
-            y._source = () => ReadValue().y;
-            y._sink = v => WriteComponent(1, v);
-            x._synthetic = true;
-            y._synthetic = true;
+            BuildAxes(device);
         }
 
         public override Vector2 ReadUnprocessedValue()
