@@ -149,7 +149,7 @@ public class Building : EntityBase
     {
         base.DestroyEntity();
 
-        this.KillCoroutine(decisionCoroutine);
+        this.KillCoroutine(ref decisionCoroutine);
 
         eraseCoroutine = StartCoroutine(EraseEntity());
 

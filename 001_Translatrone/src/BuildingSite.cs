@@ -46,7 +46,7 @@ public class BuildingSite : Building
 
         minion.GoToInteractable(this);
         SetNoMinionIndicatorActive(false);
-        this.KillCoroutine(decisionCoroutine);
+        this.KillCoroutine(ref decisionCoroutine);
     }
 
     public void Initialize(BuildingConfig buildingConfig, int playerIndex = 0)
@@ -103,7 +103,7 @@ public class BuildingSite : Building
         // does not erase itself.
         all.Remove(this);
         Destroy(gameObject, 1);
-        this.KillCoroutine(eraseCoroutine);
+        this.KillCoroutine(ref eraseCoroutine);
         SetNoMinionIndicatorActive(false);
         entityUI.SetBarActive(ConditionType.Armor, false);
     }

@@ -39,7 +39,7 @@ public class DebuffEffect : CustomMonoBehaviour
     {
         // Stops any earlier run so restarting an effect never leaves two timers working on the
         // same entity.
-        this.KillCoroutine(_effectCoroutine);
+        this.KillCoroutine(ref _effectCoroutine);
 
         switch (debuffParameters.type)
         {
@@ -130,7 +130,7 @@ public class DebuffEffect : CustomMonoBehaviour
         // The ten-second delay lets particles already emitted finish after looping is turned off
         // below.
         Destroy(gameObject, 10f);
-        this.KillCoroutine(_effectCoroutine);
+        this.KillCoroutine(ref _effectCoroutine);
         StopParticleSystems();
     }
 

@@ -393,7 +393,7 @@ public static class Extensions
         return planesArray;
     }
 
-    public static void KillCoroutine(this MonoBehaviour monoBehaviour, Coroutine coroutine)
+    public static void KillCoroutine(this MonoBehaviour monoBehaviour, ref Coroutine coroutine)
     {
         if (coroutine != null)
             monoBehaviour.StopCoroutine(coroutine);

@@ -242,7 +242,7 @@ public class GameOptions : UIBase
 		Translatrone.TranslationsManager.SetLanguage(_availableLanguages[settings.languageIndex]);
 		onSettingsApply?.Invoke();
 		// Stops a running countdown so a confirmed resolution is not reverted later.
-		this.KillCoroutine(_resolutionCoroutine);
+		this.KillCoroutine(ref _resolutionCoroutine);
 	}
 
 	private void SetVolume(Settings.VolumeType volumeType, float value)
@@ -283,7 +283,7 @@ public class GameOptions : UIBase
 			instance._resolutionIndex = newResolutionIndex;
 
 		ModifyUIElements(Settings.temporary);
-		this.KillCoroutine(_resolutionCoroutine);
+		this.KillCoroutine(ref _resolutionCoroutine);
 		UIPopup.ClosePopup();
 		GameManager.currentGameState = GameState.Options;
 		UIManager.RevertRecentUI(GameManager.currentGameState);

@@ -73,7 +73,7 @@ public class InputRebindingManager : MonoBehaviour
 
         // A state restore still waiting from the previous rebind is dropped, and its saved state
         // kept.
-        this.KillCoroutine(_stateRestoreCoroutine);
+        this.KillCoroutine(ref _stateRestoreCoroutine);
         if (!GameManager.isInputRebinding) _stateBeforeRebinding = GameManager.currentGameState;
         GameManager.currentGameState = GameState.InputRebinding;
 

@@ -177,7 +177,7 @@ public class InteractionsHUBContainer : CustomMonoBehaviour
     private void CancelCountHoldTime()
     {
         // Both cancelling and completing the interaction end the hold visual and clear every fill.
-        this.KillCoroutine(_holdingCoroutine);
+        this.KillCoroutine(ref _holdingCoroutine);
         interactOptions.ForEach(i => i.SetHoldImageFill(0f));
     }
 

@@ -1012,7 +1012,7 @@ public class LevelManager : MonoBehaviour
         instance._targetSwitchTime = GameManager.gameSettings.towerTargetSwitchTime;
 
         // Only one retargeting pass runs; a new request replaces the running one.
-        instance.KillCoroutine(instance._towerAttackCoroutine);
+        instance.KillCoroutine(ref instance._towerAttackCoroutine);
         instance._towerAttackCoroutine = instance.StartCoroutine(instance.OnForceTowersToAttackMonster(monster));
     }
 

@@ -129,8 +129,9 @@ public abstract class Pawn : EntityBase
     protected void OverrideDirection(int newDirection, float releaseAfter = 0f)
     {
         _isDirectionOverridden = true;
-        this.KillCoroutine(directionCoroutine);
-        directionCoroutine = StartCoroutine(ApplyDirection(newDirection, true));
+        this.KillCoroutine(ref directionCoroutine);
+        // A forced switch ends within this call, so its handle is not kept.
+        StartCoroutine(ApplyDirection(newDirection, true));
         if (releaseAfter > 0) Invoke(nameof(ReleaseOverrideDirection), releaseAfter);
     }
 
@@ -250,9 +251,9 @@ public abstract class Pawn : EntityBase
     {
         base.DestroyEntity();
 
-        this.KillCoroutine(speedCoroutine);
-        this.KillCoroutine(decisionCoroutine);
-        this.KillCoroutine(directionCoroutine);
+        this.KillCoroutine(ref speedCoroutine);
+        this.KillCoroutine(ref decisionCoroutine);
+        this.KillCoroutine(ref directionCoroutine);
 
         eraseCoroutine = StartCoroutine(EraseEntity());
 

@@ -66,7 +66,7 @@ public abstract class PawnFriendly : Pawn
         isDestroyed = true;
 
         isDestinationReached = true;
-        this.KillCoroutine(directionCoroutine);
+        this.KillCoroutine(ref directionCoroutine);
 
         SetInteractionColliderActive(false);
         SetInteractionPointActive(true);
@@ -90,7 +90,7 @@ public abstract class PawnFriendly : Pawn
     /// </summary>
     public void StartRise()
     {
-        this.KillCoroutine(_risingCoroutine);
+        this.KillCoroutine(ref _risingCoroutine);
 
         if (isDestroyed) animator.SetTrigger(AnimatorRise);
 

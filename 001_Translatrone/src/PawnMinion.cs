@@ -158,8 +158,8 @@ public class PawnMinion : PawnFriendly
 
         deltaState = MinionState.Unspecified;
 
-        this.KillCoroutine(_buildingCoroutine);
-        this.KillCoroutine(_recoverTaskCoroutine);
+        this.KillCoroutine(ref _buildingCoroutine);
+        this.KillCoroutine(ref _recoverTaskCoroutine);
 
         switch (newState)
         {

@@ -185,8 +185,8 @@ public class PawnMonster : Pawn
         // List does nothing.
         all.Remove(this);
 
-        this.KillCoroutine(_stageAdvancementCoroutine);
-        this.KillCoroutine(_rangedDestinationCoroutine);
+        this.KillCoroutine(ref _stageAdvancementCoroutine);
+        this.KillCoroutine(ref _rangedDestinationCoroutine);
 
         target = null;
         // Clearing the shared audio cooldown lets the death clip play even if another clip started

@@ -212,7 +212,7 @@ public class PawnPlayer : PawnFriendly
 
         animator.SetBool(AnimatorCarrying, false);
         ResetCarryingSprite();
-        this.KillCoroutine(decisionCoroutine);
+        this.KillCoroutine(ref decisionCoroutine);
     }
 
     public void SetPhase(PlayerPhase newPhase, bool force = false)
@@ -309,7 +309,7 @@ public class PawnPlayer : PawnFriendly
                 DropCarriedResource();
                 ResetCarryingSprite();
 
-                this.KillCoroutine(decisionCoroutine);
+                this.KillCoroutine(ref decisionCoroutine);
 
                 AudioManager.PlayCharacterClip(characterType, CharacterClipType.Death, transform.position);
                 break;
@@ -681,7 +681,7 @@ public class PawnPlayer : PawnFriendly
                 DropCarriedResource();
                 animator.SetBool(AnimatorCarrying, false);
                 ResetCarryingSprite();
-                this.KillCoroutine(decisionCoroutine);
+                this.KillCoroutine(ref decisionCoroutine);
                 break;
 
             case InteractOptionType.InteruptMinionTask:

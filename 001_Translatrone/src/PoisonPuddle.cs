@@ -73,7 +73,7 @@ public class PoisonPuddle : CustomMonoBehaviour
 
     private void DestroyPoisonPuddle()
     {
-        this.KillCoroutine(_poisonCoroutine);
+        this.KillCoroutine(ref _poisonCoroutine);
         Destroy(gameObject);
     }
 }

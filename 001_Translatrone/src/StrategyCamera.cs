@@ -159,7 +159,7 @@ public class StrategyCamera : MonoBehaviour
         // At a zoom limit nothing changes, so a pending recall is not cancelled or restarted.
         if (newZoomLevel == _zoomSetupIndex) { return; }
         // Any change cancels a pending recall before the new level is set.
-        this.KillCoroutine(_zoomCoroutine);
+        this.KillCoroutine(ref _zoomCoroutine);
         // Reaching the outermost zoom schedules a step back one level after MaxZoomRecallTime
         // seconds.
         if (newZoomLevel == _cameraConfig.cameraZooms.Length - 1)

@@ -85,7 +85,7 @@ public class Tower : Building
         base.DestroyEntity();
         _target = null;
         all.Remove(this);
-        this.KillCoroutine(_attackCoroutine);
+        this.KillCoroutine(ref _attackCoroutine);
         DestroyAttackVisualEffect();
     }
 

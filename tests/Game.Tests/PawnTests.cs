@@ -203,6 +203,9 @@ namespace Game.Tests
             Assert.True(Cursor.visible);
             LevelRig.RunSeconds(0.2f);
             Assert.True(shot.transform.position.x > player.transform.position.x + 1f);
+            var aimed = player.SpriteHolder.localScale.x;
+            Hold(Key.A, 0.5f);
+            Assert.Equal(-aimed, player.SpriteHolder.localScale.x);
 
             var panel = player.GetComponentInChildren<AmmoPanel>().GetComponent<Animator>();
             Assert.Equal((int)AmmoPanelState.Off, panel.GetInteger("State"));
@@ -253,6 +256,18 @@ namespace Game.Tests
             Assert.False(Image(player.GetComponentInChildren<AimRect>(), "_crosshairImage").enabled);
             Hold(Key.D, 0.5f);
             Assert.True(player.transform.position.x > down.x + 1f);
+            var right = player.SpriteHolder.localScale.x;
+
+            // Knocked out while its turn back is pending, it turns with its walk again once risen.
+            var from = player.transform.position.x;
+            InputSystem.PressKey(Key.A);
+            Assert.True(LevelRig.RunUntil(() => player.transform.position.x < from - 0.01f, 1f));
+            LevelRig.RunSeconds(0.02f);
+            player.ReceiveDamage(120);
+            InputSystem.ReleaseKey(Key.A);
+            Assert.True(LevelRig.RunUntil(() => player.phase == PlayerPhase.Default, 12f));
+            Hold(Key.A, 0.5f);
+            Assert.Equal(-right, player.SpriteHolder.localScale.x);
             Assert.Empty(Engine.exceptions);
         }
 
