@@ -240,8 +240,11 @@ public class PawnMonster : Pawn
 
             if (areStageConditionsReached)
             {
-                // Loot drops on every stage advance as well as on death.
+                // Loot drops on every stage advance as well as on death, and once when the last
+                // stage's own condition is met: past it there is nothing left to advance to.
                 LootManager.SpawnDrop(this);
+                if (stageIndex == stages.Length - 1)
+                    yield break;
 
                 stageIndex++;
                 // The clamp keeps the index valid, so the last stage stays current once it is
@@ -383,6 +386,9 @@ public class PawnMonster : Pawn
 
     public void SetState(MonsterState newState, int stunTime = 0)
     {
+        // A shot-spot search still running belongs to the state being left.
+        this.KillCoroutine(ref _rangedDestinationCoroutine);
+
         switch (newState)
         {
             case MonsterState.Shooting:

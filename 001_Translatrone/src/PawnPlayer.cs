@@ -69,6 +69,13 @@ public class PawnPlayer : PawnFriendly
         base.OnEnable();
         // The registry holds only enabled players, which TryGetPlayer searches.
         all.Add(this);
+
+        // Enabled again after Start (which found the aim rect): what OnDisable stopped starts again.
+        if (_aimRect)
+        {
+            _interactableCoroutine = StartCoroutine(InteractablesLoop());
+            SetEventSubscriptionActive(true);
+        }
     }
 
     protected override void OnDisable()
@@ -78,6 +85,7 @@ public class PawnPlayer : PawnFriendly
         // Handlers on static events keep this instance referenced. Removing them here stops calls
         // after disable.
         SetEventSubscriptionActive(false);
+        this.KillCoroutine(ref _interactableCoroutine);
     }
 
     protected override void Update()

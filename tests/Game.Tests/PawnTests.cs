@@ -72,6 +72,11 @@ namespace Game.Tests
         public void TheNearestEntityShowsItsOptionsAndHeldOptionsFillThenCallTheWaveOrDestroyATower()
         {
             LevelRig.Build(0, r => r.extraScene = TowerDropAreas);
+            // Deactivated and active again after its start, the player still highlights and answers its input.
+            LevelRig.RunSeconds(0.05f);
+            var playerObject = player.gameObject;
+            playerObject.SetActive(false);
+            playerObject.SetActive(true);
             LevelRig.RunSeconds(0.5f);
             var playerBase = LevelRig.playerBase;
 
@@ -335,7 +340,7 @@ namespace Game.Tests
             stages[0].condition = ConditionType.Health;
             stages[0].conditionValue = 15;
             stages[0].drop = ornament;
-            prefab.stages = stages.Append(new MonsterStage { type = MonsterStageType.Flying, terrainSpeed = 5f, debuffsImmunity = new DebuffImmunity[0] }).ToArray();
+            prefab.stages = stages.Append(new MonsterStage { type = MonsterStageType.Flying, terrainSpeed = 5f, debuffsImmunity = new DebuffImmunity[0], conditionValue = 10, drop = ornament }).ToArray();
             LevelRig.RunSeconds(0.5f);
             var minion = PawnMinion.all.Single();
             player.navMeshAgent.Warp(new Vector3(30f, 0f, 16f));
@@ -356,6 +361,10 @@ namespace Game.Tests
             Assert.Equal(1, monster.GetComponent<Animator>().GetInteger("Stage"));
             Assert.Single(Object.FindObjectsOfType<Transform>(), t => t.name == "Ornament(Clone)");
             Assert.Equal(4f, monster.navMeshAgent.speed, 3);
+            // The last stage's own condition drops its loot once.
+            monster.ReceiveDamage(5);
+            LevelRig.RunSeconds(0.5f);
+            Assert.Equal(2, Object.FindObjectsOfType<Transform>().Count(t => t.name == "Ornament(Clone)"));
 
             monster.ReceiveDamage(100);
             Assert.Equal(1, SteamUserStats.storedStats["KILLED_MONSTERS_STAT"]);
