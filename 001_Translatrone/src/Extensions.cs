@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.InputSystem;
@@ -302,7 +303,8 @@ public static class Extensions
                 waveName = split[0].Trim(),
             };
             
-            if (float.TryParse(split[1], out float waitTime))
+            // Numbers are written with a decimal point, whatever the machine's culture.
+            if (float.TryParse(split[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float waitTime))
             {
                 wave.waitTime = waitTime;
             }
@@ -311,8 +313,7 @@ public static class Extensions
                 Debug.LogWarning($"ParsingError: {split[0].Trim()}, lines: {split.Length}");
             }
 
-            wave.waitTime = float.Parse(split[1]);
-            wave.timeBetweenSpawns = float.Parse(split[2].Replace('.', ','));
+            wave.timeBetweenSpawns = float.Parse(split[2], CultureInfo.InvariantCulture);
             wave.enemyCount = int.Parse(split[3]);
             // Missing or non-numeric indexes become -1.
             wave.pathIndex = int.TryParse(split[4].Trim(), out int pathIndex) ? pathIndex : -1;

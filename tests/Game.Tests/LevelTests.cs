@@ -109,6 +109,15 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ACsvReplacesTheWavesReadingAPointAsDecimalAndSkippingAnUnreadableWaitTime()
+        {
+            var config = new LevelConfig(Resources.Load<LevelConfigObject>("LevelConfigsSPCampaign/Level01").levelConfig, "");
+            config.OverrideLevelConfig("Name,Wait\nWave 01,5,0.5,3,0,0,false,false,false,Slime,Unspecified,0,0,0,0\nWave 02,soon,1.5,2,0,0,false,false,false,Slime,Unspecified,0,0,0,0");
+            Assert.Equal(new[] { 5f, 0f }, config.enemyWaves.Select(w => w.waitTime));
+            Assert.Equal(new[] { 0.5f, 1.5f }, config.enemyWaves.Select(w => w.timeBetweenSpawns));
+        }
+
+        [Fact]
         public void ThePlayerBaseMovesAlongItsRouteOnAWaveThatSaysSo()
         {
             // The shipped first level moves the base on its second wave, once the first wave is cleared.
