@@ -106,11 +106,11 @@ public class BuildingShadow : EntityBase
 
     private void SetCurrentMoveInput()
     {
-        // Input is clamped to unit length. The 0.1 threshold is a per-frame distance, so it
-        // depends on speed and frame time: at speed 10 and 60 fps, full input is about 0.167.
+        // Input is clamped to unit length. The 0.1 threshold is on the stick itself, so it does
+        // not depend on speed or frame time.
         _moveInput = (Vector3.ClampMagnitude(_player.inputActionsManager.mainAxis, 1) * Time.deltaTime * movementSpeed);
         
-        if (_moveInput.magnitude > 0.1f)
+        if (_player.inputActionsManager.mainAxis.magnitude > 0.1f)
             _isClickToMove = false;
     }
 

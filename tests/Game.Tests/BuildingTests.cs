@@ -90,6 +90,25 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheStickTakesOverAShadowSentByAClickAtAHighFrameRate()
+        {
+            Level();
+            Give(ResourceType.Wood, 3);
+            Press(Key.Tab);
+            Press(Key.E);
+            var shadow = Object.FindObjectOfType<BuildingShadow>();
+            InputSystem.SetValue(Mouse.current.position, (Vector2)Camera.main.WorldToScreenPoint(At(10f, 20f)));
+            InputSystem.PressAndRelease(Mouse.current.leftButton);
+            Frame();
+            // At 120 frames a second the shadow covers under 0.1 a frame, while the stick is pushed fully.
+            InputSystem.PressKey(Key.D);
+            for (int i = 0; i < 60; i++)
+                Engine.RunFrame(1f / 120f);
+            InputSystem.ReleaseKey(Key.D);
+            Assert.True(shadow.transform.position.x > 14f);
+        }
+
+        [Fact]
         public void AMinionWorksTheSiteUpIntoATower()
         {
             Level();
