@@ -98,9 +98,9 @@ public class RangeCircle : MonoBehaviour
             {
                 vertices[i] = new Vector3(maxRange * Mathf.Sin(angle), 0f, maxRange * Mathf.Cos(angle));
                 uvs[i] = new Vector2(1f, 0f);
+                // Each inner/outer pair shares one angle, so the ring goes round once.
+                angle += (Mathf.PI * 2f) / vertexCount;
             }
-
-            angle += (Mathf.PI * 2f) / vertexCount;
         }
 
         // The two lines read back the even and odd vertices, so each line gets vertexCount points.
@@ -138,22 +138,22 @@ public class RangeCircle : MonoBehaviour
     }
 
     /// <summary>
-    /// Each step of 2 joins one inner/outer pair with the next pair as two triangles. For 160
-    /// vertices, i runs 0..156, which gives 79 quads.
+    /// Each step of 2 joins one inner/outer pair with the next pair as two triangles, the last
+    /// pair with the first. For 160 vertices, i runs 0..158, which gives 80 quads.
     /// </summary>
     private void InitializeTriangles(Vector3[] vertices, out int[] triangles)
     {
         List<int> trianglesList = new List<int>();
 
-        for (int i = 0; i < vertices.Length - 3; i += 2)
+        for (int i = 0; i < vertices.Length - 1; i += 2)
         {
             trianglesList.Add(i);
             trianglesList.Add(i + 1);
-            trianglesList.Add(i + 2);
+            trianglesList.Add((i + 2) % vertices.Length);
 
-            trianglesList.Add(i + 2);
+            trianglesList.Add((i + 2) % vertices.Length);
             trianglesList.Add(i + 1);
-            trianglesList.Add(i + 3);
+            trianglesList.Add((i + 3) % vertices.Length);
         }
 
         triangles = trianglesList.ToArray();

@@ -109,6 +109,21 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AShadowsRangeRingGoesRoundOnceAndCloses()
+        {
+            Level();
+            Resources.Load<BuildingConfigObject>("BuildingConfigs/Pricker").buildingConfig.buildingPrefab.GetComponent<Building>().minAttackRange = 4f;
+            Give(ResourceType.Wood, 3);
+            Press(Key.Tab);
+            Press(Key.E);
+            var circle = Object.FindObjectOfType<RangeCircle>().transform;
+            // 80 points 4.5° apart: the 20th is a quarter of the way round, on +x.
+            Assert.True(Vector3.Distance(At(4f, 0f), circle.Find("Min").GetComponent<LineRenderer>().GetPosition(20)) < 1e-4f);
+            Assert.True(Vector3.Distance(At(10f, 0f), circle.Find("Max").GetComponent<LineRenderer>().GetPosition(20)) < 1e-4f);
+            Assert.Equal(80 * 6, circle.GetComponent<MeshFilter>().mesh.triangles.Length);
+        }
+
+        [Fact]
         public void AMinionWorksTheSiteUpIntoATower()
         {
             Level();
