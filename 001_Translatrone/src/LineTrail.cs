@@ -32,6 +32,7 @@ public class LineTrail : MonoBehaviour
         _linePoints = new Vector3[1];
         _linePointsList = new List<Vector3>();
         _lineRenderer = GetComponent<LineRenderer>();
+        _lastFramePosition = transform.position;
     }
 
     private void Update()

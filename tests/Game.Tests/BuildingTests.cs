@@ -285,6 +285,25 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AnArrowsTrailStartsItsSparksOnlyAboveTheirSpeed()
+        {
+            Level();
+            var arrow = Projectile(ProjectileType.PrickerArrow);
+            var trail = arrow.AddComponent<LineTrail>();
+            var sparks = LevelRig.Child("Sparks", arrow.transform).AddComponent<ParticleSystem>();
+            SceneData.Set(sparks, "m_PlayOnAwake", false);
+            SceneData.Set(trail, "_particles", sparks);
+            // The arrow flies at 20 a second, from a fire point far from the origin; its sparks need 25.
+            SceneData.Set(trail, "_velocityForParticlesActivation", 25f);
+            var tower = Spawn(BuildingType.Pricker, At(20f, 25f), arrow);
+            Monster(At(20f, 30f));
+            Attack(tower);
+            Frame();
+            Frame();
+            Assert.True(Object.FindObjectOfType<Projectile>().GetComponentInChildren<ParticleSystem>().isStopped);
+        }
+
+        [Fact]
         public void ALowerPriorityEffectLeavesTheActiveOneAndImmuneStagesIgnoreEffects()
         {
             Level();
