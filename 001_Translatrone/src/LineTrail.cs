@@ -58,8 +58,9 @@ public class LineTrail : MonoBehaviour
     {
         int linePointsToSet = _lineLength;
 
-        // Velocity of our "spaceship" (we basically calculate units per second in this class).
-        float spaceshipVelocity = (transform.position - _lastFramePosition).magnitude / Time.deltaTime;
+        // Velocity of our "spaceship" (we basically calculate units per second in this class),
+        // over the _skipFrames + 1 frames since the last full update.
+        float spaceshipVelocity = (transform.position - _lastFramePosition).magnitude / (Time.deltaTime * (_skipFrames + 1));
 
         // Calculate line points based on our "spaceship" velocity.
         float velocityClamped = Mathf.Clamp01(spaceshipVelocity / _velocityForMaxPoints);
