@@ -238,8 +238,10 @@ public class PlayerBase : Building
         // is switched back on whether or not a path is found.
         navMeshObstacle.enabled = false;
         yield return new WaitWhile(() => navMeshObstacle.enabled);
-        // If no path is found, the base stays still and not in motion.
-        if (NavMesh.CalculatePath(groundPosition, _waypointsPath[waypointIndex].position, WaypointAreaMask, _navMeshPath))
+        // If no complete path is found, the base stays still and not in motion: a partial path
+        // would end short of the waypoint and leave the base in motion for good.
+        if (NavMesh.CalculatePath(groundPosition, _waypointsPath[waypointIndex].position, WaypointAreaMask, _navMeshPath)
+            && _navMeshPath.status == NavMeshPathStatus.PathComplete)
         {
             SetTemporaryPath(_navMeshPath.corners);
             instance.movementFillImage.transform.localScale = new Vector3(1, 1, 1);

@@ -63,6 +63,11 @@ namespace UnityEngine.AI
             get { return (Vector3[])_corners.Clone(); }
         }
 
+        public NavMeshPathStatus status
+        {
+            get { return _status; }
+        }
+
         internal void Set(Vector3[] corners, NavMeshPathStatus status)
         {
             _corners = corners;
