@@ -368,16 +368,18 @@ public static class GameData
     private static void WriteBinarySaveFile()
     {
         BinaryFormatter formatter = new BinaryFormatter();
+        string filePath = GetProfileFolderPath(profileIndex) + "/" + BinarySaveFile;
         try
         {
-            using (FileStream stream = new FileStream(GetProfileFolderPath(profileIndex) + "/" + BinarySaveFile, FileMode.Create))
+            using (FileStream stream = new FileStream(filePath + ".tmp", FileMode.Create))
             {
                 formatter.Serialize(stream, profileData);
             }
+            File.Move(filePath + ".tmp", filePath, true);
         }
-        catch
+        catch (Exception exception)
         {
-
+            Debug.LogException(exception);
         }
     }
     private static void WriteJsonSaveFile()
