@@ -32,6 +32,7 @@ public class LineTrail : MonoBehaviour
         _linePoints = new Vector3[1];
         _linePointsList = new List<Vector3>();
         _lineRenderer = GetComponent<LineRenderer>();
+        _lastFramePosition = transform.position;
     }
 
     private void Update()
@@ -57,8 +58,9 @@ public class LineTrail : MonoBehaviour
     {
         int linePointsToSet = _lineLength;
 
-        // Velocity of our "spaceship" (we basically calculate units per second in this class).
-        float spaceshipVelocity = (transform.position - _lastFramePosition).magnitude / Time.deltaTime;
+        // Velocity of our "spaceship" (we basically calculate units per second in this class),
+        // over the _skipFrames + 1 frames since the last full update.
+        float spaceshipVelocity = (transform.position - _lastFramePosition).magnitude / (Time.deltaTime * (_skipFrames + 1));
 
         // Calculate line points based on our "spaceship" velocity.
         float velocityClamped = Mathf.Clamp01(spaceshipVelocity / _velocityForMaxPoints);

@@ -90,6 +90,40 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheStickTakesOverAShadowSentByAClickAtAHighFrameRate()
+        {
+            Level();
+            Give(ResourceType.Wood, 3);
+            Press(Key.Tab);
+            Press(Key.E);
+            var shadow = Object.FindObjectOfType<BuildingShadow>();
+            InputSystem.SetValue(Mouse.current.position, (Vector2)Camera.main.WorldToScreenPoint(At(10f, 20f)));
+            InputSystem.PressAndRelease(Mouse.current.leftButton);
+            Frame();
+            // At 120 frames a second the shadow covers under 0.1 a frame, while the stick is pushed fully.
+            InputSystem.PressKey(Key.D);
+            for (int i = 0; i < 60; i++)
+                Engine.RunFrame(1f / 120f);
+            InputSystem.ReleaseKey(Key.D);
+            Assert.True(shadow.transform.position.x > 14f);
+        }
+
+        [Fact]
+        public void AShadowsRangeRingGoesRoundOnceAndCloses()
+        {
+            Level();
+            Resources.Load<BuildingConfigObject>("BuildingConfigs/Pricker").buildingConfig.buildingPrefab.GetComponent<Building>().minAttackRange = 4f;
+            Give(ResourceType.Wood, 3);
+            Press(Key.Tab);
+            Press(Key.E);
+            var circle = Object.FindObjectOfType<RangeCircle>().transform;
+            // 80 points 4.5° apart: the 20th is a quarter of the way round, on +x.
+            Assert.True(Vector3.Distance(At(4f, 0f), circle.Find("Min").GetComponent<LineRenderer>().GetPosition(20)) < 1e-4f);
+            Assert.True(Vector3.Distance(At(10f, 0f), circle.Find("Max").GetComponent<LineRenderer>().GetPosition(20)) < 1e-4f);
+            Assert.Equal(80 * 6, circle.GetComponent<MeshFilter>().mesh.triangles.Length);
+        }
+
+        [Fact]
         public void AMinionWorksTheSiteUpIntoATower()
         {
             Level();
@@ -248,6 +282,25 @@ namespace Game.Tests
             LevelRig.RunSeconds(2.1f);
             Assert.False(puddle);
             Assert.Equal(6, poisoned.health);
+        }
+
+        [Fact]
+        public void AnArrowsTrailStartsItsSparksOnlyAboveTheirSpeed()
+        {
+            Level();
+            var arrow = Projectile(ProjectileType.PrickerArrow);
+            var trail = arrow.AddComponent<LineTrail>();
+            var sparks = LevelRig.Child("Sparks", arrow.transform).AddComponent<ParticleSystem>();
+            SceneData.Set(sparks, "m_PlayOnAwake", false);
+            SceneData.Set(trail, "_particles", sparks);
+            // The arrow flies at 20 a second, from a fire point far from the origin; its sparks need 25.
+            SceneData.Set(trail, "_velocityForParticlesActivation", 25f);
+            var tower = Spawn(BuildingType.Pricker, At(20f, 25f), arrow);
+            Monster(At(20f, 30f));
+            Attack(tower);
+            Frame();
+            Frame();
+            Assert.True(Object.FindObjectOfType<Projectile>().GetComponentInChildren<ParticleSystem>().isStopped);
         }
 
         [Fact]
