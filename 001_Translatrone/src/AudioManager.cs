@@ -288,7 +288,7 @@ public class AudioManager : CustomMonoBehaviour
         audioSource.transform.position = position;
         SetSourceParameters(audioSource, audioClip, randomPitch, volume, position);
         audioSource.Play();
-        Destroy(audioSource.gameObject, audioSource.clip.length * audioSource.pitch);
+        Destroy(audioSource.gameObject, audioSource.clip.length / audioSource.pitch);
         return audioSource;
     }
 
