@@ -437,7 +437,7 @@ public abstract class EntityBase : CustomMonoBehaviour
         // Eases toward the target over about 0.1 s; aimRigVelocity carries the damping state from
         // one frame to the next.
         var nextAngle = Mathf.SmoothDampAngle(aimRig.localEulerAngles.z, 
-            resetRig ? 0f : aimRigRotationY, ref aimRigVelocity, 0.1f);
+            resetRig ? aimRigOffset : aimRigRotationY, ref aimRigVelocity, 0.1f);
 
         // A NaN angle is replaced by 0 so the rotation stays valid.
         aimRig.localRotation = Quaternion.Euler(0f, 0f, float.IsNaN(nextAngle) ? 0f : nextAngle);
