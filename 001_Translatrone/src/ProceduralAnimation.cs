@@ -51,6 +51,8 @@ public class ProceduralAnimation : MonoBehaviour
 
     private Vector3 initialEulers;
 
+    private Vector3 startEulers;
+
     [Header("Randomisation")]
     [SerializeField]
     private Vector3 scaleRandomisation;
@@ -62,6 +64,7 @@ public class ProceduralAnimation : MonoBehaviour
     {
         initialPosition = transform.localPosition;
         initialEulers = transform.localEulerAngles;
+        startEulers = initialEulers;
         // Playback starts or not from the inspector flag; later calls to Animate override it.
         animate = animateOnStart;
     }
@@ -84,6 +87,7 @@ public class ProceduralAnimation : MonoBehaviour
         if (!animate & reset)
         {
             transform.localPosition = initialPosition;
+            initialEulers = startEulers;
             transform.localRotation = Quaternion.Euler(initialEulers);
         }
     }
