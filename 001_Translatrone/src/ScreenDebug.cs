@@ -41,6 +41,9 @@ public class ScreenDebug : MonoBehaviour
 
     private void Update()
     {
+        // Texts destroyed with their scene or parent are dropped from the list.
+        _worldDebugs.RemoveAll(d => !d.debug);
+
         // Skips the camera lookup entirely while there are no world texts.
         if (_worldDebugs.Count == 0) return;
 
@@ -108,7 +111,7 @@ public class ScreenDebug : MonoBehaviour
     {
         if (!_instance) return;
 
-        WorldDebugContainer match = _instance._worldDebugs.Where(d => d.id == id).FirstOrDefault();
+        WorldDebugContainer match = _instance._worldDebugs.Where(d => d.id == id && d.debug).FirstOrDefault();
         if (match != null)
         {
             match.debug.text = debug.ToString();
