@@ -70,13 +70,13 @@ public class WaypointsPath : MonoBehaviour
             _playerBase = GameObject.FindWithTag("PlayerBase")?.transform;
         
         // Links the last point to the player base and the first point to the monster base.
-        if (_drawPlayerBaseGizmos && _playerBase)
+        if (_drawPlayerBaseGizmos && _playerBase && points.Length > 0)
         {
             Gizmos.DrawLine(points[^1].position, _playerBase.position);
             Gizmos.DrawSphere(_playerBase.position, _gizmosSphereSize);
         }
 
-        if (_drawMonsterBaseGizmos && _monsterBase)
+        if (_drawMonsterBaseGizmos && _monsterBase && points.Length > 0)
         {
             Gizmos.DrawLine(points[0].position, _monsterBase.transform.position);
             Gizmos.DrawSphere(_monsterBase.transform.position, _gizmosSphereSize);
