@@ -221,7 +221,6 @@ public class GameOptions : UIBase
 		// For cancel this is Settings.current, which also undoes live volume changes.
 		SetAndSaveSettings(settings);
 		instance.SetState(State.Off);
-		onSettingsApply?.Invoke();
 
 		GameManager.currentGameState = _initialGameState;
 		UIManager.RevertRecentUI(GameManager.currentGameState);
