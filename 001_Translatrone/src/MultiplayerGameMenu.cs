@@ -41,6 +41,7 @@ public class MultiplayerGameMenu : MultiplayerUIBase
 	}; } }
 	UnityAction loadCheckpointAction { get { return () =>
 	{
+		GameData.AddPlayTimeAndSaveProfile();
 		LoadingManager.Load(GameManager.currentLevelConfig.sceneName, true);
 		InputActionsManager.SetCursorActive(InputActionsManager.isMouseInMultiplayer);
 		DeselectButton();
