@@ -31,8 +31,8 @@ public class SplitCamera : MonoBehaviour
     private UnityEngine.UI.CanvasScaler _canvasScaler;
     private MultiplayerCamera _multiplayerCamera0;
     private MultiplayerCamera _multiplayerCamera1;
-    private CustomRenderTexture renderTexture0;
-    private CustomRenderTexture renderTexture1;
+    private RenderTexture renderTexture0;
+    private RenderTexture renderTexture1;
     private Plane[] _cameraPlanes0 = new Plane[6];
     private Plane[] _cameraPlanes1 = new Plane[6];
     // Camera Constants --------------------
@@ -126,8 +126,8 @@ public class SplitCamera : MonoBehaviour
         var screenSize = new Vector2(Screen.width, Screen.height);
         if (_instance._dynamicSplit)
         {
-            _instance.SetCameraTexture(width, height, screenSize, _instance._multiplayerCamera0, _instance.renderTexture0);
-            _instance.SetCameraTexture(width, height, screenSize, _instance._multiplayerCamera1, _instance.renderTexture1);
+            _instance.SetCameraTexture(width, height, screenSize, _instance._multiplayerCamera0, ref _instance.renderTexture0);
+            _instance.SetCameraTexture(width, height, screenSize, _instance._multiplayerCamera1, ref _instance.renderTexture1);
             _instance._canvasScaler.referenceResolution = screenSize;
             // The mask's side equals the screen diagonal, so the rotated mask still covers the
             // screen at any angle: 1920x1080 gives about 2203.
@@ -137,14 +137,15 @@ public class SplitCamera : MonoBehaviour
         }
         else
         {
-            _instance.SetCameraTextureStatic(screenSize, _instance._multiplayerCamera0, _instance.renderTexture0);
-            _instance.SetCameraTextureStatic(screenSize, _instance._multiplayerCamera1, _instance.renderTexture1);
+            _instance.SetCameraTextureStatic(screenSize, _instance._multiplayerCamera0, ref _instance.renderTexture0);
+            _instance.SetCameraTextureStatic(screenSize, _instance._multiplayerCamera1, ref _instance.renderTexture1);
         }
         _instance._aspect = screenSize.x / screenSize.y;
     }
 
-    private void SetCameraTexture(int width, int height, Vector2 screenSize, MultiplayerCamera multiplayerCamera, RenderTexture renderTexture)
+    private void SetCameraTexture(int width, int height, Vector2 screenSize, MultiplayerCamera multiplayerCamera, ref RenderTexture renderTexture)
     {
+        Destroy(renderTexture);
         renderTexture = new RenderTexture(width, height, 32);
         renderTexture.Create();
         multiplayerCamera.rawImage.texture = renderTexture;
@@ -152,8 +153,9 @@ public class SplitCamera : MonoBehaviour
         multiplayerCamera.rawImage.rectTransform.sizeDelta = screenSize;
     }
 
-    private void SetCameraTextureStatic(Vector2 screenSize, MultiplayerCamera multiplayerCamera, RenderTexture renderTexture)
+    private void SetCameraTextureStatic(Vector2 screenSize, MultiplayerCamera multiplayerCamera, ref RenderTexture renderTexture)
     {
+        Destroy(renderTexture);
         var size = Vector2Int.RoundToInt(new Vector2(screenSize.x, screenSize.y));
         renderTexture = new RenderTexture(size.x, size.y, 32);
         renderTexture.Create();
