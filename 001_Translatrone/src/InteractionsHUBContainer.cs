@@ -248,7 +248,7 @@ public class InteractionsHUBContainer : CustomMonoBehaviour
 
     private void SetUIForBuildingSite()
     {
-        AddInteractOption(InteractionType.PrimaryAction, InteractOptionType.SendMinionToBuild, isMinionActionEnabled);
+        AddInteractOption(InteractionType.PrimaryAction, InteractOptionType.SendMinionToBuild, isMinionBuildActionEnabled);
         AddInteractOption(InteractionType.CancelAction, InteractOptionType.DestroyBuilding, true);
     }
 
