@@ -88,8 +88,8 @@ public class IngameResource : EntityBase
     }
 
     /// <summary>
-    /// Editor-only trigger box copying the obstacle bounds; Start destroys it again once validation
-    /// is done.
+    /// Editor-only trigger box copying the obstacle bounds, added on the first enable only; Start
+    /// destroys it again once validation is done.
     /// </summary>
     private void AddValidationCollider() // Validation box is added to resource to easily find it in the editor
     {
@@ -98,6 +98,7 @@ public class IngameResource : EntityBase
 
         if (!navMeshObstacle) return;
         if (!hasInteractionPoints) return;
+        if (!ReferenceEquals(_validationColliderObject, null)) return;
 
         _validationColliderObject = new GameObject(ValidationCollider);
 
