@@ -18,10 +18,10 @@ public class SinglePlayerGameMenu : UIBase
     [SerializeField] private TMPro.TextMeshProUGUI _deviceText;
 
     /// <summary>
-    /// Load checkpoint reloads the level without setting the restart flag or saving play time.
-    /// Restart sets both before loading.
+    /// Load checkpoint reloads the level without setting the restart flag, which Restart sets. Both
+    /// save play time before loading, as every way out does.
     /// </summary>
-    private UnityEngine.Events.UnityAction loadCheckpointAction => () => { LoadingManager.Load(GameManager.currentLevelConfig.sceneName, true); };
+    private UnityEngine.Events.UnityAction loadCheckpointAction => () => { GameData.AddPlayTimeAndSaveProfile(); LoadingManager.Load(GameManager.currentLevelConfig.sceneName, true); };
     private UnityEngine.Events.UnityAction restartAction => () =>
     {
         GameData.isLevelRestart = true;

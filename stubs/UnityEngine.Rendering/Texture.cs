@@ -1,5 +1,5 @@
 // Engine stand-in: the members of UnityEngine.Texture, Texture2D and Sprite that the game calls (partial parts of
-// the core's placeholder art types), plus RenderTexture and CustomRenderTexture. Pixels are kept in memory; nothing
+// the core's placeholder art types), plus RenderTexture. Pixels are kept in memory; nothing
 // reaches a GPU. A placeholder sprite loaded for missing art has no pixels: an empty rect and zero-size bounds.
 using System;
 
@@ -153,13 +153,6 @@ namespace UnityEngine
         {
             _created = true;
             return true;
-        }
-    }
-
-    public class CustomRenderTexture : RenderTexture
-    {
-        protected CustomRenderTexture()
-        {
         }
     }
 }
