@@ -37,9 +37,9 @@ public class ComicPopups : MonoBehaviour
         while (true)
         {
             // One attempt per random interval; nothing is shown until RefreshPopupStyle has found
-            // a package.
+            // a package, nor while no minion exists.
             yield return new WaitForSeconds(Random.Range(_data.MinTimeBetween, _data.MaxTimeBetween));
-            if (_initialized)
+            if (_initialized && PawnMinion.all.Count > 0)
             {
                 // Refilling only when empty cycles through every key before any repeats.
                 if (_translationKeysPool.Count == 0)
@@ -47,7 +47,7 @@ public class ComicPopups : MonoBehaviour
                     _translationKeysPool = _translationKeys.ToList();
                 }
 
-                int index = Random.Range(0, _translationKeysPool.Count - 1);
+                int index = Random.Range(0, _translationKeysPool.Count);
                 string key = _translationKeysPool[index];
 
                 _minion = PawnMinion.all[Random.Range(0, PawnMinion.all.Count)];

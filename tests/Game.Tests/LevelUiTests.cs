@@ -236,6 +236,19 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheComicLinesComeBackWhenTheMinionsDoAfterATimeWithoutAny()
+        {
+            LevelRig.Build();
+            var minions = PawnMinion.all.ToArray();
+            minions.ForEach(m => m.gameObject.SetActive(false));
+            LevelRig.RunSeconds(31f);
+            minions.ForEach(m => m.gameObject.SetActive(true));
+            LevelRig.player.GetComponent<UnityEngine.AI.NavMeshAgent>().Warp(minions[0].transform.position + Vector3.right);
+            Assert.True(LevelRig.RunUntil(() => Object.FindObjectOfType<ComicPopupBubble>(), 120f));
+            NoExceptions();
+        }
+
+        [Fact]
         public void TheResourceCardsFollowTheInventoryAndTheMinionCardItsMinionsState()
         {
             LevelRig.Build();
