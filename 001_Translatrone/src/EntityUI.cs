@@ -85,8 +85,8 @@ public class EntityUI : MonoBehaviour
     public void SetComplexityBarFill(BarColor complexityBarColor = BarColor.Undefined)
     {
         // Building sites reuse the armor bar for complexity, shown only while it is neither empty
-        // nor full.
-        _armorBar.color = Extensions.Find(_barColorConfigs, b => b.barColor == complexityBarColor).color;
+        // nor full. A colour missing from _barColorConfigs keeps the current tint.
+        _armorBar.color = Extensions.Find(_barColorConfigs, b => b.barColor == complexityBarColor)?.color ?? _armorBar.color;
         SetBarFill(ConditionType.Armor, _buildingSite.complexity, _buildingSite.maxComplexity);
         SetBarActive(ConditionType.Armor, !_buildingSite.isComplexityFull && !_buildingSite.isComplexityVoid);
     }

@@ -249,6 +249,23 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ASiteWithoutAComplexityColourKeepsItsBarTintAsItIsWorked()
+        {
+            var rig = LevelRig.Build();
+            var prefab = rig.Prefab<BuildingSite>("PrickerSite");
+            prefab.buildingType = BuildingType.BuildingSite;
+            prefab.maxComplexity = 10;
+            var site = Object.Instantiate(prefab.gameObject).GetComponent<BuildingSite>();
+            site.Initialize(Resources.Load<BuildingConfigObject>("BuildingConfigs/Pricker").buildingConfig);
+            var bar = site.GetComponentInChildren<EntityUI>().transform.Find("_armorBar").GetComponent<Image>();
+            var tint = bar.color;
+            site.TryCompleteInteraction(4);
+            Assert.Equal(tint, bar.color);
+            Assert.Equal(0.4f, bar.fillAmount);
+            NoExceptions();
+        }
+
+        [Fact]
         public void TheResourceCardsFollowTheInventoryAndTheMinionCardItsMinionsState()
         {
             LevelRig.Build();
