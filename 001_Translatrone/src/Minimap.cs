@@ -108,7 +108,7 @@ public class Minimap : MonoBehaviour
 
     private void SetOrthographicSize()
     {
-        if(!_target1)
+        if(!_target0 || !_target1)
         {
             return;
         }
