@@ -188,6 +188,7 @@ public class MultiplayerSkirmishUI : MultiplayerUIBase
 			void OnAccept()
 			{
 				MultiplayerLobby.isAlreadyPopup = false;
+				_isLoadWarningPopup = false;
 				
 				SetInputActionsActive(true);
 				AudioManager.PlayUIConfirmClip();
@@ -195,6 +196,7 @@ public class MultiplayerSkirmishUI : MultiplayerUIBase
 			void OnDecline()
 			{
 				MultiplayerLobby.isAlreadyPopup = false;
+				_isLoadWarningPopup = false;
 				SetInputActionsActive(true);
 			}
 		

@@ -170,6 +170,7 @@ namespace Game.Tests
             Assert.True(Highlighted(_skirmish, "_loadGameButton"));
             Engine.RunSeconds(2.1f);
             popup.GetComponent<Animator>().FireAnimationEvent("DestroyUI");
+            Assert.False(MultiplayerSkirmishUI.isLoadWarningPopup);
 
             Tap(Keys.wKey, Keys.enterKey, Keys.enterKey);
             Assert.Equal("Hard", Text(_skirmish, "_difficultyText"));
