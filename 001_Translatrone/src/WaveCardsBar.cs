@@ -181,7 +181,7 @@ public class WaveCardsBar : MonoBehaviour
     
     /// <summary>
     /// Example with cardWidth 100 and spacing 10: a past composite with 2 cards moves the offset by
-    /// -(100 + 220). The current composite then adds -50 with the timer on, for a total of -370.
+    /// -(110 + 220). The current composite then adds -50 with the timer on, for a total of -380.
     /// </summary>
     private void UpdateCardLayout(bool isTimerOn)
     {
@@ -215,7 +215,7 @@ public class WaveCardsBar : MonoBehaviour
             // timer fill is cleared.
             waveComposite.isPast = currentWaveIndex > waveComposite.lastWaveIndex;
             waveComposite.timerCard.timerFill.fillAmount = 0;
-            goalOffset -= cardWidth;
+            goalOffset -= cardWidth + spacing;
             goalOffset -= waveComposite.enemiesWidth;
 
             if (waveComposite.isPast)

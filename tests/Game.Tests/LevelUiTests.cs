@@ -316,6 +316,20 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void WithSpacedCardsTheNextWavesTimerCardComesToTheAnchor()
+        {
+            var rig = LevelRig.Build();
+            rig.levelUiRig.GetComponentInChildren<HorizontalLayoutGroup>(true).spacing = 10f;
+            rig.Load();
+            ReachSecondWaveAutosave();
+            LevelRig.RunSeconds(2f);
+            // The layout puts card i at i * (width + spacing); the second composite's timer card is the third card.
+            var layout = Object.FindObjectOfType<WaveCardsBar>().GetComponentInChildren<HorizontalLayoutGroup>().GetComponent<RectTransform>();
+            Assert.Equal(-(2 * (WaveCardsBar.cardWidth + 10f) + WaveCardsBar.cardWidth / 2), layout.anchoredPosition.x, 1);
+            NoExceptions();
+        }
+
+        [Fact]
         public void TheMinimapFollowsThePlayerEntitiesShowIconsAndBarsAndTheBuildingShadowShowsTheTowersRange()
         {
             LevelRig.Build(0, r => r.extraScene = rig =>
