@@ -37,14 +37,18 @@ public class GamePopupManager : MonoBehaviour
     {
         if (!instance) return;
 
-        // Each call overwrites the callback, so only the latest one runs.
-        instance.onPopupEnd = onPopupEnd;
+        // Each call overwrites the callback, unless a popup is still showing: its callback then
+        // runs too, when the last page is passed.
+        bool isPopupShown = GameManager.currentGameState == GameState.GamePopup;
+        instance.onPopupEnd = isPopupShown ? instance.onPopupEnd + onPopupEnd : onPopupEnd;
         GetPopupGroup(groupType, out var popupGroup, out var prefabs);
 
         // Non-persistent groups already passed are skipped entirely, and the callback does not run
         // from here.
         if (IsPopupPassed(popupGroup)) return;
 
+        // A popup still showing gives way to this one.
+        if (isPopupShown) instance._currentPopup.HidePopup();
         InitializePopup(popupGroup, prefabs);
 
         if (GameManager.isPlay)
@@ -53,8 +57,9 @@ public class GamePopupManager : MonoBehaviour
             onPlayPopupToggle?.Invoke();
         }
 
-        // The previous state is stored so the last page can restore it.
-        instance._initialGameState = GameManager.currentGameState;
+        // The previous state is stored so the last page can restore it; a popup still showing
+        // keeps the one it stored.
+        if (!isPopupShown) instance._initialGameState = GameManager.currentGameState;
         GameManager.currentGameState = GameState.GamePopup;
     }
 

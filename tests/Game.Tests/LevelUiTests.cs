@@ -330,6 +330,20 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void APopupAskedForWhileAnotherShowsEndsWithBothCallbacksAndPlayResumes()
+        {
+            LevelRig.Build();
+            bool firstEnded = false, secondEnded = false;
+            GamePopupManager.ShowInteractivePopup(PopupGroupType.Boss_Start00, () => firstEnded = true);
+            GamePopupManager.ShowInteractivePopup(PopupGroupType.Boss_Start01, () => secondEnded = true);
+            Tap(Key.Escape);
+            Assert.True(firstEnded && secondEnded);
+            Assert.Equal(GameState.Play, GameManager.currentGameState);
+            Assert.Equal(1f, Time.timeScale);
+            NoExceptions();
+        }
+
+        [Fact]
         public void TheMinimapFollowsThePlayerEntitiesShowIconsAndBarsAndTheBuildingShadowShowsTheTowersRange()
         {
             LevelRig.Build(0, r => r.extraScene = rig =>
