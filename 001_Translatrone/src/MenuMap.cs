@@ -482,8 +482,12 @@ public class MenuMap : UIBase
         }
 
         // A sideways move into a shorter column clamps y. For example, leaving y = 3 for a column
-        // of 2 cards lands on y = 1.
+        // of 2 cards lands on y = 1. A column with no cards is rejected.
         int newXCount = _marketCards[newVector.x].Count;
+        if (newXCount == 0)
+        {
+            return;
+        }
         if (newVector.y >= newXCount)
         {
             newVector.y = newXCount - 1;

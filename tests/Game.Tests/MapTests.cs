@@ -157,6 +157,9 @@ namespace Game.Tests
             Assert.Equal("?", _canvas.towerNameText.text);
             Assert.Equal("This tower has not been discovered yet.", _canvas.towerDescriptionText.text);
             Assert.Equal(0f, _canvas.buyContainerGroup.alpha);
+            // The next tower has no cards here: the move is refused.
+            Press(Key.D);
+            Assert.Equal("?", _canvas.towerNameText.text);
             Press(Key.Enter);
             Assert.Equal("You cannot buy this upgrade. Not enough artifacts.", PopupMessage());
 
