@@ -29,6 +29,17 @@ public class DynamicUIElement : MonoBehaviour
         _initialBlockRaycasts = _group.blocksRaycasts;
     }
 
+    private void OnEnable()
+    {
+        // The first enable comes before Start, which subscribes; a later one re-adds what
+        // OnDisable removed.
+        if (_subscribedToEvents)
+        {
+            InputActionsManager.instance.onGamepadSwitch += SwitchScheme;
+            InputActionsManager.instance.onKeyboardSwitch += SwitchScheme;
+        }
+    }
+
     private void OnDisable()
     {
         if (_subscribedToEvents)

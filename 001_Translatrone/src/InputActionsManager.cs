@@ -22,6 +22,7 @@ public class InputActionsManager : MonoBehaviour
     private bool _wasActionButtonUsedThisFrame;
     private InputSchemeType _currentInputType;
     private bool _isLevelStateOverride;
+    private bool _isStarted;
     
     private const string MenuActionsMap = "Menu";
     private const string PlayerActionsMap = "Player";
@@ -123,10 +124,18 @@ public class InputActionsManager : MonoBehaviour
 
     private void Start()
     {
+        _isStarted = true;
         GameManager.onFocusLost += OnFocusLost;
         MultiplayerLobby.onLobbyStarted += EnableInputActions;
         LoadingManager.onLoadingStarted += DisableInputActions;
         GamePopupManager.onPlayPopupToggle += SwitchInputActionMap;
+    }
+
+    private void OnEnable()
+    {
+        // The first enable comes before Start, which subscribes; a later one re-adds what
+        // OnDisable removed.
+        if (_isStarted) Start();
     }
 
     private void OnDisable()
@@ -465,7 +474,7 @@ public class InputActionsManager : MonoBehaviour
     private InputSchemeType GetNewInputType(string currentControlScheme) =>
         currentControlScheme switch
         {
-            GamepadControlScheme when !Gamepad.current.displayName.Equals(XboxControllerName)
+            GamepadControlScheme when Gamepad.current?.displayName != XboxControllerName
                 => InputSchemeType.GenericPad,
             KeyboardMouseControlScheme => InputSchemeType.KeyboardMouse,
             GamepadControlScheme => InputSchemeType.XboxPad,

@@ -230,6 +230,34 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AHintHiddenAndShownAgainStillFollowsTheInputScheme()
+        {
+            StartMainMenu();
+            var hint = SceneData.Add<DynamicUIElement>("KeyboardHint");
+            SceneData.Set(hint, "_inputTypes", new[] { InputSchemeType.KeyboardMouse });
+            Engine.RunFrame();
+            Assert.Equal(1f, hint.GetComponent<CanvasGroup>().alpha);
+            hint.gameObject.SetActive(false);
+            hint.gameObject.SetActive(true);
+
+            InputSystem.Press(InputSystem.AddDevice<Gamepad>().buttonSouth);
+            Engine.RunFrame();
+            Assert.Equal(0f, hint.GetComponent<CanvasGroup>().alpha);
+            Assert.Empty(Engine.exceptions);
+        }
+
+        [Fact]
+        public void APlayerWithNeitherMouseNorGamepadStillGetsItsInput()
+        {
+            Rigs.Managers();
+            InputSystem.AddDevice<Keyboard>();
+            Rigs.PlayerInputObject();
+            Engine.RunFrame();
+            Assert.Equal(InputSchemeType.GenericPad, InputActionsManager.currentScheme);
+            Assert.Empty(Engine.exceptions);
+        }
+
+        [Fact]
         public void TheFadeRunsItsStepsInOrderWhilePausedAndThenGoes()
         {
             var steps = new List<string>();
