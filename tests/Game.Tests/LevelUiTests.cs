@@ -236,6 +236,36 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheComicLinesComeBackWhenTheMinionsDoAfterATimeWithoutAny()
+        {
+            LevelRig.Build();
+            var minions = PawnMinion.all.ToArray();
+            minions.ForEach(m => m.gameObject.SetActive(false));
+            LevelRig.RunSeconds(31f);
+            minions.ForEach(m => m.gameObject.SetActive(true));
+            LevelRig.player.GetComponent<UnityEngine.AI.NavMeshAgent>().Warp(minions[0].transform.position + Vector3.right);
+            Assert.True(LevelRig.RunUntil(() => Object.FindObjectOfType<ComicPopupBubble>(), 120f));
+            NoExceptions();
+        }
+
+        [Fact]
+        public void ASiteWithoutAComplexityColourKeepsItsBarTintAsItIsWorked()
+        {
+            var rig = LevelRig.Build();
+            var prefab = rig.Prefab<BuildingSite>("PrickerSite");
+            prefab.buildingType = BuildingType.BuildingSite;
+            prefab.maxComplexity = 10;
+            var site = Object.Instantiate(prefab.gameObject).GetComponent<BuildingSite>();
+            site.Initialize(Resources.Load<BuildingConfigObject>("BuildingConfigs/Pricker").buildingConfig);
+            var bar = site.GetComponentInChildren<EntityUI>().transform.Find("_armorBar").GetComponent<Image>();
+            var tint = bar.color;
+            site.TryCompleteInteraction(4);
+            Assert.Equal(tint, bar.color);
+            Assert.Equal(0.4f, bar.fillAmount);
+            NoExceptions();
+        }
+
+        [Fact]
         public void TheResourceCardsFollowTheInventoryAndTheMinionCardItsMinionsState()
         {
             LevelRig.Build();
@@ -282,6 +312,34 @@ namespace Game.Tests
             KillMonstersUntil(() => GameData.waveIndex == 1);
             Assert.Equal("MeleeGray", cards[1].transform.Find("_cardImage").GetComponent<Image>().overrideSprite.name);
             Assert.False(danger.enabled);
+            NoExceptions();
+        }
+
+        [Fact]
+        public void WithSpacedCardsTheNextWavesTimerCardComesToTheAnchor()
+        {
+            var rig = LevelRig.Build();
+            rig.levelUiRig.GetComponentInChildren<HorizontalLayoutGroup>(true).spacing = 10f;
+            rig.Load();
+            ReachSecondWaveAutosave();
+            LevelRig.RunSeconds(2f);
+            // The layout puts card i at i * (width + spacing); the second composite's timer card is the third card.
+            var layout = Object.FindObjectOfType<WaveCardsBar>().GetComponentInChildren<HorizontalLayoutGroup>().GetComponent<RectTransform>();
+            Assert.Equal(-(2 * (WaveCardsBar.cardWidth + 10f) + WaveCardsBar.cardWidth / 2), layout.anchoredPosition.x, 1);
+            NoExceptions();
+        }
+
+        [Fact]
+        public void APopupAskedForWhileAnotherShowsEndsWithBothCallbacksAndPlayResumes()
+        {
+            LevelRig.Build();
+            bool firstEnded = false, secondEnded = false;
+            GamePopupManager.ShowInteractivePopup(PopupGroupType.Boss_Start00, () => firstEnded = true);
+            GamePopupManager.ShowInteractivePopup(PopupGroupType.Boss_Start01, () => secondEnded = true);
+            Tap(Key.Escape);
+            Assert.True(firstEnded && secondEnded);
+            Assert.Equal(GameState.Play, GameManager.currentGameState);
+            Assert.Equal(1f, Time.timeScale);
             NoExceptions();
         }
 
