@@ -70,9 +70,11 @@ public class PawnPlayer : PawnFriendly
         // The registry holds only enabled players, which TryGetPlayer searches.
         all.Add(this);
 
-        // Enabled again after Start (which found the aim rect): what OnDisable stopped starts again.
+        // Enabled again after Start (which found the aim rect): what OnDisable stopped here and in
+        // the build panel starts again, the panel's handlers first as in Initialize.
         if (_aimRect)
         {
+            _buildPanel.Initialize(inputActionsManager);
             _interactableCoroutine = StartCoroutine(InteractablesLoop());
             SetEventSubscriptionActive(true);
         }

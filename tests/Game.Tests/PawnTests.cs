@@ -57,6 +57,10 @@ namespace Game.Tests
             Assert.Equal(held, player.transform.position);
 
             var panel = player.GetComponentInChildren<BuildPanel>().GetComponent<Animator>();
+            // Deactivated and active again, the player and its build panel still answer the panel's key.
+            var playerObject = player.gameObject;
+            playerObject.SetActive(false);
+            playerObject.SetActive(true);
             Tap(Key.Tab);
             Assert.Equal(PlayerPhase.BuildPanel, player.phase);
             Assert.Equal((int)BuildPanelState.InfoOff, panel.GetInteger("State"));
