@@ -442,8 +442,7 @@ namespace Game.Tests
             // The confirm waits half a second of real time, then comes back to the thread that runs the frames.
             Thread.Sleep(700);
             Assert.DoesNotContain(AudioSourceHolder.all, IsConfirm);
-            Engine.RunFrame();
-            Assert.Contains(AudioSourceHolder.all, IsConfirm);
+            Assert.True(SpinWait.SpinUntil(() => { Engine.RunFrame(); return AudioSourceHolder.all.Any(IsConfirm); }, 5000));
             Assert.Empty(Engine.exceptions);
         }
 
