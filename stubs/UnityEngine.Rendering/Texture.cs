@@ -145,10 +145,6 @@ namespace UnityEngine
             m_Depth = depth;
         }
 
-        protected RenderTexture() : this(256, 256, 0)
-        {
-        }
-
         public bool Create()
         {
             _created = true;
