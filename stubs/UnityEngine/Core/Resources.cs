@@ -1,4 +1,4 @@
-// Engine stand-in: UnityEngine.Resources, reading the game's data folder (001_Translatrone/Resources, copied beside
+// Engine stand-in: UnityEngine.Resources, reading the game's data folder (src/Resources, copied beside
 // the build). A ScriptableObject is a .asset file of JSON whose "m_Script" names its class; a TextAsset is a text or
 // binary file; art files give blank placeholders; any other file is handed to the requested type's static
 // FromJson(string). One object is kept per asset file.
