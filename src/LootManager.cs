@@ -11,7 +11,7 @@ public class LootManager : MonoBehaviour
     /// <summary>
     /// Drop a resource item on the map.
     /// </summary>
-    public static void SpawnResourceLoot(GameObject resourceLootPrefab, Vector3 spawnPosition, int lootMultiplayer = 1)
+    public static void SpawnResourceLoot(GameObject resourceLootPrefab, Vector3 spawnPosition, int lootMultiplier = 1)
     {
         if (!resourceLootPrefab)
         {
@@ -24,7 +24,7 @@ public class LootManager : MonoBehaviour
         {
             // Multiplies the spawned item's count. The default of 1 leaves it unchanged, and a
             // multiplier of 3 turns a count of 2 into 6.
-            resourceItem.resourcePackage.count *= lootMultiplayer;
+            resourceItem.resourcePackage.count *= lootMultiplier;
         }
     }
 
