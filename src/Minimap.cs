@@ -123,9 +123,7 @@ public class Minimap : MonoBehaviour
 
         // Uses the larger axis gap, e.g. a gap of 30 with dampers 10 gives 20, which is then
         // clamped into the range.
-        float wGV = Mathf.Clamp((distX + _orthoDampers) / 2f, _orthoRange.from, _orthoRange.to);
-
-        _minimapCamera.orthographicSize = wGV;
+        _minimapCamera.orthographicSize = Mathf.Clamp((distX + _orthoDampers) / 2f, _orthoRange.from, _orthoRange.to);
     }
 
     /// <summary>
