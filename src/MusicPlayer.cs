@@ -42,7 +42,7 @@ public class MusicPlayer : MonoBehaviour
         }
     }
 
-    private void SceneLoaded(Scene scene, LoadSceneMode arg1)
+    private void SceneLoaded(Scene scene, LoadSceneMode loadSceneMode)
     {
         SceneName sceneName = scene.name.ToSceneName();
 
