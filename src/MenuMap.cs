@@ -367,12 +367,12 @@ public class MenuMap : UIBase
     /// The velocity is passed by ref and must survive between frames, so each camera keeps its own
     /// field.
     /// </summary>
-    private void UpdateCameraPosition(Camera camera, Vector3 targetPosition, ref Vector3 _cameraVelocity)
+    private void UpdateCameraPosition(Camera camera, Vector3 targetPosition, ref Vector3 cameraVelocity)
     {
         camera.transform.position = Vector3.SmoothDamp(
             camera.transform.position,
             targetPosition,
-            ref _cameraVelocity,
+            ref cameraVelocity,
             _cameraSmoothTime
         );
     }
