@@ -549,10 +549,10 @@ public class MenuMap : UIBase
         {
             // Element 0 of the translation is the name and element 1 is the description. When
             // there is no translation, the config's own text is used.
-            if (TranslationsManager.TryGetTranslation(currentMarketCard.buildingConfig.translationKey, out string[] tuple))
+            if (TranslationsManager.TryGetTranslation(currentMarketCard.buildingConfig.translationKey, out string[] translations))
             {
-                towerNameText.text = tuple[0];
-                towerDescriptionText.text = tuple[1];
+                towerNameText.text = translations[0];
+                towerDescriptionText.text = translations[1];
             }
             else
             {
@@ -569,10 +569,10 @@ public class MenuMap : UIBase
         // selected level.
         GameManager.SetCurrentLevelConfig(currentLevelTile.levelIndex);
 
-        if (TranslationsManager.TryGetTranslation(GameManager.currentLevelConfig.translationKey, out string[] tuple))
+        if (TranslationsManager.TryGetTranslation(GameManager.currentLevelConfig.translationKey, out string[] translations))
         {
-            levelNameText.text = tuple[0];
-            levelDescriptionText.text = tuple[1];
+            levelNameText.text = translations[0];
+            levelDescriptionText.text = translations[1];
         }
         else
         {
