@@ -802,7 +802,7 @@ public class MenuMap : UIBase
         };
 
         TimeoutPopup.ShowPopup(GameManager.timeoutPopupPrefab, showAction, onOkAction, onCancelAction,
-                               "warning".Translate(), translationKey.Translate(), 1.5f, true);
+                               "warning".Translate(), translationKey.Translate(), TimeoutPopup.LockedContentPopupTimeout, true);
     }
 
     private void InvokeBackTimoutPopup()

@@ -664,7 +664,7 @@ public class MultiplayerCampaignUI : MultiplayerUIBase
             SetInputActionsActive(true);
         }
 
-        TimeoutPopup.ShowPopup(GameManager.timeoutPopupPrefab, startAction, buttonAction, endAction, "warning".Translate(), translationKey.Translate(), 1.5f, true);
+        TimeoutPopup.ShowPopup(GameManager.timeoutPopupPrefab, startAction, buttonAction, endAction, "warning".Translate(), translationKey.Translate(), TimeoutPopup.LockedContentPopupTimeout, true);
     }
 
     public static bool IsTileWon(int levelIndex)
