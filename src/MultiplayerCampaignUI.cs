@@ -259,13 +259,11 @@ public class MultiplayerCampaignUI : MultiplayerUIBase
         bool[] areLevelsWon = GameData.areLevelsWon;
         // Tile i reads areLevelsWon[i + 100], e.g. tile 2 reads 102 and its predecessor 101. The
         // array must hold at least 100 + tile count entries.
-        const int startING = 100;
-
         for (int i = 0; i < _levelTiles.Length; i++)
         {
             // A won level shows as won. The first level is always unlocked, and any other level
             // unlocks once the previous one is won.
-            if (areLevelsWon[i + startING])
+            if (areLevelsWon[i + GameData.MultiplayerCampaignFirstLevel])
             {
                 _levelTiles[i].InitalizeTile(LevelTile.State.Won);
             }
@@ -273,7 +271,7 @@ public class MultiplayerCampaignUI : MultiplayerUIBase
             {
                 _levelTiles[i].InitalizeTile(LevelTile.State.Unlocked);
             }
-            else if (areLevelsWon[i + startING - 1])
+            else if (areLevelsWon[i + GameData.MultiplayerCampaignFirstLevel - 1])
             {
                 _levelTiles[i].InitalizeTile(LevelTile.State.Unlocked);
             }
