@@ -122,7 +122,7 @@ public class MultiplayerCampaignUI : MultiplayerUIBase
 
         GameManager.InitializeBuildingConfigs(ref _allBuildingConfigs);
 
-        GameData.profileIndex = 4;
+        GameData.profileIndex = GameData.MultiplayerCampaignProfile;
         // Falls back to the first tile when the last played level is not on this screen.
         SetInitialTileIndex(GameData.lastPlayedLevelIndex);
         // The same index selects both _difficultySprites and GameManager.difficultyLevels, so both

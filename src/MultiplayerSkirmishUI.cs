@@ -54,7 +54,7 @@ public class MultiplayerSkirmishUI : MultiplayerUIBase
 		base.Awake();
 		
 		_instance = this;
-		GameData.profileIndex = 5;
+		GameData.profileIndex = GameData.MultiplayerSkirmishProfile;
 	}
 	
 	protected override void Start()

@@ -24,7 +24,7 @@ public class MultiplayerSubmenu : UIBase
 		{
 			return () =>
 			{
-				GameData.CreateProfile(4);
+				GameData.CreateProfile(GameData.MultiplayerCampaignProfile);
 				LoadingManager.Load(SceneName.MultiplayerCampaignLobby, false);
 			};
 		}
@@ -63,7 +63,7 @@ public class MultiplayerSubmenu : UIBase
 
 		// Whether a campaign save exists is read only on open. New campaign uses it to ask before
 		// overwriting, and load uses it to refuse an empty slot.
-		instance._isLoadButtonInteractable = GameData.IsProfileExists(4);
+		instance._isLoadButtonInteractable = GameData.IsProfileExists(GameData.MultiplayerCampaignProfile);
 		instance.SetState(State.On);
 		GameManager.currentGameState = GameState.MultiplayerSubmenu;
 		UIManager.SetCurrentUI(instance);
@@ -112,7 +112,7 @@ public class MultiplayerSubmenu : UIBase
 				UIPopup.ShowPopup("warning".Translate(), "no-profiles".Translate(), onClosePopup);
 			else
 			{
-				GameData.profileIndex = 4;
+				GameData.profileIndex = GameData.MultiplayerCampaignProfile;
 				LoadingManager.Load(SceneName.MultiplayerCampaignLobby, false);
 			}
 		}
@@ -121,10 +121,10 @@ public class MultiplayerSubmenu : UIBase
 	private void StartSkirmish()
 	{
 		// The skirmish slot is created on first use and reused after that.
-		if (!GameData.IsProfileExists(5))
-			GameData.CreateProfile(5);
+		if (!GameData.IsProfileExists(GameData.MultiplayerSkirmishProfile))
+			GameData.CreateProfile(GameData.MultiplayerSkirmishProfile);
 
-		GameData.profileIndex = 5;
+		GameData.profileIndex = GameData.MultiplayerSkirmishProfile;
 		LoadingManager.Load(SceneName.MultiplayerSkirmishLobby, false);
 	}
 }
