@@ -237,7 +237,7 @@ public class GameManager : MonoBehaviour
     {
         if (!instance) return;
 
-        if (levelIndex == 349)
+        if (levelIndex == GameData.FallbackLevelIndex)
         {
             currentLevelConfig = gameSettings.fallbackLevelConfigObject.levelConfig;
             return;
