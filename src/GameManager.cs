@@ -345,17 +345,17 @@ public class GameManager : MonoBehaviour
     private LevelConfig[] GetTargetConfigs(int levelIndex)
     {
         var targetConfigs = _singlePlayerLevels;
-        if (levelIndex >= 50)
+        if (levelIndex >= GameData.MultiplayerSkirmishFirstLevel)
             targetConfigs = _multiplayerSkirmishLevels;
-        if (levelIndex >= 100)
+        if (levelIndex >= GameData.MultiplayerCampaignFirstLevel)
             targetConfigs = _multiplayerCampaignLevels;
-        if (levelIndex >= 150)
+        if (levelIndex >= GameData.DemoFirstLevelIndex)
             targetConfigs = _demoLevels;
-        if (levelIndex >= 200)
+        if (levelIndex >= GameData.DemoSkirmishFirstLevelIndex)
             targetConfigs = _demoSkirmishes;
-        if (levelIndex >= 250)
+        if (levelIndex >= GameData.PrologueFirstLevelIndex)
             targetConfigs = _prologueLevels;
-        if (levelIndex >= 300)
+        if (levelIndex >= GameData.PrologueSkirmishFirstLevelIndex)
             targetConfigs = _prologueSkirmishes;
 
         return targetConfigs;
