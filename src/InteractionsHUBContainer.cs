@@ -97,12 +97,12 @@ public class InteractionsHUBContainer : CustomMonoBehaviour
         this.player = player;
         this.entity = entity;
 
-        var entityNameKey = entity.translationKey.Translate();
+        var entityName = entity.translationKey.Translate();
 
         if (entity.isItem || entity.isPickupResource)
-            _nameLabel.text = entity.isProjectile ? entityNameKey ?? "" : $"{entityNameKey} ({entity.resourcePackage.count})";
+            _nameLabel.text = entity.isProjectile ? entityName ?? "" : $"{entityName} ({entity.resourcePackage.count})";
         else
-            _nameLabel.text = entityNameKey;
+            _nameLabel.text = entityName;
 
         SetEventSubscription();
 
