@@ -211,9 +211,9 @@ public class GameOptions : UIBase
 		_SFXVolumeSlider.value = settings.volumeSFX;
 
 		// languageIndex must lie within _availableLanguages.
-		Translatrone.OptionsLanguageNameWrapper status = Translatrone.TranslationsManager.GetLanguageName(_availableLanguages[settings.languageIndex]);
-		_languageText.font = status.font;
-		_languageText.text = status.languageName;
+		Translatrone.OptionsLanguageNameWrapper languageNameWrapper = Translatrone.TranslationsManager.GetLanguageName(_availableLanguages[settings.languageIndex]);
+		_languageText.font = languageNameWrapper.font;
+		_languageText.text = languageNameWrapper.languageName;
 	}
 
 	private void ApplyAndCloseOptions(Settings settings)
