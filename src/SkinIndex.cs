@@ -12,7 +12,7 @@ public struct SkinIndex
     public static SkinIndex[] GetInitializedSkinIndexes()
     {
         // Six slots, each enabled, with index equal to its position.
-        SkinIndex[] indexes = new SkinIndex[6];
+        SkinIndex[] indexes = new SkinIndex[GameData.SkinCount];
         
         for (int i = 0; i < indexes.Length; i++)
             indexes[i] = new SkinIndex(i);
