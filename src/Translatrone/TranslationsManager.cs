@@ -118,13 +118,13 @@ namespace Translatrone
             if (string.IsNullOrEmpty(identifier)) return false;
             if (object.Equals(Instance._imageTranslations, null)) return false;
 
-            var t = Instance._imageTranslations.Where(t => object.Equals(t.key, identifier)).FirstOrDefault();
+            var imageTranslation = Instance._imageTranslations.Where(t => object.Equals(t.key, identifier)).FirstOrDefault();
 
-            var valid = !object.Equals(t, null);
+            var valid = !object.Equals(imageTranslation, null);
 
             if (valid)
             {
-                translatedSprite = t.sprite;
+                translatedSprite = imageTranslation.sprite;
             }
 
             if (!valid && Instance._dataFile.DebugMissingTranslations)
@@ -167,8 +167,8 @@ namespace Translatrone
 
         private static TranslationsManager CreateInstance()
         {
-            GameObject soundManagerObject = new GameObject("TranslationsManager");
-            _instance = soundManagerObject.AddComponent<TranslationsManager>();
+            GameObject managerObject = new GameObject("TranslationsManager");
+            _instance = managerObject.AddComponent<TranslationsManager>();
 
             // Loads by type name, so the asset must be called TranslationsManagerData and sit in a
             // Resources folder.
