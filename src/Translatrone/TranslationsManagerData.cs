@@ -41,15 +41,15 @@ namespace Translatrone
         /// </summary>
         public void Cleanup()
         {
-            var cmp = new List<LanguageFile>();
+            var validLanguageFiles = new List<LanguageFile>();
 
             if (_languageFiles != null)
             {
-                foreach (var pathSO in _languageFiles)
+                foreach (var languageFile in _languageFiles)
                 {
-                    if (pathSO) cmp.Add(pathSO);
+                    if (languageFile) validLanguageFiles.Add(languageFile);
                 }
-                _languageFiles = cmp;
+                _languageFiles = validLanguageFiles;
             }
         }
 
