@@ -56,7 +56,7 @@ namespace Translatrone
         /// <summary>
         /// A file already in the list is rejected with a warning instead of being added twice.
         /// </summary>
-        public void AddQuestSetup(LanguageFile languageFile)
+        public void AddLanguageFile(LanguageFile languageFile)
         {
             if (_languageFiles.Contains(languageFile))
             {
