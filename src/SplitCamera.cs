@@ -131,8 +131,8 @@ public class SplitCamera : MonoBehaviour
             _instance._canvasScaler.referenceResolution = screenSize;
             // The mask's side equals the screen diagonal, so the rotated mask still covers the
             // screen at any angle: 1920x1080 gives about 2203.
-            var mask = Mathf.Sqrt(Mathf.Pow(screenSize.x, 2) + Mathf.Pow(screenSize.y, 2));
-            _instance.maskOverlay.sizeDelta = new Vector2(mask, mask);
+            var maskSide = Mathf.Sqrt(Mathf.Pow(screenSize.x, 2) + Mathf.Pow(screenSize.y, 2));
+            _instance.maskOverlay.sizeDelta = new Vector2(maskSide, maskSide);
             _instance._maxAspectModifier = screenSize.x / screenSize.y;
         }
         else

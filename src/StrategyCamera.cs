@@ -134,9 +134,9 @@ public class StrategyCamera : MonoBehaviour
         if (!_instance) { return; }
         // On the first target the camera jumps straight to it, clamped to bounds; later targets
         // are reached by FollowTarget's smoothing.
-        var wasActive = _instance._target;
+        var previousTarget = _instance._target;
         _instance._target = newTarget;
-        if (wasActive) { return; }
+        if (previousTarget) { return; }
         _instance._newCameraPosition = _instance._target.position;
         _instance.ClampCameraPosition();
         _instance.transform.position = _instance._newCameraPosition;

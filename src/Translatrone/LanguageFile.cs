@@ -136,9 +136,9 @@ namespace Translatrone
             // A line of only spaces trims to an empty token and is skipped.
             if (string.IsNullOrEmpty(tag)) return true;
 
-            var splitStr = tag.ToCharArray();
+            var characters = tag.ToCharArray();
 
-            if (splitStr[0] == '\n' || splitStr[0] == '\r') return true;
+            if (characters[0] == '\n' || characters[0] == '\r') return true;
 
             if (tag == TranslationsExtensions.CommentTag) return true;
 
