@@ -187,7 +187,7 @@ public abstract class Pawn : EntityBase
                 if (NavMesh.SamplePosition(groundPosition, out NavMeshHit navMeshHit, ReachedDistance,
                         NavMesh.AllAreas))
                 {
-                    SetNavMeshAgentSpeed(Extensions.GetIndexFromMask(navMeshHit.mask) == 3);
+                    SetNavMeshAgentSpeed(Extensions.GetIndexFromMask(navMeshHit.mask) == Extensions.RoadLayer);
                 }
             }
         }
