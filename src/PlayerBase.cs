@@ -32,7 +32,7 @@ public class PlayerBase : Building
 
     private const float TemporaryPointReachedDistance = 0.5f;
 
-    private const int WaypointAreaMask = 8;
+    private const int WaypointAreaMask = Extensions.RoadMask;
 
     public static PlayerBase instance { get; private set; }
 
