@@ -142,13 +142,13 @@ public class PawnMonster : Pawn
         _projectileLoot = projectileLoot;
         _resourcePrefab = resourcePrefab;
 
-        float deltaX = Random.Range(0.95f, 1.05f);
-        float deltaZ = Random.Range(0.95f, 1.05f);
+        float xScaleFactor = Random.Range(0.95f, 1.05f);
+        float yScaleFactor = Random.Range(0.95f, 1.05f);
         Vector3 localScale = transform.localScale;
 
         // x and y are each scaled by an independent factor in [0.95, 1.05], and z is left
         // unchanged. For example, an x of 2 with factor 1.03 becomes 2.06.
-        transform.localScale = new Vector3(localScale.x * deltaX, localScale.y * deltaZ, localScale.z);
+        transform.localScale = new Vector3(localScale.x * xScaleFactor, localScale.y * yScaleFactor, localScale.z);
         // Ranged monsters wait one full cooldown before their first shot, and melee monsters start
         // with their full patience.
         functionalityTimer = stage.isRanged ? attackCooldown : patience;
