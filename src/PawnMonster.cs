@@ -616,7 +616,7 @@ public class PawnMonster : Pawn
 
         if (!isDestroyed)
         {
-            SetDestination(shotPosition, 2f);
+            SetDestination(shotPosition, ReachedDistance);
         }
 
         // Clearing the handle keeps DestroyEntity from stopping a coroutine that has already

@@ -413,7 +413,7 @@ public class PawnPlayer : PawnFriendly
 
     private void SetPlayerDestination()
     {
-        SetDestination(mouseWorldPosition, 2f);
+        SetDestination(mouseWorldPosition, ReachedDistance);
     }
 
     /// <summary>
