@@ -315,7 +315,7 @@ public class PawnPlayer : PawnFriendly
 
             case PlayerPhase.Stunned:
                 animator.SetBool(AnimatorCarrying, false);
-                animator.SetInteger(AnimatorAttack, 0);
+                animator.SetInteger(AnimatorAttack, (int)AttackPhase.Cancel);
                 DropCarriedResource();
                 ResetCarryingSprite();
 
