@@ -306,8 +306,7 @@ public class PawnPlayer : PawnFriendly
                 // The animator parameter name is the enum value's name.
                 animator.SetBool(interactedEntity.interactAnimation.ToString(), true);
 
-                Vector2Int direction = directionToObjectFromPoint;
-                OverrideDirection(direction.x, 0f);
+                OverrideDirection(directionToObjectFromPoint.x, 0f);
 
                 InteractionsHUB.ShowInteractions(this, highlightedInteractable, forceOverChange: true);
                 SetAgentAvoidanceActive(false);
