@@ -35,6 +35,6 @@ public class Popup : UIBase
     /// <summary>
     /// Only moves the animator to State 0. The object is not destroyed here.
     /// </summary>
-    public void HidePopup() => animator.SetInteger("State", 0);
+    public void HidePopup() => animator.SetInteger("State", (int)State.Off);
     protected void DestroyPopup() => Destroy(gameObject);
 }
