@@ -125,11 +125,11 @@ public class BuildingShadow : EntityBase
     {
         // The spot is blocked when no navmesh is found within 1 unit, or when the sampled hit's
         // mask equals 8.
-        var isBlocked = UnityEngine.AI.NavMesh.SamplePosition(groundPosition, out UnityEngine.AI.NavMeshHit navMeshHit, 1f, ~0);
+        var isNavMeshFound = UnityEngine.AI.NavMesh.SamplePosition(groundPosition, out UnityEngine.AI.NavMeshHit navMeshHit, 1f, ~0);
 
-        if(isBlocked && navMeshHit.mask.Equals(8))
+        if(isNavMeshFound && navMeshHit.mask.Equals(8))
             return true;
 
-        return ! isBlocked;
+        return ! isNavMeshFound;
     }
 }
