@@ -127,7 +127,7 @@ public class BuildingShadow : EntityBase
         // mask equals 8.
         var isNavMeshFound = UnityEngine.AI.NavMesh.SamplePosition(groundPosition, out UnityEngine.AI.NavMeshHit navMeshHit, 1f, ~0);
 
-        if(isNavMeshFound && navMeshHit.mask.Equals(8))
+        if(isNavMeshFound && navMeshHit.mask.Equals(Extensions.RoadMask))
             return true;
 
         return ! isNavMeshFound;
