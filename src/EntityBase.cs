@@ -700,7 +700,7 @@ public abstract class EntityBase : CustomMonoBehaviour
     /// </summary>
     public Transform GetClosestInteractionPoint(Vector3 startPosition, bool lockPoint = false)
     {
-        Transform targetPoint = null;
+        Transform closestPoint = null;
         var shortestDistance = Mathf.Infinity;
         var distance = Mathf.Infinity;
         
@@ -731,14 +731,14 @@ public abstract class EntityBase : CustomMonoBehaviour
             }
             
             shortestDistance = distance;
-            targetPoint = point;
+            closestPoint = point;
         }
 
-        if (targetPoint)
+        if (closestPoint)
         {
             if (lockPoint)
             {
-                targetPoint.gameObject.SetActive(false);
+                closestPoint.gameObject.SetActive(false);
             }
         }
         else
@@ -747,10 +747,10 @@ public abstract class EntityBase : CustomMonoBehaviour
             // and it is not locked. If no point is valid, the entity's own transform is returned.
             var validPoints = interactionPoints.FindAll((p) => IsInteractionPointValid(p));
 
-            targetPoint = validPoints.Count > 0 ? validPoints.RandomElement() : transform;
+            closestPoint = validPoints.Count > 0 ? validPoints.RandomElement() : transform;
         }
 
-        return targetPoint;
+        return closestPoint;
     }
 
     protected bool IsInteractionPointValid(Transform interactionPoint)
