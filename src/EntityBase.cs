@@ -768,12 +768,12 @@ public abstract class EntityBase : CustomMonoBehaviour
     {
         yield return new WaitForSeconds(waitTime);
 
-        for (var i = 1f; i > 0f; i -= Time.deltaTime / eraseTime)
+        for (var alpha = 1f; alpha > 0f; alpha -= Time.deltaTime / eraseTime)
         {
             foreach (var entityRenderer in entityRenderers)
             {
                 var color = entityRenderer.color;
-                color.a = i;
+                color.a = alpha;
                 entityRenderer.color = color;
             }
 
