@@ -101,9 +101,9 @@ public class DebuffManager : MonoBehaviour
             // Visual prefabs spawn on each holder child tagged with this effect type, or on the
             // effect object when none match.
             var points = GetVisualEffectPoints(debuffEffect, entity?.debuffEffectHolder);
-            foreach (var t in points)
+            foreach (var point in points)
             {
-                var effect = Instantiate(debuffEffect.debuffParameters.visualEffectPrefab, t);
+                var effect = Instantiate(debuffEffect.debuffParameters.visualEffectPrefab, point);
                 effect.transform.localPosition = Vector3.zero;
             }
         }
