@@ -131,10 +131,9 @@ public class DebuffManager : MonoBehaviour
     public static void SpawnPoisonPuddle(IEnumerable<DebuffParameters> debuffsParameters, Vector3 position)
     {
         if (!TryGetDebuffParameters(debuffsParameters, DebuffEffectType.Poison, out var debuffParameters)) { return; }
-        var hit = new NavMeshHit();
         // Spawns a puddle only if a NavMesh point lies within 0.1 units; the puddle is placed at
         // the given position, not the sampled one.
-        if (!NavMesh.SamplePosition(position, out hit, 0.1f, NavMesh.AllAreas)) { return; }
+        if (!NavMesh.SamplePosition(position, out _, 0.1f, NavMesh.AllAreas)) { return; }
         var puddleObject = Instantiate(poisionPuddlePrefab, position, Quaternion.identity);
         var puddle = puddleObject.GetComponent<PoisonPuddle>();
         puddle.Initialize(debuffParameters);
