@@ -81,11 +81,11 @@ public class AimRect : MonoBehaviour
         attackDirection = Vector3.Normalize(vectorToMouse);
     }
 
-    private void SetAlpha(Image aimRect, float value)
+    private void SetAlpha(Image image, float value)
     {
-        var color = aimRect.color;
+        var color = image.color;
         color.a  = value;
-        aimRect.color = color;
+        image.color = color;
     }
 
     public void SetFill(float currentFill, float maxFill)
