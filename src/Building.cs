@@ -34,7 +34,7 @@ public class Building : EntityBase
     public bool isMonsterBase => buildingType == BuildingType.MonsterBase; 
     public bool isBuildingSite => buildingType == BuildingType.BuildingSite;
     public bool isDefault => !isPlayerBase && !isMonsterBase && ! isBuildingSite;
-    bool isHeavilyDamaged => (float)health / (float)maxHealth < burningRatio;
+    bool isHeavilyDamaged => (float)health / maxHealth < burningRatio;
     public int workingMinionsLimit;
 
     const int ResourcePackageSize = 5;
