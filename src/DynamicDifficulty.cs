@@ -17,8 +17,7 @@ public class DynamicDifficulty : MonoBehaviour
         {
             if (_instance != null) return _instance;
 
-            GameObject obj = new GameObject("DynamicDifficulty");
-            var instance = obj.AddComponent<DynamicDifficulty>();
+            var instance = new GameObject("DynamicDifficulty").AddComponent<DynamicDifficulty>();
             instance.StartCoroutine(instance.DynamicLoop());
             _instance = instance;
             return instance;
