@@ -181,7 +181,7 @@ public class Building : EntityBase
             // Otherwise a package is split into packs of 5. For example, a count of 12 gives two
             // packs of 5 and one of 2.
             int countPackages = resourcePackage.count / ResourcePackageSize;
-            int remainingPackages = resourcePackage.count % ResourcePackageSize;
+            int remainingCount = resourcePackage.count % ResourcePackageSize;
 
             itemPrefab = GameManager.GetItemPrefab(resourcePackage.type, ResourcePackageSize);
 
@@ -190,11 +190,11 @@ public class Building : EntityBase
                 SpawnSingleResource(dropPoints, itemPrefab, resourcePackage.type, ResourcePackageSize);
             }
 
-            if(remainingPackages == 0) continue;
+            if(remainingCount == 0) continue;
 
-            itemPrefab = GameManager.GetItemPrefab(resourcePackage.type, remainingPackages);
+            itemPrefab = GameManager.GetItemPrefab(resourcePackage.type, remainingCount);
 
-            SpawnSingleResource(dropPoints, itemPrefab, resourcePackage.type, remainingPackages);
+            SpawnSingleResource(dropPoints, itemPrefab, resourcePackage.type, remainingCount);
         }
     }
 

@@ -5,7 +5,7 @@ using UnityEngine;
 public class EnemyWave
 {
     /// <summary>
-    /// Any loot type except None counts as projectile loot.
+    /// Any loot type except Unspecified counts as projectile loot.
     /// </summary>
     public bool isProjectileLoot => projectileLoot != DebuffEffectType.Unspecified;
 
